@@ -1,0 +1,559 @@
+using System;
+using Network;
+using BELREDOR.Courseware;
+using BELREDOR.Dialogue;
+using BELREDOR.Misc;
+using BELREDOR.Net.Json;
+using BELREDOR.PictureBooks.UI;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace BELREDOR.PB
+{
+    /// <summary>
+    /// Text box element on a page: wraps a pooled or given GameObject and keeps its style, lock,
+    /// voice link and saved model in step.
+    /// </summary>
+    public class LTextboxGameObject : LElementGamObject
+    {
+        public string side_url;
+        /// <summary>
+        /// 图片url
+        /// </summary>
+        public string fill_url;
+        /// <summary>
+        /// 文本框资源引用
+        /// </summary>
+        public AssetItemTrigger assetItemTrigger;
+        /// <summary>
+        /// 输入框
+        /// </summary>
+        public LInputField inputField;
+        /// <summary>
+        /// 文本框自适应
+        /// </summary>
+        public AinterTextBox ainter_textBox;
+        /// <summary>
+        /// 文字内容
+        /// </summary>
+        public RectTransform content_text_rectTransform;
+        /// <summary>
+        /// 风格
+        /// </summary>
+        public int style_index = 4;
+
+        /// <summary>
+        /// 是否显示
+        /// </summary>
+        private int alpha;
+
+        /// <summary>
+        /// 构造器
+        /// </summary>
+        /// <param name="parent">父对象</param>
+        public LTextboxGameObject(Transform parent)
+        {
+            parent_transform = parent;
+            CreatGameObject();
+        }
+
+        public LTextboxGameObject(Transform parent, GameObject target)
+        {
+            parent_transform = parent;
+            CreatGameObject(target);
+        }
+
+        /// <summary>
+        /// With a target the object is adopted as it stands, without reparenting; otherwise one is
+        /// taken from the pool and parented here.
+        /// </summary>
+        public override void CreatGameObject(GameObject target = null)
+        {
+            if (target != null)
+            {
+                element_gameObect = target;
+                element_rectTransform = element_gameObect.GetComponent<RectTransform>();
+            }
+            else
+            {
+                element_gameObect =
+                    LGameobjectPool.Instance.Get(ObjectType.TextBoxElement);
+                element_rectTransform = element_gameObect.GetComponent<RectTransform>();
+                element_rectTransform.SetParent(parent_transform);
+            }
+
+            element_rawImage = element_gameObect.GetComponent<RawImage>();
+            inputField = element_gameObect.GetComponent<LInputField>();
+            ainter_textBox = LUtil.GetComment<AinterTextBox>(element_gameObect);
+            content_text_rectTransform = inputField.m_TextComponent
+                .GetComponent<RectTransform>();
+            assetItemTrigger = element_gameObect.GetComponent<AssetItemTrigger>();
+        }
+
+        /// <summary>
+        /// 加载图层（不显示 不放到layer中）
+        /// </summary>
+        /// <param name="emodel"></param>
+        /// <param name="callback"></param>
+        /// <param name="errorCallback"></param>
+        protected override void CreatElement(ElementModel emodel, UnityAction callback,
+            UnityAction<string> errorCallback)
+        {
+            // A wrong model type reports through errorCallback and creates nothing.
+            if ((emodel as ETextBoxModel) == null)
+            {
+                errorCallback.Invoke("传入模型错误");
+                return;
+            }
+
+            ETextBoxModel emodel2 = emodel as ETextBoxModel;
+            if (element_gameObect == null)
+            {
+                CreatGameObject();
+            }
+
+            page_id = emodel2.page_id;
+            element_id = emodel2.element_id;
+            // With an empty fill_url no texture is requested, so neither callback ever runs and
+            // the caller is never told.
+            if (!String.IsNullOrEmpty(emodel2.fill_url))
+            {
+                side_url = emodel2.side_url;
+                fill_url = emodel2.fill_url;
+                SingletonNotMono<LtextureResourePool>.Instance.Get(emodel2.fill_url,
+                    emodel2.page_id, new LResourceArgs<Texture2D>(
+                        (Texture2D fill_texture) =>
+                        {
+                            // Color32 takes bytes, so the colour channels are 1 of 255, nearly
+                            // black, and transparency must fit 0–255.
+                            element_rawImage.color = new Color32(1, 1, 1,
+                                (byte)emodel.transparency);
+                            element_rawImage.texture = fill_texture;
+                            element_rawImage.SetNativeSize();
+                            // Size follows the texture scaled to the canvas, e.g. a 200×100
+                            // texture with both scales at 0.5 gives 100×50.
+                            element_rectTransform.sizeDelta = new Vector2(
+                                fill_texture.width * ConstValues.CanvasScaleWidth,
+                                fill_texture.height * ConstValues.CanvasScaleHeight);
+                            element_rawImage.enabled = true;
+                            if (callback != null)
+                            {
+                                callback.Invoke();
+                            }
+                        }, (string error) =>
+                        {
+                            Debug.LogError(error);
+                            errorCallback.Invoke(error);
+                        }));
+            }
+        }
+
+        public override void Creat(ElementModel emodel, UnityAction callback,
+            UnityAction<string> errorCallback)
+        {
+            if ((emodel as ETextBoxModel) == null)
+            {
+                errorCallback.Invoke("传入模型错误");
+                return;
+            }
+
+            var model = emodel as ETextBoxModel;
+            // The element joins the page only after its texture loads, on top of the current top
+            // layer, with the default style.
+            CreatElement(model,
+                () =>
+                {
+                    LPageManage.Instance.current_pageObject.AddElement(
+                        ElementType.TextBox, this);
+                    SetLayerOrder(LPageManage.Instance.current_pageObject.TopLayer);
+
+                    TextProperties temp_properties = GetProperTies(model);
+                    //设置文本属性
+                    ainter_textBox.Init(temp_properties);
+                    //设置默认风格
+                    SetStyle(style_index);
+                    CloseLoading();
+                    callback.Invoke();
+                }, (string error) =>
+                {
+                    Destory();
+                    errorCallback.Invoke(error);
+                });
+        }
+
+        public override void Recover(ElementModel emodel, UnityAction callback,
+            UnityAction<string> errorCallback)
+        {
+            if ((emodel as ETextBoxModel) == null)
+            {
+                errorCallback.Invoke("传入模型错误");
+                return;
+            }
+
+            var model = emodel as ETextBoxModel;
+            // Layer order is set before loading so the restored element keeps its saved stacking
+            // position.
+            SetLayerOrder(model.layer);
+            CreatElement(model, () =>
+            {
+                LPageManage.Instance.current_pageObject.AddElement(ElementType.TextBox,
+                    this);
+                // Saved size and matrix overwrite the native size set while loading, so this must
+                // run after CreatElement.
+                element_rectTransform.sizeDelta = new Vector2(model.Width, model.Height);
+                DataConversion.GetInstance().ToUnityTrans(element_rectTransform, model.matrix);
+                style_index = LFontDataManage.Instance.GetFontIndex(model.text_style);
+                TextProperties temp_properties = GetProperTies(model);
+                //设置文本属性
+                ainter_textBox.Init(temp_properties);
+                //设置默认风格
+                SetStyle(style_index, model.transparency / 255.0f);
+                // Saved text size is in unscaled units; Refresh divides by the same factor, so the
+                // two stay inverse.
+                inputField.m_TextComponent.fontSize =
+                    (int)(model.text_size * ConstValues.CanvasScaleWidth);
+                ReversalText(this);
+                if (assetItemTrigger != null)
+                {
+                    assetItemTrigger.isLock = model.is_lock == 0 ? false : true;
+                }
+
+                if (callback != null)
+                {
+                    callback.Invoke();
+                }
+            }, (string error) =>
+            {
+                Destory();
+                errorCallback.Invoke(error);
+            });
+        }
+
+        /// <summary>
+        /// The scale strings must parse as floats, or float.Parse throws; is_lock counts as locked
+        /// only when it equals 1.
+        /// </summary>
+        public TextProperties GetProperTies(ETextBoxModel model)
+        {
+            TextProperties properties = new TextProperties();
+            properties.sharp = model.shape;
+            properties.scale = float.Parse(model.scale);
+            properties.minScale = float.Parse( model.min_scale);
+            properties.maxScale = float.Parse( model.max_scale);
+            properties.isLocked = model.is_lock == 1 ? true : false;
+
+            properties.alpha = model.transparency / 255f;
+            // Only direction 2 sets a box type; any other value keeps the TextProperties default.
+            if (model.direction == 2)
+                properties.boxType = TextBoxType.HorizontalWithBubble;
+            properties.text = model.text;
+            properties.soundId = model.sound_id;
+            properties.soundUrl = model.sound_url;
+            return properties;
+        }
+
+        /// <summary>
+        /// Returns the object to the pool in a reset state (100×100, unlocked) so the next user
+        /// starts clean.
+        /// </summary>
+        private void Destory()
+        {
+            Hide();
+            CloseLoading();
+            if (element_gameObect != null)
+            {
+                element_rectTransform.sizeDelta = new Vector2(100, 100);
+                assetItemTrigger.isLock = false;
+                LGameobjectPool.Instance.Release(ObjectType.TextBoxElement,
+                    element_gameObect);
+                element_gameObect = null;
+            }
+            // Runs even after release, so inputField must still refer to the component once the
+            // object has gone back to the pool.
+            inputField.text = null;
+        }
+
+        public override void Hide()
+        {
+            // Alpha is stored as an int, so any alpha below 1 is saved as 0.
+            alpha = (int)element_rawImage.color.a;
+            element_rawImage.color = new Color(1, 1, 1, 0);
+            element_rawImage.texture = null;
+            if (!string.IsNullOrEmpty(fill_url))
+            {
+                SingletonNotMono<LtextureResourePool>.Instance.Clear(fill_url,
+                    page_id);
+            }
+            else if (!string.IsNullOrEmpty(side_url))
+            {
+                SingletonNotMono<LtextureResourePool>.Instance.Clear(side_url,
+                    page_id);
+            }
+        }
+
+        public override void Show()
+        {
+            // Reloads from fill_url only, even if Hide cleared side_url.
+            SingletonNotMono<LtextureResourePool>.Instance.Get(fill_url, page_id,
+                new LResourceArgs<Texture2D>((Texture2D t) =>
+                {
+                    element_rawImage.color = new Color(1, 1, 1, alpha);
+                    SetStyle(style_index);
+                    element_rawImage.texture = t;
+                }, (string error) => { Debug.LogError(error); }));
+        }
+
+        public override ElementModel Refresh()
+        {
+            ETextBoxModel model =
+                CoursewareManager.GetElement(element_id) as ETextBoxModel;
+
+            var model2 = element_rectTransform.rect;
+            float width = model2.width;
+            float height = model2.height;
+
+            // -1000 marks the element as not in a group.
+            model.group_id = -1000;//没有在组中
+            model.Width = width;
+            model.Height = height;
+            model.matrix = DataConversion.GetInstance()
+                .ToMatrixStr(element_rectTransform);
+            model.side_url = this.side_url;
+            model.fill_url = this.fill_url;
+            model.text = inputField.text;
+            model.layer = element_layer;
+            model.fill_color =
+                ColorModel.ColorToHexColor((LFontDataManage.Instance.GetFontItem(style_index)
+                    .FillColor));
+            model.side_color = model.fill_color;
+            model.text_color =
+                ColorModel.ColorToHexColor(LFontDataManage.Instance.GetFontItem(style_index)
+                    .TextColor);
+            // Inverse of the scaling applied in Recover, e.g. size 24 at scale 0.5 is saved as 48.
+            model.text_size = (int)(inputField.m_TextComponent.fontSize /
+                                    ConstValues.CanvasScaleWidth);
+            model.text_style = style_index;
+            // Transparency is taken from the text colour alpha, which SetStyle keeps equal to the
+            // fill alpha.
+            model.transparency = (int)(inputField.m_TextComponent.color.a * 255);
+            Vector4 n4 = ResetTextRectTransform();
+            model.shape = String.Format("{0}|{1}|{2}|{3}", (int)n4.x, (int)n4.y,
+                (int)n4.z, (int)n4.w);
+            // Stored as 1 or 0, matching the is_lock == 1 test in GetProperTies.
+            model.is_lock = assetItemTrigger.isLock ? (int)1 : (int)0;
+            return model;
+        }
+
+        /// <summary>
+        /// Transparency is 0–1 and is applied to both the fill and the text, so saving and
+        /// restoring one alpha covers both.
+        /// </summary>
+        public void SetStyle(int index, float transparency = 1.0f)
+        {
+            style_index = index;
+            FontItem fi = LFontDataManage.Instance.GetFontItem(style_index);
+            inputField.m_TextComponent.fontSize = (int)fi.GetSize;
+            element_rawImage.color = new Color(fi.FillColor.r, fi.FillColor.g,
+                fi.FillColor.b, transparency);
+            inputField.m_TextComponent.color = new Color(fi.TextColor.r,
+                fi.TextColor.g, fi.TextColor.b, transparency);
+            // The adaptive box gets the new fill colour before it rechecks its bubble.
+            ainter_textBox.MProperties.insideColor = element_rawImage.color;
+            ainter_textBox.mAdaptive.CheckTextBoxBubble();
+        }
+
+        public override void MirrorElement()
+        {
+            var s = element_rectTransform.localScale;
+            // Flipping the box also flips the text; ReversalText flips the text back so it stays
+            // readable.
+            element_rectTransform.localScale = new Vector3(-s.x, s.y, s.z);
+            ReversalText(this);
+        }
+
+        public override void DeleteElement()
+        {
+            SingletonNotMono<LPageManage>.Instance.current_pageObject.DeleteElement(
+                ElementType.TextBox, this);
+            Destory();
+        }
+
+        public void Delete()
+        {
+            Destory();
+        }
+
+        #region 复制等
+        public override LElementGamObject CopyElementInGroup(GameObject newObj)
+        {
+            // Refresh first so the copied model holds the current on-screen state.
+            Refresh();
+            ETextBoxModel etm =
+                CoursewareManager.GetElement(ElementType.TextBox, element_id) as
+                    ETextBoxModel;
+            ETextBoxModel copyEtm =
+                CoursewareManager.AddElement(ElementType.TextBox) as ETextBoxModel;
+
+            // The copy routine overwrites every field, so the new id is saved first and put back
+            // afterwards.
+            int t_id = copyEtm.element_id;
+            LUtil.CopyTextboxElementMode(etm, copyEtm);
+            copyEtm.element_id = t_id;
+
+            var current = LPageManage.Instance.current_pageObject;
+            LTextboxGameObject _gameObj = new LTextboxGameObject(current.page_element_transform, newObj);
+            current.AddElement(ElementType.TextBox, _gameObj);
+            _gameObj.fill_url = fill_url;
+            _gameObj.side_url = side_url;
+            _gameObj.style_index = style_index;
+            _gameObj.page_id = page_id;
+            _gameObj.assetItemTrigger.isLock = assetItemTrigger.isLock;
+            _gameObj.element_id = copyEtm.element_id;
+
+            ReversalText(_gameObj);
+            TextProperties temp_properties = _gameObj.GetProperTies(copyEtm);
+            //设置文本属性
+            _gameObj.ainter_textBox.Init(temp_properties);
+            //设置默认风格
+            _gameObj.SetStyle(_gameObj.style_index, copyEtm.transparency / 255f);
+            return _gameObj;
+        }
+        
+        public override LElementGamObject CopyElement(Vector3 copyPostion,
+            ElementModel copyModel, LElementGamObject gamObject)
+        {
+            Refresh();
+            ElementBaseModel em =
+                CoursewareManager.GetElement(element_id);
+            int t_id = copyModel.element_id;
+            LUtil.CopyTextboxElementMode(em as ETextBoxModel,
+                copyModel as ETextBoxModel);
+            copyModel.element_id = t_id;
+
+            // Offset is added to x and y only; rotation and scale are copied unchanged.
+            Vector3 temp_p = element_rectTransform.localPosition;
+            temp_p.x += copyPostion.x;
+            temp_p.y += copyPostion.y;
+            Vector3 temp_r = element_rectTransform.eulerAngles;
+            Vector3 temp_s = element_rectTransform.localScale;
+            copyModel.matrix =
+                DataConversion.GetInstance().ToMatrixStr(temp_p, temp_r, temp_s);
+            // The copy goes on the current top layer.
+            copyModel.layer = LPageManage.Instance.current_pageObject.TopLayer;
+            LTextboxGameObject _gameObj = gamObject as LTextboxGameObject;
+            if (_gameObj == null)
+                _gameObj = new LTextboxGameObject(LPageManage.Instance
+                    .current_pageObject.page_element_transform);
+            // A null errorCallback would throw if Recover fails, since its error path invokes it.
+            _gameObj.Recover(copyModel, () =>
+            {
+                Vector3 lossyScale = _gameObj.inputField.m_TextComponent.gameObject
+                    .transform.lossyScale;
+                var scale = _gameObj.inputField.m_TextComponent.gameObject.transform
+                    .localScale;
+                // Mirrors ReversalText: undoes a negative world x scale on the text so it is not
+                // shown mirrored.
+                if (lossyScale.x < 0)
+                {
+                    scale.x *= -1;
+                    _gameObj.inputField.m_TextComponent.gameObject.transform
+                        .localScale =
+                        scale;
+                }
+            }, null);
+            return _gameObj;
+        }
+
+        /// <summary>
+        /// 设置在组中的对象 false 不是真正的删除
+        /// </summary>
+        /// <param name="isTrigger"></param>
+        public override void SetInGroupItem(bool isTrigger)
+        {
+            // Group members take no text input; input comes back when they leave the group.
+            base.SetInGroupItem(isTrigger);
+            if (element_gameObect != null)
+            {
+                if (assetItemTrigger == null)
+                {
+                    assetItemTrigger = element_gameObect.GetComponent<AssetItemTrigger>();
+                }
+
+                assetItemTrigger.isGroupItem = isTrigger;
+                inputField.enabled = !isTrigger;
+            }
+        }
+        #endregion
+
+        /// <summary>
+        /// Turns the viewport offsets into left, top, right, bottom insets in unscaled units, e.g.
+        /// offsetMin.x 10 at scale 0.5 gives 20.
+        /// </summary>
+        public Vector4 ResetTextRectTransform()
+        {
+            var outPut = new Vector4(0, 0, 0, 0);
+            var sizeDelta = content_text_rectTransform.sizeDelta;
+            var _rect = inputField.textViewport;
+            outPut.x = _rect.offsetMin.x;
+            outPut.y = -_rect.offsetMax.y;
+            outPut.z = -_rect.offsetMax.x;
+            outPut.w = _rect.offsetMin.y;
+            outPut.x /= ConstValues.CanvasScaleWidth;
+            outPut.z /= ConstValues.CanvasScaleWidth;
+            outPut.w /= ConstValues.CanvasScaleHeight;
+            outPut.y /= ConstValues.CanvasScaleHeight;
+            return outPut;
+        }
+
+        /// <summary>
+        /// Flips only when the world x scale is negative, so calling it twice leaves an unflipped
+        /// box unchanged.
+        /// </summary>
+        public void ReversalText(LTextboxGameObject lImageGameObject)
+        {
+            var lossyScale = lImageGameObject.inputField.m_TextComponent.gameObject
+                .transform.lossyScale;
+            var scale = lImageGameObject.inputField.m_TextComponent.gameObject.transform
+                .localScale;
+            if (lossyScale.x < 0)
+            {
+                scale.x *= -1;
+                lImageGameObject.inputField.m_TextComponent.gameObject.transform
+                    .localScale =
+                    scale;
+            }
+        }
+
+        public override void Lock()
+        {
+            // Toggles the saved lock value: 0 becomes 1 and 1 becomes 0.
+            int t = 1 - Refresh().is_lock;
+            assetItemTrigger.isLock = t == 0 ? false : true;
+            ainter_textBox.MProperties.isLocked = assetItemTrigger.isLock;
+        }
+
+        public override void LockIngroup(bool isLock)
+        {
+            assetItemTrigger.isLock = isLock;
+            ainter_textBox.MProperties.isLocked = isLock;
+        }
+
+        public override int GetSoundId()
+        {
+            ElementModel em = Refresh();
+            // Every call assigns a fresh id, replacing any sound link the element had.
+            em.sound_id = ConstValues.GetID();
+            return em.sound_id;
+        }
+
+        public override void SetSoundUrl(string url)
+        {
+            ElementModel em = Refresh();
+            em.sound_url = url;
+            ainter_textBox.MProperties.soundId = em.sound_id;
+            ainter_textBox.MProperties.soundUrl = em.sound_url;
+        }
+    }
+}

@@ -1,0 +1,103 @@
+using BELREDOR.Misc;
+using BELREDOR.PB;
+using BELREDOR.Services;
+using System;
+using DG.Tweening;
+using UniRx;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace BELREDOR.PictureBooks.UI
+{
+    /// <summary>
+    /// Horizontal strip of guide-step items with a trailing add button.
+    /// </summary>
+    public class YGuideContent : MonoBehaviour
+    {
+        public RectTransform content;
+        public ScrollRect scrollRect;
+        public RectTransform addBtn;
+        void Start()
+        {
+            // Scrolling the strip hides any open delete button.
+            scrollRect.onValueChanged.AddListener(DeleteHide);
+        }
+
+        public void DeleteHide(Vector2 pos)
+        {
+
+            if (YGuideMenu.Instance.deleteGamgbject != null)
+            {
+                YGuideMenu.Instance.deleteGamgbject.SetActive(false);
+            }
+
+
+        }
+
+        public void AddBtnClick()
+        {
+            // The add button is the last child, so the item before it sits at childCount - 2; a
+            // new step is refused while that item still has no text.
+            int _lastIndex = transform.childCount;
+
+            if (_lastIndex > 1 && transform.GetChild(_lastIndex - 2).GetComponent<YGuideItem>().guideText.text.Length == 0)
+                return;
+
+            var _obj = LGameobjectPool.Instance.Get(ObjectType.EduGuideBtn);
+            _obj.transform.SetParent(content);
+
+            var _rectTrans = _obj.GetComponent<RectTransform>();
+            _rectTrans.sizeDelta = new Vector2(420 * ConstValues.ZoomRatio, 103 * ConstValues.ZoomRatio);
+            YGuideItem item = _obj.GetComment<YGuideItem>();
+            YGuideMenu.Instance.UpDelete += item.SetItemIndex;
+
+            int _siblibgIndex = transform.childCount - 1;
+
+            // Moves the add button back to the end after the new item is parented.
+            addBtn.SetSiblingIndex(_siblibgIndex);
+            item.guideText.fontSize = (int)(26 * ConstValues.ZoomRatio);
+            item.indexText.fontSize = (int)(28 * ConstValues.ZoomRatio);
+
+            item.indexText.text = (item.transform.GetSiblingIndex() + 1).ToString();
+
+            SingletonNotMono<LElementManage>.Instance.AddEduGuidGameObject((mode) =>
+            {
+                // Texts longer than 25 characters are cut to 25 and followed by "...".
+                item.guideText.text = mode.text.Length > 25 ? mode.text.Substring(0, 25) + "..." : mode.text;
+                item.guideModel = mode;
+            });
+
+            if(YGuideMenu.Instance.deleteGamgbject != null)
+            {
+                YGuideMenu.Instance.deleteGamgbject.SetActive(false);
+            }
+
+            // The scroll is delayed briefly so layout can include the new item before scrolling to
+            // the end.
+            Observable.Timer(TimeSpan.FromSeconds(0.1f)).Subscribe(_ =>
+            {
+                scrollRect.DOHorizontalNormalizedPos(1, 0.2f, false);
+            });
+        }
+
+        public void DestroyItem()
+        {
+            int _childCount = content.childCount;
+            // Releases childCount - 1 items, always taking the first child, so the trailing add
+            // button is kept.
+            for (int index = 1; index < _childCount; index++)
+            {
+                Transform childTrans = content.GetChild(0);
+                if (childTrans != null)
+                {
+                    var item = childTrans.GetComponent<YGuideItem>();
+                    if (item != null)
+                        item.Release();
+                    LGameobjectPool.Instance.Release(ObjectType.EduGuideBtn, childTrans.gameObject);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,295 @@
+using UnityEngine;
+using Aliyun.OSS;
+using Aliyun.OSS.Common;
+using BELREDOR.Misc;
+using System.Collections.Generic;
+using System.Threading;
+using System.IO;
+using BELREDOR.Net.Json;
+using BELREDOR.Net.Http;
+using UnityEngine.Events;
+using UniRx;
+using BestHTTP;
+
+namespace BELREDOR.Service
+{
+    public class OssServices
+    {
+        static OssClient client;
+        static string bucketName;
+        static Queue<UploadItem> uploadQueue;
+
+        static Thread thread;
+        static bool isRuning = false;
+
+        public static void Initialized(UnityAction<string> errorCallback = null)
+        {
+            HttpHelper.SendRequest<OSSModel>(Config.Url(Config.API.ossConfig), (jsonModel) =>
+            {
+                OSSModel model = jsonModel.result;
+                if (model != null)
+                {
+                    UrlPrefix = model.endpoint.Insert(7, model.oss_bucket + ".") + "/";
+                    client = new OssClient(model.endpoint, model.access_key_id, model.access_key_secret, model.security_token);
+                    bucketName = model.oss_bucket;
+                    InitUploadQueue();
+                    TimeTask(model.expiration);
+                }
+                else errorCallback?.Invoke("Data is Null");
+            }
+            , (error) =>
+            {
+                errorCallback?.Invoke(error);
+            });
+        }
+
+        private static void TimeTask(string expTime)
+        {
+            var expDate = System.DateTime.Parse(expTime);
+            System.TimeSpan ts1 = new System.TimeSpan(expDate.Ticks);
+            var currDate = System.DateTime.UtcNow;
+            System.TimeSpan ts2 = new System.TimeSpan(currDate.Ticks);
+            System.TimeSpan ts3 = new System.TimeSpan(8, 0, 0);//加8小时，转成本地时间
+            System.TimeSpan ts4 = ts1.Subtract(ts2).Subtract(ts3).Duration();
+            Observable.Timer(ts4).Subscribe(_ =>
+            {
+                Dispose();
+                Initialized();
+            });
+        }
+
+        public static void Dispose()
+        {
+            CloseUploadQueue();
+            if (client != null)client = null;
+        }
+
+        static string UrlPrefix = null;
+
+        public static IObservable<string> RxPutObjectFromStreamInThread(string key, Stream stream)
+        {
+            var subject = new AsyncSubject<string>();
+            Observable.Start(() =>
+            {
+                if (client == null)
+                {
+                    Initialized(null);
+                    subject.OnError(new System.NullReferenceException());
+                }
+                else
+                {
+                    try
+                    {
+                        client.PutObject(bucketName, key, stream);
+                        subject.OnNext(UrlPrefix + key);
+                    }
+                    catch (System.Exception e)
+                    {
+                        subject.OnError(e);
+                    }
+                }
+                subject.OnCompleted();
+            }).Subscribe();
+            return subject.ObserveOnMainThread();
+        }
+
+        public static IObservable<string> RxPutObjectFromBytesInThread(byte[] datas, string extension = ".png")
+        {
+            return Observable.Create<string>(observer =>
+            {
+                string key = UploadFile(extension);
+                MemoryStream stream = new MemoryStream(datas);
+                RxPutObjectFromStreamInThread(key, stream).Subscribe(url =>
+                {
+                    observer.OnNext(url);
+                }
+                , error =>
+                {
+                    observer.OnError(error);
+                });
+                return Disposable.Create(() =>
+                {
+
+                });
+            });
+        }
+
+        public static IObservable<string> RxPutObjectFromFileInThread(string filePath)
+        {
+            var subject = new AsyncSubject<string>();
+            Observable.Start(() =>
+            {
+                string extension = System.IO.Path.GetExtension(filePath);
+                string key = UploadFile(extension);
+                try
+                {
+                    client.PutObject(bucketName, key, filePath);
+                    subject.OnNext(UrlPrefix + key);
+                }
+                catch (OssException aex)
+                {
+                    subject.OnError(aex);
+                }
+                catch (System.Exception e)
+                {
+                    subject.OnError(e);
+                }
+                subject.OnCompleted();
+            }).Subscribe();
+            return subject.ObserveOnMainThread();
+        }
+
+        public static IObservable<Unit> RxDownloadInThread(string url, string savePath)
+        {
+            var subject = new AsyncSubject<Unit>();
+            Observable.Start(() =>
+            {
+                var headKey = ".aliyuncs.com/";
+                if (url.Contains(headKey))
+                {
+                    int startIndex = url.IndexOf(headKey) + headKey.Length;
+                    string objectName = url.Substring(startIndex);
+                    try
+                    {
+                        var obj = client.GetObject(bucketName, objectName);
+                        using (var requestStream = obj.Content)
+                        {
+                            byte[] buffer = new byte[1024 * 4];
+                            int bytesRead = 4096;
+                            using (Stream file = File.Open(savePath, FileMode.OpenOrCreate))
+                            {
+                                bytesRead = requestStream.Read(buffer, 0, bytesRead);
+                                // stop when end of file is reached
+                                while (bytesRead != 0)
+                                {
+                                    file.Write(buffer, 0, bytesRead);
+                                    bytesRead = requestStream.Read(buffer, 0, bytesRead);
+                                }
+                            }
+                        }
+                        subject.OnNext(Unit.Default);
+                    }
+                    catch (OssException e) { subject.OnError(e); }
+                    catch (System.Exception e) { subject.OnError(e); }
+                    subject.OnCompleted();
+                }
+                else
+                {
+                    HttpHelper.DownloadFleAsObservable(url, savePath)
+                       .Subscribe(a =>
+                       {
+                           subject.OnNext(a);
+                           subject.OnCompleted();
+                       }, error =>
+                       {
+                           subject.OnError(error);
+                       });
+                }
+            }).Subscribe();
+            return subject.ObserveOnMainThread();
+        }
+
+        static string UploadFile(string extension)
+        {
+            string firstPath;
+            if (extension.Equals(".png") || extension.Equals(".jpg") || extension.Equals(".jpeg"))
+                firstPath = "uploads/";
+            else if (extension.Equals(".mp4") || extension.Equals(".mov"))
+                firstPath = "videos/";
+            else
+                firstPath = "others/";
+            return firstPath + System.DateTime.Today.ToString("yyyy-MM-dd") + "/" + System.Guid.NewGuid().ToString() + extension;
+        }
+
+        struct UploadItem
+        {
+            public string key;
+            public Stream stream;
+            public int errorCount;
+
+            public UploadItem(string key, Stream stream)
+            {
+                this.key = key;
+                this.stream = stream;
+                this.errorCount = 0;
+            }
+        }
+
+        static void InitUploadQueue()
+        {
+            if (uploadQueue == null)
+                uploadQueue = new Queue<UploadItem>();
+            thread = new Thread(Upload);
+            thread.IsBackground = true;
+
+            isRuning = true;
+            thread.Start();
+        }
+
+        static void CloseUploadQueue()
+        {
+            isRuning = false;
+            if (thread != null) { thread.Abort(); thread = null; }
+            if (uploadQueue != null) { uploadQueue.Clear(); uploadQueue = null; }
+        }
+
+        static void Upload()
+        {
+            while (isRuning)
+            {
+                //如果队列中有数据，发送网络请求上传文件至oss;
+                if (uploadQueue.Count > 0)
+                {
+                    UploadItem item = uploadQueue.Dequeue();
+                    try
+                    {
+                        client.PutObject(bucketName, item.key, item.stream);
+                    }
+                    catch (OssException ex)
+                    {
+                        if (++item.errorCount < 3)
+                        {
+                            uploadQueue.Enqueue(item);
+                        }
+                        Debug.LogError("Upload Error : " + ex.Message);
+                    }
+                    catch (System.Exception e)
+                    {
+                        if (++item.errorCount < 3)
+                        {
+                            uploadQueue.Enqueue(item);
+                        }
+                        Debug.LogError(e.Message);
+                    }
+                }
+            }
+        }
+
+        public static string PutObjectFromBytes(byte[] datas, string extension = ".png")
+        {
+            string key = UploadFile(extension);
+            MemoryStream stream = new MemoryStream(datas);
+            UploadItem item = new UploadItem(key, stream);
+            if (uploadQueue == null)
+                uploadQueue = new Queue<UploadItem>();
+            uploadQueue.Enqueue(item);
+            return UrlPrefix + key;
+        }
+
+        public static string PutObjectFromFile(string filePath)
+        {
+            if (File.Exists(filePath))
+            {
+                byte[] buffer = new byte[1024];
+                using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+                {
+                    fs.Seek(0, SeekOrigin.Begin);
+                    buffer = new byte[fs.Length];
+                    fs.Read(buffer, 0, buffer.Length);
+                }
+                return PutObjectFromBytes(buffer, Path.GetExtension(filePath));
+            }
+            return null;
+        }
+    }
+}

@@ -55,7 +55,9 @@ namespace BELREDOR.Service
                 case Operator.Add:
                     return factor1 + factor2;
                 case Operator.Sub:
-                    return factor1 - factor2;
+                    // Equation shows the larger number first, so the answer is the difference
+                    // of the two, never negative.
+                    return Math.Abs(factor1 - factor2);
                 case Operator.Multiply:
                     return factor1 * factor2;
                 case Operator.Divide:

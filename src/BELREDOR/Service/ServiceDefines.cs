@@ -23,12 +23,4 @@ namespace BELREDOR.Service
     }
 
     public delegate void OnTimerHandler(bool isLock);
-
-    public enum Operator
-    {
-        Add,
-        Sub,
-        Multiply,
-        Divide
-    }
 }

@@ -1,0 +1,157 @@
+// Stand-in for Unity's coroutine types: YieldInstruction, Coroutine, WaitForSeconds,
+// WaitForSecondsRealtime, WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil, WaitWhile,
+// CustomYieldInstruction and AsyncOperation. EngineLoop resumes them.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction
+    {
+    }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal readonly MonoBehaviour m_Owner;
+        /// <summary>Index 0 is the routine that was started; nested routines follow.</summary>
+        internal readonly List<IEnumerator> m_Stack = new List<IEnumerator>();
+        internal object m_Wait;
+        internal int m_WaitFrame;
+        internal float m_WaitUntilTime;
+        internal bool m_Done;
+        internal string m_MethodName;
+
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        {
+            m_Owner = owner;
+            m_Stack.Add(routine);
+            m_MethodName = methodName;
+        }
+
+        internal void Stop()
+        {
+            m_Done = true;
+            m_Owner?.m_Coroutines.Remove(this);
+        }
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float m_Seconds;
+
+        public WaitForSeconds(float seconds)
+        {
+            m_Seconds = seconds;
+        }
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction
+    {
+    }
+
+    public sealed class WaitForFixedUpdate : YieldInstruction
+    {
+    }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+
+        public object Current => null;
+
+        public bool MoveNext() => keepWaiting;
+
+        public virtual void Reset()
+        {
+        }
+    }
+
+    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        private readonly float m_End;
+
+        public WaitForSecondsRealtime(float time)
+        {
+            waitTime = time;
+            m_End = Time.realtimeSinceStartup + time;
+        }
+
+        public float waitTime { get; set; }
+
+        public override bool keepWaiting => Time.realtimeSinceStartup < m_End;
+    }
+
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        private readonly Func<bool> m_Predicate;
+
+        public WaitUntil(Func<bool> predicate)
+        {
+            m_Predicate = predicate;
+        }
+
+        public override bool keepWaiting => !m_Predicate();
+    }
+
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        private readonly Func<bool> m_Predicate;
+
+        public WaitWhile(Func<bool> predicate)
+        {
+            m_Predicate = predicate;
+        }
+
+        public override bool keepWaiting => m_Predicate();
+    }
+
+    /// <summary>Work that ends later: a coroutine waits on it until isDone.</summary>
+    public class AsyncOperation : YieldInstruction
+    {
+        private bool m_IsDone;
+        private Action<AsyncOperation> m_Completed;
+
+        public bool isDone => m_IsDone;
+
+        public float progress => m_IsDone ? 1f : 0f;
+
+        public int priority { get; set; }
+
+        public bool allowSceneActivation { get; set; } = true;
+
+        public event Action<AsyncOperation> completed
+        {
+            add
+            {
+                if (m_IsDone)
+                {
+                    value(this);
+                }
+                else
+                {
+                    m_Completed += value;
+                }
+            }
+            remove => m_Completed -= value;
+        }
+
+        /// <summary>Marks the work done and raises completed.</summary>
+        internal void Complete()
+        {
+            if (m_IsDone)
+            {
+                return;
+            }
+            m_IsDone = true;
+            m_Completed?.Invoke(this);
+        }
+
+        internal static AsyncOperation Done()
+        {
+            var op = new AsyncOperation();
+            op.Complete();
+            return op;
+        }
+    }
+}

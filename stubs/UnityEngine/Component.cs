@@ -55,6 +55,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInChildren(includeInactive, results);
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => gameObject.GetComponentsInChildren(type, includeInactive);
+        public void GetComponentsInChildren<T>(List<T> results) => gameObject.GetComponentsInChildren(results);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         public Component GetComponentInParent(Type type) => gameObject.GetComponentInParent(type);
         public T[] GetComponentsInParent<T>() => gameObject.GetComponentsInParent<T>();

@@ -33,6 +33,9 @@ namespace UnityEngine
         private static int s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
         private static bool s_QuitSent;
 
+        /// <summary>Raised at the start of each frame, before queued work (devices latch their state).</summary>
+        public static event Action FrameStarting;
+
         /// <summary>Raised each frame after the behaviours' Update (plug-ins that tick per frame).</summary>
         public static event Action Updating;
 
@@ -103,6 +106,7 @@ namespace UnityEngine
         {
             s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
             Time.BeginFrame();
+            Guard(FrameStarting);
             while (s_Queue.TryDequeue(out Action action))
             {
                 Guard(action);

@@ -224,6 +224,8 @@ namespace UnityEngine
             results.AddRange(GetComponentsInChildren<T>(includeInactive));
         }
 
+        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
+
         public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
 
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
@@ -254,6 +256,12 @@ namespace UnityEngine
 
         public T[] GetComponentsInParent<T>(bool includeInactive) =>
             GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
+
+        public void GetComponentsInParent<T>(bool includeInactive, List<T> results)
+        {
+            results.Clear();
+            results.AddRange(GetComponentsInParent<T>(includeInactive));
+        }
 
         public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
         {

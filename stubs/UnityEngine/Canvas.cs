@@ -213,7 +213,7 @@ namespace UnityEngine
         public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
         {
             worldPoint = Vector3.zero;
-            Vector3 origin = new Vector3(screenPoint.x, screenPoint.y, -1e6f), direction = Vector3.forward;
+            Vector3 origin = screenPoint, direction = Vector3.forward;
             if (cam != null)
             {
                 origin = cam.ScreenToWorldPoint(new Vector3(screenPoint.x, screenPoint.y, 0f));

@@ -129,12 +129,6 @@ namespace UnityEngine.UI
             base.OnDisable();
         }
 
-        protected override void OnTransformParentChanged()
-        {
-            base.OnTransformParentChanged();
-            RecalculateClipping();
-        }
-
         /// <summary>Registers with the nearest enabled RectMask2D above, which then clips this graphic.</summary>
         public virtual void RecalculateClipping()
         {
@@ -210,8 +204,7 @@ namespace UnityEngine.UI
             {
                 depth++;
                 if (g.raycastTarget && !g.canvasRenderer.cull &&
-                    RectTransformUtility.ScreenPointToWorldPointInRectangle(g.rectTransform, sp, cam, out Vector3 world) &&
-                    g.rectTransform.rect.Contains(g.rectTransform.InverseTransformPoint(world)) && g.Raycast(sp, cam))
+                    RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, sp, cam) && g.Raycast(sp, cam))
                 {
                     results.Add(new RaycastResult
                     {

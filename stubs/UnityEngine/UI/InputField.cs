@@ -171,6 +171,16 @@ namespace UnityEngine.UI
             }
         }
 
+        public CharacterValidation characterValidation
+        {
+            get => m_CharacterValidation;
+            set
+            {
+                m_CharacterValidation = value;
+                m_ContentType = ContentType.Custom;
+            }
+        }
+
         public int characterLimit
         {
             get => m_CharacterLimit;

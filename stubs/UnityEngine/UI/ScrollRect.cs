@@ -230,7 +230,7 @@ namespace UnityEngine.UI
                 {
                     if (m_MovementType == MovementType.Elastic && offset[axis] != 0f)
                     {
-                        float step = m_Elasticity > 0f ? Mathf.Min(1f, dt / m_Elasticity) : 1f;
+                        float step = m_Elasticity > 0f && Mathf.Abs(offset[axis]) > 0.5f ? Mathf.Min(1f, dt / m_Elasticity) : 1f;
                         position[axis] += offset[axis] * step;
                         m_Velocity[axis] = 0f;
                     }

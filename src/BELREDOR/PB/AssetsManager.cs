@@ -5,7 +5,6 @@ using BELREDOR.Service;
 using System.Collections.Generic;
 using UnityEngine.Events;
 using BestHTTP;
-using BELREDOR.Misc.Extension;
 using System;
 using LitJson;
 using UnityEngine;

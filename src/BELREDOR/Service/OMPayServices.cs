@@ -25,7 +25,7 @@ namespace BELREDOR.Service
             parame.Add(goodsTypePair);
             parame.Add(payTypePair);
 
-            HttpHelper.SendRequest("http://192.168.1.184:8087/api/v2/order/orders", parame, (jsonStr) =>
+            HttpHelper.SendRequest(BELREDOR.Misc.Config.API.orderWebSite + "api/v2/order/orders", parame, (jsonStr) =>
             {
                 if (!string.IsNullOrEmpty(jsonStr))
                 {
@@ -66,7 +66,7 @@ namespace BELREDOR.Service
             parame.Add(descriptionPair);
             parame.Add(totalCountPair);
 
-            HttpHelper.SendRequest("http://192.168.1.181:8085/api/v2/pay/alipay", parame, (result) =>
+            HttpHelper.SendRequest(BELREDOR.Misc.Config.API.payWebSite + "api/v2/pay/alipay", parame, (result) =>
             {
                 if (!string.IsNullOrEmpty(result))
                 {
@@ -120,7 +120,7 @@ namespace BELREDOR.Service
             parame.Add(totalCountPair);
             parame.Add(typePair);
 
-            HttpHelper.SendRequest("http://192.168.1.181:8085/api/v2/pay/wxpay", parame, (jsonStr) =>
+            HttpHelper.SendRequest(BELREDOR.Misc.Config.API.payWebSite + "api/v2/pay/wxpay", parame, (jsonStr) =>
             {
                 if (!string.IsNullOrEmpty(jsonStr))
                 {

@@ -9,10 +9,7 @@ using BELREDOR.Misc;
 using System.IO;
 using BELREDOR.Net.Json;
 using BELREDOR.Net.Http;
-using BELREDOR.Entity;
-using BELREDOR.ResourceManagement.DataExportServices;
 using BestHTTP;
-using BestHTTP.SignalRCore;
 
 namespace BELREDOR.Service
 {

@@ -93,7 +93,7 @@ namespace BELREDOR.Net.Http
 
         public static IEnumerator<float> Initialize()
         {
-            if (Config.API.apiState >= API.State.Online)
+            if (Config.API.apiState >= APIState.ABTest)
             {
                 elmetorToken = InitOAuthToken(URL_Common_PullOAuth, URL_Common_GetToken, URL_Common_RefreshToken, commonProKey);
                 coursewareToken = InitOAuthToken(URL_CM_PullOAuth, URL_CM_GetToken, URL_CM_RefreshToken, coursewareProKey);
@@ -110,7 +110,7 @@ namespace BELREDOR.Net.Http
 
         public static void CheckToken(ref string orgUrl)
         {
-            if (Config.API.apiState >= API.State.Online)
+            if (Config.API.apiState >= APIState.ABTest)
             {
                 string token=string.Empty;
                 if (orgUrl.Contains("api/v2/activity"))//活动2.0
@@ -130,7 +130,7 @@ namespace BELREDOR.Net.Http
 
         public static void RefreshToken(string url)
         {
-            if (Config.API.apiState >= API.State.Online)
+            if (Config.API.apiState >= APIState.ABTest)
             {
                 if (url.Contains("api/v2/activity"))//活动模块2.0
                     activityToken.RefreshOAuthToken();
@@ -145,7 +145,7 @@ namespace BELREDOR.Net.Http
 
         public static void StopToken()
         {
-            if (Config.API.apiState >= API.State.Online)
+            if (Config.API.apiState >= APIState.ABTest)
             {
                 if (activityToken != null) activityToken.StopOAuthToken();
                 if (userToken != null) userToken.StopOAuthToken();

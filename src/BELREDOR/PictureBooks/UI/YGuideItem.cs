@@ -1,7 +1,6 @@
 using BELREDOR.Misc;
 using BELREDOR.Net.Json;
 using BELREDOR.PB;
-using BELREDOR.Services;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

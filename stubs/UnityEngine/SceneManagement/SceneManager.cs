@@ -1,0 +1,115 @@
+// Stand-in for UnityEngine.SceneManagement: scenes are engine assets that are not written here, so
+// loading a scene only swaps the active scene. Single mode destroys every root GameObject not kept
+// by DontDestroyOnLoad; Additive keeps them. The swap and sceneLoaded happen at the start of the
+// next frame, as the engine loads scenes then. Build indexes follow the order of first load.
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode
+    {
+        Single,
+        Additive
+    }
+
+    public struct Scene
+    {
+        internal readonly int m_Handle;
+
+        internal Scene(int handle)
+        {
+            m_Handle = handle;
+        }
+
+        public string name => SceneManager.s_Scenes.TryGetValue(m_Handle, out var s) ? s.Name : null;
+
+        public int buildIndex => SceneManager.s_Scenes.TryGetValue(m_Handle, out var s) ? s.BuildIndex : -1;
+
+        public bool isLoaded => SceneManager.s_Scenes.ContainsKey(m_Handle);
+
+        public bool IsValid() => m_Handle != 0;
+    }
+
+    public static class SceneManager
+    {
+        internal static readonly Dictionary<int, (string Name, int BuildIndex)> s_Scenes = new Dictionary<int, (string, int)>();
+        private static readonly List<string> s_BuildNames = new List<string>();
+        private static int s_NextHandle;
+        private static int s_Active;
+
+        static SceneManager()
+        {
+            EngineLoop.ResetRequested += Clear;
+            Clear();
+        }
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+        public static Scene GetActiveScene() => new Scene(s_Active);
+
+        public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
+
+        public static void LoadScene(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
+
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(sceneBuildIndex, mode);
+
+        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            int index = s_BuildNames.IndexOf(sceneName);
+            if (index < 0)
+            {
+                s_BuildNames.Add(sceneName);
+                index = s_BuildNames.Count - 1;
+            }
+            return Load(sceneName, index, mode);
+        }
+
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
+
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) =>
+            Load(sceneBuildIndex < s_BuildNames.Count ? s_BuildNames[sceneBuildIndex] : "", sceneBuildIndex, mode);
+
+        private static AsyncOperation Load(string name, int buildIndex, LoadSceneMode mode)
+        {
+            var op = new AsyncOperation();
+            EngineLoop.Post(() =>
+            {
+                if (mode == LoadSceneMode.Single)
+                {
+                    foreach (GameObject root in GameObject.SceneRoots())
+                    {
+                        if (!root.m_DontDestroyOnLoad)
+                        {
+                            root.DestroyNow();
+                        }
+                    }
+                    s_Scenes.Clear();
+                }
+                int handle = ++s_NextHandle;
+                s_Scenes[handle] = (name, buildIndex);
+                if (mode == LoadSceneMode.Single)
+                {
+                    s_Active = handle;
+                }
+                Debug.Log("SceneManager: loaded scene '" + name + "' (" + mode + ")");
+                sceneLoaded?.Invoke(new Scene(handle), mode);
+                op.Complete();
+            });
+            return op;
+        }
+
+        /// <summary>Back to the first scene, which has no name and no build index.</summary>
+        private static void Clear()
+        {
+            s_Scenes.Clear();
+            s_BuildNames.Clear();
+            s_Active = ++s_NextHandle;
+            s_Scenes[s_Active] = ("", -1);
+        }
+    }
+}

@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public enum AudioType
     {
-        UNKNOWN = 0,
         MPEG = 13,
         WAV = 20
     }

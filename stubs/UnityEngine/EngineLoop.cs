@@ -32,6 +32,7 @@ namespace UnityEngine
         private static readonly Dictionary<(Type, string), MethodInfo> s_Messages = new Dictionary<(Type, string), MethodInfo>();
         private static int s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
         private static bool s_QuitSent;
+        private static bool s_InFrame;
 
         /// <summary>Raised each frame after the behaviours' Update (plug-ins that tick per frame).</summary>
         public static event Action Updating;
@@ -49,6 +50,9 @@ namespace UnityEngine
         public static float FrameInterval { get; set; } = 0.002f;
 
         public static bool IsMainThread => Thread.CurrentThread.ManagedThreadId == s_MainThreadId;
+
+        /// <summary>The frameCount of the frame running now, or of the last one between frames.</summary>
+        internal static int CurrentFrame => s_InFrame ? Time.frameCount : Time.frameCount - 1;
 
         /// <summary>Queues work for the main thread; it runs at the start of the next frame.</summary>
         public static void Post(Action action)
@@ -103,6 +107,7 @@ namespace UnityEngine
         {
             s_MainThreadId = Thread.CurrentThread.ManagedThreadId;
             Time.BeginFrame();
+            s_InFrame = true;
             while (s_Queue.TryDequeue(out Action action))
             {
                 Guard(action);
@@ -122,6 +127,7 @@ namespace UnityEngine
                 s_QuitSent = true;
                 SendToAll("OnApplicationQuit", null);
             }
+            s_InFrame = false;
             Time.EndFrame();
         }
 

@@ -91,7 +91,7 @@ namespace BELREDOR.PB
 		/// <param name="creat">The function that creates the element moved during a horizontal drag.</param>
 		/// <param name="release">The action that releases the element created for a horizontal drag.</param>
 		/// <returns>Returns the IObservable of PointerEventData, raised when a horizontal drag ends.</returns>
-		public UniRx.IObservable<PointerEventData> OnHorizontalDragAddVerticalSlideAsObservable(
+		public System.IObservable<PointerEventData> OnHorizontalDragAddVerticalSlideAsObservable(
 			UnityEngine.UI.ScrollRect scroll,
 			Func<RectTransform, RectTransform> creat,
 			Action<RectTransform> release)
@@ -259,7 +259,7 @@ namespace BELREDOR.PB
 		/// <summary>
 		/// Returns an observable sequence raised when the pointer is held down for IntervalSecond without dragging.
 		/// </summary>
-		public UniRx.IObservable<PointerEventData> OnLongPointerDownAsObservable()
+		public System.IObservable<PointerEventData> OnLongPointerDownAsObservable()
 		{
 			if (!this.isInit)
 			{
@@ -272,7 +272,7 @@ namespace BELREDOR.PB
 		/// <summary>
 		/// Returns an observable sequence raised when the pointer is released without a drag or long press.
 		/// </summary>
-		public UniRx.IObservable<PointerEventData> OnPointerSingleClickAsObservable()
+		public System.IObservable<PointerEventData> OnPointerSingleClickAsObservable()
 		{
 			if (!this.isInit)
 			{

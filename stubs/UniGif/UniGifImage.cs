@@ -26,7 +26,7 @@ public class UniGifImage : MonoBehaviour
             {
                 var uri = new Uri(url);
                 byte[] bytes = uri.IsFile ? await File.ReadAllBytesAsync(uri.LocalPath) : await HttpTransport.Client.GetByteArrayAsync(uri);
-                Image<Rgba32> image = Image.Load<Rgba32>(bytes, new GifDecoder());
+                Image<Rgba32> image = SixLabors.ImageSharp.Image.Load<Rgba32>(bytes, new GifDecoder());
                 EngineLoop.Post(() =>
                 {
                     if (load == m_Load && this != null)

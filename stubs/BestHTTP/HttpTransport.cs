@@ -1,5 +1,5 @@
 // Stand-in for BestHTTP's connection layer: one shared HttpClient for the HTTP stand-ins
-// (BestHTTP, Aliyun OSS, UniGif). Host names under "localhost" (e.g. "bucket.localhost")
+// (BestHTTP, Aliyun OSS, UniGif, UnityWebRequest and WWW). Host names under "localhost" (e.g. "bucket.localhost")
 // connect to loopback, as the backend stand-in's object store uses them.
 using System;
 using System.Net;

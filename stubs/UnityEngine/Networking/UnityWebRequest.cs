@@ -1,12 +1,11 @@
 // Stand-in for UnityEngine.Networking: UnityWebRequest (as far as the app's audio loading uses it),
 // DownloadHandlerAudioClip, UnityWebRequestMultimedia, and the transport that UnityWebRequest and
 // WWW share: HTTP(S) through HttpClient and file:// from disk on a background thread, the reply
-// handed to the main thread with EngineLoop.Post. Host names under "localhost" connect to loopback.
+// handed to the main thread with EngineLoop.Post. HTTP goes through the shared client of
+// stubs/BestHTTP/HttpTransport.cs, where host names under "localhost" connect to loopback.
 using System;
 using System.IO;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
@@ -22,34 +21,6 @@ namespace UnityEngine.Networking
 
     internal static class HttpTransport
     {
-        internal static readonly HttpClient Client = new HttpClient(new SocketsHttpHandler { ConnectCallback = Connect });
-
-        private static async ValueTask<Stream> Connect(SocketsHttpConnectionContext context, System.Threading.CancellationToken token)
-        {
-            DnsEndPoint end = context.DnsEndPoint;
-            var socket = new Socket(SocketType.Stream, ProtocolType.Tcp) { NoDelay = true };
-            try
-            {
-                if (IsLoopbackName(end.Host))
-                {
-                    await socket.ConnectAsync(new IPEndPoint(IPAddress.Loopback, end.Port), token);
-                }
-                else
-                {
-                    await socket.ConnectAsync(end, token);
-                }
-                return new NetworkStream(socket, true);
-            }
-            catch
-            {
-                socket.Dispose();
-                throw;
-            }
-        }
-
-        internal static bool IsLoopbackName(string host) =>
-            host.Equals("localhost", StringComparison.OrdinalIgnoreCase) || host.EndsWith(".localhost", StringComparison.OrdinalIgnoreCase);
-
         /// <summary>The disk path of a file:// URL or of a plain absolute path; null for other URLs.</summary>
         internal static string LocalPath(string url)
         {
@@ -76,7 +47,7 @@ namespace UnityEngine.Networking
                     }
                     else
                     {
-                        using (HttpResponseMessage response = await Client.GetAsync(url))
+                        using (HttpResponseMessage response = await BestHTTP.HttpTransport.Client.GetAsync(url))
                         {
                             reply.Code = (long)response.StatusCode;
                             reply.Reason = response.ReasonPhrase;

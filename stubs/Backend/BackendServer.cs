@@ -85,7 +85,11 @@ namespace Backend
             WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
             builder.Services.AddSingleton<IHostLifetime, QuietLifetime>();
-            builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port));
+            builder.WebHost.ConfigureKestrel(k =>
+            {
+                k.Listen(IPAddress.Loopback, port);
+                k.Limits.MaxRequestBodySize = null;
+            });
             app = builder.Build();
             app.Use(async (ctx, next) =>
             {

@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace Backend
 {
-    public static class Program
+    internal static class Program
     {
         public static void Main(string[] args)
         {

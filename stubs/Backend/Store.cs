@@ -182,17 +182,21 @@ namespace Backend
         internal void Seed(string assetsUrl)
         {
             Assembly asm = typeof(Store).Assembly;
-            foreach (string name in asm.GetManifestResourceNames().Where(n => n.StartsWith("data/objects/")))
+            Dictionary<string, string> names = asm.GetManifestResourceNames().ToDictionary(n => n.Replace('\\', '/'));
+            Stream Open(string path)
             {
-                using Stream s = asm.GetManifestResourceStream(name);
+                return asm.GetManifestResourceStream(names[path]);
+            }
+            foreach (string path in names.Keys.Where(n => n.StartsWith("data/objects/")))
+            {
+                using Stream s = Open(path);
                 using MemoryStream ms = new MemoryStream();
                 s.CopyTo(ms);
-                PutObject(AssetsBucket, name.Substring("data/objects/".Length), ms.ToArray());
+                PutObject(AssetsBucket, path.Substring("data/objects/".Length), ms.ToArray());
             }
             JsonNode Load(string file)
             {
-                using Stream s = asm.GetManifestResourceStream("data/" + file);
-                using StreamReader reader = new StreamReader(s);
+                using StreamReader reader = new StreamReader(Open("data/" + file));
                 return JsonNode.Parse(reader.ReadToEnd().Replace("{assets}", assetsUrl));
             }
             List<JsonObject> List(string file)

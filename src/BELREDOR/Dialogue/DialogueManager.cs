@@ -214,21 +214,4 @@ namespace BELREDOR.Dialogue
             return dialogue;
         }
     }
-
-    //对话框类型
-    public enum EnumDialogue
-    {
-        EyeProtection,//护眼
-        Loading,//加载
-        ChangeCameraView,//切换视图
-        ChangeGear,//切换仓位
-        Separate,//切换爆炸
-        Play,//增加动画播放
-        MDFile,
-        LoadingScene,
-        UploadUser,
-        LoginUser,
-        UploadList,
-        WifiNot,
-    }
 }

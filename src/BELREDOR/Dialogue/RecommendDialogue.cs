@@ -22,8 +22,8 @@ namespace BELREDOR.Dialogue
 
         private void Start()
         {
-            // Anchors are collapsed to the bottom-left corner so the dialogue keeps a fixed size
-            // and position instead of stretching with its parent.
+            // Zero offsets make the dialogue fill its anchors again after it was parented to the
+            // canvas.
             var rt = transform as RectTransform;
             rt.SetAnchor(0.0f, 0.0f, 0.0f, 0.0f);
         }

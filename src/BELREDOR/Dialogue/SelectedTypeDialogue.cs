@@ -29,8 +29,8 @@ namespace BELREDOR.Dialogue
         {
             base.Show();
             var rt = transform as RectTransform;
-            // Anchors are collapsed to the bottom-left corner so the dialogue keeps a fixed size
-            // rather than stretching.
+            // Zero offsets make the dialogue fill its anchors again after it was parented to the
+            // canvas.
             rt.SetAnchor(0.0f, 0.0f, 0.0f, 0.0f);
         }
 

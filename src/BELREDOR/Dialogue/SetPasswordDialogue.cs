@@ -3,7 +3,6 @@ using DG.Tweening;
 using MEC;
 using BELREDOR.Misc;
 using BELREDOR.Service;
-using BELREDOR.Service.Json;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;

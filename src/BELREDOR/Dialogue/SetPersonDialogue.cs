@@ -7,7 +7,6 @@ using BELREDOR.Net.Json;
 using BELREDOR.PB;
 using BELREDOR.PictureBooks.UI;
 using BELREDOR.Service;
-using BELREDOR.Service.Json;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -97,7 +97,7 @@ namespace BELREDOR.Misc
             GameObject gameObject = CreateGameObject(prefabName, position, rotation, parent);
             if (gameObject != null)
             {
-                return gameObject.GetComponentExtension<T>();
+                return gameObject.GetComment<T>();
             }
             return default(T);
         }

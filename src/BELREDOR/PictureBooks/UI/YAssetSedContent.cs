@@ -193,7 +193,7 @@ namespace BELREDOR.PictureBooks.UI
                         }
                         DialogueManager.Instance.OpenDialogue(EnumDialogue.ShowError, result =>
                         {
-                            if (result == EnumDialogueResult.Confirm)
+                            if (result == EnumDialogueResult.Close)
                             {
                                 // Confirming the dialog retries the whole second-level load.
                                 LoadThemeSed();

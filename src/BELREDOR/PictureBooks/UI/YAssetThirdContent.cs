@@ -190,7 +190,7 @@ namespace BELREDOR.PictureBooks.UI
                         }
                         DialogueManager.Instance.OpenDialogue(EnumDialogue.ShowError, result =>
                         {
-                            if (result == EnumDialogueResult.Confirm)
+                            if (result == EnumDialogueResult.Close)
                             {
                                 // Confirming the dialog retries with the same second-level panel.
                                 LoadThemeThird(sedContent);

@@ -118,9 +118,18 @@ namespace BELREDOR.Service
 
             DateTime startTime = new DateTime(start.Year, start.Month, start.Day, startHour, startMinute, 0);
             DateTime endTime = new DateTime(start.Year, start.Month, start.Day, endHour, endMinute, 0);
+            // A window that crosses midnight ends the next day; before today's end we are still in
+            // the window that began yesterday.
+            if (endTime <= startTime)
+            {
+                if (start < endTime)
+                    startTime = startTime.AddDays(-1);
+                else
+                    endTime = endTime.AddDays(1);
+            }
 
-            // This is the window length in ms. 22:00 and 07:00 on the same day are 15 h apart,
-            // which gives 54,000,000.
+            // This is the window length in ms: 22:00 to 07:00 the next day is 9 h, which gives
+            // 32,400,000.
             int dueTime = (int)Math.Abs(endTime.Subtract(startTime).TotalSeconds) * 1000;
             int period = 0;
 
@@ -146,6 +155,11 @@ namespace BELREDOR.Service
             }
 
             TimerCallback time = OnTimerCallback;
+            // The new schedule replaces the running one.
+            if (timer != null)
+            {
+                timer.Dispose();
+            }
             // Timer takes (callback, state, first delay, repeat interval), so `period` is the
             // first delay and `dueTime` is the repeat.
             timer = new Timer(time, null, period, dueTime);
@@ -182,21 +196,30 @@ namespace BELREDOR.Service
         {
             DateTime now = DateTime.Now;
             DateTime currentEndTime = new DateTime(now.Year, now.Month, now.Day, Times[2], Times[3], 0);
-            // The lock is active while today's end is at least one second away. Otherwise the
+            DateTime startTime = new DateTime(now.Year, now.Month, now.Day, Times[0], Times[1], 0);
+            // A window that crosses midnight and began today ends tomorrow.
+            if (currentEndTime <= startTime && now >= startTime)
+            {
+                currentEndTime = currentEndTime.AddDays(1);
+            }
+            // The lock is active while the window's end is at least one second away. Otherwise the
             // timer is moved to the next start.
             bool isLock = currentEndTime.Subtract(DateTime.Now).TotalSeconds >= 1;
 
             if (!isLock)
             {
                 //获取计时时长
-                DateTime startTime = new DateTime(now.Year, now.Month, now.Day, Times[0], Times[1], 0);
-                int cycle = (int)Math.Abs(currentEndTime.Subtract(startTime).TotalSeconds) * 1000;
+                double seconds = currentEndTime.Subtract(startTime).TotalSeconds;
+                int cycle = (int)(seconds > 0 ? seconds : seconds + 86400) * 1000;
 
-                //获取下次计时的时间
-                startTime = startTime.AddDays(1);
+                //获取下次计时的时间：今天的开始已过则为明天
+                if (startTime < now)
+                {
+                    startTime = startTime.AddDays(1);
+                }
                 int dueTime = (int)startTime.Subtract(DateTime.Now).TotalSeconds * 1000;
 
-                // If tomorrow's start computes as already past, one more day is added so the delay
+                // If the next start computes as already past, one more day is added so the delay
                 // passed to Change is not negative.
                 if (dueTime < 0)
                 {
@@ -272,7 +295,8 @@ namespace BELREDOR.Service
                     abSize += fi.Length;
                 }
 
-                string[] otherFiles = Directory.GetFiles(Config.DynamicDirectory);
+                // The bundles sit in one folder per task under Dynamic.
+                string[] otherFiles = Directory.GetFiles(Config.DynamicDirectory, "*", SearchOption.AllDirectories);
                 for (int i = 0; i < otherFiles.Length; i++)
                 {
                     FileInfo fi = new FileInfo(otherFiles[i]);

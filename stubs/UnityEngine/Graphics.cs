@@ -57,11 +57,14 @@ namespace UnityEngine
         {
             shader = source.shader;
             name = source.name;
+            color = source.color;
             m_Floats = new Dictionary<string, float>(source.m_Floats);
             m_Textures = new Dictionary<string, Texture>(source.m_Textures);
         }
 
         public Shader shader { get; set; }
+
+        public Color color { get; set; } = Color.white;
 
         public void SetFloat(string name, float value) => m_Floats[name] = value;
 

@@ -21,6 +21,11 @@ namespace BELREDOR.Draw
 			{
 				Vector2 oldPos = this.posStack.Pop();
 				this.ContinueLine(oldPos, pos);
+				// Nothing is drawn within Interval: the line goes on from the old point.
+				if (Vector2.Distance(oldPos, pos) <= LDrawParameter.Interval)
+				{
+					pos = oldPos;
+				}
 			}
 			this.posStack.Push(pos);
 		}

@@ -1,3 +1,4 @@
+using BELREDOR.Draw;
 using UnityEngine;
 
 namespace BELREDOR.Draw02

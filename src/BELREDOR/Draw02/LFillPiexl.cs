@@ -1,3 +1,5 @@
+using BELREDOR.Draw;
+
 namespace BELREDOR.Draw02
 {
     /// <summary>

@@ -14,5 +14,9 @@ namespace UnityEngine.Rendering
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material)
         {
         }
+
+        public void Clear()
+        {
+        }
     }
 }

@@ -89,8 +89,10 @@ namespace BELREDOR.PB
             if (emodel is EDynamicModel)
             {
                 EDynamicModel model = emodel as EDynamicModel;
-                // The bundle is only loaded when no object exists yet. page_id and element_id
-                // below are set at once, while the load callback runs later.
+                // The bundle is only loaded when no object exists yet; an object already there is
+                // reported ready at once. page_id and element_id are set before either callback.
+                this.page_id = model.page_id;
+                this.element_id = model.element_id;
                 if (element_gameObect == null)
                 {
                     // 加载AB 
@@ -128,8 +130,10 @@ namespace BELREDOR.PB
                         CloseLoading();
                     });
                 }
-                this.page_id = model.page_id;
-                this.element_id = model.element_id;
+                else if (callback != null)
+                {
+                    callback.Invoke();
+                }
             }
             else
             {
@@ -408,11 +412,9 @@ namespace BELREDOR.PB
                 // 如果是新建的，就挂到当前页面的元素节点下
                 newGameObject = new LEDynamicGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
             }
-            // The copy goes through Recover, so it loads the bundle again asynchronously.
+            // The copy goes through Recover, so it loads the bundle again asynchronously; Recover
+            // turns its caption back once the bundle has loaded.
             newGameObject.Recover(copyModel, null, null);
-            // ReversalText reads newGameObject.ImageText, which is only set once the async load
-            // has run.
-            ReversalText(newGameObject);
             return newGameObject;
         }
 

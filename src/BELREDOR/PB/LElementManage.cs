@@ -452,9 +452,7 @@ namespace BELREDOR.PB
             Stack<LTask> stack = new Stack<LTask>();
             foreach (var item in modelList)
             {
-                // Unlike the head of the group, these members get new objects on the current page
-                // instead of the ones supplied in the list.
-                LEDynamicGameObject recoverImage = new LEDynamicGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
+                LEDynamicGameObject recoverImage = item.lElementGamObject as LEDynamicGameObject;
                 LTask task = new LTask();
                 task.action += () =>
                 {

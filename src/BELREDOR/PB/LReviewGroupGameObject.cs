@@ -1,7 +1,6 @@
 namespace BELREDOR.PB
 {
     using BELREDOR.Net.Json;
-    using BELREDOR.Net.RxMessage;
     using BELREDOR.PictureBooks.UI;
     using System;
     using System.Collections.Generic;
@@ -112,14 +111,14 @@ namespace BELREDOR.PB
                         childCount++;
                         // Only textbox and image children get their text un-mirrored here.
                         // Animated figures do that in their own Recover.
-                        if (tem is LTextboxGameObject)
+                        if (tem is LReviewTextboxGameObject)
                         {
-                            LTextboxGameObject textobjet = tem as LTextboxGameObject;
+                            LReviewTextboxGameObject textobjet = tem as LReviewTextboxGameObject;
                             textobjet.ReversalText(textobjet);
                         }
-                        else if (tem is LImageGameObject)
+                        else if (tem is LReviewImageGameObject)
                         {
-                            LImageGameObject textobjet = tem as LImageGameObject;
+                            LReviewImageGameObject textobjet = tem as LReviewImageGameObject;
                             textobjet.ReversalText(textobjet);
                         }
                     }
@@ -131,7 +130,35 @@ namespace BELREDOR.PB
                 });
             }
         }
-        public override void Creat(ElementModel emodel, UnityAction callback, UnityAction<string> error) { }
+        /// <summary>
+        /// Builds a group around children that have no saved group matrix: the group takes the
+        /// world position of the temporary model, and its children keep their world places and
+        /// their layers, named by index in layer order.
+        /// </summary>
+        public override void Creat(ElementModel emodel, UnityAction callback, UnityAction<string> error)
+        {
+            EGroupMpdel model = emodel as EGroupMpdel;
+            this.CreatElement(emodel, () =>
+            {
+                SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.AddElement(ElementType.Group, this);
+                element_rectTransform.position = model.WorldPos;
+                model.Childs.Sort((LElementGamObject a, LElementGamObject b) => a.element_layer.CompareTo(b.element_layer));
+                int childCount = 0;
+                foreach (LElementGamObject tem in model.Childs)
+                {
+                    tem.element_gameObect.name = childCount++ + "";
+                    this.child_element_list.Add(tem);
+                    tem.element_rectTransform.SetParent(this.element_rectTransform);
+                    tem.SetInGroupItem(true);
+                }
+                SetGroupLayerOrder(model.layer);
+                callback?.Invoke();
+            }, (err) =>
+            {
+                Destory();
+                error?.Invoke(err);
+            });
+        }
 
         /// <summary>
         /// Children take order plus their name index. For example, with order 5, children named 0,

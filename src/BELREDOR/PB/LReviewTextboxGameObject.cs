@@ -26,7 +26,7 @@ namespace BELREDOR.PB
         /// <summary>
         /// Alpha cached by Hide and restored by Show.
         /// </summary>
-        private int alpha;
+        private float alpha;
 
         public LReviewTextboxGameObject(Transform parent)
         {
@@ -210,8 +210,7 @@ namespace BELREDOR.PB
         /// </summary>
         public override void Hide()
         {
-            // Color.a is a 0-1 float, so this cast gives 0 unless the box is fully opaque.
-            alpha = (int)element_rawImage.color.a;
+            alpha = element_rawImage.color.a;
             element_rawImage.color = new Color(1, 1, 1, 0);
             element_rawImage.texture = null;
             if (!string.IsNullOrEmpty(fill_url))
@@ -224,14 +223,17 @@ namespace BELREDOR.PB
             }
         }
         /// <summary>
-        /// Show reloads only fill_url and resets the style at full opacity.
+        /// Show reloads only fill_url and puts the style back with the saved transparency and
+        /// font size.
         /// </summary>
         public override void Show()
         {
             SingletonNotMono<LtextureResourePool>.Instance.Get(fill_url, page_id, new LResourceArgs<Texture2D>((t) =>
             {
                 element_rawImage.color = new Color(1, 1, 1, alpha);
-                SetStyle(style_index, 1);
+                int fontSize = inputField.m_TextComponent.fontSize;
+                SetStyle(style_index, alpha);
+                inputField.m_TextComponent.fontSize = fontSize;
                 element_rawImage.texture = t;
 
             }, (error) =>

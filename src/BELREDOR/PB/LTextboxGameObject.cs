@@ -1,5 +1,4 @@
 using System;
-using Network;
 using BELREDOR.Courseware;
 using BELREDOR.Dialogue;
 using BELREDOR.Misc;
@@ -47,7 +46,7 @@ namespace BELREDOR.PB
         /// <summary>
         /// 是否显示
         /// </summary>
-        private int alpha;
+        private float alpha;
 
         /// <summary>
         /// 构造器
@@ -277,8 +276,7 @@ namespace BELREDOR.PB
 
         public override void Hide()
         {
-            // Alpha is stored as an int, so any alpha below 1 is saved as 0.
-            alpha = (int)element_rawImage.color.a;
+            alpha = element_rawImage.color.a;
             element_rawImage.color = new Color(1, 1, 1, 0);
             element_rawImage.texture = null;
             if (!string.IsNullOrEmpty(fill_url))
@@ -300,7 +298,10 @@ namespace BELREDOR.PB
                 new LResourceArgs<Texture2D>((Texture2D t) =>
                 {
                     element_rawImage.color = new Color(1, 1, 1, alpha);
-                    SetStyle(style_index);
+                    // The style comes back with the saved transparency and font size.
+                    int fontSize = inputField.m_TextComponent.fontSize;
+                    SetStyle(style_index, alpha);
+                    inputField.m_TextComponent.fontSize = fontSize;
                     element_rawImage.texture = t;
                 }, (string error) => { Debug.LogError(error); }));
         }

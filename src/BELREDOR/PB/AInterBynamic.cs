@@ -50,8 +50,8 @@ namespace BELREDOR.PB
         {
             if (assetItemTrigger != null)
             {
-                assetItemTrigger.onSingleClick -= OnTap;
-                assetItemTrigger.onSingleClick += OnTap;
+                assetItemTrigger.onSingleClick -= PlayAction;
+                assetItemTrigger.onSingleClick += PlayAction;
             }
         }
 
@@ -76,7 +76,7 @@ namespace BELREDOR.PB
             skeleton.Skeleton.FlipX = MirrorId == 1;
             Color color = skeleton.color;
             skeleton.color = new Color(color.r, color.g, color.b, Transparency);
-            OnTap(transform);
+            PlayAction(transform);
         }
 
         public void Init(DynamicProperties properties)
@@ -135,7 +135,7 @@ namespace BELREDOR.PB
             return MProperties;
         }
 
-        private void OnTap(Transform target)
+        private void PlayAction(Transform tapped)
         {
             if (skeletonGraphic != null && !string.IsNullOrEmpty(ActionName))
             {

@@ -31,9 +31,9 @@ namespace BELREDOR.PB {
         /// <summary>
         /// 拿到当前页
         /// </summary>
-        public LPageGameObject CurrentPageGameObject {
+        public LReviewPageGameObject CurrentPageGameObject {
             get {
-                return SingletonNotMono<LPageManage>.Instance.current_pageObject;
+                return SingletonNotMono<LReviewPageManage>.Instance.current_pageObject;
             }
         }
 
@@ -225,7 +225,7 @@ namespace BELREDOR.PB {
         public int CurrentPageChildernCount {
             get {
                 int count = 0;
-                count = SingletonNotMono<LPageManage>.Instance.current_pageObject.GetChildernCount ();
+                count = SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.GetChildernCount ();
                 return count;
             }
         }

@@ -218,18 +218,17 @@ namespace BELREDOR.PictureBooks.UI
 		}
 
 		/// <summary>
-		/// These handlers call the commands in crossed order: undo calls ReDoCommand and redo calls
-		/// UnDoCommand.
+		/// Undo steps the current page back one command; redo steps it forward again.
 		/// </summary>
 		public void OnUndoBtnClick()
 		{
 			OnTouchDetect(compatiblePanel);
-			CommandManager.Instance.ReDoCommand();
+			CommandManager.Instance.UnDoCommand();
 		}
 		public void OnRedoBtnClick()
 		{
 			OnTouchDetect(compatiblePanel);
-			CommandManager.Instance.UnDoCommand();
+			CommandManager.Instance.ReDoCommand();
 		}
 
 		public static void ShowRedo()

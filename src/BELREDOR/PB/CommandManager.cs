@@ -8,8 +8,9 @@ namespace BELREDOR.PB
     /// <summary>
     /// Undo and redo of the editor's commands, one history per page: SetCurrentComment switches
     /// to the page's own history. A history keeps at most ConstValues.UnReCount steps; when it
-    /// is full the oldest UnReClearCount are dropped. The top bar's undo and redo buttons follow
-    /// the current history.
+    /// is full the oldest UnReClearCount are dropped. Every step marks the page altered, so it
+    /// is saved when the editor leaves it; the top bar's undo and redo buttons follow the
+    /// current history.
     /// </summary>
     public class CommandManager : SingletonNotMono<CommandManager>
     {
@@ -49,6 +50,7 @@ namespace BELREDOR.PB
                 current.undo.RemoveRange(0, ConstValues.UnReClearCount);
             }
             ClearRedo();
+            CoursewareManager.IsAlter = true;
             ShowButtons();
         }
 

@@ -12,13 +12,6 @@ namespace BELREDOR
         Dynamic
     }
 
-    public enum EnumAssetType
-    {
-        Image,
-        TextBox,
-        Effect
-    }
-
     /// <summary>
     /// Values are explicit from 1, so default 0 names no platform.
     /// </summary>

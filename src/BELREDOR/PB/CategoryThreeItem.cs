@@ -105,7 +105,7 @@ namespace BELREDOR.PB
         {
             if (!BELREDOR.Service.UserServices.IsLogin)
             {
-                BELREDOR.Misc.Singleton<BELREDOR.PictureBooks.UI.HomeManager>.Instance.OpenLoginPage();
+                BELREDOR.Misc.Singleton<BELREDOR.PB.HomeManager>.Instance.OpenLoginPage();
             }
             else
             {

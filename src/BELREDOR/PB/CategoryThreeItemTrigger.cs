@@ -132,7 +132,7 @@ namespace BELREDOR.PB
             
             if (categoryDrag != null)
             {
-                categoryDrag.OnDrag(eventData);
+                categoryDrag.OnEndDrag(eventData);
             }
         }
 

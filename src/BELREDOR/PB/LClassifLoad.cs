@@ -2,10 +2,8 @@ using BELREDOR.Misc;
 using BELREDOR.Net.Json;
 using BELREDOR.PictureBooks.UI;
 using BELREDOR.Service;
-using BELREDOR.Service.Net;
 using System;
 using System.Collections;
-using BELREDOR.Utility;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;
@@ -435,7 +433,7 @@ namespace BELREDOR.PB
             text.text = "点击收藏";
             text.color = longClickNoSelectColor;
 
-            LongImage.OnPointerClickAsObservable().Subscribe(delegate (PointerEventData _)
+            LongImageClick = LongImage.OnPointerClickAsObservable().Subscribe(delegate (PointerEventData _)
             {
                 // Without an initialized personal menu, the user's collection is loaded first, and
                 // only if signed in. Otherwise the item is collected right away and the personal
@@ -485,7 +483,7 @@ namespace BELREDOR.PB
 
             });
 
-            LongImage.OnPointerBlankClickAsObservable().Subscribe(delegate (Unit _)
+            LongImageBlankClick = LongImage.OnPointerBlankClickAsObservable().Subscribe(delegate (Unit _)
             {
                 LongImageRectTransform.gameObject.SetActive(false);
             });

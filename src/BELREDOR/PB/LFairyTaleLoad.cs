@@ -10,8 +10,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using BELREDOR.Service;
-using BELREDOR.Service.Net;
-using BELREDOR.Utility;
 
 namespace BELREDOR.PB
 {
@@ -386,7 +384,7 @@ namespace BELREDOR.PB
             text.text = "点击收藏";
             text.color = longClickNoSelectColor;
 
-            LongImage.OnPointerClickAsObservable().Subscribe(delegate (PointerEventData _)
+            LongImageClick = LongImage.OnPointerClickAsObservable().Subscribe(delegate (PointerEventData _)
             {
                 if (RPersonalAssetsMenu.Instance == null || !RPersonalAssetsMenu.Instance.isCollectionInit)
                 {
@@ -435,7 +433,7 @@ namespace BELREDOR.PB
 
             });
 
-            LongImage.OnPointerBlankClickAsObservable().Subscribe(delegate (Unit _)
+            LongImageBlankClick = LongImage.OnPointerBlankClickAsObservable().Subscribe(delegate (Unit _)
             {
                 LongImageRectTransform.gameObject.SetActive(false);
                 rect.gameObject.SetActive(true);

@@ -7,7 +7,6 @@ using BELREDOR;
 using System;
 using UnityEngine.UI;
 using DG.Tweening;
-using Lite.ExtensionMethods;
 
 namespace BELREDOR.PB
 {
@@ -71,6 +70,11 @@ namespace BELREDOR.PB
         UnityEngine.UI.ScrollRect mScroll;
         public static RawImage LongImage;
         public static RectTransform LongImageRectTransform;
+        /// <summary>
+        /// The tap and blank-tap subscriptions of the last long press on the shared LongImage. A
+        /// new long press disposes them, so a tap acts for the item pressed last only.
+        /// </summary>
+        public static IDisposable LongImageClick, LongImageBlankClick;
 
         LMoveRectTransform firstMoveRectTransform;
         LMoveRectTransform secondMoveRectTransform;
@@ -375,6 +379,8 @@ namespace BELREDOR.PB
         {
             //先改变子父级，再改变顺序
             Debug.Log("长按加载" + model.name);
+            LongImageClick?.Dispose();
+            LongImageBlankClick?.Dispose();
             // A single highlight object is shared across every menu instance through the static
             // fields. It is created once and then reused by being reactivated.
             if (LongImage == null)

@@ -28,9 +28,6 @@ namespace BELREDOR.PB
         public string path;
     }
 
-    /// <summary>
-    /// Shares its name with OM.EnumAssetType, so a file importing both namespaces must qualify it.
-    /// </summary>
     public enum EnumAssetType
     {
         Theme,

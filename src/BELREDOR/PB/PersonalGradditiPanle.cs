@@ -163,7 +163,7 @@ namespace BELREDOR.PB
                 }, delegate (string err)
                 {
                     Debug.LogWarning("图片加载失败！");
-                    rect.GetComponent<RawImage>().texture = ConstValues.DefaultTexture;
+                    rect.Find("Picture").GetComponent<RawImage>().texture = ConstValues.DefaultTexture;
                 });
             }
             else {
@@ -224,8 +224,11 @@ namespace BELREDOR.PB
             longImage.color = longClickSelectColor;
             TipText.text = "点击删除";
             // Clicking the overlay hides and detaches it before deleting; local list, Count and
-            // grid are only changed when the server reports success.
-            LThreeLevelMenu.LongImage.OnPointerClickAsObservable().Subscribe(delegate (PointerEventData _)
+            // grid are only changed when the server reports success. The subscriptions of the
+            // previous long press on the shared overlay go first.
+            LThreeLevelMenu.LongImageClick?.Dispose();
+            LThreeLevelMenu.LongImageBlankClick?.Dispose();
+            LThreeLevelMenu.LongImageClick = LThreeLevelMenu.LongImage.OnPointerClickAsObservable().Subscribe(delegate (PointerEventData _)
             {
                 LThreeLevelMenu.LongImageRectTransform.gameObject.SetActive(false);
                 LThreeLevelMenu.LongImageRectTransform.SetParent(null);
@@ -239,7 +242,7 @@ namespace BELREDOR.PB
                 }, 2);
             }).AddTo(rect);
             // A click outside the overlay only hides it; the cell is kept.
-            LThreeLevelMenu.LongImage.OnPointerBlankClickAsObservable().Subscribe(delegate (Unit _)
+            LThreeLevelMenu.LongImageBlankClick = LThreeLevelMenu.LongImage.OnPointerBlankClickAsObservable().Subscribe(delegate (Unit _)
             {
                 LThreeLevelMenu.LongImageRectTransform.gameObject.SetActive(false);
                 if (rect != null)
@@ -347,7 +350,7 @@ namespace BELREDOR.PB
             Toggle targetType = null;
             switch (type)
             {
-                case MyPersonType.MyMaterial:
+                case MyPersonType.MyCollection:
                     {
                         targetType = personalBtnList[0];
                         break;
@@ -455,7 +458,7 @@ namespace BELREDOR.PB
             {
                 // If placing fails, the user is offered to delete the material, since it may no
                 // longer be usable.
-                SingletonNotMono<LElementManage>.Instance.AddElement(baseModel.Value, data.position, image.texture, delegate (string err)
+                SingletonNotMono<LElementManage>.Instance.AddElement(baseModel.Value, data.position, image.transform.Find("Picture").GetComponent<RawImage>().texture, delegate (string err)
                 {
                     SingletonNotMono<LElementManage>.Instance.MessBoxErrorTwo(delegate ()
                         {
@@ -485,7 +488,7 @@ namespace BELREDOR.PB
                 float x = UnityEngine.Random.Range(Screen.width / 2 - 100, Screen.width / 2 + 100);
                 float y = UnityEngine.Random.Range(Screen.height / 2 - 100, Screen.height / 2 + 100);
                 Vector2 vec2 = new Vector2(x, y);
-                SingletonNotMono<LElementManage>.Instance.AddElement(baseModel.Value, vec2, image.texture, delegate (string err)
+                SingletonNotMono<LElementManage>.Instance.AddElement(baseModel.Value, vec2, image.transform.Find("Picture").GetComponent<RawImage>().texture, delegate (string err)
                 {
                     SingletonNotMono<LElementManage>.Instance.MessBoxErrorTwo(delegate ()
                         {

@@ -1,13 +1,9 @@
 using BELREDOR.Dialogue;
-using BELREDOR.Drawing;
 using BELREDOR.Misc;
-using BELREDOR.Misc.Exceptions;
-using BELREDOR.Misc.Valids;
 using BELREDOR.Net;
 using BELREDOR.Net.Http;
 using BELREDOR.Net.Json;
 using BELREDOR.PictureBooks.UI;
-using BELREDOR.Res;
 using BELREDOR.Service;
 using System;
 using System.Collections.Generic;
@@ -344,10 +340,14 @@ namespace BELREDOR.PB
 
             OssServices.RxPutObjectFromFileInThread(url).Subscribe((string imgUrl) =>
             {
-                // The overlay is hidden and the URL set whatever the result; the material ID is
-                // never set here.
+                // The overlay is hidden and the URL set whatever the result; on success the new
+                // record, first in the manager's list, gives the material ID that a delete sends.
                 AssetsManager.UserUploadMaterial(imgUrl, (bool isSucess) =>
                 {
+                    if (isSucess)
+                    {
+                        tempUpload.material_id = AssetsManager.UserUploadMaterials.data[0].material_id;
+                    }
                     userUploadingIcon.gameObject.SetActive(false);
                     userUploadingIcon.SetParent(this.transform);
                     tempUpload.url = imgUrl;
@@ -376,7 +376,7 @@ namespace BELREDOR.PB
                 SingletonNotMono<IconPool>.Instance.Release(target.gameObject);
             }).Subscribe((PointerEventData data) =>
             {
-                SingletonNotMono<LElementManage>.Instance.AddElement(baseModel.Value, data.position, image.texture, (string err) =>
+                SingletonNotMono<LElementManage>.Instance.AddElement(baseModel.Value, data.position, image.transform.Find("Picture").GetComponent<RawImage>().texture, (string err) =>
                 {
                     // Adding can fail per element; the user may then delete that material, and
                     // only a confirmed server delete removes it locally.
@@ -405,7 +405,7 @@ namespace BELREDOR.PB
                 var tempx = UnityEngine.Random.Range(UnityEngine.Screen.width / 2 - 100, UnityEngine.Screen.width / 2 + 100);
                 var tempy = UnityEngine.Random.Range(UnityEngine.Screen.height / 2 - 100, UnityEngine.Screen.height / 2 + 100);
                 Vector2 screenPos = new Vector2(tempx, tempy);
-                SingletonNotMono<LElementManage>.Instance.AddElement(baseModel.Value, screenPos, image.texture, (string err) =>
+                SingletonNotMono<LElementManage>.Instance.AddElement(baseModel.Value, screenPos, image.transform.Find("Picture").GetComponent<RawImage>().texture, (string err) =>
                 {
                     SingletonNotMono<LElementManage>.Instance.MessBoxErrorTwo(() =>
                     {

@@ -7,5 +7,13 @@ namespace BELREDOR.Net.Json
     {
         public string name;
         public string thum_url;
+
+        /// <summary>
+        /// The id the server knows this asset by; kinds without one answer 0.
+        /// </summary>
+        public virtual int GetAssetId()
+        {
+            return 0;
+        }
     }
 }

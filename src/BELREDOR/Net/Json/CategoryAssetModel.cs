@@ -16,5 +16,10 @@ namespace BELREDOR.Net.Json
         public string max_scale;
         public int sound_id;
         public string sound_url;
+
+        public override int GetAssetId()
+        {
+            return category_id;
+        }
     }
 }

@@ -1,5 +1,4 @@
 using BELREDOR.Dialogue;
-using BELREDOR.Media;
 using BELREDOR.Misc;
 using BELREDOR.PB;
 using BELREDOR.Service;
@@ -266,7 +265,7 @@ namespace BELREDOR.PictureBooks.UI
 
                         transform.SetAsLastSibling();
 
-                        if (InterType == AssetType.Normal)
+                        if (InterType == AssetType.InterImage)
                         {
                             RelateAssetMenu.Instance.ActiveRelatedAsset(GetComponent<AInterBase>().Properties().category_id);
                         }

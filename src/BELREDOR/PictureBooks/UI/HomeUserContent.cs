@@ -72,7 +72,6 @@ namespace BELREDOR.PictureBooks.UI
                         GameObject obj = Instantiate(Resources.Load<GameObject>(@"Prefabs/HomeManager/PBItemPrefab"), userPB.transform);
                         obj.GetComponent<RHomeItemTrigger>().Intialize(userPB.GetComponentInParent<ScrollRect>(), userSpaceScroll, model.book[i], true);
                     }
-                    // maxIndex is set to the item count here, while the paged list sets count - 1.
                     userPB.maxIndex = model.book.Count;
                     userPB.enabled = true;
                     userPB.gameObject.SetActive(true);

@@ -58,13 +58,13 @@ namespace BELREDOR.PictureBooks.UI
                     // prefab.
                     string item_path = @"Prefabs/HomeManager/" + (modelType == LoadModelType.ActivityPB ? "ActivityPBPrefab" : "PBItemPrefab");
                     // At most 21 items are created because the grid recycles them; e.g. 40 results
-                    // still create 21 objects, with maxIndex 39.
+                    // still create 21 objects, with maxIndex 40, the item count the grid takes.
                     for (int i = 0; i < (count > 21 ? 21 : count); i++)
                     {
                         GameObject obj = Instantiate(Resources.Load<GameObject>(item_path), grid.transform);
                         InitItemModel(obj, i);
                     }
-                    grid.maxIndex = count - 1;
+                    grid.maxIndex = count;
                     grid.enabled = true;
                     break;
                 case EnumLoadState.Fail:

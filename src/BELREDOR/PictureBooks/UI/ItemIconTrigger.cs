@@ -3,7 +3,6 @@ namespace BELREDOR.PictureBooks.UI
     using UnityEngine;
     using UnityEngine.EventSystems;
     using UnityEngine.Events;
-    using BELREDOR.Utility;
     using BELREDOR.Net;
     using DG.Tweening;
     using UnityEngine.UI;

@@ -1,7 +1,6 @@
 namespace BELREDOR.PictureBooks.UI
 {
     using BELREDOR.Net;
-    using BELREDOR.Utility;
     using UnityEngine;
     using UnityEngine.EventSystems;
     using UnityEngine.Events;
@@ -15,7 +14,7 @@ namespace BELREDOR.PictureBooks.UI
     {
         public static RectTransform target;
         public static RawImage targetImage;
-        public EnumAssetType assetType;
+        public PB.EnumAssetType assetType;
         
         protected bool isDraging = false;
         private  DragType dragType = DragType.None;
@@ -55,6 +54,7 @@ namespace BELREDOR.PictureBooks.UI
                 PB.MiddleManage.Instance.Current_Asset_Collect.HideUI();
                 PB.MiddleManage.Instance.Current_Asset_Collect = null;
             }
+            isDraging = true;
         }
 
         public virtual void OnDrag(PointerEventData eventData)
@@ -107,6 +107,7 @@ namespace BELREDOR.PictureBooks.UI
 
         public virtual void OnEndDrag(PointerEventData eventData)
         {
+            isDraging = false;
             totalDelta = Vector2.zero;
             scrollRect.OnEndDrag(eventData);
             if (dragType == DragType.Item && onSelected!=null)

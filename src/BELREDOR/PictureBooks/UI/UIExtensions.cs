@@ -1,4 +1,3 @@
-using NativeMedia;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;

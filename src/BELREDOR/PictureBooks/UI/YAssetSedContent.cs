@@ -238,7 +238,7 @@ namespace BELREDOR.PictureBooks.UI
                 AssetsManager.LoadCategory(EnumAssetType.Theme, 2, delegate (EnumLoadState state, int count)
                 {
                     return;
-                }, page + 1, 1);
+                }, ConstValues.SelectedFirstThemeId, page + 1);
                 LoadPageID = page + 1;
             }
             List<CategoryAssetModel> themeList = AssetsManager.GetCategory(EnumAssetType.Theme, 2, ConstValues.SelectedFirstThemeId).data;

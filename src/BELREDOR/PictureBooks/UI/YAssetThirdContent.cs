@@ -231,7 +231,7 @@ namespace BELREDOR.PictureBooks.UI
                 AssetsManager.LoadCategory(EnumAssetType.Theme, 3, delegate (EnumLoadState state, int count)
                 {
                     return;
-                }, page + 1, 1);
+                }, ConstValues.SelectedSecThemeId, page + 1);
                 LoadPageID = page + 1;
             }
             List<CategoryAssetModel> themeList = AssetsManager.GetCategory(EnumAssetType.Theme, 3, ConstValues.SelectedSecThemeId).data;

@@ -218,7 +218,7 @@ namespace BELREDOR.PictureBooks.UI
             {
                 AssetsManager.LoadCategory(EnumAssetType.Category, 1, (state, count) =>
                 {
-                }, 0, 1, 0);
+                }, 0, index + 1, 0);
                 LoadPageID = index + 1;
             }
             List<CategoryAssetModel> models = AssetsManager.GetCategory(EnumAssetType.Category, 1, 0, 0).data;

@@ -1,6 +1,5 @@
 using BELREDOR.Misc;
 using BELREDOR.PB;
-using BELREDOR.Services;
 using System;
 using DG.Tweening;
 using UniRx;
@@ -40,9 +39,9 @@ namespace BELREDOR.PictureBooks.UI
         {
             // The add button is the last child, so the item before it sits at childCount - 2; a
             // new step is refused while that item still has no text.
-            int _lastIndex = transform.childCount;
+            int _lastIndex = content.childCount;
 
-            if (_lastIndex > 1 && transform.GetChild(_lastIndex - 2).GetComponent<YGuideItem>().guideText.text.Length == 0)
+            if (_lastIndex > 1 && content.GetChild(_lastIndex - 2).GetComponent<YGuideItem>().guideText.text.Length == 0)
                 return;
 
             var _obj = LGameobjectPool.Instance.Get(ObjectType.EduGuideBtn);
@@ -53,7 +52,7 @@ namespace BELREDOR.PictureBooks.UI
             YGuideItem item = _obj.GetComment<YGuideItem>();
             YGuideMenu.Instance.UpDelete += item.SetItemIndex;
 
-            int _siblibgIndex = transform.childCount - 1;
+            int _siblibgIndex = content.childCount - 1;
 
             // Moves the add button back to the end after the new item is parented.
             addBtn.SetSiblingIndex(_siblibgIndex);

@@ -31,7 +31,7 @@ namespace BELREDOR.PictureBooks.UI
             guideModel = model;
             SingletonNotMono<LElementManage>.Instance.AddEudGuidListern(model.element_id, (mode) =>
             {
-                guideText.text = model.text.Length > 25 ? model.text.Substring(0, 25) + "..." : model.text;
+                guideText.text = mode.text.Length > 25 ? mode.text.Substring(0, 25) + "..." : mode.text;
             });
 
             // is_active "0" draws the item as active but sets isActive false; the flag holds the
@@ -91,7 +91,7 @@ namespace BELREDOR.PictureBooks.UI
 
             if (guideContent == null) guideContent = FindObjectOfType<YGuideContent>();
             // Renumbers the remaining items when anything besides the add button is left.
-            if (guideContent.transform.childCount > 1)
+            if (guideContent.content.childCount > 1)
             {
                 YGuideMenu.Instance.UpDelete.Invoke();
             }

@@ -1,7 +1,6 @@
 using BELREDOR.PB;
 using BELREDOR.Misc;
 using DG.Tweening;
-using BELREDOR.Services;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;

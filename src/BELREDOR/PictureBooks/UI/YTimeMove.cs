@@ -65,7 +65,7 @@ namespace BELREDOR.PictureBooks.UI
                         {
                             if (YTimeControl.monthValue == 0)
                             {
-                                YTimeControl.monthValue = 23;
+                                YTimeControl.monthValue = 24;
                             }
                             YTimeControl.monthValue -= 1;
                         }
@@ -74,7 +74,7 @@ namespace BELREDOR.PictureBooks.UI
                         {
                             if (YTimeControl.dayValue == 0)
                             {
-                                YTimeControl.dayValue = 59;
+                                YTimeControl.dayValue = 60;
                             }
                             YTimeControl.dayValue -= 1;
                         }

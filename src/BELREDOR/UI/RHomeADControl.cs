@@ -16,8 +16,7 @@ namespace BELREDOR.UI
     {
         public static float height;
 
-        [SerializeField]
-        private RADTrigger bannerPrefab;
+        public RADTrigger bannerPrefab;
         [SerializeField]
         private float moveTime = 0.3f;
 

@@ -3,11 +3,6 @@ using UnityEngine.UI;
 using System;
 
 
-public enum ArrangeType
-{
-    Vertical,
-    Horizontal
-}
 public enum DebugType
 {
     Console,

@@ -175,9 +175,9 @@ public class LGrid : MonoBehaviour
         foreach (var itempos in itemPos)
         {
             itempos.Key.gameObject.SetActive(true);
-            // Puts each item back at index row * ConstraintCount + col. This matches Vertical
-            // order; Horizontal uses col * ConstraintCount + row.
-            int index = (int)(itempos.Value.x * ConstraintCount + (itempos.Value.y));
+            // Puts each item back at its first index: row * ConstraintCount + col for Vertical,
+            // col * ConstraintCount + row for Horizontal.
+            int index = arrangeType == ArrangeType.Vertical ? (int)(itempos.Value.x * ConstraintCount + (itempos.Value.y)) : (int)(itempos.Value.y * ConstraintCount + itempos.Value.x);
             itempos.Key.transform.SetSiblingIndex(index);
         }
         ResetPosition();

@@ -183,6 +183,7 @@ public class RReplayManager : MonoBehaviour {
     public void ResumeRecord()
     {
         UIStartRecord();
+        ReplayCamManager.Instance.ResumeRecording();
         Timing.ResumeCoroutines(clockHandle);
         state= ReplayState.recording;
         if (MagnifyMenu.Instace.active)

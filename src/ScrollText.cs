@@ -56,14 +56,15 @@ public class ScrollText : MonoBehaviour, IDragHandler, IBeginDragHandler, IEndDr
         text1.text = string.Empty;
         text2.text = string.Empty;
 
+        // Stops the previous loop first, also for an empty string. Otherwise two Rolling coroutines
+        // would each move the text every frame, or the old one would go on with the cleared text.
+        Timing.KillCoroutines(handle);
+        needScroll = false;
+
         if (string.IsNullOrEmpty(str))
         {
             return;
         }
-
-        // Stops the previous loop first. Otherwise two Rolling coroutines would each move the text
-        // every frame.
-        Timing.KillCoroutines(handle);
 
         text1Rect.pivot = leftPivot;
         text1.text = str;

@@ -137,8 +137,7 @@ namespace BELREDOR.PB
             resourcePool.Clear();
         }
         /// <summary>
-        /// A new resource built here is not added to resourcePool, so only an existing entry ends
-        /// up updated in the pool.
+        /// Puts the texture into the pool under name: a new entry, or the existing one updated.
         /// </summary>
         public void AddPoolResoure(string name, string pageId, Texture2D lTexture)
         {
@@ -147,6 +146,7 @@ namespace BELREDOR.PB
             {
                 resource = new LTextureResource(name, pageId);
                 resource.Data = lTexture;
+                resourcePool.Add(resource);
             }
             else
             {

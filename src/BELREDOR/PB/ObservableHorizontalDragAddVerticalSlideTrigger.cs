@@ -160,12 +160,6 @@ namespace BELREDOR.PB
 
 					break;
 				}
-				case DragType.Vertical:
-				{
-					this.scrollRect.OnDrag(eventData);
-					
-					break;
-				}
 				case DragType.None:
 				{
 					// Absolute values are summed so back-and-forth movement adds up instead of
@@ -196,8 +190,9 @@ namespace BELREDOR.PB
 				}
 			}
 
-			// The ScrollRect also receives drag events while the type is still undecided.
-			if (this.scrollRect != null)
+			// The ScrollRect receives the drag events of a vertical slide, and those while the type is
+			// still undecided.
+			if (dragType != DragType.Horizontal && this.scrollRect != null)
 			{
 				this.scrollRect.OnDrag(eventData);
 			}
@@ -213,7 +208,6 @@ namespace BELREDOR.PB
 
 			totalDelta = Vector2.zero;
 			checkTimes = 0;
-			this.scrollRect.OnEndDrag(eventData);
 			// A copy exists only after a horizontal drag and is cleared so the next drag starts
 			// without one.
 			if (target != null && Release != null)

@@ -2,6 +2,8 @@
 // loading a scene only swaps the active scene. Single mode destroys every root GameObject not kept
 // by DontDestroyOnLoad; Additive keeps them. The swap and sceneLoaded happen at the start of the
 // next frame, as the engine loads scenes then. Build indexes follow the order of first load.
+// Unloading a scene drops it from the loaded scenes; objects do not record their scene, so none is
+// destroyed.
 using System.Collections.Generic;
 using UnityEngine.Events;
 
@@ -98,6 +100,25 @@ namespace UnityEngine.SceneManagement
                 }
                 Debug.Log("SceneManager: loaded scene '" + name + "' (" + mode + ")");
                 sceneLoaded?.Invoke(new Scene(handle), mode);
+                op.Complete();
+            });
+            return op;
+        }
+
+        public static AsyncOperation UnloadSceneAsync(string sceneName)
+        {
+            var op = new AsyncOperation();
+            EngineLoop.Post(() =>
+            {
+                foreach (KeyValuePair<int, (string Name, int BuildIndex)> scene in new List<KeyValuePair<int, (string, int)>>(s_Scenes))
+                {
+                    if (scene.Key != s_Active && scene.Value.Name == sceneName)
+                    {
+                        s_Scenes.Remove(scene.Key);
+                        Debug.Log("SceneManager: unloaded scene '" + sceneName + "'");
+                        break;
+                    }
+                }
                 op.Complete();
             });
             return op;

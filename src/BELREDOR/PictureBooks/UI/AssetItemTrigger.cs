@@ -36,7 +36,7 @@ namespace BELREDOR.PictureBooks.UI
         RawImage image;
         AssetItemTrigger itemTrigger;
 
-        public static UnityAction<AssetItemTrigger,bool,bool> activeItem;
+        public static UnityAction<AssetItemTrigger,bool,bool> activeItem = (trigger, isGroup, isSub) => ActiveItemMenu.Instance.ActiveItem(trigger, isGroup, isSub);
 
         float previousClickTime = 0;
         public bool isGroupItem;

@@ -5,12 +5,12 @@ using UnityEngine.Events;
 namespace BELREDOR.PictureBooks.UI
 {
     /// <summary>
-    /// Base for UI that reports which menu panels stay compatible on touch. OnTouchDetect is called
-    /// without a null check, so it must be assigned first.
+    /// Base for UI that reports which menu panels stay compatible on touch. OnTouchDetect is
+    /// MenuPanelManager.CloseIncompatible, which closes the open panels not in the list.
     /// </summary>
     public class UITouchBase : MonoBehaviour
     {
-        public static UnityAction<List<MenuPanelType>> OnTouchDetect;
+        public static UnityAction<List<MenuPanelType>> OnTouchDetect = MenuPanelManager.CloseIncompatible;
         public List<MenuPanelType> compatiblePanel = new List<MenuPanelType>();
     }
 }

@@ -1,0 +1,43 @@
+using UnityEngine;
+
+namespace BELREDOR.PictureBooks.UI
+{
+    /// <summary>
+    /// Bottom menu of text-box styles; textsOpen while it is open. While a recording runs it is
+    /// made invalid: dimmed, and its tiles take no touches.
+    /// </summary>
+    public class TextBoxMenu : BottomMenuBase
+    {
+        public bool textsOpen;
+        [SerializeField] CanvasGroup canvasGroup;
+
+        public override void OpenMenu()
+        {
+            base.OpenMenu();
+            textsOpen = true;
+        }
+
+        public override void CloseMenu()
+        {
+            base.CloseMenu();
+            textsOpen = false;
+        }
+
+        public void InValid()
+        {
+            SetValid(false);
+        }
+
+        public void Valid()
+        {
+            SetValid(true);
+        }
+
+        void SetValid(bool valid)
+        {
+            canvasGroup.interactable = valid;
+            canvasGroup.blocksRaycasts = valid;
+            canvasGroup.alpha = valid ? 1f : 0.5f;
+        }
+    }
+}

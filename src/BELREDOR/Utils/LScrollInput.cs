@@ -24,7 +24,7 @@ namespace BELREDOR.Utils
         {
             base.Awake();
             OriginalWidth = ((RectTransform)transform).rect.width;
-            onValueChanged.AddListener(text => ChanaeWidth());
+            onValueChanged.AddListener(value => ChanaeWidth());
         }
 
         public void ChanaeWidth()

@@ -3,10 +3,10 @@ using UnityEngine;
 namespace BELREDOR.PictureBooks.UI
 {
     /// <summary>
-    /// Base of the menus in the bottom bar, of which one is open at a time: opening one closes the
-    /// open one, and a closed menu becomes previousOpenMenu (RelateAssetMenu reopens it when it
-    /// goes). The menu's object stays active while closed, since FilterMenu.Instance is read at
-    /// every page open.
+    /// Base of the menus that share the bottom bar, of which one shows at a time: opening one
+    /// closes the open one, and a closed menu becomes previousOpenMenu, which RelateAssetMenu
+    /// reopens when it leaves the bar. The base reports the menu open or closed to
+    /// MenuPanelManager under panelType, so a touch elsewhere closes it.
     /// </summary>
     public abstract class BottomMenuBase : MonoBehaviour
     {
@@ -21,6 +21,7 @@ namespace BELREDOR.PictureBooks.UI
                 currentOpenMenu.CloseMenu();
             }
             currentOpenMenu = this;
+            gameObject.SetActive(true);
             MenuPanelManager.Opened(panelType, CloseMenu);
         }
 
@@ -31,6 +32,7 @@ namespace BELREDOR.PictureBooks.UI
                 previousOpenMenu = this;
                 currentOpenMenu = null;
             }
+            gameObject.SetActive(false);
             MenuPanelManager.Closed(CloseMenu);
         }
     }

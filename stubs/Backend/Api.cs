@@ -29,8 +29,7 @@ namespace Backend
     }
 
     /// <summary>
-    /// One request's parameters: a form field first (a key is matched after trimming, since the
-    /// app sends "type " with a space), then the query, then the route.
+    /// One request's parameters: a form field first, then the query, then the route.
     /// </summary>
     internal sealed class Req
     {
@@ -43,13 +42,9 @@ namespace Backend
         {
             get
             {
-                if (Form != null)
+                if (Form != null && Form.ContainsKey(name))
                 {
-                    string key = Form.Keys.FirstOrDefault(k => k.Trim() == name);
-                    if (key != null)
-                    {
-                        return Form[key].ToString();
-                    }
+                    return Form[name].ToString();
                 }
                 if (Http.Request.Query.TryGetValue(name, out var q))
                 {

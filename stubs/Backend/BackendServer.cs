@@ -106,6 +106,7 @@ namespace Backend
             CoursewareApi.Map(app, this);
             MaterialApi.Map(app, this);
             SystemApi.Map(app, this);
+            ActivityApi.Map(app, this);
             await app.StartAsync();
             string address = app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
             Port = new Uri(address).Port;

@@ -123,11 +123,11 @@ namespace Backend
 
         private static IResult Upload(Req r)
         {
-            if (!r.Has("user_id") || !r.Has("url"))
+            if (!r.Has("user_id") || !r.Has("url") || !r.Has("type"))
             {
-                return Api.Fail(Codes.BadParameter, "缺少用户或地址");
+                return Api.Fail(Codes.BadParameter, "缺少用户、地址或类型");
             }
-            int type = r.Int("type", 3);
+            int type = r.Int("type");
             Upload upload = new Upload
             {
                 MaterialId = r.Store.NextId(),

@@ -1,5 +1,5 @@
 // Stands in for the app's backend storage: users, SMS codes, OAuth codes and tokens, courseware
-// and pages, collections, uploads, orders, feedback, the object store and the seeded catalogue,
+// and pages, collections, uploads, orders, feedback, the object store, the activity and the seeded catalogue,
 // all in memory. Lock the store while reading it from another thread.
 using System;
 using System.Collections.Generic;
@@ -113,6 +113,8 @@ namespace Backend
         public List<JsonObject> Kindergartens { get; private set; }
         public List<string> Templates { get; private set; }
         public JsonObject Version { get; private set; }
+        /// <summary>ActivityModel: activity_info, work (entered books), video (entered videos).</summary>
+        public JsonObject Activity { get; private set; }
 
         private int nextId = 100000;
 
@@ -214,6 +216,7 @@ namespace Backend
             Kindergartens = List("kindergartens.json");
             Templates = Load("templates.json").AsArray().Select(n => n.ToString()).ToList();
             Version = Load("version.json").AsObject();
+            Activity = Load("activity.json").AsObject();
             foreach (JsonObject cm in List("coursewares.json"))
             {
                 if (cm["page_list"]?["data"] is JsonArray pages)

@@ -19,7 +19,7 @@ namespace Backend
             app.Get(s, "api/v2/elmetor/version", r => Api.Ok(r.Store.Version));
             app.Post(s, "api/v2/order/orders", Order);
             app.Post(s, "api/v2/pay/alipay", r => Results.Text("unpaid"));
-            app.Get(s, "api/v2/pay/alipay/callback", r => Results.Text("unpaid"));
+            app.Post(s, "api/v2/pay/alipay/callback", r => r.Has("paramer_str") ? Results.Text("unpaid") : Api.Fail(Codes.BadParameter, "缺少支付结果"));
             app.Post(s, "api/v2/pay/wxpay", r => Api.Fail(Codes.Unpaid, "unpaid"));
             app.Get(s, "share", Share);
         }

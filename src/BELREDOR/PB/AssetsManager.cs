@@ -688,9 +688,7 @@ namespace BELREDOR.PB
                 }, (error) =>
                 {
                     Debug.LogError("收藏失败：" + error);
-                    // Failure drops the first collected entry. That undoes the change only if the
-                    // caller put the new item at index 0 before calling.
-                    categoryDic[UserCollectKey].data.RemoveAt(0);
+                    // Nothing was added to the cache before the call, so a failure leaves it as it is.
                     completed(false);
                 }, HTTPMethods.Post);
             }
@@ -702,7 +700,7 @@ namespace BELREDOR.PB
                 List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>();
                 list.Add(new KeyValuePair<string, string>("user_id", UserServices.UserId.ToString()));
                 list.Add(new KeyValuePair<string, string>("url", fileUrl));
-                list.Add(new KeyValuePair<string, string>("type ", type.ToString()));
+                list.Add(new KeyValuePair<string, string>("type", type.ToString()));
                 HttpHelper.SendRequest(Config.Url(Config.API.userUpload), list, (jsonStr) =>
                 {
                     UnityAction<JsonModel<UserUploadModel>> callback = ((jsonModel) =>
@@ -721,19 +719,17 @@ namespace BELREDOR.PB
                         }
                         else
                         {
-                            UserUploadMaterials.data.RemoveAt(0);
+                            // Only a success inserts into the cache, so a failure leaves it as it is.
                             completed(false);
                         }
                     });
                     JsonUtil.JsonToObject<UserUploadModel>(jsonStr, callback, (error) => 
                     {
-                        UserUploadMaterials.data.RemoveAt(0);
                         completed(false);
                     });
                 }, (error) =>
                 {
                     Debug.LogError("上传失败：" + error);
-                    UserUploadMaterials.data.RemoveAt(0);
                     completed(false);
                 }, HTTPMethods.Post);
             }
@@ -981,8 +977,8 @@ namespace BELREDOR.PB
                 }
                 else
                 {
-                    // Integer division: index 45 gives page 1, and index 29 gives page 0.
-                    int page = index / PerPage;
+                    // Pages count from 1: index 29 is on page 1, and index 45 on page 2.
+                    int page = index / PerPage + 1;
                     LoadSearch(key, page,index, callback);
                 }
             }
@@ -994,6 +990,8 @@ namespace BELREDOR.PB
             {
                  task = new task(key,page);
                 LoadTest.Add(page,task);
+                // The first request for a page sends it; later ones wait on the same task.
+                task.LoadSearch();
             }
             else
             {
@@ -1018,17 +1016,20 @@ namespace BELREDOR.PB
             public UnityAction callback;
             public bool IsDone;
 
-            private void LoadSearch()
+            public void LoadSearch()
             {
                 string url = Config.Url(Config.API.search) + "?name=" + key + "&page=" + page + "&per_page=" + PerPage;
+                // A finished task leaves LoadTest, so a later request for the page sends again.
                 LoadModels<CategoryAssetModel>(url, (rect) => 
                 {
+                    LoadTest.Remove(page);
                     FillUpModels(searchDic[key], rect);
                     IsDone = true;
                     callback?.Invoke();
                 },
                 (error)=> 
                 {
+                    LoadTest.Remove(page);
                     Debug.LogError(error);
                 });
             }

@@ -191,6 +191,8 @@ namespace BELREDOR.Service
             }
             else
             {
+                // This exit frees the task's slot too, as every exit must.
+                loadingList?.Remove(taskId);
                 errorCallback("File does not exist");
             }
         }

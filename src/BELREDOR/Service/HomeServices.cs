@@ -254,9 +254,9 @@ namespace BELREDOR.Service {
         }
 
         public static void LoadVideos(int userid, int page, UnityAction<EnumLoadState, int> callback) {
-            // The request carries no page or per_page parameters, so every call asks the server
-            // for the same list. The page argument is used only by the local coverage check.
-            string url = Config.Url(Config.API.homeVideoList) + "?user_id=" + userid;
+            // The request asks for the page, so each call appends the next page and not the first
+            // one again.
+            string url = Config.Url(Config.API.homeVideoList) + "?user_id=" + userid + "&page=" + page + "&per_page=" + PerPage;
 
             if (VideoList == null) {
                 VideoList = new Result<RecVideoModel>();

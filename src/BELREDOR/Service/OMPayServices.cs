@@ -91,7 +91,8 @@ namespace BELREDOR.Service
             KeyValuePair<string, string> paramerPair = new KeyValuePair<string, string>("paramer_str", paramer);
             parame.Add(paramerPair);
 
-            HttpHelper.SendRequest(BELREDOR.Misc.Config.Url(BELREDOR.Misc.Config.API.aliPayCallback), (json) =>
+            // The field list goes out as the form of a POST.
+            HttpHelper.SendRequest(BELREDOR.Misc.Config.Url(BELREDOR.Misc.Config.API.aliPayCallback), parame, (json) =>
             {
                 if (!string.IsNullOrEmpty(json))
                 {
@@ -104,7 +105,7 @@ namespace BELREDOR.Service
             }, (error) =>
             {
                 callback(-1, error);
-            }, HTTPMethods.Get);
+            }, HTTPMethods.Post);
         }
 
         //WXAPI
@@ -134,6 +135,11 @@ namespace BELREDOR.Service
                     {
                         callback(1001, "Result is Null");
                     }
+                }
+                else
+                {
+                    // An empty reply is answered like the Alipay order's, so the caller always hears back.
+                    callback(-2, "Result is Null");
                 }
 
             }, (error) =>

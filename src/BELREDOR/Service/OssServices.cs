@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using Aliyun.OSS;
 using Aliyun.OSS.Common;
@@ -21,6 +22,8 @@ namespace BELREDOR.Service
 
         static Thread thread;
         static bool isRuning = false;
+        // Set when an item is queued or the queue closes; the upload thread waits on it while the queue is empty.
+        static readonly AutoResetEvent queued = new AutoResetEvent(false);
 
         public static void Initialized(UnityAction<string> errorCallback = null)
         {
@@ -229,7 +232,9 @@ namespace BELREDOR.Service
         static void CloseUploadQueue()
         {
             isRuning = false;
-            if (thread != null) { thread.Abort(); thread = null; }
+            // Wakes the upload thread, which sees isRuning false and ends; Join waits for an upload in progress.
+            queued.Set();
+            if (thread != null) { thread.Join(); thread = null; }
             if (uploadQueue != null) { uploadQueue.Clear(); uploadQueue = null; }
         }
 
@@ -262,6 +267,7 @@ namespace BELREDOR.Service
                         Debug.LogError(e.Message);
                     }
                 }
+                else queued.WaitOne();
             }
         }
 
@@ -273,6 +279,7 @@ namespace BELREDOR.Service
             if (uploadQueue == null)
                 uploadQueue = new Queue<UploadItem>();
             uploadQueue.Enqueue(item);
+            queued.Set();
             return UrlPrefix + key;
         }
 

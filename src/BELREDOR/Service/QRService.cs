@@ -7,17 +7,16 @@ using ZXing.Common;
 using BELREDOR;
 using BELREDOR.Net;
 using BELREDOR.Net.Http;
-using BELREDOR.Net.Gatway;
 
 namespace BELREDOR.Service
 {
     public class QRService
     {
         /// <summary>
-        /// Renders content as a black-and-white QR texture of the requested size, optionally with
-        /// centerIcon drawn over the middle.
+        /// Renders content as a black-and-white QR texture of the requested size (512 x 512 unless
+        /// given), optionally with centerIcon drawn over the middle.
         /// </summary>
-        public static Texture2D GetQRCodeTexture(string content,int width,int height,Texture2D centerIcon = null)
+        public static Texture2D GetQRCodeTexture(string content,int width = 512,int height = 512,Texture2D centerIcon = null)
         {
             MultiFormatWriter writer = new MultiFormatWriter();
             Dictionary<EncodeHintType, object> hintsMap = new Dictionary<EncodeHintType, object>();

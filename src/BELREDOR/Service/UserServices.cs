@@ -115,9 +115,11 @@ namespace BELREDOR.Service
 
 		private static bool DeleteUserPwd(int userId)
 		{
-			if (PlayerPrefs.HasKey(userId.ToString()))
+			// Passwords are saved under the user's phone, so that is the key deleted.
+			string phone = Users[userId].phone;
+			if (PlayerPrefs.HasKey(phone))
 			{
-				PlayerPrefs.DeleteKey(userId.ToString());
+				PlayerPrefs.DeleteKey(phone);
 				return true;
 			}
 			return false;
@@ -319,6 +321,11 @@ namespace BELREDOR.Service
 					{
 						callback(jsonModel.code, jsonModel.msg);
 					}
+				}
+				else
+				{
+					// An empty reply is answered like ResetPassword's, so the caller always hears back.
+					callback(-1, "Data is Null");
 				}
 			}, delegate(string error)
 			{

@@ -192,9 +192,11 @@ namespace BELREDOR.Net.Http
 
             HTTPRequest request = new HTTPRequest(new Uri(url), (req, resp) =>
             {
-                if (resp == null)
+                // An error reply (e.g. a 404 page) is reported as a failure and is not written to
+                // savePath.
+                if (resp == null || !resp.IsSuccess)
                 {
-                    subject.OnError(new Exception("Download Failed"));
+                    subject.OnError(new Exception("Download Failed" + (resp == null ? "" : ": " + resp.StatusCode + "/" + resp.Message)));
                     subject.OnCompleted();
                     return;
                 }

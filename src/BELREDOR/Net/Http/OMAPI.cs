@@ -41,6 +41,7 @@ namespace BELREDOR.Net.Http
         public string coursewareInfo;
         public string courseware;
         public string page;
+        public string pageSave;
         public string homeBanner;
         public string homeRecommend;
         public string homeUserSpace;
@@ -55,9 +56,15 @@ namespace BELREDOR.Net.Http
         public string coverList;
         public string coverEdit;
 
+        [Header("Activity")]
+        public string activityInfo;
+        public string activityWork;
+        public string activityVideo;
+
         [Header("ElmeTor")]
         public string ossConfig;
         public string feedback;
+        public string version;
         public string effectList;
         public string categoryList;
         public string themeList;

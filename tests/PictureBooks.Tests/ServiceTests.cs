@@ -112,7 +112,6 @@ namespace PictureBooks.Tests
         {
             UseBackend();
             Assert.Equal(Application.version, VersionChecker.Version);
-            VersionChecker.OnCompleted = null;
             Assert.Equal((0, (string)null), Call<int, string>(cb => { VersionChecker.OnCompleted = cb; VersionChecker.Checker(); }));
             lock (Backend.Store)
             {

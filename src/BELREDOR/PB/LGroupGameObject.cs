@@ -4,11 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using BELREDOR.Misc;
 using BELREDOR.Net.Json;
-using BELREDOR.Net.Msg;
 using BELREDOR.Courseware;
 using UnityEngine.Events;
-using BELREDOR.Net.Web.Lixiang;
-using BELREDOR.MtAssetBundles.CoursewareRes;
 
 namespace BELREDOR.PB
 {

@@ -6,7 +6,6 @@ using UnityEngine.Events;
 using BELREDOR.Misc;
 using BELREDOR.PictureBooks.UI;
 using UnityEngine.UI;
-using Dispatch;
 
 namespace BELREDOR.PB
 {

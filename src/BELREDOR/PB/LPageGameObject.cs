@@ -204,17 +204,17 @@ namespace BELREDOR.PB
         /// The element whose interaction component was touched; null for guides and for an element
         /// not on this page.
         /// </summary>
-        public LElementGamObject GetLElementGamObjectByAinterBase(AssetType type, AInterBase aInterBase)
+        public LElementGamObject GetLElementGamObjectByAinterBase(ElementType type, AInterBase aInterBase)
         {
             switch (type)
             {
-                case AssetType.InterImage:
+                case ElementType.Image:
                     return elements[ElementType.Image].Find(x => (x as LImageGameObject).ainert_Image == aInterBase);
-                case AssetType.InterTextbox:
+                case ElementType.TextBox:
                     return elements[ElementType.TextBox].Find(x => (x as LTextboxGameObject).ainter_textBox == aInterBase);
-                case AssetType.InterGroup:
+                case ElementType.Group:
                     return elements[ElementType.Group].Find(x => (x as LGroupGameObject).ainter_group == aInterBase);
-                case AssetType.Dynamic:
+                case ElementType.Dynamic:
                     return elements[ElementType.Dynamic].Find(x => (x as LEDynamicGameObject).ainert_Image == aInterBase);
                 default:
                     return null;

@@ -4,7 +4,6 @@ namespace BELREDOR.PB
     using BELREDOR.Misc;
     using BELREDOR.Net.Http;
     using BELREDOR.Net.Json;
-    using BELREDOR.Net.RxMessage;
     using BELREDOR.PictureBooks.UI;
     using BELREDOR.Service;
     using UniRx;

@@ -1,7 +1,6 @@
 namespace BELREDOR.PB
 {
     using BELREDOR.Net.Json;
-    using BELREDOR.Net.RxMessage;
     using System.Collections;
     using System.Collections.Generic;
     using UniRx;

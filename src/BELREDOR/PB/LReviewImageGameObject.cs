@@ -3,7 +3,6 @@ using BELREDOR.Courseware;
 using BELREDOR.Dialogue;
 using BELREDOR.Draw;
 using BELREDOR.Misc;
-using BELREDOR.MQTTMsg;
 using BELREDOR.Net.Json;
 using BELREDOR.PictureBooks.UI;
 using BELREDOR.Service;

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using BELREDOR.PictureBooks.UI;
-using BELREDOR.PB.Msg;
-using BELREDOR.Net.MQTT;
 using BELREDOR.Misc;
-using BELREDOR.MQTTMsg;
 using BELREDOR.Draw;
 using MEC;
 using BELREDOR.Net.Json;

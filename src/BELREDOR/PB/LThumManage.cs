@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Network;
 using BELREDOR.Courseware;
 using BELREDOR.Dialogue;
-using BELREDOR.Events;
 using BELREDOR.Misc;
 using BELREDOR.Net.Json;
 using BELREDOR.PictureBooks.UI;

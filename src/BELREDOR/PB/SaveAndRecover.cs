@@ -5,7 +5,6 @@ using BELREDOR.Misc;
 using BELREDOR.Net.Http;
 using BELREDOR.Net.Json;
 using BELREDOR.PictureBooks.UI;
-using BELREDOR.PictureBooks.UI.WeChat;
 using BELREDOR.Service;
 using System;
 using System.Collections.Generic;

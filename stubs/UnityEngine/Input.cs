@@ -1,13 +1,20 @@
-// Stand-in for UnityEngine.Screen, Input, Touch and TouchPhase. The screen and the pointer are
-// devices: a test sets the resolution (Screen.SetResolution), the mouse (SetMousePosition,
-// SetMouseButton) and the fingers (SetTouch, ReleaseTouch); at the start of each frame Input
-// latches that state, so that GetMouseButtonDown/Up and the touch phases hold for that one frame.
+// Stand-in for UnityEngine.Screen, Input, Touch, TouchPhase and KeyCode. The screen, the pointer
+// and the keys are devices: a test sets the resolution (Screen.SetResolution), the mouse
+// (SetMousePosition, SetMouseButton), the fingers (SetTouch, ReleaseTouch) and key presses
+// (PressKey); at the start of each frame Input latches that state, so that GetMouseButtonDown/Up,
+// GetKeyDown and the touch phases hold for that one frame.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
+    public enum KeyCode
+    {
+        None = 0,
+        Escape = 27
+    }
+
     public static class Screen
     {
         private static int s_Width = 2048;
@@ -80,6 +87,8 @@ namespace UnityEngine
         private static readonly SortedDictionary<int, Finger> s_Fingers = new SortedDictionary<int, Finger>();
         private static Touch[] s_Touches = new Touch[0];
         private static Vector3 s_MousePosition;
+        private static readonly HashSet<KeyCode> s_PendingKeys = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
 
         static Input()
         {
@@ -94,6 +103,8 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => s_Down[button];
 
         public static bool GetMouseButtonUp(int button) => s_Up[button];
+
+        public static bool GetKeyDown(KeyCode key) => s_KeysDown.Contains(key);
 
         public static int touchCount => s_Touches.Length;
 
@@ -114,6 +125,12 @@ namespace UnityEngine
             }
             s_Held[button] = pressed;
             (pressed ? s_PendingDown : s_PendingUp)[button] = true;
+        }
+
+        /// <summary>Stand-in device: presses and releases a key (Android's back button is Escape).</summary>
+        public static void PressKey(KeyCode key)
+        {
+            s_PendingKeys.Add(key);
         }
 
         /// <summary>Stand-in device: puts a finger down at a screen point, or moves it there.</summary>
@@ -144,6 +161,9 @@ namespace UnityEngine
                 s_Up[b] = s_PendingUp[b];
                 s_PendingDown[b] = s_PendingUp[b] = false;
             }
+            s_KeysDown.Clear();
+            s_KeysDown.UnionWith(s_PendingKeys);
+            s_PendingKeys.Clear();
             var touches = new List<Touch>();
             foreach (KeyValuePair<int, Finger> pair in s_Fingers.ToArray())
             {
@@ -173,6 +193,8 @@ namespace UnityEngine
             s_Fingers.Clear();
             s_Touches = new Touch[0];
             s_MousePosition = Vector3.zero;
+            s_PendingKeys.Clear();
+            s_KeysDown.Clear();
         }
     }
 }

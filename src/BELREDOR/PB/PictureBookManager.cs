@@ -31,6 +31,8 @@ namespace BELREDOR.PB
             BuglyInit.InitBuglySetting(!isRelease);
             // Assigned before any Initialize runs so the token result is not missed.
             OAuthTokenManager.onTokenCompleted = OnTokenCompleted;
+            // Set before the network check, so the retry from OnApplicationFocus finds it too.
+            Config.Root = Application.persistentDataPath;
 
             if (!NetUtil.IsNetworkReachable)
             {
@@ -53,7 +55,6 @@ namespace BELREDOR.PB
             }
             else
             {
-                Config.Root = Application.persistentDataPath;
                 BestHTTP.HTTPUpdateDelegator.IsThreaded = true;
                 Timing.RunCoroutine(OAuthTokenManager.Initialize());
             }
@@ -83,8 +84,12 @@ namespace BELREDOR.PB
                 isCloseTimeLock = false;
                 DialogueManager.Instance.HideDialogue(EnumDialogue.OverLook);
             }
+        }
 
-            if (Event.current != null && Event.current.keyCode == KeyCode.Escape)
+        private void Update()
+        {
+            // The back key arrives as Escape, read once per frame.
+            if (Input.GetKeyDown(KeyCode.Escape))
             {
                 DialogueManager.Instance.OpenDialogue(EnumDialogue.ScenesQuite, result =>
                 {

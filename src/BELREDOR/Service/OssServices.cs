@@ -22,7 +22,8 @@ namespace BELREDOR.Service
 
         static Thread thread;
         static bool isRuning = false;
-        // Set when an item is queued or the queue closes; the upload thread waits on it while the queue is empty.
+        // Set when an item is queued or the queue closes; the upload thread waits on it while the
+        // queue is empty, and looks at isRuning at least every 100 ms.
         static readonly AutoResetEvent queued = new AutoResetEvent(false);
 
         public static void Initialized(UnityAction<string> errorCallback = null)
@@ -267,7 +268,7 @@ namespace BELREDOR.Service
                         Debug.LogError(e.Message);
                     }
                 }
-                else queued.WaitOne();
+                else queued.WaitOne(100);
             }
         }
 

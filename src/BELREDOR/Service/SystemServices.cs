@@ -72,8 +72,9 @@ namespace BELREDOR.Service
         public static void Check()
         {
             // Closing first means a second Check does not leave an extra overlay, and turning the
-            // mode off removes it.
-            DialogueManager.Instance.GetDialogue(EnumDialogue.EyeProtection).Close();
+            // mode off removes it. GetDialogue gives null when the prefab is missing: no overlay
+            // to close then.
+            DialogueManager.Instance.GetDialogue(EnumDialogue.EyeProtection)?.Close();
 
             if (EyeProtectionMode)
             {

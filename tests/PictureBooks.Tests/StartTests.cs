@@ -1,0 +1,109 @@
+using System.Linq;
+using BELREDOR.Net.Json;
+using BELREDOR.PB;
+using BELREDOR.Service;
+using UnityEngine;
+using Xunit;
+
+namespace PictureBooks.Tests
+{
+    /// <summary>The start as the player runs it, low memory and quit.</summary>
+    public class StartTests : ServiceTest
+    {
+        private static bool Stored(string url)
+        {
+            lock (Backend.Store)
+            {
+                return Backend.Store.Objects.Keys.Any(k => url.EndsWith("/" + k.Substring(k.IndexOf('/') + 1)));
+            }
+        }
+
+        [Fact]
+        public void S1_StartChecksTheVersionThenOpensCloudStorageAndTheRememberedUser()
+        {
+            UseBackend();
+            UserBaseModel user = SignIn();
+            PlayerPrefs.SetInt("TimeLock", 1);
+            int published = Backend.MqttMessages.Count;
+            // The version check runs once per process; an earlier test's start may have done it.
+            typeof(PictureBookManager).GetProperty(nameof(PictureBookManager.IsCheckVersion)).SetValue(null, false);
+
+            Player.Program.Start();
+            RunUntil(() => PictureBookManager.IsCheckVersion && UserServices.CurrentUserInfo?.user_id == user.user_id);
+
+            Assert.Equal(user.phone, UserServices.CurrentUser.phone);
+            string url = OssServices.PutObjectFromBytes(new byte[] { 1, 2, 3 }, ".bin");
+            Assert.StartsWith("http://", url);
+            RunUntil(() => Stored(url));
+            RunUntil(() => Backend.MqttMessages.Skip(published).Any(m => m.Text == "start"));
+            Assert.True(SystemServices.IsTimeLock);
+            Assert.NotNull(Object.FindObjectOfType<AudioListener>());
+        }
+
+        [Fact]
+        public void S2_LowMemoryFreesTheTextureCacheThePoolAndTheUndoHistory()
+        {
+            Player.Program.Start();
+            EngineLoop.RunFrame();
+            var texture = new Texture2D(2, 2);
+            SingletonNotMono<LtextureResourePool>.Instance.AddPoolResoure("cached", "page", texture);
+            var pooled = new GameObject("pooled");
+            LGameobjectPool.Instance.Release(ObjectType.PageItem, pooled);
+            var undone = new bool[1];
+            CommandManager.Instance.SetCurrentComment("page");
+            CommandManager.Instance.ExecuteCommand(new Step(undone));
+
+            Application.RaiseLowMemory();
+
+            bool hit = false;
+            SingletonNotMono<LtextureResourePool>.Instance.Get("cached", "page", new LResourceArgs<Texture2D>(t => hit = true, e => { }));
+            Assert.False(hit);
+            Assert.True(pooled == null);
+            CommandManager.Instance.UnDoCommand();
+            Assert.False(undone[0]);
+        }
+
+        [Fact]
+        public void S3_QuitClosesTheUploadQueueAndDropsTheCaches()
+        {
+            UseBackend();
+            Player.Program.Start();
+            OssServices.Initialized();
+            RunUntil(() => Stored(OssServices.PutObjectFromBytes(new byte[] { 4 }, ".bin")));
+            Call<EnumLoadState>(cb => AssetsManager.LoadCategory(BELREDOR.PB.EnumAssetType.Category, 1, (state, total) => cb(state)));
+            Assert.NotNull(AssetsManager.GetCategory(BELREDOR.PB.EnumAssetType.Category, 1));
+
+            Application.Quit();
+            EngineLoop.RunFrame();
+
+            Assert.Null(AssetsManager.GetCategory(BELREDOR.PB.EnumAssetType.Category, 1));
+            string late = OssServices.PutObjectFromBytes(new byte[] { 5 }, ".bin");
+            EngineLoop.RunFrames(20);
+            Assert.False(Stored(late));
+        }
+
+        /// <summary>An undoable step that records whether it was undone.</summary>
+        private sealed class Step : ICommand
+        {
+            private readonly bool[] undone;
+
+            public Step(bool[] undone)
+            {
+                this.undone = undone;
+            }
+
+            public void Execute()
+            {
+            }
+
+            public void UnDo()
+            {
+                undone[0] = true;
+            }
+
+            public void Clear()
+            {
+            }
+        }
+    }
+}

@@ -320,6 +320,30 @@ namespace UnityEngine
         public static GameObject[] FindGameObjectsWithTag(string tag) =>
             s_All.Where(g => IsAlive(g) && g.tag == tag && g.activeInHierarchy).ToArray();
 
+        /// <summary>Takes the hierarchy out of the scene as a prefab asset: it gets no messages and is not found.</summary>
+        internal void MakeAsset()
+        {
+            m_Transform.Detach();
+            MakeAssetPart();
+        }
+
+        private void MakeAssetPart()
+        {
+            m_Constructing = true;
+            s_All.Remove(this);
+            foreach (Component c in m_Components)
+            {
+                if (c is Behaviour b)
+                {
+                    EngineLoop.Unregister(b);
+                }
+            }
+            foreach (Transform child in m_Transform.m_Children)
+            {
+                child.gameObject.MakeAssetPart();
+            }
+        }
+
         internal static IEnumerable<GameObject> SceneRoots() =>
             s_All.Where(g => IsAlive(g) && g.m_Transform.m_Parent == null).ToArray();
 

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources, TextAsset and JsonUtility. Resources.Load reads
 // <output>/Resources/<path>.*: a Texture2D from .png/.jpg, a TextAsset from .txt/.json/.bytes, a
 // ScriptableObject subclass filled from <path>.json by JsonUtility's rules. Prefabs are engine
-// assets that are not written here: a GameObject loads as null.
+// assets that are not written here: a GameObject loads as null, unless a test has provided one
+// (Resources.Provide) that it built in code.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -42,6 +43,22 @@ namespace UnityEngine
     public static class Resources
     {
         private static readonly Dictionary<(string, Type), Object> s_Loaded = new Dictionary<(string, Type), Object>();
+        private static readonly Dictionary<string, Object> s_Provided = new Dictionary<string, Object>();
+
+        static Resources()
+        {
+            EngineLoop.ResetRequested += s_Provided.Clear;
+        }
+
+        /// <summary>
+        /// Stand-in: a test puts an asset it built at a Resources path, as the engine's build would
+        /// have; a GameObject becomes a prefab, out of the scene. Reset forgets these.
+        /// </summary>
+        public static void Provide(string path, Object asset)
+        {
+            (asset as GameObject)?.MakeAsset();
+            s_Provided[path] = asset;
+        }
 
         public static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
@@ -51,6 +68,10 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
+            if (s_Provided.TryGetValue(path, out Object provided) && systemTypeInstance.IsInstanceOfType(provided))
+            {
+                return provided;
+            }
             if (s_Loaded.TryGetValue((path, systemTypeInstance), out Object cached) && cached)
             {
                 return cached;

@@ -483,9 +483,10 @@ namespace BELREDOR.Dialogue
             {
                 foreach (YUserHead yUserHead in SetPersonDialogue.userAvatars)
                 {
-                    // Uses a substring match on the phone number; isSamePhone is a field and is
-                    // reset at the end of this branch.
-                    if (yUserHead.userModel.phone.Contains(phoneNum.text))
+                    // Uses a substring match on the signed-in phone number (in recovery step two
+                    // phoneNum holds the new password); isSamePhone is a field and is reset at the
+                    // end of this branch.
+                    if (yUserHead.userModel.phone.Contains(UserServices.CurrentUser.phone))
                     {
                         isSamePhone = true;
                     }
@@ -494,7 +495,7 @@ namespace BELREDOR.Dialogue
                 {
                     foreach (YUserHead yUserHead in SetPersonDialogue.userAvatars)
                     {
-                        if (yUserHead.userModel.phone.Contains(phoneNum.text))
+                        if (yUserHead.userModel.phone.Contains(UserServices.CurrentUser.phone))
                         {
                             yUserHead.IniteItem(yUserHead.userModel, UserState.Login);
                             yUserHead.Inite();

@@ -25,8 +25,8 @@ namespace BELREDOR.Dialogue
         {
             // Marks that the zoom-in ran, so EndMove animates back instead of just hiding.
             isStart = true;
-            if (transform.childCount >= 1)
-                transform.SetSiblingIndex(transform.childCount - 1);
+            // Last among the dialog canvas's children, so the zoom covers the other dialogs.
+            transform.SetAsLastSibling();
             transform.localScale = Vector3.one;
             selfRectTransform.SetAnchor(0, 0, 0, 0);
 

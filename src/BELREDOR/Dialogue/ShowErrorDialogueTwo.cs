@@ -34,15 +34,6 @@ namespace BELREDOR.Dialogue
         }
 
         /// <summary>
-        /// Start hides the object on its first frame, so the dialogue stays invisible until Show is
-        /// called.
-        /// </summary>
-        public void Start()
-        {
-            gameObject.SetActive(false);
-        }
-
-        /// <summary>
         /// Earlier callbacks are cleared, so only the latest pair runs. The strings fill textList
         /// in order, and more strings than text fields throws.
         /// </summary>

@@ -120,7 +120,7 @@ namespace PictureBooks.Tests
             SetSystemDialogue system = Get<SetSystemDialogue>(EnumDialogue.SetSystem);
             Assert.True(system.gameObject.activeSelf);
             Assert.Equal(new[] { "off", "off", "on", "side", "other" }, system.btnIcon.Select(i => i.texture.name));
-            Assert.Equal(("07:05", "21:30"), (system.GetComponentInChildren<YSyetemTime>().timeTexts[0].text, system.GetComponentInChildren<YSyetemTime>().timeTexts[1].text));
+            Assert.Equal(new[] { "07:05", "21:30" }, system.GetComponentInChildren<YSyetemTime>().timeTexts.Select(t => t.text));
             Assert.Equal(Vector3.zero, Part<RectTransform>(system, "timeChange").localScale);
             Assert.Equal(("2MB", "蓝天白云 V " + Application.version), (Part<Text>(system, "cacheSize").text, Part<Text>(system, "versionChecker").text));
 

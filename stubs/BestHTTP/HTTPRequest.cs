@@ -2,7 +2,8 @@
 // out as application/x-www-form-urlencoded. The callback runs on the main thread: once when the
 // request ends, and with UseStreaming also once per StreamFragmentSize bytes received (State
 // Processing) before the final call (State Finished, IsStreamingFinished). A request that fails
-// ends in Error, ConnectionTimedOut or TimedOut with Exception set and a null response.
+// ends in Error, ConnectionTimedOut or TimedOut with Exception set and a null response. Like the
+// library, sending makes its cache folder, persistentDataPath/HTTPCache; nothing is cached there.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -78,6 +79,7 @@ namespace BestHTTP
 
         public HTTPRequest Send()
         {
+            Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "HTTPCache"));
             State = HTTPRequestStates.Queued;
             int generation = s_Generation;
             Task.Run(() => RunAsync(generation));

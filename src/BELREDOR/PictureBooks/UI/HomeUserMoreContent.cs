@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using BELREDOR.Dialogue;
 using BELREDOR.PB;
 using BELREDOR.Service;
@@ -20,6 +21,8 @@ namespace BELREDOR.PictureBooks.UI
         [SerializeField]
         LoadModelType modelType;
         int loadPageId = 1;
+        // The item each tile was last given, to fill the tiles that came into view before their page.
+        readonly Dictionary<GameObject, int> shownItems = new Dictionary<GameObject, int>();
 
         // Use this for initialization
         void Start()
@@ -96,6 +99,7 @@ namespace BELREDOR.PictureBooks.UI
             }
             grid.maxIndex = 0;
             grid.enabled = true;
+            shownItems.Clear();
         }
 
         private void OnInitializeItem(GameObject item, int wrapIndex, int realIndex)
@@ -111,16 +115,23 @@ namespace BELREDOR.PictureBooks.UI
                 if (i >= loadPageId)
                 {
                     // Scrolling is disabled until the page arrives, whatever state the load
-                    // returns, so items beyond the cached data are not shown in the meantime.
+                    // returns, so no more items past the cached data come into view in the
+                    // meantime; the tiles already in view are filled when it arrives.
                     scroll.enabled = false;
                     LoadNextPageModel(i + 1, (state, count) =>
                     {
                         scroll.enabled = true;
+                        foreach (var shown in shownItems)
+                        {
+                            InitItemModel(shown.Key, shown.Value);
+                        }
                     });
                     loadPageId = i + 1;
                 }
             }
-            // Items past the cached data are left unchanged by InitItemModel's bounds checks.
+            // Items past the cached data are left unchanged by InitItemModel's bounds checks
+            // until their page arrives.
+            shownItems[item] = realIndex;
             InitItemModel(item, realIndex);
         }
 

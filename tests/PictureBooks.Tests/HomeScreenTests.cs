@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
@@ -9,6 +10,7 @@ using BELREDOR.Net.Json;
 using BELREDOR.PB;
 using BELREDOR.PictureBooks.UI;
 using BELREDOR.Service;
+using RenderHeads.Media.AVProVideo.Demos;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -98,9 +100,13 @@ namespace PictureBooks.Tests
         /// Provides the prefab the code loads from Resources: a component of type T, wired, 100 by
         /// 100; a dialog's stays hidden until shown.
         /// </summary>
-        internal static T Provide<T>(string path) where T : Component
+        internal static T Provide<T>(string path, params Type[] more) where T : Component
         {
             T prefab = Built<T>();
+            foreach (Type type in more)
+            {
+                prefab.gameObject.AddComponent(type);
+            }
             ((RectTransform)prefab.transform).sizeDelta = new Vector2(100, 100);
             Resources.Provide(path, prefab.gameObject);
             prefab.gameObject.SetActive(!(prefab is Dialogue));
@@ -269,6 +275,317 @@ namespace PictureBooks.Tests
             EngineLoop.RunFrames(2);
             var shown = Tiles(grid).OrderBy(t => -t.transform.localPosition.y).ThenBy(t => t.transform.localPosition.x).Select(t => t.nameText.text);
             Assert.Equal(Enumerable.Range(15, 21).Select(i => "课件" + i.ToString("00")), shown);
+        }
+    
+        /// <summary>The links the app opened in the browser while the action ran.</summary>
+        internal static List<string> Opened(Action action)
+        {
+            var opened = new List<string>();
+            Application.LogCallback log = (message, stack, type) =>
+            {
+                if (message.StartsWith("Application.OpenURL: "))
+                {
+                    opened.Add(message.Substring("Application.OpenURL: ".Length));
+                }
+            };
+            Application.logMessageReceived += log;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+            }
+            return opened;
+        }
+
+        /// <summary>The activity space with its rows and tabs, the tabs each a toggle.</summary>
+        private static HomeActivityContent ActivitySpace()
+        {
+            Provide<RHomeItemTrigger>("Prefabs/HomeManager/TemplatePBPrefab");
+            Provide<RHomeItemTrigger>("Prefabs/HomeManager/ActivityPBPrefab");
+            HomeActivityContent activity = Built<HomeActivityContent>();
+            activity.templatePB = Row(activity.transform, "templates");
+            activity.activityPB = Row(activity.transform, "works");
+            activity.videoPB = Row(activity.transform, "videos");
+            foreach (GameObject tab in new[] { activity.activityBtn, activity.everydayBtn, activity.userBtn })
+            {
+                tab.AddComponent<Toggle>();
+            }
+            activity.moreBtn.SetActive(false);
+            activity.videoMoreBtn.SetActive(false);
+            activity.gameObject.SetActive(true);
+            return activity;
+        }
+
+        /// <summary>H3: the activity's entered books and videos, the templates, "more" past three, its tab chosen and its page opened; a sign-in refreshes the rows in place.</summary>
+        [Fact]
+        public void H3_ActivitySpaceShowsEntriesTemplatesAndItsPage()
+        {
+            UseBackend();
+            HomeServices.EnumHomeSpace = EnumHomeSpace.Activity;
+            HomeActivityContent activity = ActivitySpace();
+            activity.ActivitySpaceInit();
+            RunUntil(() => activity.templatePB.gameObject.activeSelf && activity.videoPB.gameObject.activeSelf && Shown(activity.activityPB));
+
+            Assert.Equal(new[] { "小猫钓鱼", "森林音乐会", "认识颜色", "数一数" }, Names(activity.activityPB));
+            Assert.Equal(new[] { "讲故事", "唱儿歌" }, Names(activity.videoPB));
+            Assert.Equal(new[] { "森林音乐会", "认识颜色" }, Names(activity.templatePB));
+            Assert.Equal((4, 2, 2), (activity.activityPB.maxIndex, activity.videoPB.maxIndex, activity.templatePB.maxIndex));
+            Assert.Equal((true, false), (activity.moreBtn.activeSelf, activity.videoMoreBtn.activeSelf));
+            Assert.True(activity.activityBtn.GetComponent<Toggle>().isOn);
+            Assert.Equal(new[] { Backend.AssetsUrl + "/activity/index.html" }, Opened(activity.titleBtn.onClick.Invoke));
+
+            JsonArray works = (JsonArray)Backend.Store.Activity["work"];
+            lock (Backend.Store)
+            {
+                works.Add(new JsonObject { ["courseware_id"] = "2024seeddeck0001", ["name"] = "新作品" });
+            }
+            try
+            {
+                SignIn();
+                RunUntil(() => activity.activityPB.transform.childCount == 5);
+                Assert.Equal(new[] { "小猫钓鱼", "森林音乐会", "认识颜色", "数一数", "新作品" }, Names(activity.activityPB));
+                Assert.Equal((5, 2), (activity.activityPB.maxIndex, activity.videoPB.transform.childCount));
+                Assert.NotEqual(0f, activity.refeshBtn.localEulerAngles.z);
+            }
+            finally
+            {
+                lock (Backend.Store)
+                {
+                    works.RemoveAt(4);
+                }
+            }
+        }
+
+        /// <summary>H3: without an activity the space hides its tab and a remembered activity space falls back to the daily one.</summary>
+        [Fact]
+        public void H3_WithoutAnActivityTheDailySpaceIsChosen()
+        {
+            UseBackend();
+            HomeServices.EnumHomeSpace = EnumHomeSpace.Activity;
+            string path = Config.API.activityInfo;
+            Config.API.activityInfo = "api/v2/nothing";
+            try
+            {
+                HomeActivityContent activity = ActivitySpace();
+                activity.everydayBtn.SetActive(false);
+                activity.ActivitySpaceInit();
+                RunUntil(() => !activity.activityBtn.activeSelf);
+                Assert.Equal(EnumHomeSpace.EveryDay, HomeServices.EnumHomeSpace);
+                Assert.True(activity.everydayBtn.activeSelf && activity.everydayBtn.GetComponent<Toggle>().isOn);
+                Assert.False(activity.activitySpace.activeSelf);
+                Assert.Equal(0, activity.activityPB.transform.childCount);
+            }
+            finally
+            {
+                Config.API.activityInfo = path;
+            }
+        }
+    
+        /// <summary>A deck of a new user on the server, opened for browsing (HomeServices.CurrentCM); its id.</summary>
+        private static string BrowsedDeck(string name)
+        {
+            string id = Decks(SignIn().user_id, 1, name, 1)[0];
+            Assert.Equal(0, Call<int, string>(cb => HomeServices.BrowseCourseware(id, cb)).Item1);
+            return id;
+        }
+
+        /// <summary>H4: the cover picker lists the still covers with their pictures and the animated ones with their first frames.</summary>
+        [Fact]
+        public void H4_CoverPickerListsStillAndAnimatedCovers()
+        {
+            UseBackend();
+            Provide<RCoverItemTrigger>("Prefabs/HomeManager/CoverChangeItemPrefab", typeof(RawImage), typeof(UniGifImage));
+            HomeCoverContent covers = Built<HomeCoverContent>();
+            covers.staticCoverGrid = Row(covers.transform, "stills");
+            covers.unStaticCoverGrid = Row(covers.transform, "gifs");
+            covers.cover = Ui("cover", covers.transform, typeof(UniGifImage)).GetComponent<UniGifImage>();
+            covers.coverChange = Ui("coverChange", covers.transform, typeof(UniGifImage)).GetComponent<UniGifImage>();
+            covers.staticCoverGrid.gameObject.SetActive(true);
+            covers.unStaticCoverGrid.gameObject.SetActive(true);
+            covers.gameObject.SetActive(true);
+            RawImage[] Pictures(GridAndLoop grid) => grid.GetComponentsInChildren<RawImage>(true);
+            RunUntil(() => covers.staticCoverGrid.maxIndex > 0 && covers.unStaticCoverGrid.maxIndex == 3
+                && Pictures(covers.staticCoverGrid).Concat(Pictures(covers.unStaticCoverGrid)).All(p => p.texture != null));
+            int stills;
+            lock (Backend.Store)
+            {
+                stills = Backend.Store.Covers.Count(c => (int)c["cover_type"] == 1);
+            }
+            Assert.Equal(stills, covers.staticCoverGrid.transform.childCount);
+            Assert.Equal(stills, covers.staticCoverGrid.maxIndex);
+            Assert.Equal(3, covers.unStaticCoverGrid.transform.childCount);
+            Assert.Equal(Color.red, ((Texture2D)Pictures(covers.unStaticCoverGrid)[0].texture).GetPixel(0, 0));
+
+            covers.gameObject.SetActive(false);
+            covers.gameObject.SetActive(true);
+            EngineLoop.RunFrames(3);
+            Assert.Equal(3, covers.unStaticCoverGrid.transform.childCount);
+        }
+
+        /// <summary>H4: the title of the browsed book is renamed from its edit button; a refused name goes back and tells the user.</summary>
+        [Fact]
+        public void H4_BookTitleIsRenamedOnTheServer()
+        {
+            UseBackend();
+            Provide<ShowErrorDialogue>("Prefabs/Dialogues/ShowError");
+            string id = BrowsedDeck("旧名");
+            var input = Ui("title", null, typeof(Text), typeof(InputField)).GetComponent<InputField>();
+            input.textComponent = input.GetComponent<Text>();
+            input.textComponent.fontSize = 40;
+            input.text = "旧名01";
+            RectTransform button = Ui("edit", input.transform, typeof(Image), typeof(Button));
+            button.gameObject.SetActive(false);
+            var edit = button.gameObject.AddComponent<HomeTextEdit>();
+            edit.anotherTitle = Ui("cover title", null, typeof(InputField)).GetComponent<InputField>();
+            button.gameObject.SetActive(true);
+            Assert.False(input.enabled);
+            Assert.Equal(60f, button.localPosition.x);
+
+            button.GetComponent<Button>().onClick.Invoke();
+            Assert.True(input.isFocused);
+            input.text = "新名字";
+            Assert.Equal(40f, button.localPosition.x);
+            input.DeactivateInputField();
+            Assert.False(input.enabled);
+            RunUntil(() => edit.anotherTitle.text == "新名字");
+            lock (Backend.Store)
+            {
+                Assert.Equal("新名字", (string)Backend.Store.FindCourseware(id)["courseware_name"]);
+                Backend.Store.Coursewares.Remove(Backend.Store.FindCourseware(id));
+            }
+
+            button.GetComponent<Button>().onClick.Invoke();
+            input.text = "再改";
+            input.DeactivateInputField();
+            RunUntil(() => input.text == "新名字");
+            var error = UnityEngine.Object.FindObjectOfType<ShowErrorDialogue>();
+            Assert.StartsWith("课件名称更改失败", error.GetComponentsInChildren<Text>()[0].text);
+            Assert.Equal("新名字", edit.anotherTitle.text);
+        }
+    
+        public override void Dispose()
+        {
+            Time.timeScale = 1f;
+            base.Dispose();
+        }
+
+        /// <summary>The video dialog with its player, as the prefab holds them; the picture shows on the player's object.</summary>
+        private static void ProvideVideoDialog()
+        {
+            ShowVideoDialogue dialog = Built<ShowVideoDialogue>();
+            RVideoControl control = Wire(dialog.gameObject.AddComponent<RVideoControl>());
+            control.obj = control.image.gameObject;
+            Resources.Provide("Prefabs/Dialogues/ShowVideoDialogue", dialog.gameObject);
+        }
+
+        /// <summary>Taps a home tile showing the video; the video dialog that opens.</summary>
+        private static ShowVideoDialogue TapVideo(Action<RHomeItemTrigger> show)
+        {
+            RHomeItemTrigger tile = Wire(Ui("tile", null).gameObject.AddComponent<RHomeItemTrigger>());
+            show(tile);
+            tile.OnPointerClick(null);
+            return UnityEngine.Object.FindObjectOfType<ShowVideoDialogue>();
+        }
+
+        /// <summary>H8: an activity video plays with its introduction; pause, play, volume, full screen, the controls fading, and close.</summary>
+        [Fact]
+        public void H8_ActivityVideoPlaysWithItsControls()
+        {
+            UseBackend();
+            ProvideVideoDialog();
+            ActivityVideoModel video = Ok<ActivityModel>((ok, err) => ActivityServices.LoadActivity(0, ok, err)).video[0];
+            RHomeItemTrigger tile = null;
+            ShowVideoDialogue dialog = TapVideo(t => (tile = t).Intialize(null, null, video));
+            RVideoControl control = dialog.GetComponent<RVideoControl>();
+            RunUntil(() => control.vPlayer.isPlaying);
+            Assert.Equal(video.oss_url, control.vPlayer.url);
+            Assert.Equal((true, false), (control.introducePanle.activeSelf, dialog.topShareBtn.activeSelf));
+            Assert.Equal(("讲故事", "1   小明   (阳光幼儿园)", "6"), (dialog.pbNameText.text, dialog.infoText.text, dialog.voteNumText.text));
+            Assert.Equal((true, false), (control.btn_Pause.gameObject.activeSelf, control.btn_Play.gameObject.activeSelf));
+            dialog.voteTrigger.OnPointerClick(null);
+            dialog.voteTrigger.OnPointerClick(null);
+            Assert.Equal(("7", "7"), (dialog.voteTrigger.GetComponentInChildren<Text>().text, tile.voteTrigger.GetComponentInChildren<Text>().text));
+
+            control.btn_Pause.onClick.Invoke();
+            Assert.False(control.vPlayer.isPlaying);
+            Assert.Equal((0f, true), (Time.timeScale, control.btn_Play.gameObject.activeSelf));
+            control.btn_Play.onClick.Invoke();
+            Assert.True(control.vPlayer.isPlaying);
+            Assert.Equal(1f, Time.timeScale);
+
+            control.OnVolumeBtnClick();
+            control.sliderSource.value = 0.25f;
+            Assert.Equal(0.25f, control.source.volume);
+            control.OnPointerUp(null);
+            Assert.False(control.sliderSource.gameObject.activeSelf);
+
+            Vector2 small = control.rect.sizeDelta;
+            Assert.Equal(Mathf.Round(0.6591797f * UnityEngine.Screen.width), Mathf.Round(small.x));
+            control.SwitchFullScreen();
+            RunUntil(() => control.rect.sizeDelta.x == UnityEngine.Screen.width);
+            Assert.Equal((Color.black, false), (control.mask.color, control.introducePanle.activeSelf));
+            control.SwitchFullScreen();
+            RunUntil(() => control.rect.sizeDelta == small);
+            Assert.True(control.introducePanle.activeSelf);
+
+            RunUntil(() => !control.canvasGroup.blocksRaycasts && control.canvasGroup.alpha == 0f);
+            control.CloseVideoPanle();
+            Assert.False(dialog.gameObject.activeSelf);
+        }
+
+        /// <summary>H8: a collected video plays its local copy when there is one; one with neither copy nor link is reported.</summary>
+        [Fact]
+        public void H8_CollectedVideoPrefersItsLocalCopyAndAMissingOneIsReported()
+        {
+            UseBackend();
+            ProvideVideoDialog();
+            Provide<ShowErrorDialogue>("Prefabs/Dialogues/ShowError");
+            string local = Path.Combine(Application.persistentDataPath, "video.mp4");
+            File.WriteAllBytes(local, new byte[64]);
+            var video = new RecVideoModel { name = "我的视频", local_path = local, oss_url = Backend.AssetsUrl + "/videos/sample.mp4" };
+            ShowVideoDialogue dialog = TapVideo(tile => tile.Intialize(null, null, video));
+            RVideoControl control = dialog.GetComponent<RVideoControl>();
+            RunUntil(() => control.vPlayer.isPlaying);
+            Assert.Equal(local, control.vPlayer.url);
+            Assert.Equal((false, true), (control.introducePanle.activeSelf, dialog.topShareBtn.activeSelf));
+
+            TapVideo(tile => tile.Intialize(null, null, new RecVideoModel { name = "丢了" }));
+            Assert.False(dialog.gameObject.activeSelf);
+            var error = UnityEngine.Object.FindObjectOfType<ShowErrorDialogue>();
+            Assert.Equal("视频文件不存在！", error.GetComponentsInChildren<Text>()[0].text);
+        }
+
+        /// <summary>
+        /// H8: the progress bar steps on with the video without seeking it, so a seek stays where the
+        /// user dragged it; a second video leaves one seek listener on the bar.
+        /// </summary>
+        [Fact]
+        public void H8_ProgressBarFollowsTheVideoWithoutSeekingIt()
+        {
+            UseBackend();
+            ProvideVideoDialog();
+            var video = new RecVideoModel { name = "视频", oss_url = Backend.AssetsUrl + "/videos/sample.mp4" };
+            ShowVideoDialogue dialog = TapVideo(tile => tile.Intialize(null, null, video));
+            RVideoControl control = dialog.GetComponent<RVideoControl>();
+            RunUntil(() => control.vPlayer.isPlaying);
+            EngineLoop.RunFrame();
+            // The stand-in decodes nothing, so its length (frames / rate) is 0: the bar gets the
+            // length a decoded one-minute video gives it.
+            control.sliderVideo.maxValue = 60;
+            RunUntil(() => control.sliderVideo.value >= 1);
+            RunUntil(() => control.vPlayer.time >= 1.6);
+            control.sliderVideo.value = 20;
+            Assert.Equal(("00:20", 20.0), (control.text_Time.text, control.vPlayer.time));
+            RunUntil(() => control.sliderVideo.value >= 21);
+            Assert.InRange(control.vPlayer.time, 20.2, 20.8);
+
+            TapVideo(tile => tile.Intialize(null, null, video));
+            RunUntil(() => control.vPlayer.isPlaying);
+            EngineLoop.RunFrame();
+            Assert.Equal(1, control.sliderVideo.onValueChanged.ListenerCount);
         }
     }
 }

@@ -308,7 +308,9 @@ namespace UnityEngine.UI
             set => Set(value);
         }
 
-        private void Set(float input)
+        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
+
+        private void Set(float input, bool sendCallback = true)
         {
             float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
             if (m_WholeNumbers)
@@ -320,7 +322,10 @@ namespace UnityEngine.UI
                 return;
             }
             m_Value = v;
-            m_OnValueChanged.Invoke(v);
+            if (sendCallback)
+            {
+                m_OnValueChanged.Invoke(v);
+            }
         }
     }
 

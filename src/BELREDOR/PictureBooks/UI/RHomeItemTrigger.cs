@@ -15,13 +15,15 @@ namespace BELREDOR.PictureBooks.UI
     /// isUser), a template, a recorded video, or an activity's book or video. It shows the
     /// thumbnail and the name, hands a drag that starts across to its row and one that starts up
     /// or down to the page, and a tap opens it: a video plays in the video dialog, anything else
-    /// opens its courseware's cover page. The kind tapped is kept in HomeServices.CurrentItem.
+    /// opens its courseware's cover page; an activity video's dialog also shows its entry and vote. The kind tapped is kept in HomeServices.CurrentItem.
     /// </summary>
     public class RHomeItemTrigger : MonoBehaviour, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         public RawImage thumImage;
         public Text nameText;
         public GameObject loading;
+        /// <summary>An activity video's vote count, kept in step with a vote cast in its video dialog.</summary>
+        public RItemVoteTrigger voteTrigger;
 
         private ScrollRect rowScroll;
         private ScrollRect spaceScroll;
@@ -61,6 +63,10 @@ namespace BELREDOR.PictureBooks.UI
         {
             Show(inner, outer, EnumHomeItem.ActivityVideo, model.cover_url, model.name);
             video = model;
+            if (voteTrigger != null)
+            {
+                voteTrigger.InitVoteBtn(model, false, null);
+            }
         }
 
         public void OnPointerClick(PointerEventData eventData)
@@ -71,6 +77,10 @@ namespace BELREDOR.PictureBooks.UI
                 // Code 0 is a collected video, 1 an activity video.
                 DialogueManager.Instance.OpenDialogue(EnumDialogue.ShowVideoDialogue);
                 DialogueManager.Instance.ShowDetail(EnumDialogue.ShowVideoDialogue, itemType == EnumHomeItem.Video ? 0 : 1, JsonUtil.ObjectToString(video));
+                if (itemType == EnumHomeItem.ActivityVideo)
+                {
+                    (DialogueManager.Instance.GetDialogue(EnumDialogue.ShowVideoDialogue) as ShowVideoDialogue)?.InitActivity((ActivityVideoModel)video, voteTrigger);
+                }
             }
             else
             {

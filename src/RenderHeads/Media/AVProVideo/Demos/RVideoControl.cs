@@ -164,6 +164,8 @@ namespace RenderHeads.Media.AVProVideo.Demos
                 btn_Pause.onClick.AddListener(() => { OnPauseBtnClick(); });
                 sliderSource.value = source.volume;
                 sliderSource.onValueChanged.AddListener((float a) => { ChangeSource(sliderSource.value); });
+                // Only a change the user makes seeks the video; the steps in Update do not notify.
+                sliderVideo.onValueChanged.AddListener((float a) => { ChangeVideo(sliderVideo.value); });
                 isInit = true;
             }
             Init(urlNetWork);
@@ -275,7 +277,6 @@ namespace RenderHeads.Media.AVProVideo.Demos
                     hour = ((int)time) / 60;
                     mint = ((int)time) % 60;
                     text_Count.text = string.Format("{0:D2}:{1:D2}", hour, mint);
-                    sliderVideo.onValueChanged.AddListener((float a) => { ChangeVideo(sliderVideo.value); });
                     isShow = !isShow;
                 }
             }
@@ -293,11 +294,11 @@ namespace RenderHeads.Media.AVProVideo.Demos
                 if (isVideo)
                 {
                     // The slider is moved one step per second of scaled time, so it stops while
-                    // timeScale is 0.
+                    // timeScale is 0; the step does not seek the video.
                     time_Count += Time.deltaTime;
                     if (time_Count - time_Current >= 1)
                     {
-                        sliderVideo.value++;
+                        sliderVideo.SetValueWithoutNotify(sliderVideo.value + 1);
                         time_Current = time_Count;
                     }
                 }

@@ -4,12 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
+using BELREDOR.Courseware;
 using BELREDOR.Dialogue;
 using BELREDOR.Misc;
 using BELREDOR.Net.Json;
 using BELREDOR.PB;
 using BELREDOR.PictureBooks.UI;
 using BELREDOR.Service;
+using cn.sharesdk.unity3d;
 using RenderHeads.Media.AVProVideo.Demos;
 using UnityEngine;
 using UnityEngine.UI;
@@ -74,7 +76,7 @@ namespace PictureBooks.Tests
                 dropdown.options.Add(new Dropdown.OptionData("男"));
                 dropdown.options.Add(new Dropdown.OptionData("女"));
             }
-            if (depth > 0 && type.Assembly == typeof(HomeManager).Assembly)
+            if (depth > 0 && type.Assembly == typeof(HomeManager).Assembly && !(component is Graphic))
             {
                 Wire(component, depth - 1);
             }
@@ -586,6 +588,180 @@ namespace PictureBooks.Tests
             RunUntil(() => control.vPlayer.isPlaying);
             EngineLoop.RunFrame();
             Assert.Equal(1, control.sliderVideo.onValueChanged.ListenerCount);
+        }
+    
+        /// <summary>The link each share since the last call sent, with its platform, title and picture.</summary>
+        private static (PlatformType, string, string, string)[] Shares()
+        {
+            var shares = ShareSDK.Shares.Select(x => (x.Platform, x.Content.Url, x.Content.Title, x.Content.ImageUrl)).ToArray();
+            Assert.All(ShareSDK.Shares, x => Assert.Equal((ContentType.Webpage, x.Content.Url), (x.Content.ShareType, x.Content.TitleUrl)));
+            ShareSDK.Shares.Clear();
+            return shares;
+        }
+
+        /// <summary>Opens the QR code dialog through the share button; the link its code reads.</summary>
+        private static string QRCode(Action share)
+        {
+            share();
+            QRCodeDialogue dialog = UnityEngine.Object.FindObjectOfType<QRCodeDialogue>();
+            string link = QRService.Recognition((Texture2D)dialog.img.texture);
+            dialog.Close();
+            return link;
+        }
+
+        /// <summary>H7: the browsed book and a played video are shared to WeChat, QQ and Moments through the SDK, and as QR codes.</summary>
+        [Fact]
+        public void H7_BookAndVideoAreSharedAndShownAsQRCodes()
+        {
+            UseBackend();
+            new GameObject("SDK", typeof(ShareSDK));
+            Provide<QRCodeDialogue>("Prefabs/Dialogues/QRCodeDialogue");
+            Assert.Equal(0, Call<int, string>(cb => HomeServices.BrowseCourseware("2024seeddeck0001", cb)).Item1);
+            var panel = Ui("share", null).gameObject.AddComponent<HomeSharePanle>();
+            panel.ShareWechat();
+            panel.ShareQQ();
+            panel.ShareFriendZone();
+            string book = Config.ShareCM("2024seeddeck0001");
+            string cover = HomeServices.CurrentCM.thum_url;
+            Assert.StartsWith(Backend.AssetsUrl, cover);
+            Assert.Equal(new[] { (PlatformType.WeChat, book, "小猫钓鱼", cover), (PlatformType.QQ, book, "小猫钓鱼", cover), (PlatformType.WeChatMoments, book, "小猫钓鱼", cover) }, Shares());
+            Assert.Equal(book, QRCode(panel.ShareQRCode));
+
+            ProvideVideoDialog();
+            var video = new RecVideoModel { name = "我的视频", oss_url = Backend.AssetsUrl + "/videos/sample.mp4", cover_url = Backend.AssetsUrl + "/img/red.png" };
+            ShowVideoDialogue dialog = TapVideo(tile => tile.Intialize(null, null, video));
+            dialog.ShareQQ();
+            Assert.Equal(new[] { (PlatformType.QQ, Config.ShareVideo(video.oss_url), "我的视频", video.cover_url) }, Shares());
+            Assert.Equal(Config.ShareVideo(video.oss_url), QRCode(dialog.ShareQRCode));
+        }
+
+        /// <summary>H7: the editor's share panel shares the open page of the book, and as a QR code.</summary>
+        [Fact]
+        public void H7_OpenPageIsSharedFromTheSharePanel()
+        {
+            UseBackend();
+            new GameObject("SDK", typeof(ShareSDK));
+            Provide<QRCodeDialogue>("Prefabs/Dialogues/QRCodeDialogue");
+            Provide<SharePrefabDialogue>("Prefabs/Dialogues/SharePanle");
+            CoursewareManager.OpenCourseware("2024seeddeck0001", "2024seedpage0002");
+            try
+            {
+                RunUntil(() => CoursewareManager.CurrentPM != null);
+                DialogueManager.Instance.OpenDialogue(EnumDialogue.SharePanle);
+                var panel = UnityEngine.Object.FindObjectOfType<SharePrefabDialogue>();
+                panel.ShareFriendZone();
+                string page = Config.ShareCM("2024seeddeck0001", "2024seedpage0002");
+                Assert.Equal(new[] { (PlatformType.WeChatMoments, page, "小猫钓鱼", CoursewareManager.CurrentPM.icon_url) }, Shares());
+                Assert.Equal(page, QRCode(panel.ShareQRCode));
+                panel.CloseSharePanle();
+                Assert.False(panel.gameObject.activeSelf);
+            }
+            finally
+            {
+                CoursewareManager.ClearData();
+            }
+        }
+    
+        /// <summary>The home screen with its activity space, shown; it has been kept for the Home scene's load.</summary>
+        private static HomeManager Home()
+        {
+            HomeManager home = Built<HomeManager>();
+            home.activitySpace = ActivitySpace();
+            ((RectTransform)home.userAvatar.transform).sizeDelta = new Vector2(200, 200);
+            UnityEngine.Object.DontDestroyOnLoad(home.gameObject);
+            home.gameObject.SetActive(true);
+            return home;
+        }
+
+        /// <summary>
+        /// H9: the home screen set up for the signed-in user when the Home scene has loaded (their
+        /// space, name, round avatar, menu side); a tapped book opens in the browse scene, a missing
+        /// one is reported.
+        /// </summary>
+        [Fact]
+        public void H9_HomeSetsUpForTheUserAndOpensATappedBook()
+        {
+            UseBackend();
+            Provide<ShowErrorDialogue>("Prefabs/Dialogues/ShowError");
+            UserBaseModel user = SignIn();
+            SystemServices.NavigationPos = 1;
+            HomeServices.EnumHomeSpace = EnumHomeSpace.UserSpace;
+            HomeManager home = Home();
+            Assert.True(home.userSpaceToggle.activeSelf && home.userToggle.isOn);
+            Assert.Equal(new Vector3(923.5f, 0f, 0f), home.userRect.localPosition);
+
+            OMScenesManager.LoadScene(EnumSceneType.Home, UnityEngine.SceneManagement.LoadSceneMode.Single);
+            RunUntil(() => home.userAvatar.texture != null);
+            Assert.Equal((user.username, 30), (home.userName.text, Application.targetFrameRate));
+            Assert.Equal(new[] { 100, 100, 100, 100 }, home.userAvatar.Radius);
+            Assert.NotSame(ConstValues.DefaultTexture, home.userAvatar.texture);
+
+            RHomeItemTrigger tile = Wire(Ui("tile", null).gameObject.AddComponent<RHomeItemTrigger>());
+            tile.Intialize(null, null, new RecCoursewareModel { courseware_id = "nothing" });
+            tile.OnPointerClick(null);
+            Assert.True(tile.loading.activeSelf);
+            RunUntil(() => !tile.loading.activeSelf);
+            Assert.Equal("课件打开失败，请重试", UnityEngine.Object.FindObjectOfType<ShowErrorDialogue>().GetComponentsInChildren<Text>()[0].text);
+
+            tile.Intialize(null, null, new RecCoursewareModel { courseware_id = "2024seeddeck0001" });
+            tile.OnPointerClick(null);
+            RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.PBBrowse);
+            Assert.Equal(("2024seeddeck0001", EnumHomeItem.Everyday), (HomeServices.CurrentCM.courseware_id, HomeServices.CurrentItem));
+        }
+    
+        /// <summary>
+        /// H9: the account button opens the code login, phone cleared, when signed out, and the
+        /// user's panel with their stored accounts when signed in; the settings button opens the
+        /// settings, where choosing the right side moves the home menu.
+        /// </summary>
+        [Fact]
+        public void H9_AccountAndSettingsButtonsOpenTheirDialogs()
+        {
+            UseBackend();
+            UserServices.SignOut();
+            Provide<LoginDialogue>("Prefabs/Dialogues/Login");
+            Provide<SetPersonDialogue>("Prefabs/Dialogues/SetPerson");
+            Provide<SetSystemDialogue>("Prefabs/Dialogues/SetSystem");
+            LGameObjectDataItem heads = Resources.Load<LGameObjectData>("Page/GameObjectData").prefabList.Single(i => i.prefabType == ObjectType.UserHead);
+            heads.prefab = Provide<YUserHead>("Prefabs/Test/UserHead").gameObject;
+            Built<YSyetemTime>().gameObject.SetActive(true);
+            // The HTTP library's cache folder, which the settings' cache size reads.
+            Directory.CreateDirectory(Application.persistentDataPath + "/HTTPCache");
+            HomeManager home = Home();
+            try
+            {
+                var login = (LoginDialogue)DialogueManager.Instance.GetDialogue(EnumDialogue.Login);
+                login.phoneNum.text = "13800000000";
+                home.OpenUserAccount();
+                Assert.True(login.gameObject.activeSelf);
+                Assert.Equal((LoginType.CodeLogin, ""), (login.loginType, login.phoneNum.text));
+                login.Close();
+
+                UserBaseModel user = SignIn();
+                home.OpenUserAccount();
+                var person = (SetPersonDialogue)DialogueManager.Instance.GetDialogue(EnumDialogue.SetPerson);
+                Assert.True(person.gameObject.activeSelf);
+                YUserHead head = person.userContent.GetComponentsInChildren<YUserHead>().Single(h => h.userModel.user_id == user.user_id);
+                Assert.Equal(UserState.Login, head.userState);
+
+                home.OpenSettingPage();
+                var settings = (SetSystemDialogue)DialogueManager.Instance.GetDialogue(EnumDialogue.SetSystem);
+                Assert.True(settings.gameObject.activeSelf);
+                Assert.Equal(new Vector3(-923.4998f, 0f, 0f), home.userRect.localPosition);
+                Toggle[] sides = settings.GetComponentsInChildren<Toggle>().Take(2).ToArray();
+                var group = settings.gameObject.AddComponent<ToggleGroup>();
+                sides[0].group = sides[1].group = group;
+                sides[1].isOn = true;
+                Assert.Equal(new Vector3(923.5f, 0f, 0f), home.userRect.localPosition);
+                Assert.Equal(new Vector3(-100.6481f, 0f, 0f), home.contentRect.localPosition);
+                Assert.Equal(1, SystemServices.NavigationPos);
+            }
+            finally
+            {
+                UserServices.OnUserChanged -= home.UserServices_OnUserChanged;
+                // The home screen binds its account handler once per process.
+                typeof(HomeManager).GetField("isBindingLogin", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            }
         }
     }
 }

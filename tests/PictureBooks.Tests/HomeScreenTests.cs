@@ -26,7 +26,7 @@ namespace PictureBooks.Tests
         /// Wires a component as the scene's editor would: each reference field the scene sets (public
         /// or [SerializeField], still empty) gets an object of its own under the component, an array
         /// five of them; a button or other control gets a label as its first child, and a component
-        /// of the app is wired in turn.
+        /// of the app other than a picture is wired in turn.
         /// </summary>
         internal static T Wire<T>(T component, int depth = 2) where T : Component
         {
@@ -121,8 +121,8 @@ namespace PictureBooks.Tests
             var scroll = Ui(name, parent, typeof(ScrollRect)).GetComponent<ScrollRect>();
             ((RectTransform)scroll.transform).sizeDelta = new Vector2(400, 100);
             scroll.content = Ui("content", scroll.transform);
-            scroll.content.anchorMin = new Vector2(0, 1);
-            scroll.content.anchorMax = scroll.content.pivot = Vector2.one;
+            scroll.content.anchorMin = scroll.content.pivot = new Vector2(0, 1);
+            scroll.content.anchorMax = Vector2.one;
             scroll.content.gameObject.SetActive(false);
             return scroll.content.gameObject.AddComponent<GridAndLoop>();
         }
@@ -153,6 +153,7 @@ namespace PictureBooks.Tests
 
         private static bool Shown(GridAndLoop grid) => Tiles(grid).All(t => t.thumImage.texture != null);
 
+        /// <summary>H1: the daily space fills its book, course and video rows from the recommendation the first time it shows.</summary>
         [Fact]
         public void H1_DailySpaceFillsItsRowsOnceWithTheRecommendation()
         {
@@ -175,7 +176,7 @@ namespace PictureBooks.Tests
             EngineLoop.RunFrames(3);
             Assert.Equal(2, Tiles(daily.everydayPB).Length);
         }
-    
+
         private static HomeUserContent UserRows()
         {
             HomeUserContent rows = Built<HomeUserContent>();
@@ -251,7 +252,10 @@ namespace PictureBooks.Tests
             Assert.False(dialog.gameObject.activeSelf);
         }
 
-        /// <summary>H2: the "more" list makes at most 21 tiles for all the user's books and loads the next page of 30 when scrolled to it.</summary>
+        /// <summary>
+        /// H2: the "more" list makes at most 21 tiles for all the user's courseware and loads the next
+        /// page of 30 when scrolled to it, filling the tiles that came into view before it arrived.
+        /// </summary>
         [Fact]
         public void H2_MoreListPagesInAsItScrolls()
         {
@@ -278,7 +282,7 @@ namespace PictureBooks.Tests
             var shown = Tiles(grid).OrderBy(t => -t.transform.localPosition.y).ThenBy(t => t.transform.localPosition.x).Select(t => t.nameText.text);
             Assert.Equal(Enumerable.Range(15, 21).Select(i => "课件" + i.ToString("00")), shown);
         }
-    
+
         /// <summary>The links the app opened in the browser while the action ran.</summary>
         internal static List<string> Opened(Action action)
         {
@@ -385,7 +389,7 @@ namespace PictureBooks.Tests
                 Config.API.activityInfo = path;
             }
         }
-    
+
         /// <summary>A deck of a new user on the server, opened for browsing (HomeServices.CurrentCM); its id.</summary>
         private static string BrowsedDeck(string name)
         {
@@ -467,7 +471,7 @@ namespace PictureBooks.Tests
             Assert.StartsWith("课件名称更改失败", error.GetComponentsInChildren<Text>()[0].text);
             Assert.Equal("新名字", edit.anotherTitle.text);
         }
-    
+
         public override void Dispose()
         {
             Time.timeScale = 1f;
@@ -589,7 +593,7 @@ namespace PictureBooks.Tests
             EngineLoop.RunFrame();
             Assert.Equal(1, control.sliderVideo.onValueChanged.ListenerCount);
         }
-    
+
         /// <summary>The link each share since the last call sent, with its platform, title and picture.</summary>
         private static (PlatformType, string, string, string)[] Shares()
         {
@@ -661,7 +665,7 @@ namespace PictureBooks.Tests
                 CoursewareManager.ClearData();
             }
         }
-    
+
         /// <summary>The home screen with its activity space, shown; it has been kept for the Home scene's load.</summary>
         private static HomeManager Home()
         {
@@ -708,7 +712,7 @@ namespace PictureBooks.Tests
             RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.PBBrowse);
             Assert.Equal(("2024seeddeck0001", EnumHomeItem.Everyday), (HomeServices.CurrentCM.courseware_id, HomeServices.CurrentItem));
         }
-    
+
         /// <summary>
         /// H9: the account button opens the code login, phone cleared, when signed out, and the
         /// user's panel with their stored accounts when signed in; the settings button opens the

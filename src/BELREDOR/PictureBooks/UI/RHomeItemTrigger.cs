@@ -14,8 +14,9 @@ namespace BELREDOR.PictureBooks.UI
     /// A tile of the home page's rows: a book or course (the daily ones, or the user's own when
     /// isUser), a template, a recorded video, or an activity's book or video. It shows the
     /// thumbnail and the name, hands a drag that starts across to its row and one that starts up
-    /// or down to the page, and a tap opens it: a video plays in the video dialog, anything else
-    /// opens its courseware's cover page; an activity video's dialog also shows its entry and vote. The kind tapped is kept in HomeServices.CurrentItem.
+    /// or down to the page, and a tap opens it: a video plays in the video dialog (an activity
+    /// video's also shows its entry and vote), anything else opens its courseware's cover page.
+    /// The kind tapped is kept in HomeServices.CurrentItem.
     /// </summary>
     public class RHomeItemTrigger : MonoBehaviour, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler
     {

@@ -179,7 +179,8 @@ namespace Backend
 
         /// <summary>
         /// Loads the seed files embedded from data/: every "{assets}" in them becomes assetsUrl,
-        /// and each file under data/objects/ becomes an object of the assets bucket.
+        /// each file under data/objects/ becomes an object of the assets bucket, and each material
+        /// with an oss_id gets its image bundle in the storage bucket.
         /// </summary>
         internal void Seed(string assetsUrl)
         {
@@ -206,6 +207,12 @@ namespace Backend
                 return Load(file).AsArray().Select(n => n.AsObject()).ToList();
             }
             Categories = List("categories.json");
+            // The image bundle of a material, ABs/{oss_id}.assetbundle in the app's storage bucket,
+            // holds the material's picture.
+            foreach (JsonObject material in Categories.Where(c => !string.IsNullOrEmpty(Api.S(c, "oss_id"))))
+            {
+                PutObject(UploadBucket, "ABs/" + Api.S(material, "oss_id") + ".assetbundle", GetObject(AssetsBucket, Api.S(material, "thum_url").Substring(assetsUrl.Length + 1)));
+            }
             Themes = List("themes.json");
             Colors = List("colors.json");
             TextBoxes = List("textboxes.json");

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BELREDOR.Misc;
+using BELREDOR.Service;
 using MEC;
+using UniRx;
 using UnityEngine;
 
 namespace BELREDOR.PB
@@ -27,13 +29,25 @@ namespace BELREDOR.PB
         }
 
         /// <summary>
-        /// Reads the bundle of an oss id from the bundle folder (ABs/{ossId}.assetbundle) and hands
-        /// back every asset of type T in it, ordered by GetOrderName. A missing or unreadable bundle,
-        /// or one without such assets, is reported through errorCallback.
+        /// Reads the bundle of an oss id from the bundle folder (ABs/{ossId}.assetbundle), first
+        /// downloading it from the same key of the cloud storage, as the figures' bundles are, when
+        /// it is not there yet; then hands back every asset of type T in it, ordered by
+        /// GetOrderName. A missing or unreadable bundle, or one without such assets, is reported
+        /// through errorCallback.
         /// </summary>
         public static IEnumerator<float> MECLoaaAssetBuncle<T>(int ossId, Action<T[]> callback, Action<string> errorCallback) where T : UnityEngine.Object
         {
             string path = Config.ABDirectory + "/" + ossId + ".assetbundle";
+            string url = OssServices.ObjectUrl("ABs/" + ossId + ".assetbundle");
+            if (!File.Exists(path) && url != null)
+            {
+                bool done = false;
+                OssServices.RxDownloadInThread(url, path).Subscribe(_ => done = true, error => done = true);
+                while (!done)
+                {
+                    yield return 0f;
+                }
+            }
             if (!File.Exists(path))
             {
                 errorCallback("AssetBundle " + ossId + " does not exist");

@@ -70,6 +70,14 @@ namespace BELREDOR.Service
 
         static string UrlPrefix = null;
 
+        /// <summary>
+        /// The url of an object of the storage; null until Initialized has had the settings.
+        /// </summary>
+        public static string ObjectUrl(string key)
+        {
+            return UrlPrefix == null ? null : UrlPrefix + key;
+        }
+
         public static IObservable<string> RxPutObjectFromStreamInThread(string key, Stream stream)
         {
             var subject = new AsyncSubject<string>();

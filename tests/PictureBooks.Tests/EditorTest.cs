@@ -1,0 +1,232 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using BELREDOR.Courseware;
+using BELREDOR.Dialogue;
+using BELREDOR.Misc;
+using BELREDOR.Net.Json;
+using BELREDOR.PB;
+using BELREDOR.PictureBooks.UI;
+using BELREDOR.Service;
+using BELREDOR.Utils;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace PictureBooks.Tests
+{
+    /// <summary>
+    /// Base of the editor tests: the app started as the player does, the pool's and the editor's
+    /// prefabs built in code, the Main scene's objects built when the app loads that scene, and a
+    /// book opened for a fresh user from a copy of a seed deck.
+    /// </summary>
+    public abstract class EditorTest : ServiceTest
+    {
+        protected const string SeedDeck = "2024seeddeck0001";
+        protected UserBaseModel User;
+        protected RectTransform Works;
+        protected TopMenus Top;
+
+        protected static LPageGameObject Page => LPageManage.Instance.current_pageObject;
+        protected static LThumManage Thums => LThumManage.Instance;
+
+        protected EditorTest()
+        {
+            UseBackend();
+            FreshProcess();
+            ProvidePrefabs();
+            SceneManager.sceneLoaded += OnSceneLoaded;
+            Player.Program.Start();
+            RunUntil(() => OssServices.ObjectUrl("") != null);
+            User = SignIn();
+        }
+
+        public override void Dispose()
+        {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+            base.Dispose();
+        }
+
+        /// <summary>
+        /// The singletons of the editor outlive a test; each test starts with new ones, as a fresh
+        /// process would.
+        /// </summary>
+        private static void FreshProcess()
+        {
+            CoursewareManager.ClearData();
+            Set(typeof(CoursewareManager), "OnOpenedCourseware", null);
+            Set(typeof(OssServices), "UrlPrefix", null);
+            typeof(PictureBookManager).GetProperty(nameof(PictureBookManager.IsCheckVersion)).SetValue(null, false);
+            Set(typeof(LGameobjectPool), "_instance", null);
+            foreach (Type t in new[] { typeof(LPageManage), typeof(LThumManage), typeof(LElementManage), typeof(CommandManager), typeof(LFram), typeof(LtextureResourePool) })
+            {
+                Set(typeof(SingletonNotMono<>).MakeGenericType(t), "_instance", null);
+            }
+        }
+
+        private static void Set(Type type, string field, object value)
+        {
+            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
+        }
+
+        protected static GameObject Ui(string name, Transform parent, params Type[] components)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            foreach (Type t in components)
+            {
+                go.AddComponent(t);
+            }
+            return go;
+        }
+
+        protected static T Ui<T>(string name, Transform parent) where T : Component => Ui(name, parent, typeof(T)).GetComponent<T>();
+
+        protected static void Wire(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+        }
+
+        protected static GameObject Prefab(string path, GameObject go)
+        {
+            Resources.Provide(path, go);
+            return go;
+        }
+
+        /// <summary>The prefabs of the object pool, the page thumbnail and the dialogs the editor opens.</summary>
+        private static void ProvidePrefabs()
+        {
+            GameObject page = Ui("PageItem", null, typeof(RawImage));
+            Ui("Element", page.transform);
+            Ui("EduGuide", page.transform);
+            Ui("Draw", page.transform);
+
+            GameObject image = Ui("ImageElement", null, typeof(RawImage), typeof(AInterImage), typeof(AssetItemTrigger));
+            image.GetComponent<AInterImage>().MText = Ui<Text>("Text", image.transform);
+            image.GetComponent<AssetItemTrigger>().interBase = image.GetComponent<AInterImage>();
+
+            GameObject textbox = Ui("TextBoxElement", null, typeof(RawImage), typeof(LInputField), typeof(AinterTextBox), typeof(AssetItemTrigger));
+            LInputField input = textbox.GetComponent<LInputField>();
+            input.textViewport = (RectTransform)Ui("Text Area", textbox.transform).transform;
+            input.m_TextComponent = Ui<Text>("Text", input.textViewport);
+            textbox.GetComponent<AssetItemTrigger>().InterType = AssetType.InterTextbox;
+            textbox.GetComponent<AssetItemTrigger>().interBase = textbox.GetComponent<AinterTextBox>();
+
+            GameObject guide = Ui("EduGuide", null, typeof(RawImage));
+            Ui<InputField>("Input", guide.transform).textComponent = Ui<Text>("Text", guide.transform);
+            Ui<Text>("Index", guide.transform);
+
+            GameObject guideItem = Ui("EduGuideBtn", null, typeof(RawImage), typeof(YGuideItem));
+            YGuideItem item = guideItem.GetComponent<YGuideItem>();
+            item.indexText = Ui<Text>("Index", guideItem.transform);
+            item.guideText = Ui<Text>("Guide", guideItem.transform);
+            Wire(item, "indexImge", Ui<RawImage>("IndexImage", guideItem.transform));
+            Wire(item, "deleteImg", Ui("Delete", guideItem.transform).transform);
+
+            LGameObjectData data = Resources.Load<LGameObjectData>("Page/GameObjectData");
+            foreach ((ObjectType type, GameObject go) in new[]
+            {
+                (ObjectType.PageItem, page), (ObjectType.ImageElement, image), (ObjectType.TextBoxElement, textbox),
+                (ObjectType.Group, Ui("Group", null, typeof(RawImage), typeof(AinterGroup))), (ObjectType.Icon, Ui("Icon", null, typeof(RawImage))),
+                (ObjectType.Frame, Ui("Frame", null, typeof(RawImage))), (ObjectType.EduGuide, guide), (ObjectType.EduGuideBtn, guideItem),
+            })
+            {
+                data.prefabList.First(x => x.prefabType == type).prefab = Prefab("Test/" + type, go);
+            }
+
+            GameObject thum = Ui("page_icon_item", null, typeof(FilletImage));
+            Ui("RawImage", thum.transform, typeof(RawImage));
+            Ui("Music", thum.transform, typeof(RawImage));
+            Prefab("Prefabs/Left/page_icon_item", thum);
+            GameObject topIcon = Ui("top_page_icon", null, typeof(FilletImage));
+            Ui("Text", topIcon.transform, typeof(Text));
+            Prefab("Prefabs/Top/top_page_icon", topIcon);
+
+            Dialog<MaskDialogue>("MaskDialogue");
+            LoadingScene loading = Dialog<LoadingScene>("LoadingScene");
+            Wire(loading, "longIng", Ui("Loading", loading.transform));
+            SaveDialogue save = Dialog<SaveDialogue>("Save");
+            save.effectGo = Ui("Effect", save.transform);
+            save.effectRT = (RectTransform)save.effectGo.transform;
+            save.successfulGo = Ui("Successful", save.transform);
+            save.failureGo = Ui("Failure", save.transform);
+            save.stateText = Ui<Text>("State", save.transform);
+            Dialog<QuiteDialogue>("Quite");
+            Dialog<Loading>("Loading");
+        }
+
+        private static T Dialog<T>(string name) where T : Dialogue
+        {
+            return Prefab("Prefabs/Dialogues/" + name, Ui(name, null, typeof(T))).GetComponent<T>();
+        }
+
+        /// <summary>The objects of the Main scene that the editor's code finds or was wired to.</summary>
+        private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+        {
+            if (scene.name != EnumSceneType.Main.ToString())
+            {
+                return;
+            }
+            GameObject canvas = Ui("Canvas", null, typeof(Canvas), typeof(GraphicRaycaster));
+            Works = (RectTransform)Ui("Works", Ui("Work Canvas", canvas.transform).transform, typeof(LpageCtrl)).transform;
+            Works.sizeDelta = new Vector2(2048, 1152);
+            RectTransform pages = (RectTransform)Ui("Pages", Works).transform;
+            pages.anchorMin = Vector2.zero;
+            pages.anchorMax = Vector2.one;
+
+            GameObject left = Ui("Left", null, typeof(Canvas));
+            ScrollRect scroll = Ui<ScrollRect>("Scroll Pages", Ui("Background", left.transform).transform);
+            scroll.content = (RectTransform)Ui("Content", scroll.transform).transform;
+            LeftPageLayoutMenu strip = left.AddComponent<LeftPageLayoutMenu>();
+            Wire(strip, "content", scroll.content);
+            Wire(strip, "scrollRect", scroll);
+            Wire(left.AddComponent<LeftPageMenu>(), "addBtn", Ui<Button>("Add", left.transform));
+
+            var camera = new GameObject("Render Camera", typeof(Camera), typeof(RenderCanvas), typeof(FilterCamera));
+            camera.GetComponent<Camera>().targetTexture = new RenderTexture(Screen.width, Screen.height, 24);
+
+            GameObject ticker = Ui("LScroll", canvas.transform);
+            ticker.SetActive(false);
+            LScroll lScroll = ticker.AddComponent<LScroll>();
+            lScroll.m_Content = (RectTransform)Ui("Content", ticker.transform).transform;
+            lScroll.lScrollInput = lScroll.m_Content.gameObject.AddComponent<LScrollInput>();
+            lScroll.lScrollInput.textComponent = Ui<Text>("Text", lScroll.m_Content);
+            ticker.SetActive(true);
+
+            Top = Ui<TopMenus>("Top", canvas.transform);
+            Wire(Top, "unDo", Ui<Button>("Undo", Top.transform));
+            Wire(Top, "reDo", Ui<Button>("Redo", Top.transform));
+            Ui<Bottom>("Bottom", canvas.transform);
+        }
+
+        /// <summary>Opens a book for editing, as the home screen does, and waits until it is rebuilt.</summary>
+        protected void Open(Action open)
+        {
+            CoursewareManager.IsCreateOrOpeningCM = true;
+            open();
+            RunUntil(() => !CoursewareManager.IsCreateOrOpeningCM, 20f);
+            Assert.NotNull(CoursewareManager.CurrentCM);
+        }
+
+        /// <summary>The user's own copy of the seed deck, opened at its first page.</summary>
+        protected void OpenCopy()
+        {
+            Open(() => CoursewareManager.OpenTemplate(SeedDeck, 0, User.user_id));
+            RunUntil(() => Page.GetElementCount() == 3);
+        }
+
+        /// <summary>The elements lying on the current page, lowest layer first.</summary>
+        protected static LElementGamObject[] Elements()
+        {
+            Transform parent = Page.page_element_transform;
+            return Enumerable.Range(0, parent.childCount).Select(i => parent.GetChild(i).GetComponentInChildren<AInterBase>())
+                .Where(x => x != null).Select(x => Page.GetLElementGamObjectByAinterBase(x.MInterType, x)).Where(x => x != null)
+                .OrderBy(x => x.element_layer).ToArray();
+        }
+
+        protected static T Element<T>(int index = 0) where T : LElementGamObject => Elements().OfType<T>().ElementAt(index);
+
+        protected static AInterBase Inter(LElementGamObject element) => element.element_gameObect.GetComponentInChildren<AInterBase>();
+    }
+}

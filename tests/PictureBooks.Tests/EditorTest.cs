@@ -9,6 +9,7 @@ using BELREDOR.PB;
 using BELREDOR.PictureBooks.UI;
 using BELREDOR.Service;
 using BELREDOR.Utils;
+using Spine.Unity;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -45,6 +46,8 @@ namespace PictureBooks.Tests
         public override void Dispose()
         {
             SceneManager.sceneLoaded -= OnSceneLoaded;
+            // The figure bundles a test filled are not kept for the next test.
+            Set(typeof(ABServices), "abDic", null);
             base.Dispose();
         }
 
@@ -214,6 +217,19 @@ namespace PictureBooks.Tests
         {
             Open(() => CoursewareManager.OpenTemplate(SeedDeck, 0, User.user_id));
             RunUntil(() => Page.GetElementCount() == 3);
+        }
+
+        /// <summary>
+        /// A figure's bundle holds a prefab made in the engine's editor, which the bundle stand-in
+        /// does not carry: the bundle is loaded through the app and the figure prefab put in it.
+        /// </summary>
+        protected static void FigureBundle(int taskId)
+        {
+            AssetBundle bundle = Ok<AssetBundle>((ok, err) => ABServices.LoadBynamicAB(taskId, ok, err));
+            GameObject figure = Ui("Figure", null, typeof(SkeletonGraphic), typeof(AInterBynamic));
+            Ui("FollowUI", figure.transform, typeof(RawImage), typeof(AssetItemTrigger));
+            figure.GetComponent<AInterBynamic>().MText = Ui<Text>("Text", figure.transform);
+            Wire(bundle, "m_Asset", Prefab("Test/Figure" + taskId, figure));
         }
 
         /// <summary>The elements lying on the current page, lowest layer first.</summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using BELREDOR.Courseware;
 using BELREDOR.Misc;
@@ -5,6 +6,7 @@ using BELREDOR.Net.Json;
 using BELREDOR.PB;
 using BELREDOR.PictureBooks.UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -46,6 +48,149 @@ namespace PictureBooks.Tests
             RunUntil(() => Page.GetElementCount() == 2);
             Assert.Equal("钓到啦！", Element<LTextboxGameObject>().inputField.text);
             Assert.Equal(Pixel("img/blue.png"), Pixel(Page.page_rawImage.texture));
+        }
+    
+
+        /// <summary>E2: a catalogue image, an animated figure and a text box dropped on the page, and the voice-input box.</summary>
+        [Fact]
+        public void E2_AddImageFigureTextBoxAndVoiceInput()
+        {
+            OpenCopy();
+            Assert.Equal(0, Call<int, string>(cb => AssetsManager.InitializeTextbox(cb)).Item1);
+            FigureBundle(502);
+            var centre = new Vector3(Screen.width / 2, Screen.height / 2);
+            var dragged = new Texture2D(4, 4);
+            LElementManage elements = LElementManage.Instance;
+            elements.AddElement(new CategoryAssetModel { name = "小狗", category_id = 112, asset_type = 1, oss_id = "112", scale = "1" }, centre, dragged);
+            RunUntil(() => Page.GetElementCount() == 4);
+            elements.AddElement(new CategoryAssetModel { name = "小鸟", category_id = 115, asset_type = 2, task_id = 502, scale = "1" }, centre, dragged);
+            RunUntil(() => Page.GetElementCount() == 5);
+            elements.AddElement(AssetsManager.TextBoxList[1], centre, dragged);
+            RunUntil(() => Page.GetElementCount() == 6);
+            LInputField voice = elements.CreatVoiceInput();
+            RunUntil(() => Page.GetElementCount() == 7);
+
+            PageModel pm = CoursewareManager.CurrentPM;
+            Assert.Equal(new[] { "111", "121", "112" }, pm.image_list.Select(x => x.oss_id));
+            Assert.Equal(502, pm.dynamic_list.Single().task_id);
+            Assert.Equal(AssetsManager.TextBoxList[1].bg_image_url, pm.textbox_list[1].fill_url);
+            Assert.Equal(Pixel("img/white.png"), Pixel(Element<LImageGameObject>(2).element_rawImage.texture));
+            Assert.Equal(new[] { 4, 5, 6, 7 }, new LElementGamObject[] { Element<LImageGameObject>(2), Element<LEDynamicGameObject>(), Element<LTextboxGameObject>(1), Element<LTextboxGameObject>(2) }.Select(x => x.element_layer));
+            Assert.Same(voice, Element<LTextboxGameObject>(2).inputField);
+            Assert.Equal(1006, Element<LTextboxGameObject>(1).canvas.sortingOrder);
+        }
+    
+
+        private static (Vector3, Vector3, Vector3) Pose(LElementGamObject element)
+        {
+            RectTransform rect = element.element_rectTransform;
+            return (rect.localPosition, rect.localEulerAngles, rect.localScale);
+        }
+
+        /// <summary>E3: a drag, a turn and a pinch between start and end are one undo step; the top bar undoes and redoes it.</summary>
+        [Fact]
+        public void E3_MoveRotateScaleIsOneUndoStep()
+        {
+            OpenCopy();
+            LImageGameObject cat = Element<LImageGameObject>();
+            AssetItemTrigger trigger = cat.assetItemTrigger;
+            Button undo = Top.transform.Find("Undo").GetComponent<Button>(), redo = Top.transform.Find("Redo").GetComponent<Button>();
+            var before = Pose(cat);
+            Assert.False(undo.interactable);
+
+            LElementManage.Instance.TransformStartElement(Inter(cat));
+            var drag = new PointerEventData(EventSystem.current) { delta = new Vector2(40, 20) };
+            trigger.OnBeginDrag(drag);
+            trigger.OnDrag(drag);
+            trigger.OnDrag(drag);
+            trigger.OnEndDrag(drag);
+            cat.element_rectTransform.localEulerAngles = new Vector3(0, 0, 30);
+            cat.element_rectTransform.localScale *= 2;
+            LElementManage.Instance.TransformEndElement(Inter(cat));
+            var after = Pose(cat);
+            Assert.Equal(before.Item1 + new Vector3(80, 40), after.Item1);
+            Assert.True(undo.interactable && !redo.interactable);
+
+            Top.OnUndoBtnClick();
+            Assert.Equal(before, Pose(cat));
+            Assert.True(!undo.interactable && redo.interactable);
+            Top.OnRedoBtnClick();
+            Assert.Equal(after, Pose(cat));
+            LpageCtrl.Instance.Save();
+            Assert.Equal(DataConversion.GetInstance().ToMatrixStr(cat.element_rectTransform), CoursewareManager.CurrentPM.image_list[0].matrix);
+        }
+    
+
+        /// <summary>E4: copy, delete (undone), mirror and lock an element.</summary>
+        [Fact]
+        public void E4_CopyDeleteMirrorAndLock()
+        {
+            OpenCopy();
+            LElementManage elements = LElementManage.Instance;
+            LImageGameObject cat = Element<LImageGameObject>();
+            elements.CopyElement(Inter(cat));
+            RunUntil(() => Page.GetElementCount() == 4);
+            LImageGameObject copy = Element<LImageGameObject>(2);
+            Assert.Equal(4, copy.element_layer);
+            Assert.True(Vector3.Distance(cat.element_rectTransform.localPosition + new Vector3(30, -30) * ConstValues.ZoomRatio, copy.element_rectTransform.localPosition) < 0.01f);
+            EImageModel copyModel = CoursewareManager.CurrentPM.image_list[2];
+            Assert.Equal(("111", copy.element_id), (copyModel.oss_id, copyModel.element_id));
+
+            elements.DeleteElemet(Inter(copy));
+            Assert.Equal(3, Page.GetElementCount());
+            Assert.DoesNotContain(copyModel, CoursewareManager.CurrentPM.image_list);
+            Top.OnUndoBtnClick();
+            RunUntil(() => Page.GetElementCount() == 4);
+            Assert.Contains(copyModel, CoursewareManager.CurrentPM.image_list);
+            Assert.Equal(Pixel("img/yellow.png"), Pixel(copy.element_rawImage.texture));
+
+            elements.MirrorElement(Inter(cat));
+            Assert.True(cat.element_rectTransform.localScale.x < 0 && cat.ImageText.transform.lossyScale.x > 0);
+            elements.Islock(Inter(cat));
+            Assert.True(cat.assetItemTrigger.isLock && cat.ainert_Image.MProperties.isLocked);
+            Assert.Equal(1, cat.Refresh().is_lock);
+            Top.OnUndoBtnClick();
+            Top.OnUndoBtnClick();
+            Assert.False(cat.assetItemTrigger.isLock);
+            Assert.True(cat.element_rectTransform.localScale.x > 0);
+        }
+
+        /// <summary>E4: layer order, text style, an image's frame and an element's sound.</summary>
+        [Fact]
+        public void E4_LayersStyleFrameAndSound()
+        {
+            OpenCopy();
+            LElementManage elements = LElementManage.Instance;
+            LImageGameObject cat = Element<LImageGameObject>(), fish = Element<LImageGameObject>(1);
+            LTextboxGameObject text = Element<LTextboxGameObject>();
+            elements.SetTopLayer(Inter(cat));
+            elements.SetButtomLayer(Inter(text));
+            elements.SetOneTopLayer(new List<AInterBase> { Inter(fish) });
+            Assert.Equal((2, 4, -1, 1004), (cat.element_layer, fish.element_layer, text.element_layer, fish.canvas.sortingOrder));
+            elements.SetMangeButtomLayer(new List<AInterBase> { Inter(cat), Inter(fish) });
+            Assert.Equal((-3, -2), (cat.element_layer, fish.element_layer));
+            for (int i = 0; i < 4; i++)
+            {
+                Top.OnUndoBtnClick();
+            }
+            Assert.Equal((1, 2, 3), (cat.element_layer, fish.element_layer, text.element_layer));
+
+            elements.SetFontStyle(1, Inter(text));
+            Assert.Equal(Color.white, text.inputField.m_TextComponent.color);
+            Assert.Equal(1, ((ETextBoxModel)text.Refresh()).text_style);
+
+            var pose = new Texture2D(2, 2) { name = "2" };
+            elements.SetPos(pose, Inter(cat));
+            Assert.Same(pose, cat.element_rawImage.texture);
+            Top.OnUndoBtnClick();
+            RunUntil(() => cat.element_rawImage.texture != null);
+            Assert.Equal(Pixel("img/yellow.png"), Pixel(cat.element_rawImage.texture));
+
+            int soundId = elements.GetSoundId(Inter(text));
+            elements.SetSoundUrl(Inter(text), "http://sounds/1.mp3");
+            ETextBoxModel model = CoursewareManager.CurrentPM.textbox_list[0];
+            Assert.Equal((soundId, "http://sounds/1.mp3"), (model.sound_id, model.sound_url));
+            Assert.Equal(soundId, text.ainter_textBox.MProperties.soundId);
         }
     }
 }

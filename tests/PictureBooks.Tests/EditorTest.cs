@@ -58,6 +58,7 @@ namespace PictureBooks.Tests
         private static void FreshProcess()
         {
             CoursewareManager.ClearData();
+            AssetsMenu.loadAssetsType = AssetsMenu.LoadAssetsType.ThemeAssets;
             Set(typeof(CoursewareManager), "OnOpenedCourseware", null);
             Set(typeof(OssServices), "UrlPrefix", null);
             typeof(PictureBookManager).GetProperty(nameof(PictureBookManager.IsCheckVersion)).SetValue(null, false);
@@ -201,6 +202,8 @@ namespace PictureBooks.Tests
             Wire(Top, "unDo", Ui<Button>("Undo", Top.transform));
             Wire(Top, "reDo", Ui<Button>("Redo", Top.transform));
             Ui<Bottom>("Bottom", canvas.transform);
+            Ui<PageCopyOrDeleMenu>("Page Menu", canvas.transform);
+            Ui<AssetsMenu>("Assets", canvas.transform);
         }
 
         /// <summary>Opens a book for editing, as the home screen does, and waits until it is rebuilt.</summary>

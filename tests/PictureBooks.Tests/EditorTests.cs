@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using BELREDOR.Courseware;
 using BELREDOR.Misc;
+using BELREDOR.Net.Http;
 using BELREDOR.Net.Json;
 using BELREDOR.PB;
 using BELREDOR.PictureBooks.UI;
@@ -191,6 +193,119 @@ namespace PictureBooks.Tests
             ETextBoxModel model = CoursewareManager.CurrentPM.textbox_list[0];
             Assert.Equal((soundId, "http://sounds/1.mp3"), (model.sound_id, model.sound_url));
             Assert.Equal(soundId, text.ainter_textBox.MProperties.soundId);
+        }
+    
+
+        /// <summary>E5: two elements picked in multi-select become a group; ungrouping puts them back and is undone.</summary>
+        [Fact]
+        public void E5_GroupAndUngroupMultiSelected()
+        {
+            OpenCopy();
+            LImageGameObject cat = Element<LImageGameObject>(), fish = Element<LImageGameObject>(1);
+            Vector3 catAt = cat.element_rectTransform.position;
+            AssetsOperateManager.Instance.SetMultiSelect(true);
+            cat.assetItemTrigger.OnSingleClick(new PointerEventData(EventSystem.current));
+            fish.assetItemTrigger.OnSingleClick(new PointerEventData(EventSystem.current));
+            Transform frames = LFram.Instance.WorkSpaceIcon;
+            Assert.Equal(2, frames.childCount);
+            AssetsOperateManager.Instance.GroupMultiSelect();
+
+            LGroupGameObject group = Element<LGroupGameObject>();
+            Assert.Equal(new LElementGamObject[] { cat, fish }, group.child_element_list);
+            Assert.Same(group.element_rectTransform, cat.element_rectTransform.parent);
+            Assert.True(Vector3.Distance(catAt, cat.element_rectTransform.position) < 0.01f);
+            Assert.Equal(0, frames.Cast<Transform>().Count(x => x.gameObject.activeSelf));
+            Assert.False(AssetsOperateManager.Instance.MultiSelect);
+            LpageCtrl.Instance.Save();
+            Assert.All(CoursewareManager.CurrentPM.image_list, x => Assert.Equal(group.element_id, x.group_id));
+
+            LElementManage.Instance.UnGroup(group.ainter_group);
+            Assert.Same(Page.page_element_transform, cat.element_rectTransform.parent);
+            Assert.Empty(Elements().OfType<LGroupGameObject>());
+            Top.OnUndoBtnClick();
+            Assert.Same(Element<LGroupGameObject>().element_rectTransform, fish.element_rectTransform.parent);
+        }
+    
+
+        private static JsonObject StoredPage(string pageId)
+        {
+            lock (Backend.Store)
+            {
+                return Backend.Store.Pages.TryGetValue(pageId, out JsonObject page) ? (JsonObject)page.DeepClone() : null;
+            }
+        }
+
+        /// <summary>The pages of the thumbnail strip, in its order.</summary>
+        private static string[] Strip() => Thums.ParentTranform.Cast<Transform>().Select(t => Thums.GetThumGameObject(t.gameObject)?.page_id).Where(x => x != null).ToArray();
+
+        /// <summary>E6: a new page opens after the current one; its background changes; switching away saves it with a thumbnail.</summary>
+        [Fact]
+        public void E6_AddPageChangeBackgroundAndSwitch()
+        {
+            OpenCopy();
+            string first = CoursewareManager.PageIdList[0], second = CoursewareManager.PageIdList[1];
+            LpageCtrl.Instance.AddNewPage(new ThemeModel { theme_id = 3, url = Backend.AssetsUrl + "/img/red.png" }, Assert.Fail);
+            RunUntil(() => Page.page_id != first && Page.page_rawImage.texture != null);
+            string added = CoursewareManager.CurrentPM.page_id;
+            Assert.Equal((added, added), (Page.page_id, Thums.current_page_thum_gameObect.page_id));
+            Assert.Equal(new[] { first, added, second }, Strip());
+            Assert.Equal(Pixel("img/red.png"), Pixel(Page.page_rawImage.texture));
+
+            LpageCtrl.Instance.ChangeCurrentBackgroud(new ColorModel { top_color_value = "#FF0000FF", bottom_color_value = "#0000FFFF" }, null, Assert.Fail);
+            Assert.Equal((-1, "#FF0000FF#0000FFFF"), (CoursewareManager.CurrentPM.theme_id, CoursewareManager.CurrentPM.theme_color));
+            Assert.Equal((Color.red, Color.blue), (Page.page_gradient.ColorTop, Page.page_gradient.ColorBottom));
+
+            Thums.all_page_thum_gameObject_list.First(x => x.page_id == first).OnClick();
+            RunUntil(() => CoursewareManager.CurrentPM.page_id == first && Page.page_id == first);
+            JsonObject stored = StoredPage(added);
+            Assert.Equal("#FF0000FF#0000FFFF", stored["theme_color"].ToString());
+            Assert.NotNull(Ok<Texture2D>((ok, err) => HttpHelper.LoadTexture(stored["icon_url"].ToString(), ok, err)));
+            Assert.Equal(first, Thums.current_page_thum_gameObect.page_id);
+            Assert.Equal(3, Page.GetElementCount());
+            Assert.Equal(Pixel("img/green.png"), Pixel(Page.page_rawImage.texture));
+        }
+
+        /// <summary>E6: the current page is copied with its elements, the strip's order is saved as the page order, and a page is deleted.</summary>
+        [Fact]
+        public void E6_CopyReorderAndDeletePages()
+        {
+            OpenCopy();
+            string first = CoursewareManager.PageIdList[0], second = CoursewareManager.PageIdList[1];
+            LpageCtrl.Instance.CopyPage();
+            RunUntil(() => Strip().Length == 3 && Strip()[1] == Page.page_id && Page.GetElementCount() == 3);
+            string copy = Page.page_id;
+            Assert.Equal(new[] { first, copy, second }, Strip());
+            Assert.Equal("小猫钓鱼", Element<LTextboxGameObject>().inputField.text);
+            Assert.DoesNotContain(CoursewareManager.CurrentPM.image_list[0].element_id, CoursewareManager.RefreshPage(first).image_list.Select(x => x.element_id));
+
+            Thums.ParentTranform.GetChild(2).SetSiblingIndex(0);
+            LpageCtrl.Instance.Save();
+            Assert.Equal(new[] { second, first, copy }, CoursewareManager.PageIdList);
+
+            LpageCtrl.Instance.DeletePage();
+            RunUntil(() => Page != null && Page.page_id == first);
+            Assert.Equal(new[] { second, first }, CoursewareManager.PageIdList);
+            Assert.Equal(new[] { second, first }, Strip());
+            LpageCtrl.Instance.DeletePage();
+            RunUntil(() => Page != null && Page.page_id == second && Page.GetElementCount() == 2);
+            Assert.Null(StoredPage(first));
+            Assert.Equal(new[] { second }, CoursewareManager.PageIdList);
+        }
+    
+
+        /// <summary>E6: leaving an altered page without thumbnail bytes still saves it and opens the next page.</summary>
+        [Fact]
+        public void E6_SwitchFromAnAlteredPageWithoutThumbnailBytes()
+        {
+            OpenCopy();
+            string first = CoursewareManager.PageIdList[0], second = CoursewareManager.PageIdList[1];
+            CoursewareManager.CurrentPageNote = "小猫等了很久";
+            PageModel opened = null;
+            CoursewareManager.OpenPage(second, (pm, loaded) => opened = pm, Assert.Fail, new byte[0]);
+            RunUntil(() => opened != null);
+            Assert.Equal(second, CoursewareManager.CurrentPM.page_id);
+            Assert.Equal("小猫等了很久", StoredPage(first)["note"].ToString());
+            Assert.Equal(0, CoursewareManager.RefreshPage(first).is_alter);
         }
     }
 }

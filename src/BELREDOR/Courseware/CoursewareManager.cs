@@ -1162,12 +1162,13 @@ namespace BELREDOR.Courseware
                 }
                 else
                 {
-                    // An altered page is uploaded as a thumbnail and then saved before the switch.
+                    // An altered page is saved before the switch, after its new thumbnail is
+                    // uploaded when there are thumbnail bytes; without them it keeps its icon.
                     // currentPM moves to the new page only inside the save callback, so on a
                     // failure the old page stays current with is_alter still 1.
                     if (currentPM.is_alter == 1)
                     {
-                        if (textureBytes.Length > 0)
+                        if (textureBytes != null && textureBytes.Length > 0)
                         {
                             OssServices.RxPutObjectFromBytesInThread(textureBytes, ".png").Subscribe(url =>
                             {
@@ -1185,6 +1186,15 @@ namespace BELREDOR.Courseware
                             {
                                 errorCallback(error.Message);
                             });
+                        }
+                        else
+                        {
+                            CoursewareHelper.SavePage(currentPM, (tempCM) =>
+                            {
+                                currentPM.is_alter = 0;
+                                currentPM = pageModelDic[pageId];
+                                callback(currentPM);
+                            }, errorCallback);
                         }
                     }
                     else

@@ -40,10 +40,12 @@ namespace BELREDOR.PB
 
         /// <summary>
         /// Opens a page already in memory: the current page is hidden and the page shown again,
-        /// or built empty when it is new.
+        /// or built empty when it is new; its thumbnail becomes the current one, made when the
+        /// page is new.
         /// </summary>
         public void Creat(PageModel model, UnityAction complete)
         {
+            SingletonNotMono<LThumManage>.Instance.Creat(model);
             HideCurrentPage();
             LPageGameObject page = all_page_Object_list.Find(x => x.page_id == model.page_id);
             if (page == null)

@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Backend;
 using BELREDOR.Courseware;
+using BELREDOR.Dialogue;
 using BELREDOR.Misc;
 using BELREDOR.Net.Http;
 using BELREDOR.Net.Json;
@@ -306,6 +308,127 @@ namespace PictureBooks.Tests
             Assert.Equal(second, CoursewareManager.CurrentPM.page_id);
             Assert.Equal("小猫等了很久", StoredPage(first)["note"].ToString());
             Assert.Equal(0, CoursewareManager.RefreshPage(first).is_alter);
+        }
+    
+
+        /// <summary>E7: saving an altered book from the top bar uploads a thumbnail, stores the page and the deck, and keeps a local copy.</summary>
+        [Fact]
+        public void E7_SaveTheBook()
+        {
+            OpenCopy();
+            LElementManage.Instance.AddElement(new CategoryAssetModel { name = "小狗", category_id = 112, asset_type = 1, oss_id = "112", scale = "1" }, new Vector3(Screen.width / 2, Screen.height / 2), null);
+            RunUntil(() => Page.GetElementCount() == 4);
+            Thums.ParentTranform.GetChild(1).SetSiblingIndex(0);
+            string[] order = Strip();
+
+            Top.OnSaveButtonClick();
+            var save = (SaveDialogue)DialogueManager.Instance.GetDialogue(EnumDialogue.Save);
+            RunUntil(() => save.successfulGo.activeSelf);
+            JsonObject page = StoredPage(CoursewareManager.CurrentPM.page_id);
+            Assert.Equal(new[] { "111", "121", "112" }, page["image_list"].AsArray().Select(x => x["oss_id"].ToString()));
+            Texture2D icon = Ok<Texture2D>((ok, err) => HttpHelper.LoadTexture(page["icon_url"].ToString(), ok, err));
+            Assert.Equal((1280, 720), (icon.width, icon.height));
+            lock (Backend.Store)
+            {
+                Assert.Equal(order, Store.PageIds(Backend.Store.FindCourseware(CoursewareManager.CoursewareId)));
+            }
+            string local = System.IO.File.ReadAllText(Config.CMDirectory + "/" + CoursewareManager.CoursewareId + ".json");
+            Assert.Contains(page["icon_url"].ToString(), local);
+            Assert.False(CoursewareManager.IsAlter);
+        }
+
+        /// <summary>E8: leaving an unaltered book goes home at once; an altered one asks first, and closing the question leaves without saving.</summary>
+        [Fact]
+        public void E8_LeaveTheEditor()
+        {
+            OpenCopy();
+            string cmId = CoursewareManager.CoursewareId, first = CoursewareManager.PageIdList[0];
+            Top.OnQuiteButtonClick();
+            RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.Home);
+            Assert.Null(CoursewareManager.CurrentCM);
+            Assert.Equal(AssetsMenu.LoadAssetsType.ThemeAssets, AssetsMenu.loadAssetsType);
+
+            Open(() => CoursewareManager.OpenCourseware(cmId, first));
+            CoursewareManager.CurrentPageNote = "改过了";
+            Top.OnQuiteButtonClick();
+            Dialogue quit = DialogueManager.Instance.GetDialogue(EnumDialogue.Quite);
+            Assert.True(quit.gameObject.activeSelf);
+            Assert.Equal(EnumSceneType.Main, OMScenesManager.CurrentScene);
+            quit.Close();
+            RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.Home);
+            Assert.Null(LPageManage.Instance.current_pageObject);
+            Assert.Equal(0, LThumManage.Instance.ThumObjectCount);
+            Assert.NotEqual("改过了", StoredPage(first)["note"].ToString());
+        }
+    
+
+        /// <summary>E9: a teaching guide added from the guide menu, written, hidden by its item, listed again and deleted.</summary>
+        [Fact]
+        public void E9_TeachingGuides()
+        {
+            OpenCopy();
+            GameObject right = Ui("Right", null);
+            Wire(right.AddComponent<RightToolsMenu>(), "selectBg", Ui("Select", right.transform).transform);
+            YGuideMenu menu = Ui<YGuideMenu>("Guide Menu", right.transform);
+            menu.text = Ui<Text>("Text", Ui("Guide Button", right.transform).transform);
+            menu.guideContent = Ui<YGuideContent>("Guide Content", menu.transform);
+            menu.guideContent.scrollRect = Ui<ScrollRect>("Scroll", menu.transform);
+            menu.guideContent.content = (RectTransform)Ui("Content", menu.guideContent.scrollRect.transform).transform;
+            menu.guideContent.addBtn = (RectTransform)Ui("Add", menu.guideContent.content).transform;
+            EngineLoop.RunFrame();
+
+            menu.OpenMenu();
+            menu.guideContent.AddBtnClick();
+            YGuideItem item = menu.guideContent.content.GetChild(0).GetComponent<YGuideItem>();
+            Transform guide = Page.page_eduGuide_transform.GetChild(0);
+            EduGuideModel model = CoursewareManager.CurrentPM.edu_guides.Single();
+            Assert.Same(model, item.guideModel);
+            InputField input = guide.GetComponentInChildren<InputField>();
+            input.text = "先看小猫在做什么";
+            input.onEndEdit.Invoke(input.text);
+            Assert.Equal(("先看小猫在做什么", "先看小猫在做什么"), (item.guideText.text, model.text));
+
+            item.OnSingleClick(new PointerEventData(EventSystem.current));
+            Assert.Equal((false, "1"), (guide.gameObject.activeSelf, model.is_active));
+            menu.CloseMenu();
+            menu.OpenMenu();
+            item = menu.guideContent.content.GetChild(0).GetComponent<YGuideItem>();
+            Assert.Equal(("1", "先看小猫在做什么"), (item.indexText.text, item.guideText.text));
+            item.OnSingleClick(new PointerEventData(EventSystem.current));
+            Assert.True(guide.gameObject.activeSelf);
+
+            item.DeleteItem();
+            Assert.Empty(CoursewareManager.CurrentPM.edu_guides);
+            Assert.Equal(1, menu.guideContent.content.childCount);
+        }
+    
+
+        /// <summary>E15: thumbnails show each page's icon; the overview lists every page and opens the one tapped.</summary>
+        [Fact]
+        public void E15_PagesOverviewAndThumbnails()
+        {
+            OpenCopy();
+            string second = CoursewareManager.PageIdList[1];
+            LThumGameObject secondThum = Thums.all_page_thum_gameObject_list.Single(x => x.page_id == second);
+            Assert.Equal(Pixel("img/blue.png"), Pixel(secondThum.page_thum_rawImage.texture));
+            Assert.Same(RenderCanvas.Instance.MRenderTexture, Thums.current_page_thum_gameObect.page_thum_rawImage.texture);
+
+            OverViewMenu overview = Ui<OverViewMenu>("Over View", Top.transform);
+            ScrollRect scroll = Ui<ScrollRect>("Scroll", overview.transform);
+            RectTransform content = (RectTransform)Ui("Content", Ui("Viewport", scroll.transform).transform).transform;
+            Wire(overview, "contentRect", content);
+            Wire(overview, "scrollRect", scroll);
+            overview.OnOpenMenu();
+            Assert.Same(LpageCtrl.Instance.CurrentTexture, Thums.current_page_thum_gameObect.page_thum_rawImage.texture);
+            RunUntil(() => content.childCount == 2);
+            Assert.Equal(new[] { "1", "2" }, content.Cast<Transform>().Select(x => x.GetComponentInChildren<Text>().text));
+            Assert.Same(secondThum.page_thum_rawImage.texture, content.GetChild(1).GetComponent<FilletImage>().texture);
+
+            content.GetChild(1).GetComponent<TopPageIconTrigger>().OnPointerClick(new PointerEventData(EventSystem.current));
+            RunUntil(() => Page.page_id == second && Page.GetElementCount() == 2);
+            Assert.Same(secondThum, Thums.current_page_thum_gameObect);
+            overview.OnCloseMenu();
+            RunUntil(() => content.childCount == 0);
         }
     }
 }

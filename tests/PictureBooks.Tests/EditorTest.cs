@@ -1,9 +1,9 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json.Nodes;
 using BELREDOR.Courseware;
 using BELREDOR.Dialogue;
-using BELREDOR.Misc;
 using BELREDOR.Net.Json;
 using BELREDOR.PB;
 using BELREDOR.PictureBooks.UI;
@@ -26,7 +26,6 @@ namespace PictureBooks.Tests
     {
         protected const string SeedDeck = "2024seeddeck0001";
         protected UserBaseModel User;
-        protected RectTransform Works;
         protected TopMenus Top;
 
         protected static LPageGameObject Page => LPageManage.Instance.current_pageObject;
@@ -52,8 +51,9 @@ namespace PictureBooks.Tests
         }
 
         /// <summary>
-        /// The singletons of the editor outlive a test; each test starts with new ones, as a fresh
-        /// process would.
+        /// The editor's singletons, the open-book subscription made at each start, the storage
+        /// settings and the version check outlive a test; each test starts without them, as a
+        /// fresh process would.
         /// </summary>
         private static void FreshProcess()
         {
@@ -157,12 +157,20 @@ namespace PictureBooks.Tests
             save.failureGo = Ui("Failure", save.transform);
             save.stateText = Ui<Text>("State", save.transform);
             Dialog<QuiteDialogue>("Quite");
+            ShowErrorDialogue error = Dialog<ShowErrorDialogue>("ShowError");
+            Wire(error, "title", Ui<Text>("Title", error.transform));
+            Wire(error, "btnText", Ui<Text>("Button", error.transform));
+            SelectedTypeDialogue kind = Dialog<SelectedTypeDialogue>("SelectedType");
+            kind.flagRT = (RectTransform)Ui("Flag", kind.transform).transform;
             Dialog<Loading>("Loading");
         }
 
+        /// <summary>A dialog prefab, hidden until it is shown.</summary>
         private static T Dialog<T>(string name) where T : Dialogue
         {
-            return Prefab("Prefabs/Dialogues/" + name, Ui(name, null, typeof(T))).GetComponent<T>();
+            GameObject go = Ui(name, null, typeof(T));
+            go.SetActive(false);
+            return Prefab("Prefabs/Dialogues/" + name, go).GetComponent<T>();
         }
 
         /// <summary>The objects of the Main scene that the editor's code finds or was wired to.</summary>
@@ -173,9 +181,9 @@ namespace PictureBooks.Tests
                 return;
             }
             GameObject canvas = Ui("Canvas", null, typeof(Canvas), typeof(GraphicRaycaster));
-            Works = (RectTransform)Ui("Works", Ui("Work Canvas", canvas.transform).transform, typeof(LpageCtrl)).transform;
-            Works.sizeDelta = new Vector2(2048, 1152);
-            RectTransform pages = (RectTransform)Ui("Pages", Works).transform;
+            var works = (RectTransform)Ui("Works", Ui("Work Canvas", canvas.transform).transform, typeof(LpageCtrl)).transform;
+            works.sizeDelta = new Vector2(2048, 1152);
+            RectTransform pages = (RectTransform)Ui("Pages", works).transform;
             pages.anchorMin = Vector2.zero;
             pages.anchorMax = Vector2.one;
 
@@ -233,6 +241,52 @@ namespace PictureBooks.Tests
             Ui("FollowUI", figure.transform, typeof(RawImage), typeof(AssetItemTrigger));
             figure.GetComponent<AInterBynamic>().MText = Ui<Text>("Text", figure.transform);
             Wire(bundle, "m_Asset", Prefab("Test/Figure" + taskId, figure));
+        }
+
+        /// <summary>The first pixel of a seeded image of the backend's assets, and of a texture.</summary>
+        protected static Color32 Pixel(string assetKey)
+        {
+            var texture = new Texture2D(2, 2);
+            lock (Backend.Store)
+            {
+                texture.LoadImage(Backend.Store.GetObject("assets", assetKey));
+            }
+            return texture.GetPixel(0, 0);
+        }
+
+        protected static Color32 Pixel(Texture texture) => ((Texture2D)texture).GetPixel(0, 0);
+
+        protected static (Vector3, Vector3, Vector3) Pose(LElementGamObject element)
+        {
+            RectTransform rect = element.element_rectTransform;
+            return (rect.localPosition, rect.localEulerAngles, rect.localScale);
+        }
+
+        /// <summary>The page as the backend stores it; null when it has none.</summary>
+        protected static JsonObject StoredPage(string pageId)
+        {
+            lock (Backend.Store)
+            {
+                return Backend.Store.Pages.TryGetValue(pageId, out JsonObject page) ? (JsonObject)page.DeepClone() : null;
+            }
+        }
+
+        /// <summary>The pages of the thumbnail strip, in its order.</summary>
+        protected static string[] Strip() => Thums.ParentTranform.Cast<Transform>().Select(t => Thums.GetThumGameObject(t.gameObject)?.page_id).Where(x => x != null).ToArray();
+
+        protected static int DecksOf(int userId)
+        {
+            lock (Backend.Store)
+            {
+                return Backend.Store.Coursewares.Count(c => (int)c["user_id"] == userId);
+            }
+        }
+
+        /// <summary>The message of the error dialog while it shows, else null.</summary>
+        protected static string ErrorShown()
+        {
+            Dialogue error = DialogueManager.Instance.GetDialogue(EnumDialogue.ShowError);
+            return error.gameObject.activeSelf ? error.transform.Find("Title").GetComponent<Text>().text : null;
         }
 
         /// <summary>The elements lying on the current page, lowest layer first.</summary>

@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json.Nodes;
-using Backend;
 using BELREDOR.Courseware;
 using BELREDOR.Dialogue;
 using BELREDOR.Misc;
-using BELREDOR.Net.Http;
 using BELREDOR.Net.Json;
 using BELREDOR.PB;
 using BELREDOR.PictureBooks.UI;
@@ -16,20 +13,9 @@ using Xunit;
 
 namespace PictureBooks.Tests
 {
+    /// <summary>The editor's jobs on a page's elements.</summary>
     public class EditorTests : EditorTest
     {
-        private static Color32 Pixel(string assetKey)
-        {
-            var texture = new Texture2D(2, 2);
-            lock (Backend.Store)
-            {
-                texture.LoadImage(Backend.Store.GetObject("assets", assetKey));
-            }
-            return texture.GetPixel(0, 0);
-        }
-
-        private static Color32 Pixel(Texture texture) => ((Texture2D)texture).GetPixel(0, 0);
-
         /// <summary>E1: a template opens as the user's own copy, pages and elements rebuilt; the copy then opens again at another page.</summary>
         [Fact]
         public void E1_OpenTemplateAndBook()
@@ -54,6 +40,19 @@ namespace PictureBooks.Tests
             Assert.Equal(Pixel("img/blue.png"), Pixel(Page.page_rawImage.texture));
         }
     
+
+        /// <summary>E1: a template page past its end fails: the copy made for it is deleted and the error leads home.</summary>
+        [Fact]
+        public void E1_TemplatePagePastTheEndFailsAndLeadsHome()
+        {
+            CoursewareManager.OpenTemplate(SeedDeck, 5, User.user_id);
+            RunUntil(() => ErrorShown() != null);
+            Assert.Equal("Courseware: Index out of PageList ", ErrorShown());
+            RunUntil(() => DecksOf(User.user_id) == 0);
+            DialogueManager.Instance.GetDialogue(EnumDialogue.ShowError).Close();
+            RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.Home);
+            Assert.Null(CoursewareManager.CurrentCM);
+        }
 
         /// <summary>E2: a catalogue image, an animated figure and a text box dropped on the page, and the voice-input box.</summary>
         [Fact]
@@ -85,10 +84,20 @@ namespace PictureBooks.Tests
         }
     
 
-        private static (Vector3, Vector3, Vector3) Pose(LElementGamObject element)
+        /// <summary>E2: an image dropped off the page is not added; one whose bundle is missing is taken off the page model and reported.</summary>
+        [Fact]
+        public void E2_ImageOffThePageOrWithoutItsBundleIsNotAdded()
         {
-            RectTransform rect = element.element_rectTransform;
-            return (rect.localPosition, rect.localEulerAngles, rect.localScale);
+            OpenCopy();
+            var missing = new CategoryAssetModel { name = "不存在", category_id = 999, asset_type = 1, oss_id = "999", scale = "1" };
+            LElementManage.Instance.AddElement(missing, new Vector3(-3000, -3000), new Texture2D(4, 4));
+            Assert.Equal(2, CoursewareManager.CurrentPM.image_list.Count);
+            LElementManage.Instance.AddElement(missing, new Vector3(Screen.width / 2, Screen.height / 2), new Texture2D(4, 4));
+            Assert.Equal(3, CoursewareManager.CurrentPM.image_list.Count);
+            RunUntil(() => ErrorShown() != null);
+            Assert.Contains("999", ErrorShown());
+            Assert.Equal(2, CoursewareManager.CurrentPM.image_list.Count);
+            Assert.Equal(3, Page.GetElementCount());
         }
 
         /// <summary>E3: a drag, a turn and a pinch between start and end are one undo step; the top bar undoes and redoes it.</summary>
@@ -229,136 +238,43 @@ namespace PictureBooks.Tests
         }
     
 
-        private static JsonObject StoredPage(string pageId)
-        {
-            lock (Backend.Store)
-            {
-                return Backend.Store.Pages.TryGetValue(pageId, out JsonObject page) ? (JsonObject)page.DeepClone() : null;
-            }
-        }
-
-        /// <summary>The pages of the thumbnail strip, in its order.</summary>
-        private static string[] Strip() => Thums.ParentTranform.Cast<Transform>().Select(t => Thums.GetThumGameObject(t.gameObject)?.page_id).Where(x => x != null).ToArray();
-
-        /// <summary>E6: a new page opens after the current one; its background changes; switching away saves it with a thumbnail.</summary>
+        /// <summary>E5: a group picked item by item is copied, deleted and brought back, and opens again as a group once saved.</summary>
         [Fact]
-        public void E6_AddPageChangeBackgroundAndSwitch()
+        public void E5_GroupCopyDeleteAndReopen()
         {
             OpenCopy();
-            string first = CoursewareManager.PageIdList[0], second = CoursewareManager.PageIdList[1];
-            LpageCtrl.Instance.AddNewPage(new ThemeModel { theme_id = 3, url = Backend.AssetsUrl + "/img/red.png" }, Assert.Fail);
-            RunUntil(() => Page.page_id != first && Page.page_rawImage.texture != null);
-            string added = CoursewareManager.CurrentPM.page_id;
-            Assert.Equal((added, added), (Page.page_id, Thums.current_page_thum_gameObect.page_id));
-            Assert.Equal(new[] { first, added, second }, Strip());
-            Assert.Equal(Pixel("img/red.png"), Pixel(Page.page_rawImage.texture));
+            LElementManage elements = LElementManage.Instance;
+            LImageGameObject cat = Element<LImageGameObject>();
+            LTextboxGameObject text = Element<LTextboxGameObject>();
+            Assert.Equal(1, elements.AddGroupItem(Inter(cat)));
+            Assert.Equal(2, elements.AddGroupItem(Inter(text)));
+            elements.Group();
+            LGroupGameObject group = Element<LGroupGameObject>();
+            Assert.Equal(new LElementGamObject[] { cat, text }, group.child_element_list);
 
-            LpageCtrl.Instance.ChangeCurrentBackgroud(new ColorModel { top_color_value = "#FF0000FF", bottom_color_value = "#0000FFFF" }, null, Assert.Fail);
-            Assert.Equal((-1, "#FF0000FF#0000FFFF"), (CoursewareManager.CurrentPM.theme_id, CoursewareManager.CurrentPM.theme_color));
-            Assert.Equal((Color.red, Color.blue), (Page.page_gradient.ColorTop, Page.page_gradient.ColorBottom));
+            elements.CopyElement(group.ainter_group);
+            LGroupGameObject copy = Elements().OfType<LGroupGameObject>().Single(x => x != group);
+            Assert.Equal(2, copy.child_element_list.Count);
+            Assert.Equal(5, CoursewareManager.CurrentPM.image_list.Count + CoursewareManager.CurrentPM.textbox_list.Count);
+            elements.DeleteElemet(copy.ainter_group);
+            Assert.Equal(3, CoursewareManager.CurrentPM.image_list.Count + CoursewareManager.CurrentPM.textbox_list.Count);
+            Top.OnUndoBtnClick();
+            RunUntil(() => Page.GetElementCount() == 5);
+            Assert.Same(copy.element_rectTransform, copy.child_element_list[0].element_rectTransform.parent);
 
-            Thums.all_page_thum_gameObject_list.First(x => x.page_id == first).OnClick();
-            RunUntil(() => CoursewareManager.CurrentPM.page_id == first && Page.page_id == first);
-            JsonObject stored = StoredPage(added);
-            Assert.Equal("#FF0000FF#0000FFFF", stored["theme_color"].ToString());
-            Assert.NotNull(Ok<Texture2D>((ok, err) => HttpHelper.LoadTexture(stored["icon_url"].ToString(), ok, err)));
-            Assert.Equal(first, Thums.current_page_thum_gameObect.page_id);
-            Assert.Equal(3, Page.GetElementCount());
-            Assert.Equal(Pixel("img/green.png"), Pixel(Page.page_rawImage.texture));
-        }
-
-        /// <summary>E6: the current page is copied with its elements, the strip's order is saved as the page order, and a page is deleted.</summary>
-        [Fact]
-        public void E6_CopyReorderAndDeletePages()
-        {
-            OpenCopy();
-            string first = CoursewareManager.PageIdList[0], second = CoursewareManager.PageIdList[1];
-            LpageCtrl.Instance.CopyPage();
-            RunUntil(() => Strip().Length == 3 && Strip()[1] == Page.page_id && Page.GetElementCount() == 3);
-            string copy = Page.page_id;
-            Assert.Equal(new[] { first, copy, second }, Strip());
-            Assert.Equal("小猫钓鱼", Element<LTextboxGameObject>().inputField.text);
-            Assert.DoesNotContain(CoursewareManager.CurrentPM.image_list[0].element_id, CoursewareManager.RefreshPage(first).image_list.Select(x => x.element_id));
-
-            Thums.ParentTranform.GetChild(2).SetSiblingIndex(0);
-            LpageCtrl.Instance.Save();
-            Assert.Equal(new[] { second, first, copy }, CoursewareManager.PageIdList);
-
-            LpageCtrl.Instance.DeletePage();
-            RunUntil(() => Page != null && Page.page_id == first);
-            Assert.Equal(new[] { second, first }, CoursewareManager.PageIdList);
-            Assert.Equal(new[] { second, first }, Strip());
-            LpageCtrl.Instance.DeletePage();
-            RunUntil(() => Page != null && Page.page_id == second && Page.GetElementCount() == 2);
-            Assert.Null(StoredPage(first));
-            Assert.Equal(new[] { second }, CoursewareManager.PageIdList);
-        }
-    
-
-        /// <summary>E6: leaving an altered page without thumbnail bytes still saves it and opens the next page.</summary>
-        [Fact]
-        public void E6_SwitchFromAnAlteredPageWithoutThumbnailBytes()
-        {
-            OpenCopy();
-            string first = CoursewareManager.PageIdList[0], second = CoursewareManager.PageIdList[1];
-            CoursewareManager.CurrentPageNote = "小猫等了很久";
-            PageModel opened = null;
-            CoursewareManager.OpenPage(second, (pm, loaded) => opened = pm, Assert.Fail, new byte[0]);
-            RunUntil(() => opened != null);
-            Assert.Equal(second, CoursewareManager.CurrentPM.page_id);
-            Assert.Equal("小猫等了很久", StoredPage(first)["note"].ToString());
-            Assert.Equal(0, CoursewareManager.RefreshPage(first).is_alter);
-        }
-    
-
-        /// <summary>E7: saving an altered book from the top bar uploads a thumbnail, stores the page and the deck, and keeps a local copy.</summary>
-        [Fact]
-        public void E7_SaveTheBook()
-        {
-            OpenCopy();
-            LElementManage.Instance.AddElement(new CategoryAssetModel { name = "小狗", category_id = 112, asset_type = 1, oss_id = "112", scale = "1" }, new Vector3(Screen.width / 2, Screen.height / 2), null);
-            RunUntil(() => Page.GetElementCount() == 4);
-            Thums.ParentTranform.GetChild(1).SetSiblingIndex(0);
-            string[] order = Strip();
-
-            Top.OnSaveButtonClick();
-            var save = (SaveDialogue)DialogueManager.Instance.GetDialogue(EnumDialogue.Save);
-            RunUntil(() => save.successfulGo.activeSelf);
-            JsonObject page = StoredPage(CoursewareManager.CurrentPM.page_id);
-            Assert.Equal(new[] { "111", "121", "112" }, page["image_list"].AsArray().Select(x => x["oss_id"].ToString()));
-            Texture2D icon = Ok<Texture2D>((ok, err) => HttpHelper.LoadTexture(page["icon_url"].ToString(), ok, err));
-            Assert.Equal((1280, 720), (icon.width, icon.height));
-            lock (Backend.Store)
-            {
-                Assert.Equal(order, Store.PageIds(Backend.Store.FindCourseware(CoursewareManager.CoursewareId)));
-            }
-            string local = System.IO.File.ReadAllText(Config.CMDirectory + "/" + CoursewareManager.CoursewareId + ".json");
-            Assert.Contains(page["icon_url"].ToString(), local);
-            Assert.False(CoursewareManager.IsAlter);
-        }
-
-        /// <summary>E8: leaving an unaltered book goes home at once; an altered one asks first, and closing the question leaves without saving.</summary>
-        [Fact]
-        public void E8_LeaveTheEditor()
-        {
-            OpenCopy();
             string cmId = CoursewareManager.CoursewareId, first = CoursewareManager.PageIdList[0];
-            Top.OnQuiteButtonClick();
-            RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.Home);
-            Assert.Null(CoursewareManager.CurrentCM);
-            Assert.Equal(AssetsMenu.LoadAssetsType.ThemeAssets, AssetsMenu.loadAssetsType);
-
+            int catId = cat.element_id;
+            Vector3 catAt = cat.element_rectTransform.position, textAt = text.element_rectTransform.position;
+            LpageCtrl.Instance.Save();
+            Assert.Equal(1, Call<int, string>(cb => CoursewareManager.SaveCoursewareWithPage(cb)).Item1);
+            CoursewareManager.LoadWeb();
             Open(() => CoursewareManager.OpenCourseware(cmId, first));
-            CoursewareManager.CurrentPageNote = "改过了";
-            Top.OnQuiteButtonClick();
-            Dialogue quit = DialogueManager.Instance.GetDialogue(EnumDialogue.Quite);
-            Assert.True(quit.gameObject.activeSelf);
-            Assert.Equal(EnumSceneType.Main, OMScenesManager.CurrentScene);
-            quit.Close();
-            RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.Home);
-            Assert.Null(LPageManage.Instance.current_pageObject);
-            Assert.Equal(0, LThumManage.Instance.ThumObjectCount);
-            Assert.NotEqual("改过了", StoredPage(first)["note"].ToString());
+            RunUntil(() => Page.GetElementCount() == 5);
+            Assert.Equal(2, Elements().OfType<LGroupGameObject>().Count());
+            Assert.All(Elements().OfType<LGroupGameObject>(), g => Assert.Equal(2, g.child_element_list.Count));
+            LElementGamObject[] members = Elements().OfType<LGroupGameObject>().SelectMany(g => g.child_element_list).ToArray();
+            Assert.True(Vector3.Distance(catAt, members.Single(x => x.element_id == catId).element_rectTransform.position) < 0.5f);
+            Assert.True(Vector3.Distance(textAt, members.OfType<LTextboxGameObject>().Single(x => x.element_id == text.element_id).element_rectTransform.position) < 0.5f);
         }
     
 
@@ -402,33 +318,5 @@ namespace PictureBooks.Tests
             Assert.Equal(1, menu.guideContent.content.childCount);
         }
     
-
-        /// <summary>E15: thumbnails show each page's icon; the overview lists every page and opens the one tapped.</summary>
-        [Fact]
-        public void E15_PagesOverviewAndThumbnails()
-        {
-            OpenCopy();
-            string second = CoursewareManager.PageIdList[1];
-            LThumGameObject secondThum = Thums.all_page_thum_gameObject_list.Single(x => x.page_id == second);
-            Assert.Equal(Pixel("img/blue.png"), Pixel(secondThum.page_thum_rawImage.texture));
-            Assert.Same(RenderCanvas.Instance.MRenderTexture, Thums.current_page_thum_gameObect.page_thum_rawImage.texture);
-
-            OverViewMenu overview = Ui<OverViewMenu>("Over View", Top.transform);
-            ScrollRect scroll = Ui<ScrollRect>("Scroll", overview.transform);
-            RectTransform content = (RectTransform)Ui("Content", Ui("Viewport", scroll.transform).transform).transform;
-            Wire(overview, "contentRect", content);
-            Wire(overview, "scrollRect", scroll);
-            overview.OnOpenMenu();
-            Assert.Same(LpageCtrl.Instance.CurrentTexture, Thums.current_page_thum_gameObect.page_thum_rawImage.texture);
-            RunUntil(() => content.childCount == 2);
-            Assert.Equal(new[] { "1", "2" }, content.Cast<Transform>().Select(x => x.GetComponentInChildren<Text>().text));
-            Assert.Same(secondThum.page_thum_rawImage.texture, content.GetChild(1).GetComponent<FilletImage>().texture);
-
-            content.GetChild(1).GetComponent<TopPageIconTrigger>().OnPointerClick(new PointerEventData(EventSystem.current));
-            RunUntil(() => Page.page_id == second && Page.GetElementCount() == 2);
-            Assert.Same(secondThum, Thums.current_page_thum_gameObect);
-            overview.OnCloseMenu();
-            RunUntil(() => content.childCount == 0);
-        }
     }
 }

@@ -31,6 +31,11 @@ namespace PictureBooks.Tests
             Assert.Equal(new[] { first, added, second }, Strip());
             Assert.Equal(Pixel("img/red.png"), Pixel(Page.page_rawImage.texture));
 
+            bool changed = false;
+            LpageCtrl.Instance.ChangeCurrentBackgroud(new ThemeModel { theme_id = 4, url = Backend.AssetsUrl + "/img/yellow.png" }, () => changed = true, Assert.Fail);
+            RunUntil(() => changed);
+            Assert.Equal((4, Backend.AssetsUrl + "/img/yellow.png"), (CoursewareManager.CurrentPM.theme_id, CoursewareManager.CurrentPM.theme_url));
+            Assert.Equal(Pixel("img/yellow.png"), Pixel(Page.page_rawImage.texture));
             LpageCtrl.Instance.ChangeCurrentBackgroud(new ColorModel { top_color_value = "#FF0000FF", bottom_color_value = "#0000FFFF" }, null, Assert.Fail);
             Assert.Equal((-1, "#FF0000FF#0000FFFF"), (CoursewareManager.CurrentPM.theme_id, CoursewareManager.CurrentPM.theme_color));
             Assert.Equal((Color.red, Color.blue), (Page.page_gradient.ColorTop, Page.page_gradient.ColorBottom));

@@ -41,11 +41,18 @@ namespace BELREDOR.PB
             string url = OssServices.ObjectUrl("ABs/" + ossId + ".assetbundle");
             if (!File.Exists(path) && url != null)
             {
+                // Each load downloads into a file of its own, so two loads of one bundle at once
+                // never write into the same file.
+                string part = path + "." + Guid.NewGuid().ToString("N");
                 bool done = false;
-                OssServices.RxDownloadInThread(url, path).Subscribe(_ => done = true, error => done = true);
+                OssServices.RxDownloadInThread(url, part).Subscribe(_ => done = true, error => done = true);
                 while (!done)
                 {
                     yield return 0f;
+                }
+                if (File.Exists(part))
+                {
+                    File.Move(part, path, true);
                 }
             }
             if (!File.Exists(path))

@@ -1,0 +1,322 @@
+using System.Collections.Generic;
+using System.Linq;
+using BELREDOR.Courseware;
+using BELREDOR.Dialogue;
+using BELREDOR.Misc;
+using BELREDOR.Net.Json;
+using BELREDOR.PB;
+using BELREDOR.PictureBooks.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace PictureBooks.Tests
+{
+    /// <summary>The editor's jobs on a page's elements.</summary>
+    public class EditorTests : EditorTest
+    {
+        /// <summary>E1: a template opens as the user's own copy, pages and elements rebuilt; the copy then opens again at another page.</summary>
+        [Fact]
+        public void E1_OpenTemplateAndBook()
+        {
+            OpenCopy();
+            string cmId = CoursewareManager.CoursewareId, second = CoursewareManager.PageIdList[1];
+            Assert.NotEqual(SeedDeck, cmId);
+            Assert.Equal(User.user_id, CoursewareManager.CoursewareUserId);
+            Assert.Equal(2, LeftPageLayoutMenu.Instance.ChildList.Count);
+            Assert.Equal(Pixel("img/green.png"), Pixel(Page.page_rawImage.texture));
+            LImageGameObject cat = Element<LImageGameObject>();
+            Assert.Equal(Pixel("img/yellow.png"), Pixel(cat.element_rawImage.texture));
+            Assert.Equal(Pixel("img/blue.png"), Pixel(Element<LImageGameObject>(1).element_rawImage.texture));
+            Assert.Equal("小猫钓鱼", Element<LTextboxGameObject>().inputField.text);
+
+            CoursewareManager.LoadWeb();
+            RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.Home);
+            Assert.Null(CoursewareManager.CurrentCM);
+            Open(() => CoursewareManager.OpenCourseware(cmId, second));
+            RunUntil(() => Page.GetElementCount() == 2);
+            Assert.Equal("钓到啦！", Element<LTextboxGameObject>().inputField.text);
+            Assert.Equal(Pixel("img/blue.png"), Pixel(Page.page_rawImage.texture));
+        }
+    
+
+        /// <summary>E1: a template page past its end fails: the copy made for it is deleted and the error leads home.</summary>
+        [Fact]
+        public void E1_TemplatePagePastTheEndFailsAndLeadsHome()
+        {
+            CoursewareManager.OpenTemplate(SeedDeck, 5, User.user_id);
+            RunUntil(() => ErrorShown() != null);
+            Assert.Equal("Courseware: Index out of PageList ", ErrorShown());
+            RunUntil(() => DecksOf(User.user_id) == 0);
+            DialogueManager.Instance.GetDialogue(EnumDialogue.ShowError).Close();
+            RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.Home);
+            Assert.Null(CoursewareManager.CurrentCM);
+        }
+
+        /// <summary>E2: a catalogue image, an animated figure and a text box dropped on the page, and the voice-input box.</summary>
+        [Fact]
+        public void E2_AddImageFigureTextBoxAndVoiceInput()
+        {
+            OpenCopy();
+            Assert.Equal(0, Call<int, string>(cb => AssetsManager.InitializeTextbox(cb)).Item1);
+            FigureBundle(502);
+            var centre = new Vector3(Screen.width / 2, Screen.height / 2);
+            var dragged = new Texture2D(4, 4);
+            LElementManage elements = LElementManage.Instance;
+            elements.AddElement(new CategoryAssetModel { name = "小狗", category_id = 112, asset_type = 1, oss_id = "112", scale = "1" }, centre, dragged);
+            RunUntil(() => Page.GetElementCount() == 4);
+            elements.AddElement(new CategoryAssetModel { name = "小鸟", category_id = 115, asset_type = 2, task_id = 502, scale = "1" }, centre, dragged);
+            RunUntil(() => Page.GetElementCount() == 5);
+            elements.AddElement(AssetsManager.TextBoxList[1], centre, dragged);
+            RunUntil(() => Page.GetElementCount() == 6);
+            LInputField voice = elements.CreatVoiceInput();
+            RunUntil(() => Page.GetElementCount() == 7);
+
+            PageModel pm = CoursewareManager.CurrentPM;
+            Assert.Equal(new[] { "111", "121", "112" }, pm.image_list.Select(x => x.oss_id));
+            Assert.Equal(502, pm.dynamic_list.Single().task_id);
+            Assert.Equal(AssetsManager.TextBoxList[1].bg_image_url, pm.textbox_list[1].fill_url);
+            Assert.Equal(Pixel("img/white.png"), Pixel(Element<LImageGameObject>(2).element_rawImage.texture));
+            Assert.Equal(new[] { 4, 5, 6, 7 }, new LElementGamObject[] { Element<LImageGameObject>(2), Element<LEDynamicGameObject>(), Element<LTextboxGameObject>(1), Element<LTextboxGameObject>(2) }.Select(x => x.element_layer));
+            Assert.Same(voice, Element<LTextboxGameObject>(2).inputField);
+            Assert.Equal(1006, Element<LTextboxGameObject>(1).canvas.sortingOrder);
+        }
+    
+
+        /// <summary>E2: an image dropped off the page is not added; one whose bundle is missing is taken off the page model and reported.</summary>
+        [Fact]
+        public void E2_ImageOffThePageOrWithoutItsBundleIsNotAdded()
+        {
+            OpenCopy();
+            var missing = new CategoryAssetModel { name = "不存在", category_id = 999, asset_type = 1, oss_id = "999", scale = "1" };
+            LElementManage.Instance.AddElement(missing, new Vector3(-3000, -3000), new Texture2D(4, 4));
+            Assert.Equal(2, CoursewareManager.CurrentPM.image_list.Count);
+            LElementManage.Instance.AddElement(missing, new Vector3(Screen.width / 2, Screen.height / 2), new Texture2D(4, 4));
+            Assert.Equal(3, CoursewareManager.CurrentPM.image_list.Count);
+            RunUntil(() => ErrorShown() != null);
+            Assert.Contains("999", ErrorShown());
+            Assert.Equal(2, CoursewareManager.CurrentPM.image_list.Count);
+            Assert.Equal(3, Page.GetElementCount());
+        }
+
+        /// <summary>E3: a drag, a turn and a pinch between start and end are one undo step; the top bar undoes and redoes it.</summary>
+        [Fact]
+        public void E3_MoveRotateScaleIsOneUndoStep()
+        {
+            OpenCopy();
+            LImageGameObject cat = Element<LImageGameObject>();
+            AssetItemTrigger trigger = cat.assetItemTrigger;
+            Button undo = Top.transform.Find("Undo").GetComponent<Button>(), redo = Top.transform.Find("Redo").GetComponent<Button>();
+            var before = Pose(cat);
+            Assert.False(undo.interactable);
+
+            LElementManage.Instance.TransformStartElement(Inter(cat));
+            var drag = new PointerEventData(EventSystem.current) { delta = new Vector2(40, 20) };
+            trigger.OnBeginDrag(drag);
+            trigger.OnDrag(drag);
+            trigger.OnDrag(drag);
+            trigger.OnEndDrag(drag);
+            cat.element_rectTransform.localEulerAngles = new Vector3(0, 0, 30);
+            cat.element_rectTransform.localScale *= 2;
+            LElementManage.Instance.TransformEndElement(Inter(cat));
+            var after = Pose(cat);
+            Assert.Equal(before.Item1 + new Vector3(80, 40), after.Item1);
+            Assert.True(undo.interactable && !redo.interactable);
+
+            Top.OnUndoBtnClick();
+            Assert.Equal(before, Pose(cat));
+            Assert.True(!undo.interactable && redo.interactable);
+            Top.OnRedoBtnClick();
+            Assert.Equal(after, Pose(cat));
+            LpageCtrl.Instance.Save();
+            Assert.Equal(DataConversion.GetInstance().ToMatrixStr(cat.element_rectTransform), CoursewareManager.CurrentPM.image_list[0].matrix);
+        }
+    
+
+        /// <summary>E4: copy, delete (undone), mirror and lock an element.</summary>
+        [Fact]
+        public void E4_CopyDeleteMirrorAndLock()
+        {
+            OpenCopy();
+            LElementManage elements = LElementManage.Instance;
+            LImageGameObject cat = Element<LImageGameObject>();
+            elements.CopyElement(Inter(cat));
+            RunUntil(() => Page.GetElementCount() == 4);
+            LImageGameObject copy = Element<LImageGameObject>(2);
+            Assert.Equal(4, copy.element_layer);
+            Assert.True(Vector3.Distance(cat.element_rectTransform.localPosition + new Vector3(30, -30) * ConstValues.ZoomRatio, copy.element_rectTransform.localPosition) < 0.01f);
+            EImageModel copyModel = CoursewareManager.CurrentPM.image_list[2];
+            Assert.Equal(("111", copy.element_id), (copyModel.oss_id, copyModel.element_id));
+
+            elements.DeleteElemet(Inter(copy));
+            Assert.Equal(3, Page.GetElementCount());
+            Assert.DoesNotContain(copyModel, CoursewareManager.CurrentPM.image_list);
+            Top.OnUndoBtnClick();
+            RunUntil(() => Page.GetElementCount() == 4);
+            Assert.Contains(copyModel, CoursewareManager.CurrentPM.image_list);
+            Assert.Equal(Pixel("img/yellow.png"), Pixel(copy.element_rawImage.texture));
+
+            elements.MirrorElement(Inter(cat));
+            Assert.True(cat.element_rectTransform.localScale.x < 0 && cat.ImageText.transform.lossyScale.x > 0);
+            elements.Islock(Inter(cat));
+            Assert.True(cat.assetItemTrigger.isLock && cat.ainert_Image.MProperties.isLocked);
+            Assert.Equal(1, cat.Refresh().is_lock);
+            Top.OnUndoBtnClick();
+            Top.OnUndoBtnClick();
+            Assert.False(cat.assetItemTrigger.isLock);
+            Assert.True(cat.element_rectTransform.localScale.x > 0);
+        }
+
+        /// <summary>E4: layer order, text style, an image's frame and an element's sound.</summary>
+        [Fact]
+        public void E4_LayersStyleFrameAndSound()
+        {
+            OpenCopy();
+            LElementManage elements = LElementManage.Instance;
+            LImageGameObject cat = Element<LImageGameObject>(), fish = Element<LImageGameObject>(1);
+            LTextboxGameObject text = Element<LTextboxGameObject>();
+            elements.SetTopLayer(Inter(cat));
+            elements.SetButtomLayer(Inter(text));
+            elements.SetOneTopLayer(new List<AInterBase> { Inter(fish) });
+            Assert.Equal((2, 4, -1, 1004), (cat.element_layer, fish.element_layer, text.element_layer, fish.canvas.sortingOrder));
+            elements.SetMangeButtomLayer(new List<AInterBase> { Inter(cat), Inter(fish) });
+            Assert.Equal((-3, -2), (cat.element_layer, fish.element_layer));
+            for (int i = 0; i < 4; i++)
+            {
+                Top.OnUndoBtnClick();
+            }
+            Assert.Equal((1, 2, 3), (cat.element_layer, fish.element_layer, text.element_layer));
+
+            elements.SetFontStyle(1, Inter(text));
+            Assert.Equal(Color.white, text.inputField.m_TextComponent.color);
+            Assert.Equal(1, ((ETextBoxModel)text.Refresh()).text_style);
+
+            var pose = new Texture2D(2, 2) { name = "2" };
+            elements.SetPos(pose, Inter(cat));
+            Assert.Same(pose, cat.element_rawImage.texture);
+            Top.OnUndoBtnClick();
+            RunUntil(() => cat.element_rawImage.texture != null);
+            Assert.Equal(Pixel("img/yellow.png"), Pixel(cat.element_rawImage.texture));
+
+            int soundId = elements.GetSoundId(Inter(text));
+            elements.SetSoundUrl(Inter(text), "http://sounds/1.mp3");
+            ETextBoxModel model = CoursewareManager.CurrentPM.textbox_list[0];
+            Assert.Equal((soundId, "http://sounds/1.mp3"), (model.sound_id, model.sound_url));
+            Assert.Equal(soundId, text.ainter_textBox.MProperties.soundId);
+        }
+    
+
+        /// <summary>E5: two elements picked in multi-select become a group; ungrouping puts them back and is undone.</summary>
+        [Fact]
+        public void E5_GroupAndUngroupMultiSelected()
+        {
+            OpenCopy();
+            LImageGameObject cat = Element<LImageGameObject>(), fish = Element<LImageGameObject>(1);
+            Vector3 catAt = cat.element_rectTransform.position;
+            AssetsOperateManager.Instance.SetMultiSelect(true);
+            cat.assetItemTrigger.OnSingleClick(new PointerEventData(EventSystem.current));
+            fish.assetItemTrigger.OnSingleClick(new PointerEventData(EventSystem.current));
+            Transform frames = LFram.Instance.WorkSpaceIcon;
+            Assert.Equal(2, frames.childCount);
+            AssetsOperateManager.Instance.GroupMultiSelect();
+
+            LGroupGameObject group = Element<LGroupGameObject>();
+            Assert.Equal(new LElementGamObject[] { cat, fish }, group.child_element_list);
+            Assert.Same(group.element_rectTransform, cat.element_rectTransform.parent);
+            Assert.True(Vector3.Distance(catAt, cat.element_rectTransform.position) < 0.01f);
+            Assert.Equal(0, frames.Cast<Transform>().Count(x => x.gameObject.activeSelf));
+            Assert.False(AssetsOperateManager.Instance.MultiSelect);
+            LpageCtrl.Instance.Save();
+            Assert.All(CoursewareManager.CurrentPM.image_list, x => Assert.Equal(group.element_id, x.group_id));
+
+            LElementManage.Instance.UnGroup(group.ainter_group);
+            Assert.Same(Page.page_element_transform, cat.element_rectTransform.parent);
+            Assert.Empty(Elements().OfType<LGroupGameObject>());
+            Top.OnUndoBtnClick();
+            Assert.Same(Element<LGroupGameObject>().element_rectTransform, fish.element_rectTransform.parent);
+        }
+    
+
+        /// <summary>E5: a group picked item by item is copied, deleted and brought back, and opens again as a group once saved.</summary>
+        [Fact]
+        public void E5_GroupCopyDeleteAndReopen()
+        {
+            OpenCopy();
+            LElementManage elements = LElementManage.Instance;
+            LImageGameObject cat = Element<LImageGameObject>();
+            LTextboxGameObject text = Element<LTextboxGameObject>();
+            Assert.Equal(1, elements.AddGroupItem(Inter(cat)));
+            Assert.Equal(2, elements.AddGroupItem(Inter(text)));
+            elements.Group();
+            LGroupGameObject group = Element<LGroupGameObject>();
+            Assert.Equal(new LElementGamObject[] { cat, text }, group.child_element_list);
+
+            elements.CopyElement(group.ainter_group);
+            LGroupGameObject copy = Elements().OfType<LGroupGameObject>().Single(x => x != group);
+            Assert.Equal(2, copy.child_element_list.Count);
+            Assert.Equal(5, CoursewareManager.CurrentPM.image_list.Count + CoursewareManager.CurrentPM.textbox_list.Count);
+            elements.DeleteElemet(copy.ainter_group);
+            Assert.Equal(3, CoursewareManager.CurrentPM.image_list.Count + CoursewareManager.CurrentPM.textbox_list.Count);
+            Top.OnUndoBtnClick();
+            RunUntil(() => Page.GetElementCount() == 5);
+            Assert.Same(copy.element_rectTransform, copy.child_element_list[0].element_rectTransform.parent);
+
+            string cmId = CoursewareManager.CoursewareId, first = CoursewareManager.PageIdList[0];
+            int catId = cat.element_id;
+            Vector3 catAt = cat.element_rectTransform.position, textAt = text.element_rectTransform.position;
+            LpageCtrl.Instance.Save();
+            Assert.Equal(1, Call<int, string>(cb => CoursewareManager.SaveCoursewareWithPage(cb)).Item1);
+            CoursewareManager.LoadWeb();
+            Open(() => CoursewareManager.OpenCourseware(cmId, first));
+            RunUntil(() => Page.GetElementCount() == 5);
+            Assert.Equal(2, Elements().OfType<LGroupGameObject>().Count());
+            Assert.All(Elements().OfType<LGroupGameObject>(), g => Assert.Equal(2, g.child_element_list.Count));
+            LElementGamObject[] members = Elements().OfType<LGroupGameObject>().SelectMany(g => g.child_element_list).ToArray();
+            Assert.True(Vector3.Distance(catAt, members.Single(x => x.element_id == catId).element_rectTransform.position) < 0.5f);
+            Assert.True(Vector3.Distance(textAt, members.OfType<LTextboxGameObject>().Single(x => x.element_id == text.element_id).element_rectTransform.position) < 0.5f);
+        }
+    
+
+        /// <summary>E9: a teaching guide added from the guide menu, written, hidden by its item, listed again and deleted.</summary>
+        [Fact]
+        public void E9_TeachingGuides()
+        {
+            OpenCopy();
+            GameObject right = Ui("Right", null);
+            Wire(right.AddComponent<RightToolsMenu>(), "selectBg", Ui("Select", right.transform).transform);
+            YGuideMenu menu = Ui<YGuideMenu>("Guide Menu", right.transform);
+            menu.text = Ui<Text>("Text", Ui("Guide Button", right.transform).transform);
+            menu.guideContent = Ui<YGuideContent>("Guide Content", menu.transform);
+            menu.guideContent.scrollRect = Ui<ScrollRect>("Scroll", menu.transform);
+            menu.guideContent.content = (RectTransform)Ui("Content", menu.guideContent.scrollRect.transform).transform;
+            menu.guideContent.addBtn = (RectTransform)Ui("Add", menu.guideContent.content).transform;
+            EngineLoop.RunFrame();
+
+            menu.OpenMenu();
+            menu.guideContent.AddBtnClick();
+            YGuideItem item = menu.guideContent.content.GetChild(0).GetComponent<YGuideItem>();
+            Transform guide = Page.page_eduGuide_transform.GetChild(0);
+            EduGuideModel model = CoursewareManager.CurrentPM.edu_guides.Single();
+            Assert.Same(model, item.guideModel);
+            InputField input = guide.GetComponentInChildren<InputField>();
+            input.text = "先看小猫在做什么";
+            input.onEndEdit.Invoke(input.text);
+            Assert.Equal(("先看小猫在做什么", "先看小猫在做什么"), (item.guideText.text, model.text));
+
+            item.OnSingleClick(new PointerEventData(EventSystem.current));
+            Assert.Equal((false, "1"), (guide.gameObject.activeSelf, model.is_active));
+            menu.CloseMenu();
+            menu.OpenMenu();
+            item = menu.guideContent.content.GetChild(0).GetComponent<YGuideItem>();
+            Assert.Equal(("1", "先看小猫在做什么"), (item.indexText.text, item.guideText.text));
+            item.OnSingleClick(new PointerEventData(EventSystem.current));
+            Assert.True(guide.gameObject.activeSelf);
+
+            item.DeleteItem();
+            Assert.Empty(CoursewareManager.CurrentPM.edu_guides);
+            Assert.Equal(1, menu.guideContent.content.childCount);
+        }
+    
+    }
+}

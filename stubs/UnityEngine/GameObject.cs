@@ -307,9 +307,22 @@ namespace UnityEngine
                         }
                     }
                 }
-                return null;
+                // Without a leading '/' the path may also start below a root, as in the engine.
+                return name.StartsWith("/") ? null : s_All.FirstOrDefault(g => IsAlive(g) && g.activeInHierarchy && EndsWithPath(g.transform, parts));
             }
             return s_All.FirstOrDefault(g => IsAlive(g) && g.name == name && g.activeInHierarchy);
+        }
+
+        private static bool EndsWithPath(Transform t, string[] parts)
+        {
+            for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
+            {
+                if (t == null || t.name != parts[i])
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);

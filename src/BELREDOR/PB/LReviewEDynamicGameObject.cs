@@ -60,8 +60,7 @@ namespace BELREDOR.PB
             if (emodel is EDynamicModel)
             {
                 EDynamicModel dyModel = emodel as EDynamicModel;
-                // Only a new object loads the bundle. If an object is already set, neither
-                // callback runs and Recover's completion never fires.
+                // Only a new object loads the bundle; an object already set is ready at once.
                 if (this.element_gameObect == null)
                 {
 
@@ -94,6 +93,10 @@ namespace BELREDOR.PB
                         errorCallback(err);
                         this.CloseLoading();
                     });
+                }
+                else
+                {
+                    callback?.Invoke();
                 }
 
                 // Set straight away, before the async load finishes.

@@ -70,8 +70,12 @@ namespace BELREDOR.PB
                   });
              }, (s) =>
                {
+                   // A failed first item leaves out only itself: its copies and the rest still follow.
                    UnityEngine.Debug.LogError(one.OssId + "恢复出错" + s);
-                   callback?.Invoke();
+                   this.RecoverTask(sameOssid, () =>
+                   {
+                       RecoverSameOssid(modelList, callback);
+                   });
                });
         }
 
@@ -186,7 +190,10 @@ namespace BELREDOR.PB
                 });
             }, (s) =>
             {
-                callback?.Invoke();
+                this.RecoverEDynamicTask(sameOssid, () =>
+                {
+                    RecoverEDynamicSameOssid(modelList, callback);
+                });
             });
         }
 

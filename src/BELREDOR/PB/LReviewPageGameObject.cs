@@ -287,7 +287,7 @@ namespace BELREDOR.PB {
             if (theme_id == -1) {
                 //颜色
                 theme_color = model.theme_color;
-                // An empty colour never calls complete, so callers waiting on it do not continue.
+                // An empty colour leaves the pooled page's look as it is and completes at once.
                 if (!string.IsNullOrEmpty(theme_color)) {
                     var colors = ColorModel.HexColorsToColors(theme_color);
 
@@ -320,6 +320,8 @@ namespace BELREDOR.PB {
                     if (complete != null) {
                         complete();
                     }
+                } else {
+                    complete?.Invoke();
                 }
             } else {
                 page_gradient = page_gameObect.GetComponent<Gradient>();
@@ -333,7 +335,8 @@ namespace BELREDOR.PB {
                 //图片
                 theme_url = model.theme_url;
 
-                // An empty theme_url, or a failed load, never calls complete.
+                // An empty theme_url, or a failed load, leaves the page without a picture and still
+                // completes.
                 if (!string.IsNullOrEmpty(theme_url)) {
 
                     SingletonNotMono<LtextureResourePool>.Instance.Get(theme_url, model.page_id, new LResourceArgs<Texture2D>((Texture2D t2d) => {
@@ -350,7 +353,10 @@ namespace BELREDOR.PB {
                                       
 
                         Debug.LogError(err);
+                        complete?.Invoke();
                     }));
+                } else {
+                    complete?.Invoke();
                 }
 
             }

@@ -75,8 +75,8 @@ namespace BELREDOR.PB
                 }
                 this.page_id = model.page_id;
                 this.element_id = model.element_id;
-                // Nothing is loaded and callback never runs when fill_url is empty, so Recover's
-                // completion callback is also never called for a box without a fill image.
+                // Nothing is loaded when fill_url is empty: a box without a fill image is ready at
+                // once.
                 if (!string.IsNullOrEmpty(model.fill_url))
                 {
                     this.side_url = model.side_url;
@@ -102,6 +102,10 @@ namespace BELREDOR.PB
                         Debug.LogError(error);
                         errorCallback(error);
                     }));
+                }
+                else if (callback != null)
+                {
+                    callback();
                 }
             }
             else
@@ -224,11 +228,11 @@ namespace BELREDOR.PB
         }
         /// <summary>
         /// Show reloads only fill_url and puts the style back with the saved transparency and
-        /// font size.
+        /// font size; a box without a fill image gets its style back at once.
         /// </summary>
         public override void Show()
         {
-            SingletonNotMono<LtextureResourePool>.Instance.Get(fill_url, page_id, new LResourceArgs<Texture2D>((t) =>
+            ResourceAction<Texture2D> show = (t) =>
             {
                 element_rawImage.color = new Color(1, 1, 1, alpha);
                 int fontSize = inputField.m_TextComponent.fontSize;
@@ -236,7 +240,13 @@ namespace BELREDOR.PB
                 inputField.m_TextComponent.fontSize = fontSize;
                 element_rawImage.texture = t;
 
-            }, (error) =>
+            };
+            if (string.IsNullOrEmpty(fill_url))
+            {
+                show(null);
+                return;
+            }
+            SingletonNotMono<LtextureResourePool>.Instance.Get(fill_url, page_id, new LResourceArgs<Texture2D>(show, (error) =>
             {
                 Debug.LogError(error);
             }));

@@ -13,11 +13,16 @@ namespace BELREDOR.PB
     {
         public LThumGameObject current_page_thum_gameObect;
         private Dictionary<string, Texture> AllThumDic;
+        /// <summary>
+        /// The pages in the order their thumbnails were asked for.
+        /// </summary>
+        private List<string> pageOrder;
 
 
         public override void Init()
         {
             AllThumDic = new Dictionary<string, Texture>();
+            pageOrder = new List<string>();
         }
         /// <summary>
         /// 添加异步图片
@@ -27,6 +32,7 @@ namespace BELREDOR.PB
             // The resize query asks the image service for a thumbnail 128 pixels wide. The url is
             // never empty here because a suffix is always appended.
             string url = iconUrl + "?x-oss-process=image/resize,w_" + 128;
+            pageOrder.Add(pageId);
             if (!string.IsNullOrEmpty(url)) {
                 SingletonNotMono<LtextureResourePool>.Instance.Get(url, pageId, new LResourceArgs<Texture2D>((t2d=>{
                     AllThumDic[pageId] = t2d;
@@ -41,16 +47,27 @@ namespace BELREDOR.PB
 
         public void AddGameObject()
         {
+            MEC.Timing.RunCoroutine(AddGameObjectAsync());
+        }
+
+        /// <summary>
+        /// Waits until every thumbnail asked for has loaded or failed, then shows them in the order
+        /// they were asked for.
+        /// </summary>
+        private IEnumerator<float> AddGameObjectAsync()
+        {
+            while (pageOrder.Exists(id => !AllThumDic.ContainsKey(id)))
+            {
+                yield return 0f;
+            }
             ReviewThum reviewThum = GameObject.FindObjectOfType<ReviewThum>();
             List<Texture> textures = new List<Texture>();
-            foreach (var item in AllThumDic)
+            foreach (var item in pageOrder)
             {
-                textures.Add(item.Value);
+                textures.Add(AllThumDic[item]);
             }
             if(reviewThum != null && textures.Count > 0)
             {
-                // Nothing is shown until at least one texture has finished loading; loads that are
-                // still pending are left out.
                 MEC.Timing.RunCoroutine(reviewThum.LoadPageIcon(textures));
             }
         }
@@ -75,6 +92,7 @@ namespace BELREDOR.PB
         public void Clear()
         {
             AllThumDic.Clear();
+            pageOrder.Clear();
         }
     }
 }

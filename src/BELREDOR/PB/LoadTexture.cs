@@ -21,22 +21,26 @@ namespace BELREDOR.PB
             List<PageModel> pages = new List<PageModel>(cm.page_list.data);
             pages.Add(pm);
             int waiting = 0;
+            HashSet<string> urls = new HashSet<string>();
             UnityAction<string, string> load = (url, pageId) =>
             {
+                if (!urls.Add(url))
+                {
+                    return;
+                }
                 waiting++;
                 if (!SingletonNotMono<LtextureResourePool>.Instance.Get(url, pageId, new LResourceArgs<Texture2D>(x => waiting--, x => waiting--)))
                 {
                     waiting--;
                 }
             };
-            HashSet<string> urls = new HashSet<string>();
             foreach (PageModel page in pages)
             {
-                if (page.theme_id != -1 && !string.IsNullOrEmpty(page.theme_url) && urls.Add(page.theme_url))
+                if (page.theme_id != -1 && !string.IsNullOrEmpty(page.theme_url))
                 {
                     load(page.theme_url, page.page_id);
                 }
-                if (!string.IsNullOrEmpty(page.icon_url) && urls.Add(page.icon_url))
+                if (!string.IsNullOrEmpty(page.icon_url))
                 {
                     load(page.icon_url + "?x-oss-process=image/resize,w_128", page.page_id);
                 }

@@ -480,7 +480,9 @@ namespace BELREDOR.PB
         public void PlaySound(SoundType soundType, string soundKey, string soundUrl,int volume)
         {
             // volume is a percentage, for example 80 becomes 0.8. It is applied before the clip is
-            // known, so it sticks even if loading fails.
+            // known, so it sticks even if loading fails; the channel's source is made first, so a
+            // first play keeps it too.
+            GetAudioSource(soundType);
             SetVolume(soundType, volume / 100f);
             PlaySound(soundType, soundKey, soundUrl);
         }

@@ -1,0 +1,153 @@
+using System.Linq;
+using System.Text.Json.Nodes;
+using BELREDOR;
+using BELREDOR.Courseware;
+using BELREDOR.Misc;
+using BELREDOR.PB;
+using BELREDOR.Net.Json;
+using BELREDOR.PictureBooks.UI;
+using Spine.Unity;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace PictureBooks.Tests
+{
+    public class ReviewTests : ReviewTest
+    {
+        private static LReviewPageGameObject Current => SingletonNotMono<LReviewPageManage>.Instance.current_pageObject;
+
+        private RectTransform Thumb(int index) => (RectTransform)Strip.GetChild(index);
+
+        /// <summary>R1: a book opens in review with its thumbnails, note and music; a tapped figure plays its sound, a tapped thumbnail opens its page, and leaving goes home.</summary>
+        [Fact]
+        public void R1_ReviewShowsTheBookSwitchesPagesPlaysAFigureAndLeavesHome()
+        {
+            int task = FigureTask();
+            string tone = Asset("sounds/tone.wav");
+            JsonObject first = Page(Asset("img/green.png"), Asset("img/green.png"),
+                Image(Asset("img/red.png"), -400, 0), TextBox(Asset("img/white.png"), "你好"), Figure(task, -600, -300, NewId(), tone));
+            first["note"] = "小猫去钓鱼";
+            first["sound_id"] = NewId();
+            first["sound_url"] = tone;
+            first["is_play"] = 0;
+            first["volume"] = 80;
+            JsonObject second = Page(null, Asset("img/blue.png"), Image(Asset("img/yellow.png")));
+            second["theme_color"] = "#DC2828FF";
+            string deck = Deck(first, second);
+
+            Review(deck, first);
+
+            Assert.Equal(Green, Pixel(Current.page_rawImage.texture));
+            Assert.Equal(2, Current.GetElementCount());
+            Assert.Equal(3, Current.page_element_transform.childCount);
+            RunUntil(() => Strip.childCount == 2);
+            Assert.Equal(new[] { Green, Blue }, Enumerable.Range(0, 2).Select(i => Pixel(Thumb(i).GetComponent<FilletImage>().texture)));
+            RunUntil(() => SoundManager.IsPlaying(SoundType.Background));
+            Assert.Equal(80, SoundManager.GetVolume(SoundType.Background));
+            Assert.True(Note.gameObject.activeSelf);
+            Assert.Equal("小猫去钓鱼", Note.text1.text);
+
+            AInterBynamic figure = Current.page_element_transform.GetComponentInChildren<AInterBynamic>();
+            Tap((RectTransform)figure.transform.GetChild(0));
+            RunUntil(() => SoundManager.IsPlaying(SoundType.EffectUI));
+
+            Tap(Thumb(1));
+            RunUntil(() => Current.page_id == (string)second["page_id"] && !SoundManager.IsPlaying(SoundType.Background));
+            Assert.Equal(1, Current.GetElementCount());
+            Assert.Equal((string)second["page_id"], CoursewareManager.CurrentPM.page_id);
+            Assert.Equal((Color)Red, Current.page_gradient.ColorTop);
+            Assert.False(SoundManager.IsPlaying(SoundType.EffectUI));
+            Assert.False(Note.gameObject.activeSelf);
+
+            Tap(Thumb(0));
+            RunUntil(() => CoursewareManager.CurrentPM.page_id == (string)first["page_id"] && SoundManager.IsPlaying(SoundType.Background));
+            Assert.Same(figure, Current.page_element_transform.GetComponentInChildren<AInterBynamic>());
+
+            Singleton<LReviewpageCtrl>.Instance.Clear();
+            RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.Home);
+            Assert.Null(CoursewareManager.CurrentCM);
+            Assert.Empty(SingletonNotMono<LReviewPageManage>.Instance.all_page_Object_list);
+        }
+
+        /// <summary>R1: an image or figure that fails to load leaves out only itself, not the rest of the page.</summary>
+        [Fact]
+        public void R1_AFailedImageOrFigureLeavesTheRestOfThePage()
+        {
+            int task = FigureTask();
+            JsonObject page = Page(Asset("img/green.png"), Asset("img/green.png"),
+                Image(Asset("img/missing.png"), -400, 0), Image(Asset("img/red.png"), 400, 0), Figure(NewId(), -600, -300), Figure(task, 600, -300));
+
+            Review(Deck(page), page);
+
+            Assert.Equal(1, Current.GetElementCount());
+            Assert.Equal(Red, Pixel(Current.page_element_transform.GetComponentInChildren<AInterImage>().GetComponent<RawImage>().texture));
+            Assert.Single(Current.page_element_transform.GetComponentsInChildren<AInterBynamic>());
+        }
+
+        /// <summary>R1: pages with no colour, no background url or a background that fails, and a text box with no fill picture, still open with their elements.</summary>
+        [Fact]
+        public void R1_PagesWithoutColourUrlOrBackgroundAndBoxesWithoutFillStillOpen()
+        {
+            JsonObject blank = Page(null, Asset("img/green.png"), TextBox(null, "没有底图", 102));
+            JsonObject noUrl = Page("", Asset("img/green.png"), Image(Asset("img/red.png")));
+            JsonObject broken = Page(Asset("img/missing.png"), Asset("img/green.png"), Image(Asset("img/red.png")));
+            Review(Deck(blank, noUrl, broken), blank);
+            RawImage box = Current.page_element_transform.GetComponentInChildren<LInputField>().GetComponent<RawImage>();
+            Assert.Equal(1, Current.GetElementCount());
+            Assert.Equal(0.4f, box.color.a, 3);
+
+            foreach (JsonObject page in new[] { noUrl, broken })
+            {
+                Singleton<LReviewpageCtrl>.Instance.ThumClick((string)page["page_id"]);
+                RunUntil(() => CoursewareManager.CurrentPM.page_id == (string)page["page_id"] && Current.GetElementCount() == 1);
+            }
+            Assert.Equal(0f, box.color.a);
+            Singleton<LReviewpageCtrl>.Instance.ThumClick((string)blank["page_id"]);
+            RunUntil(() => CoursewareManager.CurrentPM.page_id == (string)blank["page_id"]);
+            Assert.Equal(0.4f, box.color.a, 3);
+        }
+
+        /// <summary>R1: the strip waits for every thumbnail and shows them in page order, each leading back to its page.</summary>
+        [Fact]
+        public void R1_ThumbnailsWaitForTheirPicturesAndKeepThePageOrder()
+        {
+            OMScenesManager.LoadScene(EnumSceneType.PBReview, UnityEngine.SceneManagement.LoadSceneMode.Single);
+            RunUntil(() => Strip != null);
+            string blue = Asset("img/blue.png");
+            bool cached = false;
+            SingletonNotMono<LtextureResourePool>.Instance.Get(blue + "?x-oss-process=image/resize,w_128", "p2", new LResourceArgs<Texture2D>(t => cached = true, null));
+            RunUntil(() => cached);
+            LReviewThumManage thumbs = SingletonNotMono<LReviewThumManage>.Instance;
+
+            thumbs.AddDicTexture("p1", Asset("img/green.png"));
+            thumbs.AddDicTexture("p2", blue);
+            thumbs.AddGameObject();
+
+            RunUntil(() => Strip.childCount == 2);
+            Assert.Equal(new[] { Green, Blue }, Enumerable.Range(0, 2).Select(i => Pixel(Thumb(i).GetComponent<FilletImage>().texture)));
+            Assert.Equal("p1", thumbs.GetPageIDByTexture(Thumb(0).GetComponent<FilletImage>().texture));
+        }
+
+        /// <summary>R1: a figure given its object is restored on the page at once, as the image and text box are.</summary>
+        [Fact]
+        public void R1_AFigureGivenItsObjectIsRestored()
+        {
+            JsonObject page = Page(Asset("img/green.png"), Asset("img/green.png"));
+            Review(Deck(page), page);
+            RectTransform made = Ui("figure", Current.page_element_transform, typeof(SkeletonGraphic), typeof(AInterBynamic));
+            Ui("Tap", made);
+            made.GetComponent<AInterBynamic>().MText = Ui("Caption", made, typeof(Text)).GetComponent<Text>();
+            var model = new EDynamicModel { element_id = NewId(), task_id = NewId(), matrix = "1,0,0,1,300,-200", is_loop = 0 };
+            var figure = new LReviewEDynamicGameObject(Current.page_element_transform);
+            figure.CreatGameObject(made.gameObject);
+            bool restored = false;
+
+            figure.Recover(model, () => restored = true, e => Assert.Fail(e));
+
+            Assert.True(restored);
+            Assert.Same(figure, Current.GetElementById(model.element_id, ElementType.Dynamic));
+            Assert.Equal(new Vector3(300 * ConstValues.CanvasScaleWidth, -200 * ConstValues.CanvasScaleHeight, 0), made.localPosition);
+        }
+    }
+}

@@ -306,6 +306,12 @@ namespace UnityEngine
                 if ((co.m_Wait is WaitForEndOfFrame) == endOfFrame && Ready(co))
                 {
                     Step(co);
+                    // The engine queues each yield: a coroutine resumes after those that yielded
+                    // before it, such as one it started.
+                    if (!co.m_Done && s_Coroutines.Remove(co))
+                    {
+                        s_Coroutines.Add(co);
+                    }
                 }
             }
         }

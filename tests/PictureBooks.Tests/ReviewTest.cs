@@ -139,13 +139,20 @@ namespace PictureBooks.Tests
             Set(thum, "contentRect", Strip);
             Set(thum, "scrollRect", scroll);
             strip.gameObject.SetActive(true);
-            RectTransform bar = Ui("Note", canvas);
+            Note = NoteBar(canvas, Pages);
+        }
+
+        /// <summary>The note bar of a page, with its two text copies.</summary>
+        internal static MScrollText NoteBar(RectTransform parent, RectTransform page)
+        {
+            RectTransform bar = Ui("Note", parent);
             bar.gameObject.SetActive(false);
-            Note = bar.gameObject.AddComponent<MScrollText>();
-            Note.text1 = Ui("Text1", bar, typeof(Text)).GetComponent<Text>();
-            Note.text2 = Ui("Text2", bar, typeof(Text)).GetComponent<Text>();
-            Set(Note, "pageRect", Pages);
+            MScrollText note = bar.gameObject.AddComponent<MScrollText>();
+            note.text1 = Ui("Text1", bar, typeof(Text)).GetComponent<Text>();
+            note.text2 = Ui("Text2", bar, typeof(Text)).GetComponent<Text>();
+            Set(note, "pageRect", page);
             bar.gameObject.SetActive(true);
+            return note;
         }
 
         protected static string Asset(string key)

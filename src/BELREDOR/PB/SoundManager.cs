@@ -81,9 +81,9 @@ namespace BELREDOR.PB
                 int count = exceptRecordAudio ? (int)(SoundType.EffectUI + 1) : (int)(SoundType.Record + 1);
                 for (int i = (int)SoundType.Effect; i < count; i++)
                 {
-                    // For Record, this call also nulls the record clip (see GetAudioSource).
-                    AudioSource audioSource = GetAudioSource((SoundType)i);
-                    if (audioSource.isPlaying)
+                    // Record is read as it is: GetAudioSource would drop its clip.
+                    AudioSource audioSource = (SoundType)i == SoundType.Record ? recordAudioSource : GetAudioSource((SoundType)i);
+                    if (audioSource != null && audioSource.isPlaying)
                     {
                         audioSource.Pause();
                         audioSourceList.Add(audioSource);
@@ -121,6 +121,7 @@ namespace BELREDOR.PB
                     audioSource = effectUIAudioSource;
                     break;
                 case SoundType.Record:
+                    audioSource = recordAudioSource;
                     break;
                 default:
                     break;
@@ -584,7 +585,8 @@ namespace BELREDOR.PB
                 }
                 else
                 {
-                    var savePath = Config.SoundDirectory + "/" + soundKey + ".mp3";
+                    // Saved where the lookup above looks for it.
+                    var savePath = localPath;
                     HttpHelper.DownloadFleAsObservable(soundUrl, savePath).Subscribe(_ =>
                     {
                         if (soundType == SoundType.Record)

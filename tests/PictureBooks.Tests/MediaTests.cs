@@ -1,10 +1,15 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using BELREDOR.Courseware;
 using BELREDOR.Misc;
 using BELREDOR.Net.Json;
 using BELREDOR.PB;
+using BELREDOR.PictureBooks.UI;
+using BELREDOR.Service;
+using BELREDOR.UI;
 using BELREDOR.Utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -171,6 +176,190 @@ namespace PictureBooks.Tests
             ticker.CloseUI();
             Assert.False(view.gameObject.activeSelf);
             Assert.Equal(100f, field.rect.width);
+        }
+            private static void StartOss()
+        {
+            FieldInfo client = typeof(OssServices).GetField("client", BindingFlags.NonPublic | BindingFlags.Static);
+            OssServices.Initialized(e => Assert.Fail(e));
+            RunUntil(() => client.GetValue(null) != null);
+        }
+
+        private static byte[] Stored(string url)
+        {
+            lock (Backend.Store)
+            {
+                var uri = new System.Uri(url);
+                return Backend.Store.GetObject(uri.Host.Split('.')[0], uri.AbsolutePath.TrimStart('/'));
+            }
+        }
+
+        public override void Dispose()
+        {
+            OssServices.Dispose();
+            base.Dispose();
+        }
+
+        /// <summary>E13: the recorder's clock runs while recording; stopping uploads the video and its cover and puts the video on the page and in the record menu.</summary>
+        [Fact]
+        public void E13_RecordingTheScreenAddsAVideoToThePage()
+        {
+            StartOss();
+            Open(Page(null, null));
+            Resources.Provide("Prefabs/Bottom/videoGridPrefab", Wired<RVideoGridItem>(null, v => v.rawImg = v.gameObject.AddComponent<FilletImage>()).gameObject);
+            RectTransform canvas = Ui("Canvas", null, typeof(Canvas));
+            ZoomMenu zoom = Wired<ZoomMenu>(canvas, z => z.lightBtn = Ui("Light", z.transform, typeof(Button)).GetComponent<Button>());
+            Wired<MagnifyMenu>(canvas, m => m.zoomMenu = zoom);
+            Wired<AssetsMenu>(canvas);
+            CanvasGroup texts = Wired<TextBoxMenu>(canvas, t => Set(t, "canvasGroup", t.gameObject.AddComponent<CanvasGroup>())).GetComponent<CanvasGroup>();
+            texts.GetComponent<TextBoxMenu>().OpenMenu();
+            Wired<RightToolsMenu>(canvas, r => Set(r, "selectBg", Ui("Selected", r.transform)));
+            YRecordMenu menu = Wired<YRecordMenu>(canvas, y => y.text = Ui("Label", Ui("Tool", y.transform), typeof(Text)).GetComponent<Text>());
+            Button Button(RReplayManager r, string name) => Ui(name, r.transform, typeof(Button)).GetComponent<Button>();
+            RReplayManager replay = Wired<RReplayManager>(canvas, r =>
+            {
+                r.videoContent = Ui("Videos", r.transform);
+                r.recordMenu = menu;
+                (r.pauseBtn, r.playBtn, r.finishBtn, r.finishDisableBtn) = (Button(r, "Pause"), Button(r, "Play"), Button(r, "Finish"), Button(r, "FinishOff"));
+                r.redDot = Ui("Dot", r.transform, typeof(Image)).GetComponent<Image>();
+                r.text_timeSpend = Ui("Clock", r.transform, typeof(Text)).GetComponent<Text>();
+            });
+            EngineLoop.RunFrame();
+
+            replay.StartRecord();
+            Assert.True(NatCorderU.Core.ScreenRecorder.IsRecording);
+            Assert.Equal(0.5f, texts.alpha);
+            RunUntil(() => replay.text_timeSpend.text == "00:01", 3f);
+            replay.PauseRecord();
+            Assert.True(NatCorderU.Core.ScreenRecorder.IsPaused);
+            replay.ResumeRecord();
+            replay.StopRecord();
+            Assert.Equal(1f, texts.alpha);
+
+            RunUntil(() => CoursewareManager.CurrentPM.videos.Count == 1);
+            ERecordVideoModel video = CoursewareManager.CurrentPM.videos[0];
+            Assert.Equal("1", video.duration);
+            Assert.Equal(File.ReadAllBytes(video.local_path), Stored(video.oss_url));
+            Assert.True(File.Exists(video.local_cover_path));
+            RunUntil(() => Stored(video.cover_url) != null);
+            Assert.Same(video, replay.videoContent.GetComponentInChildren<RVideoGridItem>().model);
+            Assert.True(menu.gameObject.activeSelf);
+            Assert.True(CoursewareManager.IsAlter);
+            Assert.Equal("00:00", replay.text_timeSpend.text);
+        }
+
+        /// <summary>E12: a loop drawn with the mouse on a photo fills the lasso mask inside it; saving cuts the loop's bounding box out of the picture and puts it in my photos.</summary>
+        [Fact]
+        public void E12_LassoCutsTheLoopOutOfThePhotoIntoMyPhotos()
+        {
+            Screen.SetResolution(400, 300, true);
+            UserBaseModel user = SignIn();
+            StartOss();
+            new GameObject("EventSystem", typeof(EventSystem));
+            RectTransform canvas = Ui("Canvas", null, typeof(Canvas), typeof(GraphicRaycaster));
+            RectTransform cell = Ui("Cell", null, typeof(RawImage));
+            Ui("Picture", cell, typeof(RawImage));
+            Resources.Provide("Test/Cell", cell.gameObject);
+            ScrollRect list = Ui("Photos", canvas, typeof(ScrollRect)).GetComponent<ScrollRect>();
+            LLoopCreatGameObject grid = Wired<LLoopCreatGameObject>(list.transform, g => Set(g, "itemPrefab", cell.gameObject));
+            Wired<PersonalMyPhotosPanle>(canvas, p =>
+            {
+                Toggle open = Ui("MyPhotos", canvas, typeof(Toggle)).GetComponent<Toggle>();
+                open.isOn = true;
+                Set(p, "myPhoToggle", open);
+                Set(p, "loopCreatGameObject", grid);
+            });
+
+            Singleton<LMainSceenManage>.Instance.ClipperAddNoose(new UserUploadModel { url = Asset("img/yellow.png") });
+            LCanvasInit screen = Wired<LCanvasInit>(canvas);
+            Camera lineCamera = new GameObject("LineCamera").AddComponent<Camera>();
+            RectTransform area = Ui("PhotoArea", canvas);
+            area.sizeDelta = new Vector2(300, 200);
+            RawImage photo = Ui("Photo", area, typeof(RawImage)).GetComponent<RawImage>();
+            Wired<LClipperAddNooseInit>(canvas, i =>
+            {
+                (i.CutRawImage, i.t2d) = (Ui("Cut", canvas, typeof(RawImage)).GetComponent<RawImage>(), null);
+                foreach ((string field, object value) in new (string, object)[] { ("canvasInit", screen), ("lineCamera", lineCamera), ("reaImage", new List<RawImage>()),
+                    ("TargetReaImage", photo), ("targetrecRectTransform", photo.rectTransform), ("CLipperAndroid", new Material(Shader.Find("Clipper"))) })
+                {
+                    Set(i, field, value);
+                }
+            });
+            RawImage draw = Ui("Draw", canvas, typeof(RawImage)).GetComponent<RawImage>();
+            draw.rectTransform.sizeDelta = new Vector2(300, 200);
+            LNosse lasso = Wired<LNosse>(canvas, n =>
+            {
+                foreach ((string field, object value) in new (string, object)[] { ("drawRectTransform", draw.rectTransform), ("RenderCamera", lineCamera), ("drawColor", Color.red),
+                    ("radius", 3), ("offset", 2f), ("drawRawImage", draw), ("NormalMaterial", new Material(Shader.Find("Normal"))), ("AbnormalMaterial", new Material(Shader.Find("Cut"))) })
+                {
+                    Set(n, field, value);
+                }
+            });
+            LCutAddNoosegBtn Tab(LCutAddNoose tool) => Wired<LCutAddNoosegBtn>(canvas, b =>
+            {
+                foreach ((string field, object value) in new (string, object)[] { ("rawImage", Ui("Icon", b.transform, typeof(RawImage)).GetComponent<RawImage>()),
+                    ("text", Ui("Name", b.transform, typeof(Text)).GetComponent<Text>()), ("_cutOrNoose", tool), ("SaveShowButton", new List<Button>()) })
+                {
+                    Set(b, field, value);
+                }
+            });
+            ClipperAddNooseManage manage = Wired<ClipperAddNooseManage>(canvas, m => Set(m, "btnList", new List<LCutAddNoosegBtn> { Tab(Wired<LCutAddNoose>(canvas)), Tab(lasso) }));
+            draw.transform.SetAsLastSibling();
+            RunUntil(() => photo.texture != null);
+            var picture = new Texture2D(400, 300);
+            for (int x = 0; x < 400; x++)
+            {
+                for (int y = 0; y < 300; y++)
+                {
+                    picture.SetPixel(x, y, new Color32((byte)x, (byte)y, (byte)(x >> 8), 255));
+                }
+            }
+            // What the line camera would have drawn of the photo.
+            Graphics.Blit(picture, lineCamera.targetTexture);
+
+            manage.NooseBtnClick();
+            var loop = new List<Vector2>();
+            foreach ((Vector2 from, Vector2 step, int n) in new[] { (new Vector2(140, 110), new Vector2(10, 0), 12), (new Vector2(260, 110), new Vector2(0, 10), 8),
+                (new Vector2(260, 190), new Vector2(-10, 0), 12), (new Vector2(140, 190), new Vector2(0, -10), 8) })
+            {
+                for (int k = 0; k < n; k++)
+                {
+                    loop.Add(from + step * k);
+                }
+            }
+            loop.Add(loop[0]);
+            Input.SetMouseButton(0, true);
+            foreach (Vector2 p in loop)
+            {
+                Input.SetMousePosition(p);
+                EngineLoop.RunFrame();
+            }
+            Input.SetMouseButton(0, false);
+            Texture2D mask = Get<Texture2D>(lasso, "Transparent");
+            Color32 At(Vector2 p) => mask.GetPixel((int)p.x - 50, (int)p.y - 50);
+            RunUntil(() => Enumerable.Range(1, loop.Count - 1).All(k => At(loop[k]).a == 255 && At((loop[k] + loop[k - 1]) / 2).a == 255));
+
+            lasso.SaveNosses();
+            Assert.Equal(new Color32(255, 0, 0, 255), At(new Vector2(200, 150)));
+            Assert.Equal(0, At(new Vector2(100, 150)).a);
+            EngineLoop.RunFrame();
+            manage.SaveBtnClick();
+
+            string url = null;
+            RunUntil(() => (url = Uploaded(user.user_id)) != null && Stored(url) != null);
+            var cut = new Texture2D(2, 2);
+            cut.LoadImage(Stored(url));
+            Assert.Equal((120, 80), (cut.width, cut.height));
+            Assert.Equal(picture.GetPixel(140, 110), cut.GetPixel(0, 0));
+            Assert.Equal(picture.GetPixel(259, 189), cut.GetPixel(119, 79));
+            Assert.Null(Singleton<LMainSceenManage>.Instance.asstModel);
+        }
+
+        private static string Uploaded(int userId)
+        {
+            lock (Backend.Store)
+            {
+                return Backend.Store.Uploads.Find(u => u.UserId == userId)?.Url;
+            }
         }
     }
 }

@@ -81,6 +81,18 @@ namespace PictureBooks.Tests
             return (RectTransform)go.transform;
         }
 
+        /// <summary>A component on a new UI object under parent, its fields wired before it wakes, as a scene's are.</summary>
+        internal static T Wired<T>(Transform parent, Action<T> wire = null) where T : Component
+        {
+            var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+            go.SetActive(false);
+            go.transform.SetParent(parent, false);
+            T part = go.AddComponent<T>();
+            wire?.Invoke(part);
+            go.SetActive(true);
+            return part;
+        }
+
         internal static RectTransform Stretch(RectTransform rect)
         {
             rect.anchorMin = Vector2.zero;
@@ -108,15 +120,14 @@ namespace PictureBooks.Tests
 
         private static GameObject TextBoxPrefab()
         {
-            var box = new GameObject("TextBox", typeof(RectTransform));
-            box.SetActive(false);
-            box.AddComponent<RawImage>();
-            LInputField input = box.AddComponent<LInputField>();
-            input.textViewport = Stretch(Ui("Viewport", box.transform));
-            input.m_TextComponent = Stretch(Ui("Text", input.textViewport, typeof(Text))).GetComponent<Text>();
-            box.AddComponent<AinterTextBox>();
-            box.SetActive(true);
-            return box;
+            LInputField input = Wired<LInputField>(null, i =>
+            {
+                i.gameObject.AddComponent<RawImage>();
+                i.textViewport = Stretch(Ui("Viewport", i.transform));
+                i.m_TextComponent = Stretch(Ui("Text", i.textViewport, typeof(Text))).GetComponent<Text>();
+                i.gameObject.AddComponent<AinterTextBox>();
+            });
+            return input.gameObject;
         }
 
         private void BuildScene(Scene scene, LoadSceneMode mode)
@@ -129,30 +140,27 @@ namespace PictureBooks.Tests
             new GameObject("FilterCamera", typeof(Camera), typeof(FilterCamera));
             RectTransform canvas = Ui("Canvas", new GameObject("PBReview").transform, typeof(Canvas), typeof(GraphicRaycaster));
             Pages = Stretch(Ui("Pages", Stretch(Ui("Works", Stretch(Ui("Work Canvas", canvas))))));
-            RectTransform strip = Ui("Thumbs", canvas);
-            strip.gameObject.SetActive(false);
-            strip.sizeDelta = new Vector2(1800, 200);
-            ScrollRect scroll = strip.gameObject.AddComponent<ScrollRect>();
-            scroll.viewport = Ui("Viewport", strip);
-            scroll.content = Strip = Ui("Content", scroll.viewport);
-            ReviewThum thum = strip.gameObject.AddComponent<ReviewThum>();
-            Set(thum, "contentRect", Strip);
-            Set(thum, "scrollRect", scroll);
-            strip.gameObject.SetActive(true);
+            Wired<ReviewThum>(canvas, thum =>
+            {
+                ((RectTransform)thum.transform).sizeDelta = new Vector2(1800, 200);
+                ScrollRect scroll = thum.gameObject.AddComponent<ScrollRect>();
+                scroll.viewport = Ui("Viewport", thum.transform);
+                scroll.content = Strip = Ui("Content", scroll.viewport);
+                Set(thum, "contentRect", Strip);
+                Set(thum, "scrollRect", scroll);
+            });
             Note = NoteBar(canvas, Pages);
         }
 
         /// <summary>The note bar of a page, with its two text copies.</summary>
         internal static MScrollText NoteBar(RectTransform parent, RectTransform page)
         {
-            RectTransform bar = Ui("Note", parent);
-            bar.gameObject.SetActive(false);
-            MScrollText note = bar.gameObject.AddComponent<MScrollText>();
-            note.text1 = Ui("Text1", bar, typeof(Text)).GetComponent<Text>();
-            note.text2 = Ui("Text2", bar, typeof(Text)).GetComponent<Text>();
-            Set(note, "pageRect", page);
-            bar.gameObject.SetActive(true);
-            return note;
+            return Wired<MScrollText>(parent, note =>
+            {
+                note.text1 = Ui("Text1", note.transform, typeof(Text)).GetComponent<Text>();
+                note.text2 = Ui("Text2", note.transform, typeof(Text)).GetComponent<Text>();
+                Set(note, "pageRect", page);
+            });
         }
 
         protected static string Asset(string key)

@@ -37,7 +37,7 @@ namespace PictureBooks.Tests
         {
             UseBackend();
             // A fresh process: the pool's holder object went with the engine reset, and the
-            // review handler is subscribed once by the start below.
+            // review handler is subscribed once, when Review starts the app.
             typeof(LGameobjectPool).GetField("_instance", Any).SetValue(null, null);
             typeof(CoursewareManager).GetField(nameof(CoursewareManager.OnReviewCourseware), Any).SetValue(null, null);
             SingletonNotMono<LReviewThumManage>.Instance.Clear();
@@ -65,6 +65,7 @@ namespace PictureBooks.Tests
         {
             SceneManager.sceneLoaded -= BuildScene;
             Singleton<LReviewpageCtrl>.Instance.Clear();
+            CoursewareManager.ClearData();
             EngineLoop.RunFrame();
             base.Dispose();
         }
@@ -107,6 +108,14 @@ namespace PictureBooks.Tests
             target.GetType().GetField(field, Any).SetValue(target, value);
         }
 
+        internal static void Set(object target, params (string Field, object Value)[] fields)
+        {
+            foreach ((string field, object value) in fields)
+            {
+                Set(target, field, value);
+            }
+        }
+
         internal static T Get<T>(object target, string field)
         {
             return (T)target.GetType().GetField(field, Any).GetValue(target);
@@ -146,8 +155,7 @@ namespace PictureBooks.Tests
                 ScrollRect scroll = thum.gameObject.AddComponent<ScrollRect>();
                 scroll.viewport = Ui("Viewport", thum.transform);
                 scroll.content = Strip = Ui("Content", scroll.viewport);
-                Set(thum, "contentRect", Strip);
-                Set(thum, "scrollRect", scroll);
+                Set(thum, ("contentRect", Strip), ("scrollRect", scroll));
             });
             Note = NoteBar(canvas, Pages);
         }

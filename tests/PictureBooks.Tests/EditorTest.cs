@@ -34,7 +34,6 @@ namespace PictureBooks.Tests
         protected EditorTest()
         {
             UseBackend();
-            FreshProcess();
             ProvidePrefabs();
             SceneManager.sceneLoaded += OnSceneLoaded;
             Player.Program.Start();
@@ -46,33 +45,10 @@ namespace PictureBooks.Tests
         {
             SceneManager.sceneLoaded -= OnSceneLoaded;
             // The figure bundles a test filled are not kept for the next test.
-            Set(typeof(ABServices), "abDic", null);
+            SetStatic(typeof(ABServices), "abDic", null);
             base.Dispose();
         }
 
-        /// <summary>
-        /// The editor's singletons, the open-book subscription made at each start, the storage
-        /// settings and the version check outlive a test; each test starts without them, as a
-        /// fresh process would.
-        /// </summary>
-        private static void FreshProcess()
-        {
-            CoursewareManager.ClearData();
-            AssetsMenu.loadAssetsType = AssetsMenu.LoadAssetsType.ThemeAssets;
-            Set(typeof(CoursewareManager), "OnOpenedCourseware", null);
-            Set(typeof(OssServices), "UrlPrefix", null);
-            typeof(PictureBookManager).GetProperty(nameof(PictureBookManager.IsCheckVersion)).SetValue(null, false);
-            Set(typeof(LGameobjectPool), "_instance", null);
-            foreach (Type t in new[] { typeof(LPageManage), typeof(LThumManage), typeof(LElementManage), typeof(CommandManager), typeof(LFram), typeof(LtextureResourePool) })
-            {
-                Set(typeof(SingletonNotMono<>).MakeGenericType(t), "_instance", null);
-            }
-        }
-
-        private static void Set(Type type, string field, object value)
-        {
-            type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
-        }
 
         protected static GameObject Ui(string name, Transform parent, params Type[] components)
         {

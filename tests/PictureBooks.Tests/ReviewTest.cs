@@ -36,13 +36,6 @@ namespace PictureBooks.Tests
         protected ReviewTest()
         {
             UseBackend();
-            // A fresh process: the pool's holder object went with the engine reset, and the
-            // review handler is subscribed once, when Review starts the app.
-            typeof(LGameobjectPool).GetField("_instance", Any).SetValue(null, null);
-            typeof(CoursewareManager).GetField(nameof(CoursewareManager.OnReviewCourseware), Any).SetValue(null, null);
-            SingletonNotMono<LReviewThumManage>.Instance.Clear();
-            SingletonNotMono<LtextureResourePool>.Instance.Clear();
-            CoursewareManager.ClearData();
             var pool = Resources.Load<LGameObjectData>("Page/GameObjectData").prefabList;
             GameObject page = Ui("Page", null, typeof(RawImage)).gameObject;
             foreach (string part in new[] { "Element", "TempElement", "EduGuide", "Draw" })

@@ -25,8 +25,6 @@ namespace PictureBooks.Tests
             UserBaseModel user = SignIn();
             PlayerPrefs.SetInt("TimeLock", 1);
             int published = Backend.MqttMessages.Count;
-            // The version check runs once per process; an earlier test's start may have done it.
-            typeof(PictureBookManager).GetProperty(nameof(PictureBookManager.IsCheckVersion)).SetValue(null, false);
 
             Player.Program.Start();
             RunUntil(() => PictureBookManager.IsCheckVersion && UserServices.CurrentUserInfo?.user_id == user.user_id);

@@ -11,7 +11,9 @@ namespace BELREDOR.PictureBooks.UI
     /// columns when Horizontal) of cell_x by cell_y (the first cell's size when 0). The children
     /// are the cells: cell i starts as item i, and while the view scrolls, item r is shown by cell
     /// r % cells, so cells leaving the view move to the items coming into it and
-    /// onInitializeItem(cell, wrapIndex, realIndex) fills them. Cells past maxIndex are hidden.
+    /// onInitializeItem(cell, wrapIndex, realIndex) fills them; it also fills each shown cell once
+    /// when it is first given, so the items first in view are asked for too. Cells past maxIndex
+    /// are hidden.
     /// </summary>
     public class GridAndLoop : MonoBehaviour
     {
@@ -31,6 +33,8 @@ namespace BELREDOR.PictureBooks.UI
         protected bool dirty = true;
         private readonly List<RectTransform> cells = new List<RectTransform>();
         private readonly Dictionary<RectTransform, int> realIndexes = new Dictionary<RectTransform, int>();
+        private readonly HashSet<RectTransform> filled = new HashSet<RectTransform>();
+        private UnityAction<GameObject, int, int> filledBy;
         private (int, int, int, int, int, ArrangeType) layout;
         private Vector2 cellSize;
         private ScrollRect scroll;
@@ -123,6 +127,11 @@ namespace BELREDOR.PictureBooks.UI
                 first = line > 0 ? Mathf.FloorToInt(offset / line) * perLine : 0;
             }
             first = Mathf.Clamp(first, 0, Mathf.Max(0, maxIndex - count));
+            if (!Equals(filledBy, onInitializeItem))
+            {
+                filledBy = onInitializeItem;
+                filled.Clear();
+            }
             for (int realIndex = first; realIndex < first + count; realIndex++)
             {
                 RectTransform cell = cells[realIndex % count];
@@ -134,10 +143,11 @@ namespace BELREDOR.PictureBooks.UI
                 {
                     cell.gameObject.SetActive(realIndex < maxIndex);
                 }
-                if (realIndexes[cell] != realIndex)
+                if (realIndexes[cell] != realIndex || (onInitializeItem != null && realIndex < maxIndex && !filled.Contains(cell)))
                 {
                     realIndexes[cell] = realIndex;
                     Place(cell, realIndex);
+                    filled.Add(cell);
                     onInitializeItem?.Invoke(cell.gameObject, realIndex % count, realIndex);
                 }
             }

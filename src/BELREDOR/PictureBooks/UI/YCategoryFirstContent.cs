@@ -30,6 +30,11 @@ namespace BELREDOR.PictureBooks.UI
         YBgSedTypeItem current;
         int currentindex;
 
+        private void Start()
+        {
+            LoadCategoryFirst();
+        }
+
         void DelayMoveUp()
         {
             MoveUP(current);

@@ -1,0 +1,522 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using BELREDOR.Courseware;
+using BELREDOR.Dialogue;
+using BELREDOR.Misc;
+using BELREDOR.Net.Json;
+using BELREDOR.PB;
+using BELREDOR.PictureBooks.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace PictureBooks.Tests
+{
+    /// <summary>
+    /// The asset screens (jobs B1..B7, B10) built in code, as their scene and prefabs would wire
+    /// them, and driven through their own handlers against the backend stand-in.
+    /// </summary>
+    public class AssetScreenTests : ServiceTest
+    {
+        public AssetScreenTests()
+        {
+            UseBackend();
+            AssetsManager.Dispose();
+            AssetsManager.ClearUserAssets();
+            // A fresh process remembers no selection.
+            ConstValues.SelectedFirstCategoryId = ConstValues.SelectedSecondCategoryId = 0;
+            ConstValues.SelectedFirstThemeId = ConstValues.SelectedSecThemeId = ConstValues.SelectedThirdThemeId = 0;
+            // Nor has an earlier start hooked the editor's book recovery, which loads the editor's scene, to opened books.
+            typeof(CoursewareManager).GetField(nameof(CoursewareManager.OnOpenedCourseware), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        }
+
+        internal static RectTransform Ui(string name, Transform parent, params Type[] components)
+        {
+            var rect = (RectTransform)new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray()).transform;
+            rect.SetParent(parent, false);
+            return rect;
+        }
+
+        internal static RectTransform Ui(string name, Transform parent, Vector2 size, params Type[] components)
+        {
+            RectTransform rect = Ui(name, parent, components);
+            rect.sizeDelta = size;
+            return rect;
+        }
+
+        /// <summary>Sets a field the scene or prefab would have wired, public or [SerializeField].</summary>
+        internal static T Wire<T>(T target, string field, object value)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    info.SetValue(target, value);
+                    return target;
+                }
+            }
+            throw new ArgumentException(field);
+        }
+
+        /// <summary>A scroll view of the size; its content hangs from its top left corner.</summary>
+        private static ScrollRect Scroll(string name, Transform parent, Vector2 size, out RectTransform content)
+        {
+            ScrollRect scroll = Ui(name, parent, size, typeof(ScrollRect)).GetComponent<ScrollRect>();
+            content = Ui("Content", scroll.transform, size);
+            content.pivot = new Vector2(0, 1);
+            scroll.content = content;
+            scroll.horizontal = false;
+            return scroll;
+        }
+
+        /// <summary>Prefabs/Theme/Asset_Type: a category tile (toggle, name, background).</summary>
+        private static void ProvideTypeTile()
+        {
+            RectTransform tile = Ui("Asset_Type", null, typeof(Toggle), typeof(Image));
+            YBgSedTypeItem item = tile.gameObject.AddComponent<YBgSedTypeItem>();
+            item.toggle = tile.GetComponent<Toggle>();
+            Wire(item, "text", Ui("Text", tile, typeof(Text)).GetComponent<Text>());
+            Wire(item, "itemImage", tile.GetComponent<Image>());
+            Resources.Provide("Prefabs/Theme/Asset_Type", tile.gameObject);
+        }
+
+        /// <summary>Prefabs/Theme/Asset_ThirdContent: a material tile with its trigger and collect pop-up.</summary>
+        private static void ProvideMaterialTile()
+        {
+            RectTransform tile = Ui("Asset_ThirdContent", null, new Vector2(128, 128), typeof(RawImage), typeof(CategoryThreeItemTrigger));
+            CategoryThreeItem item = tile.gameObject.AddComponent<CategoryThreeItem>();
+            Wire(item, "rawImage", tile.GetComponent<RawImage>());
+            Wire(item, "trigger", tile.GetComponent<CategoryThreeItemTrigger>());
+            item.nameText = Ui("Name", tile, typeof(Text)).GetComponent<Text>();
+            RectTransform pop = Ui("Collect", tile, typeof(RawImage), typeof(Asset_Collect));
+            item.asset_Collect = pop.GetComponent<Asset_Collect>();
+            item.asset_Collect.rawImage = pop.GetComponent<RawImage>();
+            item.asset_Collect.titleText = Ui("Title", pop, typeof(Text)).GetComponent<Text>();
+            pop.gameObject.SetActive(false);
+            Resources.Provide("Prefabs/Theme/Asset_ThirdContent", tile.gameObject);
+        }
+
+        private static string[] Names(Transform content) =>
+            content.Cast<Transform>().Select(t => t.GetComponent<YBgSedTypeItem>()?.themeModel?.name ?? t.GetComponent<CategoryThreeItem>()?.model?.name).ToArray();
+
+        private sealed class CategoryPanels
+        {
+            public YCategoryFirstContent first;
+            public YCategorySedContent sed;
+            public YCategoryThirdContent third;
+        }
+
+        /// <summary>The three category levels of the material panel, one under the other.</summary>
+        private static CategoryPanels BuildCategoryPanels()
+        {
+            ProvideTypeTile();
+            ProvideMaterialTile();
+            RectTransform panel = Ui("Category", Ui("Canvas", null, typeof(Canvas)), new Vector2(1000, 1400));
+            var p = new CategoryPanels();
+            ScrollRect firstScroll = Scroll("First", panel, new Vector2(1000, 300), out RectTransform firstContent);
+            ScrollRect sedScroll = Scroll("Second", panel, new Vector2(1000, 300), out RectTransform sedContent);
+            ScrollRect thirdScroll = Scroll("Third", panel, new Vector2(1000, 700), out RectTransform thirdContent);
+            RectTransform firstParent = (RectTransform)firstScroll.transform, sedParent = (RectTransform)sedScroll.transform, thirdParent = (RectTransform)thirdScroll.transform;
+            p.first = firstParent.gameObject.AddComponent<YCategoryFirstContent>();
+            p.sed = sedParent.gameObject.AddComponent<YCategorySedContent>();
+            p.third = thirdParent.gameObject.AddComponent<YCategoryThirdContent>();
+            (p.first.scrollRect, p.first.content) = (firstScroll, firstContent);
+            (p.sed.scrollRect, p.sed.content) = (sedScroll, sedContent);
+            (p.third.scrollRect, p.third.content) = (thirdScroll, thirdContent);
+            p.third.parent = thirdParent;
+            Wire(p.first, "parentPanel", firstParent);
+            Wire(p.first, "sedParent", sedParent);
+            Wire(p.first, "sedContent", p.sed);
+            Wire(p.sed, "categoryPanel", panel);
+            Wire(p.sed, "firstParent", firstParent);
+            Wire(p.sed, "sedParent", sedParent);
+            Wire(p.sed, "thirdParent", thirdParent);
+            Wire(p.sed, "firstContent", p.first);
+            p.sed.thirdContent = p.third;
+            Wire(p.third, "categoryDrag", thirdParent.gameObject.AddComponent<CategoryDrag>());
+            return p;
+        }
+
+        /// <summary>
+        /// The editor's open page as far as placing an asset reads it: a new book's page model,
+        /// the page's element root, the page area, the pooled image element, loading icon and drag
+        /// icon, and the image bundles of the materials with these oss ids, as downloaded.
+        /// </summary>
+        internal static Transform OpenPage(params int[] ossIds)
+        {
+            CoursewareManager.CreateCourseware(0, null);
+            RectTransform pages = Ui("Pages", Ui("Work Canvas", null, typeof(Canvas)), new Vector2(Screen.width, Screen.height), typeof(LpageCtrl));
+            LPageManage.Instance.current_pageObject = new LPageGameObject(pages) { page_element_transform = Ui("Element", pages) };
+            RectTransform element = Ui("ImageElement", null, typeof(RawImage), typeof(AssetItemTrigger));
+            element.gameObject.AddComponent<AInterImage>().MText = Ui("Text", element, typeof(Text)).GetComponent<Text>();
+            var prefabs = new Dictionary<ObjectType, GameObject>
+            {
+                [ObjectType.ImageElement] = element.gameObject,
+                [ObjectType.Icon] = Ui("Icon", null, typeof(RawImage)).gameObject,
+                [ObjectType.TempRawImage] = Ui("Drag", null, typeof(RawImage)).gameObject,
+            };
+            foreach (KeyValuePair<ObjectType, GameObject> prefab in prefabs)
+            {
+                Resources.Provide("Test/" + prefab.Key, prefab.Value);
+            }
+            foreach (LGameObjectDataItem item in Resources.Load<LGameObjectData>("Page/GameObjectData").prefabList)
+            {
+                item.prefab = prefabs.TryGetValue(item.prefabType, out GameObject prefab) ? prefab : item.prefab;
+            }
+            Directory.CreateDirectory(Config.ABDirectory);
+            foreach (int id in ossIds)
+            {
+                File.WriteAllBytes(Config.ABDirectory + "/" + id + ".assetbundle", new Texture2D(8, 8).EncodeToPNG());
+            }
+            return LPageManage.Instance.current_pageObject.page_element_transform;
+        }
+
+        /// <summary>The element last placed on the page: in the page model, and shown on the page.</summary>
+        internal static EImageModel Placed(Transform page)
+        {
+            RunUntil(() => page.Cast<Transform>().Any(e => e.gameObject.activeSelf && e.GetComponent<RawImage>().texture != null));
+            return CoursewareManager.CurrentPM.image_list.Last();
+        }
+
+        /// <summary>The slide-in asset panel, whose current collect pop-up the tiles share; it hides itself until opened.</summary>
+        internal static MiddleManage AssetPanel()
+        {
+            RectTransform rect = Ui("ThemePanelManagel", null);
+            rect.gameObject.SetActive(false);
+            MiddleManage panel = rect.gameObject.AddComponent<MiddleManage>();
+            Wire(panel, "paneBtnList", new List<Toggle> { Ui("Tab", rect, typeof(Toggle)).GetComponent<Toggle>() });
+            Wire(panel, "maskTransform", Ui("Mask", rect));
+            Wire(panel, "selecTransform", Ui("Bar", rect));
+            rect.gameObject.SetActive(true);
+            return panel;
+        }
+
+        private static bool Shown(CategoryThreeItem item) => item.GetComponent<RawImage>().texture != null;
+
+        /// <summary>B1: the material panel opens on the first category of each level; choosing another first level reloads the two below it.</summary>
+        [Fact]
+        public void B1_CategoryLevelsFollowTheChoice()
+        {
+            CategoryPanels p = BuildCategoryPanels();
+            RunUntil(() => p.third.content.childCount == 5 && p.third.content.GetComponentsInChildren<CategoryThreeItem>().All(Shown));
+            Assert.Equal(new[] { "动物", "植物" }, Names(p.first.content));
+            Assert.Equal(new[] { "陆地动物", "海洋动物" }, Names(p.sed.content));
+            Assert.Equal(new[] { "小猫", "小狗", "小兔", "大象", "小鸟" }, Names(p.third.content));
+            Assert.Equal((1, 11), (ConstValues.SelectedFirstCategoryId, ConstValues.SelectedSecondCategoryId));
+
+            Transform page = OpenPage(113);
+            AssetPanel();
+            CategoryThreeItem rabbit = p.third.content.GetChild(2).GetComponent<CategoryThreeItem>();
+            rabbit.GetComponent<CategoryThreeItemTrigger>().OnSingleClick(new PointerEventData(null));
+            Assert.Equal((113, "113"), (Placed(page).category_id, Placed(page).oss_id));
+
+            p.first.content.GetChild(1).GetComponent<Toggle>().isOn = true;
+            RunUntil(() => Names(p.third.content).SequenceEqual(new[] { "玫瑰", "向日葵" }));
+            Assert.Equal(new[] { "花", "树" }, Names(p.sed.content));
+            Assert.Equal((2, 21), (ConstValues.SelectedFirstCategoryId, ConstValues.SelectedSecondCategoryId));
+        }
+
+        /// <summary>Adds materials under a category of the backend for the test's time.</summary>
+        private static IDisposable ExtraMaterials(int parentId, int count, out string prefix)
+        {
+            string key = prefix = "素材" + NewPhone();
+            List<JsonObject> added = Enumerable.Range(0, count).Select(i => new JsonObject
+            {
+                ["category_id"] = 900000 + i, ["parent_id"] = parentId, ["deep"] = 3, ["type"] = "material", ["name"] = key + i.ToString("D2"),
+                ["thum_url"] = Backend.AssetsUrl + "/img/red.png", ["asset_type"] = 1, ["oss_id"] = "211",
+            }).ToList();
+            lock (Backend.Store)
+            {
+                Backend.Store.Categories.AddRange(added);
+            }
+            return new Undo(() =>
+            {
+                lock (Backend.Store)
+                {
+                    Backend.Store.Categories.RemoveAll(added.Contains);
+                }
+            });
+        }
+
+        private sealed class Undo : IDisposable
+        {
+            private readonly Action undo;
+            public Undo(Action undo) => this.undo = undo;
+            public void Dispose() => undo();
+        }
+
+        /// <summary>B1: a long third level shows 28 tiles, asks for its next page as they fill and shows the later materials when scrolled down.</summary>
+        [Fact]
+        public void B1_ThirdLevelPagesInWhileScrolled()
+        {
+            using IDisposable extra = ExtraMaterials(22, 35, out string prefix);
+            CategoryPanels p = BuildCategoryPanels();
+            RunUntil(() => p.sed.content.childCount == 2);
+            p.first.content.GetChild(1).GetComponent<Toggle>().isOn = true;
+            RunUntil(() => Names(p.sed.content).SequenceEqual(new[] { "花", "树" }) && p.third.content.childCount == 2);
+            p.sed.content.GetChild(1).GetComponent<Toggle>().isOn = true;
+            RunUntil(() => AssetsManager.GetCategory(EnumAssetType.Category, 3, 22)?.data.Count == 36);
+            Assert.Equal(28, p.third.content.childCount);
+            Assert.Equal("松树", Names(p.third.content)[0]);
+
+            p.third.scrollRect.verticalNormalizedPosition = 0;
+            RunUntil(() => Names(p.third.content).Contains(prefix + "34"));
+            Assert.Equal(Enumerable.Range(8, 28).Select(i => prefix + (i - 1).ToString("D2")).OrderBy(n => n), Names(p.third.content).Where(n => n != null).OrderBy(n => n));
+        }
+    
+
+        public override void Dispose()
+        {
+            // The editor's page and the book are per test here.
+            LPageManage.Instance.current_pageObject = null;
+            CoursewareManager.IsCreateOrOpeningCM = false;
+            CoursewareManager.ClearData();
+            base.Dispose();
+        }
+
+        /// <summary>A prefab out of the scene, for a field that Instantiates it.</summary>
+        private static GameObject Template(RectTransform rect)
+        {
+            Resources.Provide("Test/" + rect.name + rect.GetInstanceID(), rect.gameObject);
+            return rect.gameObject;
+        }
+
+        /// <summary>A list cell: its background, and the "Picture" and "Name" its menu draws on.</summary>
+        private static GameObject Cell()
+        {
+            RectTransform cell = Ui("Cell", null, new Vector2(128, 128), typeof(RawImage));
+            Ui("Picture", cell, typeof(RawImage));
+            Ui("Name", cell, typeof(Text));
+            return Template(cell);
+        }
+
+        /// <summary>The long-press overlay shared by the lists: its colour and its label.</summary>
+        private static GameObject Overlay()
+        {
+            RectTransform overlay = Ui("LongImage", null, typeof(RawImage));
+            Ui("RawImage", overlay, typeof(RawImage));
+            Ui("Text", overlay, typeof(Text));
+            return Template(overlay);
+        }
+
+        private static void Level<T>(T menu, string level, RectTransform root, float height) where T : LThreeLevelMenu
+        {
+            RectTransform section = Ui(level, root, new Vector2(800, height));
+            RectTransform mask = Ui("Mask", section, new Vector2(800, height - 60), typeof(ScrollRect));
+            RectTransform content = Ui("Content", mask, new Vector2(800, height - 60));
+            mask.GetComponent<ScrollRect>().content = content;
+            RectTransform entry = Ui("Entry", null, new Vector2(180, 60), typeof(Image), typeof(Button));
+            Ui("Text", entry, typeof(Text));
+            Wire(content.gameObject.AddComponent<LMenulayout>(), "itemPrefab", Template(entry));
+            RectTransform button = Ui("More", section, typeof(Image), typeof(Button));
+            Ui("Text", button, typeof(Text));
+            bool first = level == "First";
+            Wire(menu, first ? "firstlayout" : "Secondlayout", content.GetComponent<LMenulayout>());
+            Wire(menu, first ? "maskFirstRectTransform" : "maskSecondRectTransform", mask);
+            Wire(menu, first ? "conentFirstRectTransform" : "conentSecondRectTransform", content);
+            Wire(menu, first ? "firstRectTransform" : "SecondRectTransform", section);
+            Wire(menu, first ? "firstButton" : "SecondButton", button.GetComponent<Button>());
+            Wire(menu, first ? "firstButtonSprite" : "SecondButtonSprite", Ui("Arrow", button));
+            Wire(menu, first ? "firstHideSize" : "secondHideSize", 60f);
+        }
+
+        /// <summary>
+        /// A three-level side panel (the categories' or the themes') with its levels, its grid and
+        /// the long-press overlay, inactive until the caller has wired its own fields.
+        /// </summary>
+        private static T SidePanel<T>() where T : LThreeLevelMenu
+        {
+            RectTransform root = Ui("ThemePanelManagel", Ui("Canvas", null, typeof(Canvas)), new Vector2(800, 1226));
+            root.gameObject.SetActive(false);
+            T menu = root.gameObject.AddComponent<T>();
+            Level(menu, "First", root, 200);
+            Level(menu, "Second", root, 200);
+            RectTransform third = Ui("Third", root, new Vector2(800, 700));
+            ScrollRect scroll = Scroll("Mask", third, new Vector2(800, 700), out RectTransform content);
+            LLoopCreatGameObject grid = content.gameObject.AddComponent<LLoopCreatGameObject>();
+            Wire(grid, "itemPrefab", Cell());
+            Wire(menu, "loopCreatGameObject", grid);
+            Wire(menu, "ThirdRectTransform", third);
+            Wire(menu, "maskThirdRectTransform", (RectTransform)scroll.transform);
+            Wire(menu, "LongImageProfable", Overlay());
+            return menu;
+        }
+
+        /// <summary>A tab that is on.</summary>
+        private static Toggle Tab(Transform parent)
+        {
+            Toggle tab = Ui("Tab", parent, typeof(Toggle)).GetComponent<Toggle>();
+            tab.isOn = true;
+            return tab;
+        }
+
+        private static string[] Entries(LThreeLevelMenu menu, string level) =>
+            ((RectTransform)menu.transform.Find(level + "/Mask/Content")).Cast<Transform>().Select(e => e.GetComponentInChildren<Text>().text).ToArray();
+
+        private static Transform[] Cells(LThreeLevelMenu menu) =>
+            menu.transform.Find("Third/Mask/Content").Cast<Transform>().Where(c => c.gameObject.activeSelf && c.Find("Picture") != null).ToArray();
+
+        private static string[] CellNames(LThreeLevelMenu menu) => Cells(menu).Select(c => c.Find("Name").GetComponent<Text>().text).ToArray();
+
+        private static bool Drawn(Transform cell) => cell.Find("Picture").GetComponent<RawImage>().texture != null;
+
+        /// <summary>A press, three sideways moves and a release on a cell: its item is dragged out to where the pointer ends.</summary>
+        private static Vector2 DragOut(Transform cell)
+        {
+            var trigger = cell.GetComponent<ObservableHorizontalDragAddVerticalSlideTrigger>();
+            Vector2 at = new Vector2(Screen.width / 2, Screen.height / 2);
+            var data = new PointerEventData(null) { button = PointerEventData.InputButton.Left, position = at };
+            trigger.OnPointerDown(data);
+            trigger.OnBeginDrag(data);
+            for (int i = 0; i < 3; i++)
+            {
+                data.delta = new Vector2(40, 2);
+                data.position = at += data.delta;
+                trigger.OnDrag(data);
+            }
+            trigger.OnEndDrag(data);
+            trigger.OnPointerUp(data);
+            return at;
+        }
+
+        private static void Click(Component target) =>
+            ExecuteEvents.Execute(target.gameObject, new PointerEventData(null), ExecuteEvents.pointerClickHandler);
+
+        /// <summary>B1: the editor's category panel lists the three levels, follows a choice and drags a material onto the page.</summary>
+        [Fact]
+        public void B1_SidePanelBrowsesCategoriesAndDragsOneOut()
+        {
+            LClassifLoad menu = SidePanel<LClassifLoad>();
+            Wire(menu, "classifStyleToggle", Tab(menu.transform));
+            Wire(menu, "secondScroll", menu.transform.Find("Second/Mask").GetComponent<ScrollRect>());
+            Wire(menu, "parentRect", (RectTransform)menu.transform);
+            menu.gameObject.SetActive(true);
+            RunUntil(() => CellNames(menu).Length == 5 && Cells(menu).All(Drawn));
+            Assert.Equal(new[] { "动物", "植物" }, Entries(menu, "First"));
+            Assert.Equal(new[] { "陆地动物", "海洋动物" }, Entries(menu, "Second"));
+            Assert.Equal(new[] { "小猫", "小狗", "小兔", "大象", "小鸟" }, CellNames(menu));
+            Assert.Equal((1, 11, AssetsMenu.LoadAssetsType.CategoryAssets), (ConstValues.SelectedFirstCategoryId, ConstValues.SelectedSecondCategoryId, AssetsMenu.loadAssetsType));
+
+            menu.transform.Find("First/Mask/Content").GetChild(1).GetComponent<Button>().onClick.Invoke();
+            RunUntil(() => CellNames(menu).SequenceEqual(new[] { "玫瑰", "向日葵" }) && Cells(menu).All(Drawn));
+            Assert.Equal(new[] { "花", "树" }, Entries(menu, "Second"));
+            Assert.Equal((2, 21), (ConstValues.SelectedFirstCategoryId, ConstValues.SelectedSecondCategoryId));
+
+            Transform page = OpenPage(212);
+            Vector2 drop = DragOut(Cells(menu)[1]);
+            EImageModel placed = Placed(page);
+            Assert.Equal((212, "212"), (placed.category_id, placed.oss_id));
+            Assert.Equal(drop, (Vector2)page.GetChild(0).position);
+        }
+
+
+        private sealed class ThemePanels
+        {
+            public YAssetFirstContent first;
+            public YAssetSedContent sed;
+            public YAssetThirdContent third;
+            public YAssetFourthContent fourth;
+        }
+
+        /// <summary>The theme scene's panel: the theme tabs, two levels of theme tiles and the backgrounds.</summary>
+        private static ThemePanels BuildThemePanels()
+        {
+            ProvideTypeTile();
+            RectTransform tab = Ui("Asset_FirstTheme", null, typeof(Toggle));
+            Wire(tab.gameObject.AddComponent<YBgFirstTheme>(), "text", Ui("Text", tab, typeof(Text)).GetComponent<Text>());
+            Resources.Provide("Prefabs/Theme/Asset_FirstTheme", tab.gameObject);
+            RectTransform bg = Ui("Asset_Bg", null, new Vector2(300, 200), typeof(FilletImage));
+            YBgThirdTypeItem bgItem = bg.gameObject.AddComponent<YBgThirdTypeItem>();
+            bgItem.rawImage = bg.GetComponent<FilletImage>();
+            bgItem.themeName = Ui("Name", bg, typeof(Text)).GetComponent<Text>();
+            Wire(bgItem, "loading", Ui("Loading", bg).gameObject);
+            Resources.Provide("Prefabs/Theme/Asset_Bg", bg.gameObject);
+
+            RectTransform panel = Ui("Theme", Ui("Canvas", null, typeof(Canvas)), new Vector2(1000, 1400));
+            RectTransform types = Ui("Types", panel, new Vector2(1000, 100), typeof(ToggleGroup));
+            var p = new ThemePanels();
+            ScrollRect sedScroll = Scroll("Second", panel, new Vector2(1000, 300), out RectTransform sedContent);
+            ScrollRect thirdScroll = Scroll("Third", panel, new Vector2(1000, 300), out RectTransform thirdContent);
+            ScrollRect fourthScroll = Scroll("Fourth", panel, new Vector2(1000, 700), out RectTransform fourthContent);
+            types.gameObject.SetActive(false);
+            p.first = types.gameObject.AddComponent<YAssetFirstContent>();
+            p.first.content = types;
+            p.sed = sedScroll.gameObject.AddComponent<YAssetSedContent>();
+            (p.sed.scrollRect, p.sed.content) = (sedScroll, sedContent);
+            p.third = thirdScroll.gameObject.AddComponent<YAssetThirdContent>();
+            (p.third.scrollRect, p.third.content) = (thirdScroll, thirdContent);
+            p.fourth = fourthScroll.gameObject.AddComponent<YAssetFourthContent>();
+            (p.fourth.scrollRect, p.fourth.content) = (fourthScroll, fourthContent);
+            Wire(p.first, "sedContent", p.sed);
+            p.sed.thirdParent = (RectTransform)thirdScroll.transform;
+            p.sed.thirdContent = p.third;
+            Wire(p.third, "themePanel", panel);
+            Wire(p.third, "typeRect", types);
+            Wire(p.third, "sedContent", (RectTransform)sedScroll.transform);
+            Wire(p.third, "thirdContent", (RectTransform)thirdScroll.transform);
+            Wire(p.third, "fourthParent", (RectTransform)fourthScroll.transform);
+            p.third.fourthContent = p.fourth;
+            Wire(p.third, "sed", p.sed);
+            types.gameObject.SetActive(true);
+            return p;
+        }
+
+        /// <summary>The loading dialog that zooms a picked background up to the screen.</summary>
+        private static void ProvideLoadingScene()
+        {
+            RectTransform dialog = Ui("LoadingScene", null, new Vector2(Screen.width, Screen.height));
+            LoadingScene loading = dialog.gameObject.AddComponent<LoadingScene>();
+            RectTransform image = Ui("Image", dialog, typeof(RawImage));
+            Wire(loading, "rawImage", image.GetComponent<RawImage>());
+            Wire(loading, "rect", image);
+            Wire(loading, "longIng", Ui("Loading", dialog).gameObject);
+            Wire(loading, "selfRectTransform", dialog);
+            dialog.gameObject.SetActive(false);
+            Resources.Provide("Prefabs/Dialogues/LoadingScene", dialog.gameObject);
+        }
+
+        private static string[] BackgroundNames(ThemePanels p) =>
+            p.fourth.content.Cast<Transform>().Select(t => t.GetComponent<YBgThirdTypeItem>().themeModel.name).ToArray();
+
+        /// <summary>B2: the theme scene opens on the first theme of each level with its backgrounds; a background starts a new book on it, once however often it is tapped.</summary>
+        [Fact]
+        public void B2_ThemeScenePicksABackgroundForANewBook()
+        {
+            OMScenesManager.LoadScene(EnumSceneType.Theme, UnityEngine.SceneManagement.LoadSceneMode.Single);
+            RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.Theme);
+            ThemePanels p = BuildThemePanels();
+            RunUntil(() => p.fourth.content.childCount == 3 && p.fourth.content.GetComponentsInChildren<FilletImage>().All(i => i.texture != null));
+            Assert.Equal(new[] { "童话", "自然" }, p.first.content.Cast<Transform>().Select(t => t.GetComponent<YBgFirstTheme>().text.text));
+            Assert.Equal(new[] { "经典童话", "现代童话" }, Names(p.sed.content));
+            Assert.Equal(new[] { "森林", "城堡" }, Names(p.third.content));
+            Assert.Equal(new[] { "森林早晨", "森林夜晚", "森林秋天" }, BackgroundNames(p));
+            Assert.Equal((1001, 1011, 1111), (ConstValues.SelectedFirstThemeId, ConstValues.SelectedSecThemeId, ConstValues.SelectedThirdThemeId));
+
+            p.third.content.GetChild(1).GetComponent<Toggle>().isOn = true;
+            RunUntil(() => BackgroundNames(p).SequenceEqual(new[] { "城堡" }));
+            Assert.Equal(1112, ConstValues.SelectedThirdThemeId);
+
+            ProvideLoadingScene();
+            YBgThirdTypeItem castle = p.fourth.content.GetChild(0).GetComponent<YBgThirdTypeItem>();
+            RunUntil(() => castle.rawImage.texture != null);
+            var tap = new PointerEventData(null) { position = new Vector2(500, 500) };
+            var opened = new List<PageModel>();
+            UnityEngine.Events.UnityAction<CoursewareModel, PageModel> onOpened = (cm, page) => opened.Add(page);
+            CoursewareManager.OnOpenedCourseware += onOpened;
+            castle.OnPointerClick(tap);
+            castle.OnPointerClick(tap);
+            RunUntil(() => opened.Count == 1);
+            EngineLoop.RunFor(1f);
+            CoursewareManager.OnOpenedCourseware -= onOpened;
+            Assert.Single(opened);
+            Assert.Equal((4, Backend.AssetsUrl + "/img/red.png"), (opened[0].theme_id, opened[0].theme_url));
+            Assert.Equal(new[] { opened[0].page_id }, CoursewareManager.CurrentCM.page_ids);
+        }
+    }
+}

@@ -7,9 +7,11 @@ using System.Text.Json.Nodes;
 using BELREDOR.Courseware;
 using BELREDOR.Dialogue;
 using BELREDOR.Misc;
+using BELREDOR.Native;
 using BELREDOR.Net.Json;
 using BELREDOR.PB;
 using BELREDOR.PictureBooks.UI;
+using BELREDOR.Service;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -348,10 +350,11 @@ namespace PictureBooks.Tests
             return menu;
         }
 
-        /// <summary>A tab that is on.</summary>
+        /// <summary>A tab that is on, with its label.</summary>
         private static Toggle Tab(Transform parent)
         {
             Toggle tab = Ui("Tab", parent, typeof(Toggle)).GetComponent<Toggle>();
+            Ui("Label", tab.transform, typeof(Text));
             tab.isOn = true;
             return tab;
         }
@@ -517,6 +520,347 @@ namespace PictureBooks.Tests
             Assert.Single(opened);
             Assert.Equal((4, Backend.AssetsUrl + "/img/red.png"), (opened[0].theme_id, opened[0].theme_url));
             Assert.Equal(new[] { opened[0].page_id }, CoursewareManager.CurrentCM.page_ids);
+        }
+
+
+        /// <summary>B2: the start preloads the theme tabs, so the editor's theme panel opens on the fairy-tale themes, their levels and materials, and follows a choice.</summary>
+        [Fact]
+        public void B2_SidePanelOpensOnTheFairyTaleThemesPreloadedAtStart()
+        {
+            // The version check runs once per process; an earlier test's start may have done it.
+            typeof(PictureBookManager).GetProperty(nameof(PictureBookManager.IsCheckVersion)).SetValue(null, false);
+            Player.Program.Start();
+            RunUntil(() => AssetsManager.GetCategory(EnumAssetType.Theme, 1)?.data.Count == 2);
+            LFairyTaleLoad menu = SidePanel<LFairyTaleLoad>();
+            Wire(menu, "themeStyleToggle", Tab(menu.transform));
+            Text style = Ui("Style", menu.transform, typeof(Text)).GetComponent<Text>();
+            Wire(menu, "themeStyleText", style);
+            menu.gameObject.SetActive(true);
+            RunUntil(() => CellNames(menu).Length == 3 && Cells(menu).All(Drawn));
+            Assert.Equal("童话", style.text);
+            Assert.Equal(new[] { "经典童话", "现代童话" }, Entries(menu, "First"));
+            Assert.Equal(new[] { "森林", "城堡" }, Entries(menu, "Second"));
+            Assert.Equal(new[] { "蘑菇", "小木屋", "小猫咪" }, CellNames(menu));
+            Assert.Equal((1001, 1011, 1111, AssetsMenu.LoadAssetsType.ThemeAssets), (ConstValues.SelectedFirstThemeId, ConstValues.SelectedSecThemeId, ConstValues.SelectedThirdThemeId, AssetsMenu.loadAssetsType));
+
+            menu.transform.Find("Second/Mask/Content").GetChild(1).GetComponent<Button>().onClick.Invoke();
+            RunUntil(() => CellNames(menu).SequenceEqual(new[] { "旗帜" }));
+            Assert.Equal(1112, ConstValues.SelectedThirdThemeId);
+        }
+
+        /// <summary>The bottom asset bar: its pooled tiles.</summary>
+        private static AssetsMenu AssetBar(Transform parent, out RectTransform content)
+        {
+            RectTransform bar = Ui("Assets", parent, new Vector2(1600, 200));
+            bar.gameObject.SetActive(false);
+            AssetsMenu menu = bar.gameObject.AddComponent<AssetsMenu>();
+            Wire(menu, "scrollRect", Scroll("Scroll", bar, new Vector2(1600, 200), out content));
+            Wire(menu, "content", content);
+            Wire(menu, "assetItemPrefab", Template(Ui("AssetItem", null, new Vector2(128, 128), typeof(RawImage), typeof(AssetItem))));
+            bar.gameObject.SetActive(true);
+            return menu;
+        }
+
+        private static RawImage[] Tiles(Transform content) =>
+            content.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetComponent<RawImage>()).ToArray();
+
+        /// <summary>B3: a typed search and a spoken one fill the asset bar with what they found; holding the voice button swaps the hint for the listening notice.</summary>
+        [Fact]
+        public void B3_TypedOrSpokenSearchFillsTheAssetBar()
+        {
+            RectTransform canvas = Ui("Canvas", null, typeof(Canvas));
+            AssetsMenu menu = AssetBar(canvas, out RectTransform content);
+            RectTransform notice = Ui("Recording", canvas, typeof(SoundRecordUI));
+            Wire(notice.GetComponent<SoundRecordUI>(), "panel", Ui("Panel", notice).gameObject);
+            Wire(notice.GetComponent<SoundRecordUI>(), "hintText", Ui("Text", notice, typeof(Text)).GetComponent<Text>());
+            RectTransform bar = Ui("Search", canvas, new Vector2(600, 100));
+            RVoiceSearchControl search = Ui("Voice", bar, typeof(Image)).gameObject.AddComponent<RVoiceSearchControl>();
+            search.assetsMenu = menu;
+            search.bottomTrans = bar;
+            search.inputField = Ui("Field", bar, new Vector2(300, 80), typeof(InputField)).GetComponent<InputField>();
+            search.searchText = Ui("Text", Ui("Hint", bar), typeof(Text)).GetComponent<Text>();
+            GameObject hint = search.searchText.transform.parent.gameObject;
+            EngineLoop.RunFrame();
+
+            search.inputField.onEndEdit.Invoke("小");
+            RunUntil(() => Tiles(content).Length == 7 && Tiles(content).All(t => t.texture != null));
+            Assert.Equal((AssetsMenu.LoadAssetsType.SearchAssets, "小"), (AssetsMenu.loadAssetsType, AssetsMenu.searchKey));
+            Assert.False(hint.activeSelf);
+            Assert.Equal(930f, bar.sizeDelta.x);
+
+            search.OnPointerDown(new PointerEventData(null));
+            Assert.Equal("语音识别中.....", notice.GetComponentInChildren<Text>().text);
+            Assert.True(notice.Find("Panel").gameObject.activeSelf);
+            VoiceRecognizeManager.Instance.OnResult("大象");
+            RunUntil(() => Tiles(content).Length == 1);
+            Assert.Equal("大象", search.inputField.text);
+            Assert.Equal("大象", AssetsManager.GetSearch("大象").data.Single().name);
+            search.OnPointerUp(new PointerEventData(null));
+            Assert.True(hint.activeSelf);
+            Assert.Equal(600f, bar.sizeDelta.x);
+            Assert.False(notice.Find("Panel").gameObject.activeSelf);
+        }
+
+        private static int[] Collected(int userId)
+        {
+            lock (Backend.Store)
+            {
+                return Backend.Store.Collections.Where(c => c.UserId == userId && c.Kind == "material").Select(c => int.Parse(c.Id)).OrderBy(i => i).ToArray();
+            }
+        }
+
+        /// <summary>The user's collection in the personal panel.</summary>
+        private static RPersonalAssetsMenu PersonalCollection()
+        {
+            RectTransform rect = Ui("Collection", Ui("Canvas", null, typeof(Canvas)), new Vector2(1000, 700));
+            rect.gameObject.SetActive(false);
+            RPersonalAssetsMenu personal = rect.gameObject.AddComponent<RPersonalAssetsMenu>();
+            Wire(personal, "scrollRect", Scroll("Scroll", rect, new Vector2(1000, 700), out RectTransform content));
+            Wire(personal, "content", content);
+            rect.gameObject.SetActive(true);
+            return personal;
+        }
+
+        private static CategoryThreeItem[] Tiles(RPersonalAssetsMenu personal) =>
+            personal.GetComponentsInChildren<CategoryThreeItem>().Where(t => t != null).ToArray();
+
+        /// <summary>B4: a long press on a material offers to collect it and a tap on the offer does; the personal panel lists the collection and a long press there takes one out.</summary>
+        [Fact]
+        public void B4_CollectAMaterialAndTakeItOutOfTheCollection()
+        {
+            int userId = SignIn().user_id;
+            AssetPanel();
+            RPersonalAssetsMenu personal = PersonalCollection();
+            CategoryPanels p = BuildCategoryPanels();
+            RunUntil(() => p.third.content.childCount == 5);
+            CategoryThreeItem cat = p.third.content.GetChild(0).GetComponent<CategoryThreeItem>();
+            cat.GetComponent<CategoryThreeItemTrigger>().OnLongPress(new PointerEventData(null));
+            Assert.True(cat.asset_Collect.gameObject.activeSelf);
+            Assert.Equal("点击收藏", cat.asset_Collect.titleText.text);
+            Click(cat.asset_Collect);
+            RunUntil(() => !cat.asset_Collect.gameObject.activeSelf);
+            Assert.Equal("已经收藏", cat.asset_Collect.titleText.text);
+            Assert.Equal(new[] { 111 }, Collected(userId));
+
+            personal.OpenCollectionAssets(true);
+            RunUntil(() => personal.isCollectionInit);
+            Assert.Equal(new[] { "小猫" }, Tiles(personal).Select(t => t.model.name));
+            CategoryThreeItem dog = p.third.content.GetChild(1).GetComponent<CategoryThreeItem>();
+            dog.GetComponent<CategoryThreeItemTrigger>().OnLongPress(new PointerEventData(null));
+            Assert.False(cat.asset_Collect.gameObject.activeSelf);
+            Click(dog.asset_Collect);
+            RunUntil(() => Tiles(personal).Length == 2);
+            Assert.Equal(new[] { "小狗", "小猫" }, Tiles(personal).Select(t => t.model.name));
+
+            CategoryThreeItem kept = Tiles(personal)[1];
+            kept.GetComponent<CategoryThreeItemTrigger>().OnLongPress(new PointerEventData(null));
+            Assert.Equal("取消收藏", kept.asset_Collect.titleText.text);
+            Click(kept.asset_Collect);
+            RunUntil(() => Tiles(personal).Length == 1);
+            Assert.Equal("小狗", Tiles(personal)[0].model.name);
+            Assert.Equal(new[] { 112 }, Collected(userId));
+        }
+
+
+        /// <summary>The cloud storage settings, fetched as the start does after the version check.</summary>
+        private static void CloudStorage()
+        {
+            // A fresh process has no client yet.
+            FieldInfo client = typeof(OssServices).GetField("client", BindingFlags.Static | BindingFlags.NonPublic);
+            client.SetValue(null, null);
+            OssServices.Initialized(e => Assert.Fail(e));
+            RunUntil(() => client.GetValue(null) != null);
+        }
+
+        private static (int, string)[] Uploads(int userId, int type)
+        {
+            lock (Backend.Store)
+            {
+                return Backend.Store.Uploads.Where(u => u.UserId == userId && u.Type == type).Select(u => (u.MaterialId, u.Url)).ToArray();
+            }
+        }
+
+        /// <summary>The personal panel's photos with the shared long-press menu (delete, cut out).</summary>
+        private static PersonalMyPhotosPanle PhotosPanel(out LLongGameObject longMenu)
+        {
+            RectTransform canvas = Ui("Canvas", null, typeof(Canvas));
+            RectTransform menuRect = Ui("LongMenu", canvas);
+            menuRect.gameObject.SetActive(false);
+            longMenu = menuRect.gameObject.AddComponent<LLongGameObject>();
+            Wire(longMenu, "menu", Ui("Menu", menuRect)).transform.Find("Menu").gameObject.SetActive(false);
+            Wire(longMenu, "deleteButton", Ui("Delete", menuRect, typeof(Image), typeof(Button)).GetComponent<Button>());
+            Wire(longMenu, "modifyButton", Ui("Modify", menuRect, typeof(Image), typeof(Button)).GetComponent<Button>());
+            menuRect.gameObject.SetActive(true);
+
+            RectTransform rect = Ui("Photos", canvas, new Vector2(800, 700));
+            rect.gameObject.SetActive(false);
+            PersonalMyPhotosPanle photos = rect.gameObject.AddComponent<PersonalMyPhotosPanle>();
+            Wire(photos, "myPhoToggle", Tab(canvas));
+            Scroll("Scroll", rect, new Vector2(800, 700), out RectTransform content);
+            LLoopCreatGameObject grid = content.gameObject.AddComponent<LLoopCreatGameObject>();
+            Wire(grid, "itemPrefab", Cell());
+            Wire(photos, "loopCreatGameObject", grid);
+            Wire(photos, "LongImageProfable", Overlay());
+            Wire(photos, "userUploadingIcon", Ui("Uploading", rect));
+            Wire(photos, "selecTransform", Ui("Selected", rect));
+            rect.gameObject.SetActive(true);
+            return photos;
+        }
+
+        private static Transform[] Cells(Component panel) =>
+            panel.GetComponentInChildren<LLoopCreatGameObject>().transform.Cast<Transform>().Where(c => c.gameObject.activeSelf && c.Find("Picture") != null).ToArray();
+
+        private static void Tap(Transform cell)
+        {
+            var trigger = cell.GetComponent<ObservableHorizontalDragAddVerticalSlideTrigger>();
+            trigger.OnPointerDown(new PointerEventData(null));
+            trigger.OnPointerUp(new PointerEventData(null));
+        }
+
+        private static void LongPress(Transform cell, Func<bool> shown)
+        {
+            var trigger = cell.GetComponent<ObservableHorizontalDragAddVerticalSlideTrigger>();
+            trigger.OnPointerDown(new PointerEventData(null));
+            RunUntil(shown, 3f);
+            trigger.OnPointerUp(new PointerEventData(null));
+        }
+
+        /// <summary>B5: my photos list the user's uploads, newest first; a tap places one on the page and its long-press menu deletes it here and on the server.</summary>
+        [Fact]
+        public void B5_MyPhotosListPlaceAndDelete()
+        {
+            int userId = SignIn().user_id;
+            string red = Backend.AssetsUrl + "/img/red.png", blue = Backend.AssetsUrl + "/img/blue.png";
+            Assert.True(Call<bool>(cb => AssetsManager.UserUploadMaterial(red, cb)));
+            Assert.True(Call<bool>(cb => AssetsManager.UserUploadMaterial(blue, cb)));
+            AssetsManager.ClearUserAssets();
+            PersonalMyPhotosPanle photos = PhotosPanel(out LLongGameObject longMenu);
+            RunUntil(() => Cells(photos).Length == 2 && Cells(photos).All(Drawn));
+            Assert.Equal(AssetsMenu.LoadAssetsType.PhotosAssets, AssetsMenu.loadAssetsType);
+            Assert.Equal(new[] { blue, red }, Cells(photos).Select(c => ((UserUploadModel)photos.GetComponentInChildren<LLoopCreatGameObject>().UniRxCategoryAssetModeldDictionary[(RectTransform)c].model.Value).url));
+
+            Transform page = OpenPage();
+            Tap(Cells(photos)[1]);
+            Assert.Equal(red, Placed(page).oss_url);
+
+            Transform blueCell = Cells(photos)[0];
+            LongPress(blueCell, () => longMenu.transform.Find("Menu").gameObject.activeSelf);
+            longMenu.transform.Find("Delete").GetComponent<Button>().onClick.Invoke();
+            RunUntil(() => Uploads(userId, 3).Length == 1);
+            Assert.Equal(red, Uploads(userId, 3)[0].Item2);
+            Assert.True(blueCell == null || !blueCell.gameObject.activeSelf);
+            Assert.Single(Cells(photos));
+        }
+
+        /// <summary>A picture file, as the device's album or camera keeps it.</summary>
+        private static string PictureFile(int width, int height)
+        {
+            string path = Path.Combine(Application.persistentDataPath, "device-" + width + "x" + height + ".png");
+            File.WriteAllBytes(path, new Texture2D(width, height).EncodeToPNG());
+            return path;
+        }
+
+        /// <summary>B10: a photo picked from the album, or taken with the camera, goes into my photos: shown at once, uploaded, then kept on the server; a cancelled pick adds nothing.</summary>
+        [Fact]
+        public void B10_PickedPhotosAreUploadedToMyPhotos()
+        {
+            int userId = SignIn().user_id;
+            CloudStorage();
+            PersonalMyPhotosPanle photos = PhotosPanel(out _);
+            GameObject uploading = photos.transform.Find("Uploading").gameObject;
+            EngineLoop.RunFrames(3);
+
+            DevicePhotos.Put(PictureFile(40, 30));
+            PickerManager.Instance.OpenAlbum(photos.AddItem);
+            RunUntil(() => Uploads(userId, 3).Length == 1);
+            RunUntil(() => !uploading.activeSelf);
+            Transform cell = Cells(photos).Single();
+            Assert.Equal((40, 30), (cell.Find("Picture").GetComponent<RawImage>().texture.width, cell.Find("Picture").GetComponent<RawImage>().texture.height));
+            var model = (UserUploadModel)photos.GetComponentInChildren<LLoopCreatGameObject>().UniRxCategoryAssetModeldDictionary[(RectTransform)cell].model.Value;
+            Assert.Equal(Uploads(userId, 3)[0], (model.material_id, model.url));
+            Assert.StartsWith("http://picturebooks.localhost:", model.url);
+
+            DevicePhotos.Put(PictureFile(20, 50));
+            PickerManager.Instance.OpenCamera(photos.AddItem);
+            RunUntil(() => Uploads(userId, 3).Length == 2);
+            PickerManager.Instance.OpenAlbum(photos.AddItem);
+            EngineLoop.RunFrames(5);
+            Assert.Equal(2, Cells(photos).Length);
+            Assert.Equal(2, Uploads(userId, 3).Length);
+        }
+
+
+        /// <summary>B5: a saved doodle is uploaded and heads my doodles at once; a long press offers to delete it and a tap on the offer deletes it here and on the server.</summary>
+        [Fact]
+        public void B5_MyDoodlesSaveAndDelete()
+        {
+            int userId = SignIn().user_id;
+            CloudStorage();
+            RectTransform canvas = Ui("Canvas", null, typeof(Canvas));
+            RectTransform rect = Ui("Doodles", canvas, new Vector2(800, 700));
+            rect.gameObject.SetActive(false);
+            PersonalGradditiPanle doodles = rect.gameObject.AddComponent<PersonalGradditiPanle>();
+            Wire(doodles, "personalStyleToggle", Tab(canvas));
+            Wire(doodles, "NotpersonalToggle", new List<Toggle>());
+            Wire(doodles, "personalBtnList", new List<Toggle> { Tab(canvas), Tab(canvas), Tab(canvas) });
+            Wire(doodles, "personaGameObject", Ui("Personal", canvas).gameObject);
+            Wire(doodles, "middManage", AssetPanel());
+            Scroll("Scroll", rect, new Vector2(800, 700), out RectTransform content);
+            LLoopCreatGameObject grid = content.gameObject.AddComponent<LLoopCreatGameObject>();
+            Wire(grid, "itemPrefab", Cell());
+            Wire(doodles, "loopCreatGameObject", grid);
+            Wire(doodles, "LongImageProfable", Overlay());
+            rect.gameObject.SetActive(true);
+            RunUntil(() => AssetsManager.UserGraffitiMaterials != null);
+            EngineLoop.RunFrames(3);
+            Assert.Equal(AssetsMenu.LoadAssetsType.GraffitiMaterial, AssetsMenu.loadAssetsType);
+
+            var drawing = new Texture2D(24, 16);
+            doodles.AddItem(drawing);
+            RunUntil(() => Uploads(userId, 4).Length == 1);
+            Transform cell = Cells(doodles).Single();
+            Assert.Same(drawing, cell.Find("Picture").GetComponent<RawImage>().texture);
+            var model = (UserUploadModel)grid.UniRxCategoryAssetModeldDictionary[(RectTransform)cell].model.Value;
+            RunUntil(() => model.material_id != 0);
+            Assert.Equal(Uploads(userId, 4)[0], (model.material_id, model.url));
+
+            LongPress(cell, () => LThreeLevelMenu.LongImage != null && LThreeLevelMenu.LongImage.isActiveAndEnabled);
+            Assert.Equal("点击删除", LThreeLevelMenu.LongImageRectTransform.Find("Text").GetComponent<Text>().text);
+            Click(LThreeLevelMenu.LongImage);
+            RunUntil(() => Uploads(userId, 4).Length == 0);
+            RunUntil(() => Cells(doodles).Length == 0);
+        }
+
+        /// <summary>B6: the related-assets panel lists the other materials of a material's category, keeps them for the same one, and a tap places one.</summary>
+        [Fact]
+        public void B6_RelatedAssetsOfAMaterial()
+        {
+            RectTransform item = Ui("relate_asset_item", null, new Vector2(128, 128), typeof(RawImage), typeof(AssetItem));
+            Resources.Provide("Prefabs/Bottom/relate_asset_item", item.gameObject);
+            RectTransform rect = Ui("Related", Ui("Canvas", null, typeof(Canvas)), new Vector2(1600, 200));
+            rect.gameObject.SetActive(false);
+            RelateAssetMenu related = rect.gameObject.AddComponent<RelateAssetMenu>();
+            Wire(related, "scrollRect", Scroll("Scroll", rect, new Vector2(1600, 200), out RectTransform content));
+            Wire(related, "content", content);
+            rect.gameObject.SetActive(true);
+            Assert.Same(related, RelateAssetMenu.Instance);
+
+            related.ActiveRelatedAsset(111);
+            RunUntil(() => Tiles(content).Length == 4 && Tiles(content).All(t => t.texture != null));
+            Assert.True(related.active);
+            RawImage[] first = Tiles(content);
+            related.ActiveRelatedAsset(111);
+            Assert.Equal(first, Tiles(content));
+            related.ActiveRelatedAsset(121);
+            RunUntil(() => Tiles(content).Length == 1 && Tiles(content)[0].texture != null);
+
+            Transform page = OpenPage(122);
+            AssetPanel();
+            Tiles(content)[0].GetComponent<ItemIconTrigger>().OnPointerClick(new PointerEventData(null));
+            Assert.Equal((122, "122"), (Placed(page).category_id, Placed(page).oss_id));
+            related.OnCloseMenu();
+            RunUntil(() => rect.anchoredPosition.y == -200f);
+            Assert.False(related.active);
         }
     }
 }

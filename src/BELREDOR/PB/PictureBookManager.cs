@@ -155,6 +155,7 @@ namespace BELREDOR.PB
                 IsCheckVersion = true;
                 OssServices.Initialized(null);
                 UserServices.InitializeUsers();
+                AssetsManager.Initialize();
             }
             else
             {

@@ -33,7 +33,15 @@ namespace PictureBooks.Tests
             // A fresh process remembers no selection.
             ConstValues.SelectedFirstCategoryId = ConstValues.SelectedSecondCategoryId = 0;
             ConstValues.SelectedFirstThemeId = ConstValues.SelectedSecThemeId = ConstValues.SelectedThirdThemeId = 0;
-            // Nor has an earlier start hooked the editor's book recovery, which loads the editor's scene, to opened books.
+            NoBookRecovery();
+        }
+
+        /// <summary>
+        /// A fresh process: no earlier start has hooked the editor's book recovery, which loads the
+        /// editor's scene, to the books opened here.
+        /// </summary>
+        internal static void NoBookRecovery()
+        {
             typeof(CoursewareManager).GetField(nameof(CoursewareManager.OnOpenedCourseware), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
@@ -283,7 +291,7 @@ namespace PictureBooks.Tests
         }
 
         /// <summary>A prefab out of the scene, for a field that Instantiates it.</summary>
-        private static GameObject Template(RectTransform rect)
+        internal static GameObject Template(RectTransform rect)
         {
             Resources.Provide("Test/" + rect.name + rect.GetInstanceID(), rect.gameObject);
             return rect.gameObject;

@@ -90,7 +90,10 @@ namespace BELREDOR.Misc
         /// </summary>
         public static float ScaleFactor = 1.0f;
 
-        public static bool SoundEnable;
+        /// <summary>
+        /// Effect sounds play while the sound-effects setting is on.
+        /// </summary>
+        public static bool SoundEnable => Service.SystemServices.SoundIsOpen;
 
         public static int SelectedFirstThemeId
         {

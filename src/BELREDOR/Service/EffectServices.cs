@@ -62,6 +62,9 @@ namespace BELREDOR.Service
                 {
                     SetEffect(int.Parse(ids[i]));
                 }
+                // Each SetEffect above records only its own id; the page keeps them all, so that
+                // closing the page's effects closes every one.
+                CoursewareManager.CurrentPageEffect = string.Join("|", ids);
             }
         }
         
@@ -90,7 +93,9 @@ namespace BELREDOR.Service
 
         public static void CloseEffect()
         {
-            if (activeEffectID != -1)
+            if (!string.IsNullOrEmpty(CoursewareManager.CurrentPageEffect))
+                CloseEffect(CoursewareManager.CurrentPageEffect);
+            else if (activeEffectID != -1)
                 CloseEffect(activeEffectID);
         }
 

@@ -103,6 +103,9 @@ namespace BELREDOR.PictureBooks.UI
                                 CoursewareManager.IsAlter = true;
                                 filterCamera.materal = material;
                                 float filterValue = filterCamera.GetFilerValue();
+                                // The page keeps its filter as "shader:value", which opening the
+                                // page reads back through GetMaterial.
+                                Singleton<LpageCtrl>.Instance.SetFilter(material == null ? null : material.shader.name + ":" + filterValue);
                                 // A filter value of -1 means the material has no adjustable
                                 // strength, so the slider is hidden.
                                 if (filterValue != -1f)
@@ -112,6 +115,7 @@ namespace BELREDOR.PictureBooks.UI
                                     {
                                         filterCamera.SetFilerValue(value);
                                         CoursewareManager.IsAlter = true;
+                                        Singleton<LpageCtrl>.Instance.SetFilter(material.shader.name + ":" + value);
                                     });
                                 }
                                 else

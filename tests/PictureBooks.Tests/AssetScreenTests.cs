@@ -36,6 +36,15 @@ namespace PictureBooks.Tests
             NoBookRecovery();
         }
 
+        public override void Dispose()
+        {
+            // The editor's page and the book are per test here.
+            LPageManage.Instance.current_pageObject = null;
+            CoursewareManager.IsCreateOrOpeningCM = false;
+            CoursewareManager.ClearData();
+            base.Dispose();
+        }
+
         /// <summary>
         /// A fresh process: no earlier start has hooked the editor's book recovery, which loads the
         /// editor's scene, to the books opened here.
@@ -232,62 +241,46 @@ namespace PictureBooks.Tests
             Assert.Equal((2, 21), (ConstValues.SelectedFirstCategoryId, ConstValues.SelectedSecondCategoryId));
         }
 
-        /// <summary>Adds materials under a category of the backend for the test's time.</summary>
-        private static IDisposable ExtraMaterials(int parentId, int count, out string prefix)
-        {
-            string key = prefix = "素材" + NewPhone();
-            List<JsonObject> added = Enumerable.Range(0, count).Select(i => new JsonObject
+        /// <summary>Materials under a category, as the backend would also hold them.</summary>
+        private static List<JsonObject> ExtraMaterials(int parentId, int count, string prefix) =>
+            Enumerable.Range(0, count).Select(i => new JsonObject
             {
-                ["category_id"] = 900000 + i, ["parent_id"] = parentId, ["deep"] = 3, ["type"] = "material", ["name"] = key + i.ToString("D2"),
+                ["category_id"] = 900000 + i, ["parent_id"] = parentId, ["deep"] = 3, ["type"] = "material", ["name"] = prefix + i.ToString("D2"),
                 ["thum_url"] = Backend.AssetsUrl + "/img/red.png", ["asset_type"] = 1, ["oss_id"] = "211",
             }).ToList();
-            lock (Backend.Store)
-            {
-                Backend.Store.Categories.AddRange(added);
-            }
-            return new Undo(() =>
-            {
-                lock (Backend.Store)
-                {
-                    Backend.Store.Categories.RemoveAll(added.Contains);
-                }
-            });
-        }
-
-        private sealed class Undo : IDisposable
-        {
-            private readonly Action undo;
-            public Undo(Action undo) => this.undo = undo;
-            public void Dispose() => undo();
-        }
 
         /// <summary>B1: a long third level shows 28 tiles, asks for its next page as they fill and shows the later materials when scrolled down.</summary>
         [Fact]
         public void B1_ThirdLevelPagesInWhileScrolled()
         {
-            using IDisposable extra = ExtraMaterials(22, 35, out string prefix);
-            CategoryPanels p = BuildCategoryPanels();
-            RunUntil(() => p.sed.content.childCount == 2);
-            p.first.content.GetChild(1).GetComponent<Toggle>().isOn = true;
-            RunUntil(() => Names(p.sed.content).SequenceEqual(new[] { "花", "树" }) && p.third.content.childCount == 2);
-            p.sed.content.GetChild(1).GetComponent<Toggle>().isOn = true;
-            RunUntil(() => AssetsManager.GetCategory(EnumAssetType.Category, 3, 22)?.data.Count == 36);
-            Assert.Equal(28, p.third.content.childCount);
-            Assert.Equal("松树", Names(p.third.content)[0]);
+            string prefix = "素材" + NewPhone();
+            List<JsonObject> added = ExtraMaterials(22, 35, prefix);
+            lock (Backend.Store)
+            {
+                Backend.Store.Categories.AddRange(added);
+            }
+            try
+            {
+                CategoryPanels p = BuildCategoryPanels();
+                RunUntil(() => p.sed.content.childCount == 2);
+                p.first.content.GetChild(1).GetComponent<Toggle>().isOn = true;
+                RunUntil(() => Names(p.sed.content).SequenceEqual(new[] { "花", "树" }) && p.third.content.childCount == 2);
+                p.sed.content.GetChild(1).GetComponent<Toggle>().isOn = true;
+                RunUntil(() => AssetsManager.GetCategory(EnumAssetType.Category, 3, 22)?.data.Count == 36);
+                Assert.Equal(28, p.third.content.childCount);
+                Assert.Equal("松树", Names(p.third.content)[0]);
 
-            p.third.scrollRect.verticalNormalizedPosition = 0;
-            RunUntil(() => Names(p.third.content).Contains(prefix + "34"));
-            Assert.Equal(Enumerable.Range(8, 28).Select(i => prefix + (i - 1).ToString("D2")).OrderBy(n => n), Names(p.third.content).Where(n => n != null).OrderBy(n => n));
-        }
-    
-
-        public override void Dispose()
-        {
-            // The editor's page and the book are per test here.
-            LPageManage.Instance.current_pageObject = null;
-            CoursewareManager.IsCreateOrOpeningCM = false;
-            CoursewareManager.ClearData();
-            base.Dispose();
+                p.third.scrollRect.verticalNormalizedPosition = 0;
+                RunUntil(() => Names(p.third.content).Contains(prefix + "34"));
+                Assert.Equal(Enumerable.Range(7, 28).Select(i => prefix + i.ToString("D2")), Names(p.third.content).OrderBy(n => n));
+            }
+            finally
+            {
+                lock (Backend.Store)
+                {
+                    Backend.Store.Categories.RemoveAll(added.Contains);
+                }
+            }
         }
 
         /// <summary>A prefab out of the scene, for a field that Instantiates it.</summary>
@@ -358,6 +351,16 @@ namespace PictureBooks.Tests
             return menu;
         }
 
+        private static LClassifLoad CategorySidePanel()
+        {
+            LClassifLoad menu = SidePanel<LClassifLoad>();
+            Wire(menu, "classifStyleToggle", Tab(menu.transform));
+            Wire(menu, "secondScroll", menu.transform.Find("Second/Mask").GetComponent<ScrollRect>());
+            Wire(menu, "parentRect", (RectTransform)menu.transform);
+            menu.gameObject.SetActive(true);
+            return menu;
+        }
+
         /// <summary>A tab that is on, with its label.</summary>
         private static Toggle Tab(Transform parent)
         {
@@ -369,9 +372,6 @@ namespace PictureBooks.Tests
 
         private static string[] Entries(LThreeLevelMenu menu, string level) =>
             ((RectTransform)menu.transform.Find(level + "/Mask/Content")).Cast<Transform>().Select(e => e.GetComponentInChildren<Text>().text).ToArray();
-
-        private static Transform[] Cells(LThreeLevelMenu menu) =>
-            menu.transform.Find("Third/Mask/Content").Cast<Transform>().Where(c => c.gameObject.activeSelf && c.Find("Picture") != null).ToArray();
 
         private static string[] CellNames(LThreeLevelMenu menu) => Cells(menu).Select(c => c.Find("Name").GetComponent<Text>().text).ToArray();
 
@@ -403,11 +403,7 @@ namespace PictureBooks.Tests
         [Fact]
         public void B1_SidePanelBrowsesCategoriesAndDragsOneOut()
         {
-            LClassifLoad menu = SidePanel<LClassifLoad>();
-            Wire(menu, "classifStyleToggle", Tab(menu.transform));
-            Wire(menu, "secondScroll", menu.transform.Find("Second/Mask").GetComponent<ScrollRect>());
-            Wire(menu, "parentRect", (RectTransform)menu.transform);
-            menu.gameObject.SetActive(true);
+            LClassifLoad menu = CategorySidePanel();
             RunUntil(() => CellNames(menu).Length == 5 && Cells(menu).All(Drawn));
             Assert.Equal(new[] { "动物", "植物" }, Entries(menu, "First"));
             Assert.Equal(new[] { "陆地动物", "海洋动物" }, Entries(menu, "Second"));
@@ -425,7 +421,6 @@ namespace PictureBooks.Tests
             Assert.Equal((212, "212"), (placed.category_id, placed.oss_id));
             Assert.Equal(drop, (Vector2)page.GetChild(0).position);
         }
-
 
         private sealed class ThemePanels
         {
@@ -529,7 +524,6 @@ namespace PictureBooks.Tests
             Assert.Equal((4, Backend.AssetsUrl + "/img/red.png"), (opened[0].theme_id, opened[0].theme_url));
             Assert.Equal(new[] { opened[0].page_id }, CoursewareManager.CurrentCM.page_ids);
         }
-
 
         /// <summary>B2: the start preloads the theme tabs, so the editor's theme panel opens on the fairy-tale themes, their levels and materials, and follows a choice.</summary>
         [Fact]
@@ -646,7 +640,7 @@ namespace PictureBooks.Tests
             Assert.True(cat.asset_Collect.gameObject.activeSelf);
             Assert.Equal("点击收藏", cat.asset_Collect.titleText.text);
             Click(cat.asset_Collect);
-            RunUntil(() => !cat.asset_Collect.gameObject.activeSelf);
+            RunUntil(() => !cat.asset_Collect.gameObject.activeSelf && Collected(userId).Length == 1);
             Assert.Equal("已经收藏", cat.asset_Collect.titleText.text);
             Assert.Equal(new[] { 111 }, Collected(userId));
 
@@ -668,7 +662,6 @@ namespace PictureBooks.Tests
             Assert.Equal("小狗", Tiles(personal)[0].model.name);
             Assert.Equal(new[] { 112 }, Collected(userId));
         }
-
 
         /// <summary>The cloud storage settings, fetched as the start does after the version check.</summary>
         private static void CloudStorage()
@@ -718,6 +711,9 @@ namespace PictureBooks.Tests
         private static Transform[] Cells(Component panel) =>
             panel.GetComponentInChildren<LLoopCreatGameObject>().transform.Cast<Transform>().Where(c => c.gameObject.activeSelf && c.Find("Picture") != null).ToArray();
 
+        /// <summary>Whether the panel has shown the first page of its list.</summary>
+        private static bool Listed(Component panel) => panel.GetComponentInChildren<LLoopCreatGameObject>().OnInitializeItem != null;
+
         private static void Tap(Transform cell)
         {
             var trigger = cell.GetComponent<ObservableHorizontalDragAddVerticalSlideTrigger>();
@@ -754,9 +750,8 @@ namespace PictureBooks.Tests
             Transform blueCell = Cells(photos)[0];
             LongPress(blueCell, () => longMenu.transform.Find("Menu").gameObject.activeSelf);
             longMenu.transform.Find("Delete").GetComponent<Button>().onClick.Invoke();
-            RunUntil(() => Uploads(userId, 3).Length == 1);
+            RunUntil(() => blueCell == null && Uploads(userId, 3).Length == 1);
             Assert.Equal(red, Uploads(userId, 3)[0].Item2);
-            Assert.True(blueCell == null || !blueCell.gameObject.activeSelf);
             Assert.Single(Cells(photos));
         }
 
@@ -776,7 +771,7 @@ namespace PictureBooks.Tests
             CloudStorage();
             PersonalMyPhotosPanle photos = PhotosPanel(out _);
             GameObject uploading = photos.transform.Find("Uploading").gameObject;
-            EngineLoop.RunFrames(3);
+            RunUntil(() => Listed(photos));
 
             DevicePhotos.Put(PictureFile(40, 30));
             PickerManager.Instance.OpenAlbum(photos.AddItem);
@@ -796,7 +791,6 @@ namespace PictureBooks.Tests
             Assert.Equal(2, Cells(photos).Length);
             Assert.Equal(2, Uploads(userId, 3).Length);
         }
-
 
         /// <summary>B5: a saved doodle is uploaded and heads my doodles at once; a long press offers to delete it and a tap on the offer deletes it here and on the server.</summary>
         [Fact]
@@ -819,8 +813,7 @@ namespace PictureBooks.Tests
             Wire(doodles, "loopCreatGameObject", grid);
             Wire(doodles, "LongImageProfable", Overlay());
             rect.gameObject.SetActive(true);
-            RunUntil(() => AssetsManager.UserGraffitiMaterials != null);
-            EngineLoop.RunFrames(3);
+            RunUntil(() => Listed(doodles));
             Assert.Equal(AssetsMenu.LoadAssetsType.GraffitiMaterial, AssetsMenu.loadAssetsType);
 
             var drawing = new Texture2D(24, 16);
@@ -869,6 +862,26 @@ namespace PictureBooks.Tests
             related.OnCloseMenu();
             RunUntil(() => rect.anchoredPosition.y == -200f);
             Assert.False(related.active);
+        }
+
+        /// <summary>B4: in the editor's category panel a long press offers to collect a material and a tap on the offer collects the one pressed last, also before the personal panel was opened.</summary>
+        [Fact]
+        public void B4_SidePanelCollectsTheMaterialPressedLast()
+        {
+            int userId = SignIn().user_id;
+            LClassifLoad menu = CategorySidePanel();
+            RunUntil(() => CellNames(menu).Length == 5);
+
+            LongPress(Cells(menu)[0], () => LThreeLevelMenu.LongImage != null && LThreeLevelMenu.LongImage.isActiveAndEnabled);
+            LThreeLevelMenu.LongImage.gameObject.SetActive(false);
+            LongPress(Cells(menu)[2], () => LThreeLevelMenu.LongImage.isActiveAndEnabled);
+            Text label = LThreeLevelMenu.LongImageRectTransform.Find("Text").GetComponent<Text>();
+            Assert.Equal("点击收藏", label.text);
+            Click(LThreeLevelMenu.LongImage);
+            Assert.Equal("已收藏", label.text);
+            RunUntil(() => Collected(userId).Length == 1 && !LThreeLevelMenu.LongImage.isActiveAndEnabled);
+            EngineLoop.RunFor(0.5f);
+            Assert.Equal(new[] { 113 }, Collected(userId));
         }
     }
 }

@@ -279,6 +279,9 @@ namespace PictureBooks.Tests
         protected Dialogue Review(string deck, JsonObject page)
         {
             Player.Program.Start();
+            // The first frame runs PictureBookManager.Start, which hooks the review up; a reply
+            // handed in before it would find no one listening.
+            EngineLoop.RunFrame();
             CoursewareManager.ReviewCourseware(deck, (string)page["page_id"]);
             Dialogue mask = null;
             RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.PBReview && !(mask ??= DialogueManager.Instance.GetDialogue(EnumDialogue.MaskDialogue)).gameObject.activeSelf && Pages.childCount > 0, 15f);

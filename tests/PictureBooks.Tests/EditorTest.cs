@@ -187,7 +187,11 @@ namespace PictureBooks.Tests
             Wire(Top, "reDo", Ui<Button>("Redo", Top.transform));
             Ui<Bottom>("Bottom", canvas.transform);
             Ui<PageCopyOrDeleMenu>("Page Menu", canvas.transform);
-            Ui<AssetsMenu>("Assets", canvas.transform);
+            // The asset bar, which each page opened fills with the chosen theme's tiles.
+            GameObject assets = Ui("Assets", canvas.transform);
+            assets.SetActive(false);
+            Wire(assets.AddComponent<AssetsMenu>(), "assetItemPrefab", Prefab("Test/AssetItem", Ui("AssetItem", null, typeof(RawImage), typeof(AssetItem))));
+            assets.SetActive(true);
         }
 
         /// <summary>Opens a book for editing, as the home screen does, and waits until it is rebuilt.</summary>

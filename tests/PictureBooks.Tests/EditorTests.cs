@@ -1,11 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
+using BELREDOR;
 using BELREDOR.Courseware;
 using BELREDOR.Dialogue;
 using BELREDOR.Misc;
 using BELREDOR.Net.Json;
 using BELREDOR.PB;
 using BELREDOR.PictureBooks.UI;
+using BELREDOR.Service;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -318,5 +320,80 @@ namespace PictureBooks.Tests
             Assert.Equal(1, menu.guideContent.content.childCount);
         }
     
+
+        /// <summary>E4: copying a figure whose bundle has left memory returns at once and leaves the copy to the bundle's load; a bundle that cannot be read back leaves the page as it was.</summary>
+        [Fact]
+        public void E4_FigureCopiedWhileItsBundleIsOutOfMemory()
+        {
+            OpenCopy();
+            FigureBundle(502);
+            LElementManage.Instance.AddElement(new CategoryAssetModel { name = "小鸟", category_id = 115, asset_type = 2, task_id = 502, scale = "1" }, new Vector3(Screen.width / 2, Screen.height / 2), null);
+            RunUntil(() => Page.GetElementCount() == 4);
+            // The bundles in memory are let go, as ABServices.DelayUnloadAB does once more than ten
+            // are held. Read back from disk, the bundle stand-in would hold a blank placeholder, not
+            // the figure, so the file is made unreadable and the copy's load fails the app's way.
+            SetStatic(typeof(ABServices), "abDic", null);
+            string file = Config.DynamicDirectory + "/502/502-" + (int)Config.Platform + ".assetbundle";
+            System.IO.File.WriteAllBytes(file, new byte[0]);
+
+            LElementManage.Instance.CopyElement(Inter(Element<LEDynamicGameObject>()));
+            Assert.Equal(4, Page.GetElementCount());
+            RunUntil(() => !System.IO.File.Exists(file));
+            Assert.Equal(4, Page.GetElementCount());
+            Assert.Single(Page.page_element_transform.GetComponentsInChildren<AInterBynamic>());
+        }
+
+        /// <summary>E5: figures restored into the objects supplied for them, as a group's members are, call back and stay those objects, each at its saved place.</summary>
+        [Fact]
+        public void E5_FiguresAreRestoredIntoTheObjectsSupplied()
+        {
+            OpenCopy();
+            FigureBundle(502);
+            var prefab = Resources.Load<GameObject>("Test/Figure502");
+            var places = new[] { new Vector2(300, -200), new Vector2(-300, -200) };
+            List<LElementToModel> figures = places.Select(p =>
+            {
+                var figure = new LEDynamicGameObject(Page.page_element_transform);
+                figure.CreatGameObject(Object.Instantiate(prefab, Page.page_element_transform));
+                var model = new EDynamicModel { element_id = ConstValues.GetID(), page_id = Page.page_id, task_id = 502, matrix = "1,0,0,1," + p.x + "," + p.y, transparency = 255 };
+                return new LElementToModel { lElementGamObject = figure, elementModel = model };
+            }).ToList();
+            bool restored = false;
+
+            LElementManage.Instance.RecoverOneEDynamicImage(new List<LElementToModel>(figures), () => restored = true);
+
+            RunUntil(() => restored);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Same(figures[i].lElementGamObject, Page.GetElementById(figures[i].elementModel.element_id, ElementType.Dynamic));
+                Assert.Equal(new Vector3(places[i].x * ConstValues.CanvasScaleWidth, places[i].y * ConstValues.CanvasScaleHeight, 0), figures[i].lElementGamObject.element_rectTransform.localPosition);
+            }
+            Assert.Equal(2, Page.page_element_transform.GetComponentsInChildren<AInterBynamic>().Length);
+        }
+
+        /// <summary>E6: a text box keeps its saved transparency and text size when its page is left and opened again.</summary>
+        [Fact]
+        public void E6_TextBoxKeepsTransparencyAndTextSizeOverHideAndShow()
+        {
+            OpenCopy();
+            string first = CoursewareManager.PageIdList[0], second = CoursewareManager.PageIdList[1];
+            lock (Backend.Store)
+            {
+                Backend.Store.Pages[second]["textbox_list"][0]["transparency"] = 102;
+            }
+            Thums.all_page_thum_gameObject_list.First(x => x.page_id == second).OnClick();
+            RunUntil(() => Page.page_id == second && Page.GetElementCount() == 2);
+            LTextboxGameObject box = Element<LTextboxGameObject>();
+            int size = box.inputField.m_TextComponent.fontSize;
+            Assert.Equal((int)(36 * ConstValues.CanvasScaleWidth), size);
+
+            Thums.all_page_thum_gameObject_list.First(x => x.page_id == first).OnClick();
+            RunUntil(() => Page.page_id == first && box.element_rawImage.texture == null);
+            Thums.all_page_thum_gameObject_list.First(x => x.page_id == second).OnClick();
+            RunUntil(() => Page.page_id == second && box.element_rawImage.texture != null);
+            Assert.Equal(0.4f, box.element_rawImage.color.a, 3);
+            Assert.Equal(0.4f, box.inputField.m_TextComponent.color.a, 3);
+            Assert.Equal(size, box.inputField.m_TextComponent.fontSize);
+        }
     }
 }

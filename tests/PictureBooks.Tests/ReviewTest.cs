@@ -18,8 +18,8 @@ using UnityEngine.UI;
 namespace PictureBooks.Tests
 {
     /// <summary>
-    /// The review screen as its scene and prefabs would give it. The pool's page, image and
-    /// text-box prefabs, the thumbnail and the mask dialog are built in code; loading PBReview
+    /// The review screen as its scene and prefabs would give it. The pool's page, image, text-box
+    /// and group prefabs, the thumbnail and the mask dialog are built in code; loading PBReview
     /// builds what that scene holds: the pages under PBReview/Canvas/Work Canvas/Works/Pages, the
     /// thumbnail strip, the note bar, the filter camera and an EventSystem. Decks go on the
     /// backend stand-in; a figure's bundle gets a figure prefab built in code.
@@ -47,6 +47,7 @@ namespace PictureBooks.Tests
             image.GetComponent<AInterImage>().MText = Ui("Caption", image, typeof(Text)).GetComponent<Text>();
             pool.Find(p => p.prefabType == ObjectType.RevievImageElement).prefab = Prefab(image.gameObject);
             pool.Find(p => p.prefabType == ObjectType.RevievTextBoxElement).prefab = Prefab(TextBoxPrefab());
+            pool.Find(p => p.prefabType == ObjectType.RevievGroup).prefab = Prefab(Ui("Group", null, typeof(RawImage), typeof(AinterGroup)).gameObject);
             RectTransform thumb = Ui("Thumb", null, typeof(FilletImage), typeof(TopPageIconTrigger));
             Ui("Number", thumb, typeof(Text));
             Resources.Provide("Prefabs/Top/top_page_icon_review", thumb.gameObject);

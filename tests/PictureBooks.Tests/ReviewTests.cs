@@ -149,5 +149,53 @@ namespace PictureBooks.Tests
             Assert.Same(figure, Current.GetElementById(model.element_id, ElementType.Dynamic));
             Assert.Equal(new Vector3(300 * ConstValues.CanvasScaleWidth, -200 * ConstValues.CanvasScaleHeight, 0), made.localPosition);
         }
+
+        /// <summary>R1: in review a mirrored group turns its text box's and image's text back, and a group saved without a group matrix (old format) is built around its members, which keep their places.</summary>
+        [Fact]
+        public void R1_MirroredGroupTextReadsRightAndOldFormatGroupIsBuilt()
+        {
+            JsonObject box = TextBox(Asset("img/white.png"), "镜子"), image = Image(Asset("img/red.png"), -300, 0);
+            JsonObject left = Image(Asset("img/blue.png"), 400, 0), right = Image(Asset("img/yellow.png"), 600, -200);
+            (box["group_id"], image["group_id"], left["group_id"], right["group_id"]) = (7, 7, 8, 8);
+            (box["matrix"], image["matrix"]) = ("1,0,0,1,0,300GM-1,0,0,1,200,0", "1,0,0,1,-300,0GW0.3H0.4L1");
+            JsonObject page = Page(Asset("img/green.png"), Asset("img/green.png"), box, image, left, right);
+            Review(Deck(page), page);
+
+            var text = (LReviewTextboxGameObject)Current.GetElementById((int)box["element_id"], ElementType.TextBox);
+            var picture = (LReviewImageGameObject)Current.GetElementById((int)image["element_id"], ElementType.Image);
+            Assert.True(text.element_rectTransform.lossyScale.x < 0 && picture.element_rectTransform.lossyScale.x < 0);
+            Assert.True(text.inputField.m_TextComponent.transform.lossyScale.x > 0 && picture.ImageText.transform.lossyScale.x > 0);
+
+            Transform elements = Current.page_element_transform;
+            LElementGamObject[] members = { Current.GetElementById((int)left["element_id"], ElementType.Image), Current.GetElementById((int)right["element_id"], ElementType.Image) };
+            Transform group = members[0].element_rectTransform.parent;
+            Assert.NotSame(elements, group);
+            Assert.Same(elements, group.parent);
+            Assert.Same(group, members[1].element_rectTransform.parent);
+            Assert.True(Vector3.Distance(elements.TransformPoint(new Vector3(400 * ConstValues.CanvasScaleWidth, 0)), members[0].element_rectTransform.position) < 0.01f);
+            Assert.True(Vector3.Distance(elements.TransformPoint(new Vector3(600 * ConstValues.CanvasScaleWidth, -200 * ConstValues.CanvasScaleHeight)), members[1].element_rectTransform.position) < 0.01f);
+        }
+
+        /// <summary>R1: a text box with a fill picture keeps its transparency and its saved text size when its page is left and opened again.</summary>
+        [Fact]
+        public void R1_TextBoxKeepsTransparencyAndTextSizeOverHideAndShow()
+        {
+            JsonObject first = Page(Asset("img/green.png"), Asset("img/green.png"), TextBox(Asset("img/white.png"), "半透明", 102));
+            JsonObject second = Page(Asset("img/blue.png"), Asset("img/blue.png"));
+            Review(Deck(first, second), first);
+            LInputField box = Current.page_element_transform.GetComponentInChildren<LInputField>();
+            RawImage fill = box.GetComponent<RawImage>();
+            int size = box.m_TextComponent.fontSize;
+            Assert.Equal((int)(36 * ConstValues.CanvasScaleWidth), size);
+
+            Singleton<LReviewpageCtrl>.Instance.ThumClick((string)second["page_id"]);
+            RunUntil(() => CoursewareManager.CurrentPM.page_id == (string)second["page_id"]);
+            Assert.Null(fill.texture);
+            Singleton<LReviewpageCtrl>.Instance.ThumClick((string)first["page_id"]);
+            RunUntil(() => CoursewareManager.CurrentPM.page_id == (string)first["page_id"] && fill.texture != null);
+            Assert.Equal(0.4f, fill.color.a, 3);
+            Assert.Equal(0.4f, box.m_TextComponent.color.a, 3);
+            Assert.Equal(size, box.m_TextComponent.fontSize);
+        }
     }
 }

@@ -412,8 +412,8 @@ namespace BELREDOR.PB
                 // 如果是新建的，就挂到当前页面的元素节点下
                 newGameObject = new LEDynamicGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
             }
-            // The copy goes through Recover, so it loads the bundle again asynchronously; Recover
-            // turns its caption back once the bundle has loaded.
+            // The copy goes through Recover, which loads the bundle again unless it is still in
+            // memory; Recover turns its caption back once the bundle has loaded.
             newGameObject.Recover(copyModel, null, null);
             return newGameObject;
         }

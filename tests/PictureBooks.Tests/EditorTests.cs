@@ -395,5 +395,27 @@ namespace PictureBooks.Tests
             Assert.Equal(0.4f, box.inputField.m_TextComponent.color.a, 3);
             Assert.Equal(size, box.inputField.m_TextComponent.fontSize);
         }
+
+        [Fact]
+        public void E6_TextBoxWithoutFillPictureOpensAndKeepsItsStyleOverHideAndShow()
+        {
+            OpenCopy();
+            string first = CoursewareManager.PageIdList[0], second = CoursewareManager.PageIdList[1];
+            lock (Backend.Store)
+            {
+                Backend.Store.Pages[second]["textbox_list"][0]["fill_url"] = "";
+                Backend.Store.Pages[second]["textbox_list"][0]["transparency"] = 102;
+            }
+            Thums.all_page_thum_gameObject_list.First(x => x.page_id == second).OnClick();
+            RunUntil(() => Page.page_id == second && Page.GetElementCount() == 2);
+            LTextboxGameObject box = Element<LTextboxGameObject>();
+
+            Thums.all_page_thum_gameObject_list.First(x => x.page_id == first).OnClick();
+            RunUntil(() => Page.page_id == first && box.element_rawImage.color.a == 0f);
+            Thums.all_page_thum_gameObject_list.First(x => x.page_id == second).OnClick();
+            RunUntil(() => Page.page_id == second);
+            Assert.Equal(0.4f, box.element_rawImage.color.a, 3);
+            Assert.Equal(0.4f, box.inputField.m_TextComponent.color.a, 3);
+        }
     }
 }

@@ -115,8 +115,7 @@ namespace BELREDOR.PB
 
             page_id = emodel2.page_id;
             element_id = emodel2.element_id;
-            // With an empty fill_url no texture is requested, so neither callback ever runs and
-            // the caller is never told.
+            // With an empty fill_url no texture is requested: the box is ready at once.
             if (!String.IsNullOrEmpty(emodel2.fill_url))
             {
                 side_url = emodel2.side_url;
@@ -146,6 +145,10 @@ namespace BELREDOR.PB
                             Debug.LogError(error);
                             errorCallback.Invoke(error);
                         }));
+            }
+            else if (callback != null)
+            {
+                callback.Invoke();
             }
         }
 
@@ -293,17 +296,24 @@ namespace BELREDOR.PB
 
         public override void Show()
         {
-            // Reloads from fill_url only, even if Hide cleared side_url.
+            ResourceAction<Texture2D> show = (Texture2D t) =>
+            {
+                element_rawImage.color = new Color(1, 1, 1, alpha);
+                // The style comes back with the saved transparency and font size.
+                int fontSize = inputField.m_TextComponent.fontSize;
+                SetStyle(style_index, alpha);
+                inputField.m_TextComponent.fontSize = fontSize;
+                element_rawImage.texture = t;
+            };
+            // A box without a fill image gets its style back at once; others reload from
+            // fill_url only, even if Hide cleared side_url.
+            if (String.IsNullOrEmpty(fill_url))
+            {
+                show(null);
+                return;
+            }
             SingletonNotMono<LtextureResourePool>.Instance.Get(fill_url, page_id,
-                new LResourceArgs<Texture2D>((Texture2D t) =>
-                {
-                    element_rawImage.color = new Color(1, 1, 1, alpha);
-                    // The style comes back with the saved transparency and font size.
-                    int fontSize = inputField.m_TextComponent.fontSize;
-                    SetStyle(style_index, alpha);
-                    inputField.m_TextComponent.fontSize = fontSize;
-                    element_rawImage.texture = t;
-                }, (string error) => { Debug.LogError(error); }));
+                new LResourceArgs<Texture2D>(show, (string error) => { Debug.LogError(error); }));
         }
 
         public override ElementModel Refresh()

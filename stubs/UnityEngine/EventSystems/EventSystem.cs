@@ -128,11 +128,6 @@ namespace UnityEngine.EventSystems
                 Number(child, order);
             }
         }
-
-        public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
-
-        public bool IsPointerOverGameObject(int pointerId) =>
-            currentInputModule is StandaloneInputModule m && m.IsPointerOverGameObject(pointerId);
     }
 
     public abstract class BaseRaycaster : UIBehaviour

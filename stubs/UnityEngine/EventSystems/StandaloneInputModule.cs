@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.EventSystems.StandaloneInputModule: each frame it reads the touches
 // from Input, or the mouse's left button when no finger is down, raycasts through the EventSystem
 // and sends pointer enter/exit, down, up, click, potential drag, begin drag (past the drag
-// threshold), drag, drop and end drag to the objects under the pointer, as the engine's module does.
+// threshold), drag and end drag to the objects under the pointer, as the engine's module does.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -34,9 +34,6 @@ namespace UnityEngine.EventSystems
             PointerEventData mouse = Pointer(k_MouseId, Input.mousePosition, false);
             ProcessPointer(mouse, Input.GetMouseButtonDown(0), Input.GetMouseButtonUp(0), false);
         }
-
-        internal bool IsPointerOverGameObject(int pointerId) =>
-            m_Pointers.TryGetValue(pointerId, out PointerEventData data) && data.pointerEnter != null;
 
         private PointerEventData Pointer(int id, Vector2 position, bool fresh)
         {
@@ -110,10 +107,6 @@ namespace UnityEngine.EventSystems
             if (data.eligibleForClick && data.pointerPress == ExecuteEvents.GetEventHandler<IPointerClickHandler>(over))
             {
                 ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
-            }
-            else if (dragged)
-            {
-                ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.dropHandler);
             }
             data.eligibleForClick = false;
             data.pointerPress = null;

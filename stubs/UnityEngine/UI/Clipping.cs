@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.UI clipping: IClippable, IClipper, ClipperRegistry (which asks every
 // registered clipper to clip once a frame, before the frame would be drawn), RectMask2D (culls
-// the graphics below it that fall outside its rect, and lets raycasts through only inside it)
-// and Mask (a raycast filter to its rect).
+// the graphics below it that fall outside its rect, and lets raycasts through only inside it).
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -10,8 +9,6 @@ namespace UnityEngine.UI
     public interface IClippable
     {
         GameObject gameObject { get; }
-
-        RectTransform rectTransform { get; }
 
         void RecalculateClipping();
 
@@ -145,24 +142,6 @@ namespace UnityEngine.UI
                 target.SetClipRect(clip, valid);
                 target.Cull(clip, valid);
             }
-        }
-
-        public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) =>
-            !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera);
-    }
-
-    [DisallowMultipleComponent]
-    [RequireComponent(typeof(RectTransform))]
-    public class Mask : UIBehaviour, ICanvasRaycastFilter
-    {
-        [SerializeField] private bool m_ShowMaskGraphic = true;
-
-        public RectTransform rectTransform => transform as RectTransform;
-
-        public bool showMaskGraphic
-        {
-            get => m_ShowMaskGraphic;
-            set => m_ShowMaskGraphic = value;
         }
 
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) =>

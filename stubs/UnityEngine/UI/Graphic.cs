@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI.Graphic, MaskableGraphic and GraphicRaycaster. A graphic keeps its
 // colour, material and raycast flag and draws nothing; the raycaster of a canvas hits the active
-// graphics under the pointer by their rects, asking the raycast filters (RectMask2D, Mask,
+// graphics under the pointer by their rects, asking the raycast filters (RectMask2D,
 // CanvasGroup ...) up the hierarchy as the engine does.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -46,8 +46,6 @@ namespace UnityEngine.UI
         }
 
         public RectTransform rectTransform => transform as RectTransform;
-
-        public Canvas canvas => Canvas.Nearest(transform);
 
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
 

@@ -44,16 +44,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public Rect uvRect
-        {
-            get => m_UVRect;
-            set
-            {
-                m_UVRect = value;
-                SetVerticesDirty();
-            }
-        }
-
         public override void SetNativeSize()
         {
             if (m_Texture != null)
@@ -69,7 +59,6 @@ namespace UnityEngine.UI
         [SerializeField] private Font m_Font;
         [SerializeField] private int m_FontSize = 14;
         [SerializeField] private FontStyle m_FontStyle;
-        [SerializeField] private TextAnchor m_Alignment;
         [SerializeField] private int m_MaxSize = 40;
 
         public virtual string text
@@ -104,12 +93,6 @@ namespace UnityEngine.UI
             set => m_FontStyle = value;
         }
 
-        public TextAnchor alignment
-        {
-            get => m_Alignment;
-            set => m_Alignment = value;
-        }
-
         public int resizeTextMaxSize
         {
             get => m_MaxSize;
@@ -134,7 +117,5 @@ namespace UnityEngine.UI
                 return widest;
             }
         }
-
-        public virtual float preferredHeight => m_Text.Split('\n').Length * m_FontSize;
     }
 }

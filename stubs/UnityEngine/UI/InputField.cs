@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine.UI.InputField. Setting text filters it by the content type and the
-// character limit, shows it in the text component (masked for passwords; the placeholder only
-// while empty) and raises onValueChanged. Editing starts when the field is selected or
+// Stand-in for UnityEngine.UI.InputField. Setting text filters it by the content type, shows it
+// in the text component (masked for passwords; the placeholder only while empty) and raises
+// onValueChanged. Editing starts when the field is selected or
 // ActivateInputField is called (isFocused) and ends, raising onEndEdit, when it is deselected or
 // DeactivateInputField is called. There is no on-screen keyboard: a test sets text while focused.
 using System;
@@ -44,9 +44,7 @@ namespace UnityEngine.UI
 
         public enum LineType
         {
-            SingleLine,
-            MultiLineSubmit,
-            MultiLineNewline
+            SingleLine
         }
 
         [Serializable]
@@ -66,7 +64,6 @@ namespace UnityEngine.UI
         [SerializeField] private TouchScreenKeyboardType m_KeyboardType;
         [SerializeField] private LineType m_LineType;
         [SerializeField] private CharacterValidation m_CharacterValidation;
-        [SerializeField] private int m_CharacterLimit;
         [SerializeField] private char m_AsteriskChar = '*';
         [SerializeField] protected string m_Text = "";
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
@@ -181,12 +178,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public int characterLimit
-        {
-            get => m_CharacterLimit;
-            set => m_CharacterLimit = Math.Max(0, value);
-        }
-
         public bool isFocused => m_AllowInput;
 
         public string text
@@ -208,10 +199,6 @@ namespace UnityEngine.UI
             var kept = new System.Text.StringBuilder();
             foreach (char c in value)
             {
-                if (m_CharacterLimit > 0 && kept.Length >= m_CharacterLimit)
-                {
-                    break;
-                }
                 if (IsValid(kept.ToString(), c))
                 {
                     kept.Append(c);

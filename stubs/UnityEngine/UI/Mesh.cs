@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.UIVertex and UnityEngine.UI.VertexHelper, IMeshModifier and
-// BaseMeshEffect: a vertex helper holds vertices and triangle indices as lists.
+// Stand-in for UnityEngine.UIVertex, UnityEngine.UI.VertexHelper and BaseMeshEffect: a vertex
+// helper holds vertices and triangle indices as lists.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -8,18 +8,7 @@ namespace UnityEngine
     public struct UIVertex
     {
         public Vector3 position;
-        public Vector3 normal;
-        public Vector4 tangent;
         public Color32 color;
-        public Vector4 uv0;
-        public Vector4 uv1;
-
-        public static UIVertex simpleVert = new UIVertex
-        {
-            normal = Vector3.back,
-            tangent = new Vector4(1f, 0f, 0f, -1f),
-            color = new Color32(255, 255, 255, 255)
-        };
     }
 }
 
@@ -37,10 +26,6 @@ namespace UnityEngine.UI
             m_Vertices.Clear();
             m_Indices.Clear();
         }
-
-        public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = m_Vertices[i];
-
-        public void SetUIVertex(UIVertex vertex, int i) => m_Vertices[i] = vertex;
 
         /// <summary>Appends a stream of triangles, three vertices each.</summary>
         public void AddUIVertexTriangleStream(List<UIVertex> verts)
@@ -63,12 +48,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public interface IMeshModifier
-    {
-        void ModifyMesh(VertexHelper verts);
-    }
-
-    public abstract class BaseMeshEffect : UIBehaviour, IMeshModifier
+    public abstract class BaseMeshEffect : UIBehaviour
     {
         protected Graphic graphic => GetComponent<Graphic>();
 

@@ -75,12 +75,6 @@ namespace UnityEngine.UI
             set => m_OnValueChanged = value;
         }
 
-        public Vector2 velocity
-        {
-            get => m_Velocity;
-            set => m_Velocity = value;
-        }
-
         protected RectTransform viewRect => m_Viewport != null ? m_Viewport : (RectTransform)transform;
 
         public Vector2 normalizedPosition
@@ -137,8 +131,6 @@ namespace UnityEngine.UI
                 UpdateBounds();
             }
         }
-
-        public virtual void StopMovement() => m_Velocity = Vector2.zero;
 
         public virtual void OnInitializePotentialDrag(PointerEventData eventData)
         {

@@ -21,10 +21,6 @@ namespace MEC
         public override bool Equals(object obj) => obj is CoroutineHandle h && Equals(h);
 
         public override int GetHashCode() => m_Id;
-
-        public static bool operator ==(CoroutineHandle a, CoroutineHandle b) => a.m_Id == b.m_Id;
-
-        public static bool operator !=(CoroutineHandle a, CoroutineHandle b) => a.m_Id != b.m_Id;
     }
 
     public sealed class Timing

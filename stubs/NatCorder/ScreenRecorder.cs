@@ -1,6 +1,6 @@
-// Stand-in for NatCorder's screen recording: encodes nothing. It keeps the recording state and
-// the recorded time (pauses excluded), and on stop writes a small placeholder .mp4 file under
-// persistentDataPath and hands its path to the start callback on the main thread.
+// Stand-in for NatCorder's screen recording: encodes nothing. It keeps the recording and pause
+// state, and on stop writes a small placeholder .mp4 file under persistentDataPath and hands its
+// path to the start callback on the main thread.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -33,8 +33,6 @@ namespace NatCorderU.Core
         public static bool IsRecording { get; private set; }
 
         public static bool IsPaused => IsRecording && !s_Clock.IsRunning;
-
-        public static TimeSpan RecordedTime => s_Clock.Elapsed;
 
         public static void StartRecording(Action<string> callback)
         {

@@ -4,7 +4,6 @@
 // (animation, loop, time scale, track time) and raises Start, End and Complete the way the runtime
 // does for an animation of that duration. Types the app's own src/Spine files declare are not
 // repeated here.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -15,17 +14,6 @@ namespace Spine
     {
         public T[] Items = new T[4];
         public int Count;
-
-        public T this[int index] => Items[index];
-
-        public void Add(T item)
-        {
-            if (Count == Items.Length)
-            {
-                Array.Resize(ref Items, Count * 2);
-            }
-            Items[Count++] = item;
-        }
 
         public IEnumerator<T> GetEnumerator()
         {
@@ -101,7 +89,6 @@ namespace Spine
         public SkeletonData Data { get; }
         public Skin Skin { get; private set; }
         public bool FlipX { get; set; }
-        public bool FlipY { get; set; }
 
         public void SetSkin(string skinName)
         {
@@ -145,27 +132,12 @@ namespace Spine
 
         public float TimeScale { get; set; } = 1f;
 
-        public TrackEntry GetCurrent(int trackIndex) => trackIndex < m_Tracks.Count ? m_Tracks[trackIndex] : null;
-
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
             var entry = new TrackEntry(trackIndex, m_Data.FindAnimation(animationName) ?? new Animation(animationName, 0f), loop);
             SetCurrent(trackIndex, entry);
             Start?.Invoke(entry);
             return entry;
-        }
-
-        public void ClearTrack(int trackIndex)
-        {
-            SetCurrent(trackIndex, null);
-        }
-
-        public void ClearTracks()
-        {
-            for (int i = 0; i < m_Tracks.Count; i++)
-            {
-                SetCurrent(i, null);
-            }
         }
 
         /// <summary>Advances every track; Complete comes each time a looping track passes its

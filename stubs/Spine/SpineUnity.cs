@@ -27,10 +27,7 @@ namespace Spine.Unity
         public bool startingLoop;
         public float timeScale = 1f;
         public bool freeze;
-
-        public SkeletonDataAsset SkeletonDataAsset => skeletonDataAsset;
         public Skeleton Skeleton { get; private set; }
-        public SkeletonData SkeletonData => Skeleton?.Data;
         public AnimationState AnimationState { get; private set; }
         public bool IsValid => Skeleton != null;
 

@@ -91,12 +91,6 @@ namespace UniRx
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) =>
             source.Subscribe(new Observer<T>(onNext, onError, null));
 
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted) =>
-            source.Subscribe(new Observer<T>(onNext, null, onCompleted));
-
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError, Action onCompleted) =>
-            source.Subscribe(new Observer<T>(onNext, onError, onCompleted));
-
         /// <summary>Notifications from other threads are posted to the main thread's next frame; those
         /// raised on the main thread go out at once, unless earlier ones are still waiting.</summary>
         public static IObservable<T> ObserveOnMainThread<T>(this IObservable<T> source) => new AnonymousObservable<T>(o =>

@@ -3,7 +3,6 @@
 // Texture2D; any other bundle holds one blank GameObject (a prefab, outside the scene). Either asset
 // is named after the bundle's file.
 using System;
-using System.IO;
 using System.Linq;
 
 namespace UnityEngine
@@ -11,18 +10,6 @@ namespace UnityEngine
     public sealed class AssetBundle : Object
     {
         private Object m_Asset;
-
-        public static AssetBundle LoadFromFile(string path)
-        {
-            if (!File.Exists(path))
-            {
-                Debug.LogError("Unable to open archive file: " + path);
-                return null;
-            }
-            return FromBytes(File.ReadAllBytes(path), Path.GetFileNameWithoutExtension(path));
-        }
-
-        public static AssetBundle LoadFromMemory(byte[] binary) => FromBytes(binary, "");
 
         internal static AssetBundle FromBytes(byte[] data, string name)
         {
@@ -58,8 +45,6 @@ namespace UnityEngine
         public Object LoadAsset(string name, Type type) =>
             (string.Equals(name, m_Asset.name, StringComparison.OrdinalIgnoreCase) || string.Equals(name, AssetPath, StringComparison.OrdinalIgnoreCase))
             && type.IsInstanceOfType(m_Asset) ? m_Asset : null;
-
-        public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
 
         public Object[] LoadAllAssets() => LoadAllAssets<Object>();
 

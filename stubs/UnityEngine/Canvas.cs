@@ -1,16 +1,14 @@
 // Stand-in for UnityEngine.Canvas, CanvasGroup, CanvasRenderer, ICanvasRaycastFilter and
 // RectTransformUtility. Nothing is drawn: a root Canvas in ScreenSpaceOverlay sizes its
 // RectTransform to the Screen (scale factor 1), so that world space is screen pixels; canvases
-// keep their sorting, groups their alpha and raycast flags, renderers their alpha and cull state.
+// keep their sorting, groups their alpha and raycast flags, renderers their cull state.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum RenderMode
     {
-        ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
+        ScreenSpaceOverlay
     }
 
     public interface ICanvasRaycastFilter
@@ -182,18 +180,9 @@ namespace UnityEngine
 
     public sealed class CanvasRenderer : Component
     {
-        private float m_Alpha = 1f;
-
         public bool hasMoved => false;
 
         public bool cull { get; set; }
-
-        public void SetAlpha(float alpha)
-        {
-            m_Alpha = alpha;
-        }
-
-        public float GetAlpha() => m_Alpha;
     }
 
     public static class RectTransformUtility

@@ -1,7 +1,6 @@
 // Stand-in for Unity's coroutine types: YieldInstruction, Coroutine, WaitForSeconds,
-// WaitForSecondsRealtime, WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil, WaitWhile,
-// CustomYieldInstruction and AsyncOperation. EngineLoop resumes them.
-using System;
+// WaitForEndOfFrame, WaitForFixedUpdate, CustomYieldInstruction and AsyncOperation. EngineLoop
+// resumes them.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -67,76 +66,14 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private readonly float m_End;
-
-        public WaitForSecondsRealtime(float time)
-        {
-            waitTime = time;
-            m_End = Time.realtimeSinceStartup + time;
-        }
-
-        public float waitTime { get; set; }
-
-        public override bool keepWaiting => Time.realtimeSinceStartup < m_End;
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting => !m_Predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting => m_Predicate();
-    }
-
     /// <summary>Work that ends later: a coroutine waits on it until isDone.</summary>
     public class AsyncOperation : YieldInstruction
     {
         private bool m_IsDone;
-        private Action<AsyncOperation> m_Completed;
 
         public bool isDone => m_IsDone;
 
-        public float progress => m_IsDone ? 1f : 0f;
-
-        public int priority { get; set; }
-
-        public bool allowSceneActivation { get; set; } = true;
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_IsDone)
-                {
-                    value(this);
-                }
-                else
-                {
-                    m_Completed += value;
-                }
-            }
-            remove => m_Completed -= value;
-        }
-
-        /// <summary>Marks the work done and raises completed.</summary>
+        /// <summary>Marks the work done.</summary>
         internal void Complete()
         {
             if (m_IsDone)
@@ -144,7 +81,6 @@ namespace UnityEngine
                 return;
             }
             m_IsDone = true;
-            m_Completed?.Invoke(this);
         }
 
         internal static AsyncOperation Done()

@@ -396,9 +396,6 @@ namespace UnityEngine
             s_Invokes.RemoveAll(e => e.Target == (object)target && (method == null || e.Method == method));
         }
 
-        internal static bool IsInvoking(MonoBehaviour target, string method) =>
-            s_Invokes.Any(e => e.Target == (object)target && (method == null || e.Method == method));
-
         private static void RunInvokes()
         {
             foreach (InvokeEntry e in s_Invokes.ToArray())
@@ -461,14 +458,9 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
         public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
-        public static float timeSinceLevelLoad => time;
 
         internal static void BeginFrame()
         {

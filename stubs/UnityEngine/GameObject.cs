@@ -54,10 +54,6 @@ namespace UnityEngine
 
         public string tag { get; set; } = "Untagged";
 
-        public bool isStatic { get; set; }
-
-        public bool CompareTag(string t) => tag == t;
-
         public bool activeSelf => m_ActiveSelf;
 
         public bool activeInHierarchy
@@ -184,31 +180,14 @@ namespace UnityEngine
         public Component GetComponent(Type type) =>
             m_Components.FirstOrDefault(c => type.IsInstanceOfType(c) && IsAlive(c));
 
-        public Component GetComponent(string type) =>
-            m_Components.FirstOrDefault(c => c.GetType().Name == type && IsAlive(c));
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null && !component.Equals(null);
-        }
-
         public T[] GetComponents<T>() => GetComponents(typeof(T)).Cast<T>().ToArray();
 
         public Component[] GetComponents(Type type) =>
             m_Components.Where(c => type.IsInstanceOfType(c) && IsAlive(c)).ToArray();
 
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            results.AddRange(GetComponents<T>());
-        }
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
 
         public Component GetComponentInChildren(Type type, bool includeInactive) =>
             GetComponentsInChildren(type, includeInactive).FirstOrDefault();
@@ -225,8 +204,6 @@ namespace UnityEngine
         }
 
         public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-
-        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
 
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
@@ -276,8 +253,6 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null);
-
         public void SendMessage(string methodName, object value)
         {
             foreach (Component c in m_Components.ToArray())
@@ -324,14 +299,6 @@ namespace UnityEngine
             }
             return true;
         }
-
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-
-        public static GameObject FindGameObjectWithTag(string tag) =>
-            s_All.FirstOrDefault(g => IsAlive(g) && g.tag == tag && g.activeInHierarchy);
-
-        public static GameObject[] FindGameObjectsWithTag(string tag) =>
-            s_All.Where(g => IsAlive(g) && g.tag == tag && g.activeInHierarchy).ToArray();
 
         /// <summary>Takes the hierarchy out of the scene as a prefab asset: it gets no messages and is not found.</summary>
         internal void MakeAsset()

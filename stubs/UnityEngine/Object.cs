@@ -11,20 +11,6 @@ using System.Threading;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSaveInEditor = 4,
-        NotEditable = 8,
-        DontSaveInBuild = 16,
-        DontUnloadUnusedAsset = 32,
-        DontSave = 52,
-        HideAndDontSave = 61
-    }
-
     public class Object
     {
         private static int s_NextId;
@@ -37,8 +23,6 @@ namespace UnityEngine
             get => m_Name;
             set => m_Name = value ?? "";
         }
-
-        public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() => m_InstanceID;
 
@@ -139,8 +123,6 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
-
         // ---------------------------------------------------------------- instantiate
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
@@ -150,18 +132,9 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
             (T)Clone(original, parent, worldPositionStays, null, null);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Clone(original, null, true, position, rotation);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            (T)Clone(original, parent, true, position, rotation);
-
         public static Object Instantiate(Object original) => Clone(original, null, true, null, null);
 
         public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null, null);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-            Clone(original, null, true, position, rotation);
 
         private static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
         {

@@ -4,8 +4,6 @@ namespace UnityEngine
 {
     public enum RenderTextureFormat
     {
-        ARGB32 = 0,
-        Depth = 1,
         Default = 7
     }
 
@@ -31,19 +29,5 @@ namespace UnityEngine
         public int depth { get; set; }
 
         public RenderTextureFormat format { get; set; }
-
-        public bool Create() => true;
-
-        public void Release()
-        {
-        }
-
-        public bool IsCreated() => true;
-
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
-
-        public static void ReleaseTemporary(RenderTexture temp)
-        {
-        }
     }
 }

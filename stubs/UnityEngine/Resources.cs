@@ -35,8 +35,6 @@ namespace UnityEngine
 
         public string text => Encoding.UTF8.GetString(m_Bytes);
 
-        public byte[] bytes => m_Bytes;
-
         public override string ToString() => text;
     }
 
@@ -115,43 +113,12 @@ namespace UnityEngine
             return null;
         }
 
-        public static void UnloadAsset(Object assetToUnload)
-        {
-        }
-
         public static AsyncOperation UnloadUnusedAssets() => AsyncOperation.Done();
     }
 
     /// <summary>The engine's JSON rules: public and [SerializeField] fields; enums as numbers.</summary>
     public static class JsonUtility
     {
-        public static string ToJson(object obj) => ToJson(obj, false);
-
-        public static string ToJson(object obj, bool prettyPrint)
-        {
-            if (obj == null)
-            {
-                return "";
-            }
-            using (var ms = new MemoryStream())
-            {
-                using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = prettyPrint }))
-                {
-                    WriteObject(w, obj);
-                }
-                return Encoding.UTF8.GetString(ms.ToArray());
-            }
-        }
-
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
-        public static object FromJson(string json, Type type)
-        {
-            object obj = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : CloneFields.Create(type);
-            FromJsonOverwrite(json, obj);
-            return obj;
-        }
-
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             if (string.IsNullOrWhiteSpace(json))
@@ -223,54 +190,6 @@ namespace UnityEngine
             object inner = existing ?? CloneFields.Create(t);
             Fill(v, inner);
             return inner;
-        }
-
-        private static void WriteObject(Utf8JsonWriter w, object obj)
-        {
-            w.WriteStartObject();
-            foreach (FieldInfo f in CloneFields.SerializedFields(obj.GetType()).Reverse())
-            {
-                object value = f.GetValue(obj);
-                if (value == null && !f.FieldType.IsValueType && f.FieldType != typeof(string))
-                {
-                    continue;
-                }
-                w.WritePropertyName(f.Name);
-                WriteValue(w, value);
-            }
-            w.WriteEndObject();
-        }
-
-        private static void WriteValue(Utf8JsonWriter w, object value)
-        {
-            switch (value)
-            {
-                case null: w.WriteStringValue(""); break;
-                case string s: w.WriteStringValue(s); break;
-                case bool b: w.WriteBooleanValue(b); break;
-                case Enum en: w.WriteNumberValue(Convert.ToInt64(en)); break;
-                case float fl: w.WriteNumberValue(fl); break;
-                case double d: w.WriteNumberValue(d); break;
-                case Object o: w.WriteStartObject(); w.WriteNumber("instanceID", o.GetInstanceID()); w.WriteEndObject(); break;
-                case IEnumerable list:
-                    w.WriteStartArray();
-                    foreach (object item in list)
-                    {
-                        WriteValue(w, item);
-                    }
-                    w.WriteEndArray();
-                    break;
-                default:
-                    if (value.GetType().IsPrimitive)
-                    {
-                        w.WriteNumberValue(Convert.ToDecimal(value, CultureInfo.InvariantCulture));
-                    }
-                    else
-                    {
-                        WriteObject(w, value);
-                    }
-                    break;
-            }
         }
     }
 }

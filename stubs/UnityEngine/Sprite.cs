@@ -1,51 +1,21 @@
-// Stand-in for UnityEngine.Sprite, Font, CharacterInfo, FontStyle, TextAnchor and RectOffset.
-// A sprite is a rect of a Texture2D; a font measures glyphs with a plain estimate (a wide, CJK
+// Stand-in for UnityEngine.Sprite, Font, CharacterInfo, FontStyle and RectOffset.
+// A sprite keeps its rect; a font measures glyphs with a plain estimate (a wide, CJK
 // glyph is one em, any other half an em), which Text's preferred sizes use too.
 namespace UnityEngine
 {
     public enum FontStyle
     {
-        Normal,
-        Bold,
-        Italic,
-        BoldAndItalic
-    }
-
-    public enum TextAnchor
-    {
-        UpperLeft,
-        UpperCenter,
-        UpperRight,
-        MiddleLeft,
-        MiddleCenter,
-        MiddleRight,
-        LowerLeft,
-        LowerCenter,
-        LowerRight
+        Normal
     }
 
     public sealed class Sprite : Object
     {
-        [SerializeField] private Texture2D m_Texture;
         [SerializeField] private Rect m_Rect;
         [SerializeField] private float m_PixelsPerUnit = 100f;
-
-        public Texture2D texture => m_Texture;
 
         public Rect rect => m_Rect;
 
         public float pixelsPerUnit => m_PixelsPerUnit;
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
-        {
-            return new Sprite
-            {
-                m_Texture = texture,
-                m_Rect = rect,
-                m_PixelsPerUnit = pixelsPerUnit,
-                name = texture != null ? texture.name : ""
-            };
-        }
     }
 
     public struct CharacterInfo
@@ -57,11 +27,6 @@ namespace UnityEngine
     {
         public Font()
         {
-        }
-
-        public Font(string name)
-        {
-            this.name = name;
         }
 
         internal static int Advance(char c, int size) => c >= '\u2E80' ? size : (size + 1) / 2;

@@ -11,39 +11,16 @@ namespace UnityEngine
     public enum TextureFormat
     {
         Alpha8 = 1,
-        ARGB4444 = 2,
         RGB24 = 3,
         RGBA32 = 4,
         ARGB32 = 5,
-        RGB565 = 7,
         BGRA32 = 14
-    }
-
-    public enum FilterMode
-    {
-        Point,
-        Bilinear,
-        Trilinear
-    }
-
-    public enum TextureWrapMode
-    {
-        Repeat,
-        Clamp,
-        Mirror,
-        MirrorOnce
     }
 
     public class Texture : Object
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public int mipmapCount => 1;
-        public Vector2 texelSize => new Vector2(1f / Math.Max(width, 1), 1f / Math.Max(height, 1));
-        public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
     }
 
     public class Texture2D : Texture
@@ -62,10 +39,6 @@ namespace UnityEngine
             Allocate(width, height);
         }
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain)
-        {
-        }
-
         public TextureFormat format { get; private set; }
 
         public override int width
@@ -80,8 +53,6 @@ namespace UnityEngine
             set => throw new UnityException("Texture2D height is read-only");
         }
 
-        public bool isReadable => true;
-
         internal void Allocate(int w, int h)
         {
             m_Width = Math.Max(w, 0);
@@ -95,14 +66,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool Resize(int w, int h, TextureFormat f, bool hasMipMap)
-        {
-            format = f;
-            return Resize(w, h);
-        }
-
-        public bool Reinitialize(int w, int h) => Resize(w, h);
-
         private int Index(int x, int y)
         {
             x = Mathf.Clamp(x, 0, m_Width - 1);
@@ -112,29 +75,12 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y) => m_Pixels.Length == 0 ? Color.clear : (Color)m_Pixels[Index(x, y)];
 
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * m_Width), (int)(v * m_Height));
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x >= 0 && y >= 0 && x < m_Width && y < m_Height)
             {
                 m_Pixels[y * m_Width + x] = color;
             }
-        }
-
-        public Color[] GetPixels() => GetPixels(0, 0, m_Width, m_Height);
-
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-            {
-                for (int i = 0; i < blockWidth; i++)
-                {
-                    result[j * blockWidth + i] = m_Pixels[(y + j) * m_Width + x + i];
-                }
-            }
-            return result;
         }
 
         public Color32[] GetPixels32() => (Color32[])m_Pixels.Clone();
@@ -161,26 +107,11 @@ namespace UnityEngine
             Array.Copy(colors, m_Pixels, colors.Length);
         }
 
-        public void SetPixels32(int x, int y, int blockWidth, int blockHeight, Color32[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++)
-            {
-                for (int i = 0; i < blockWidth; i++)
-                {
-                    m_Pixels[(y + j) * m_Width + x + i] = colors[j * blockWidth + i];
-                }
-            }
-        }
-
         public void Apply()
         {
         }
 
         public void Apply(bool updateMipmaps)
-        {
-        }
-
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
         {
         }
 

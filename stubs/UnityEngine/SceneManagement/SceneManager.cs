@@ -25,12 +25,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public string name => SceneManager.s_Scenes.TryGetValue(m_Handle, out var s) ? s.Name : null;
-
-        public int buildIndex => SceneManager.s_Scenes.TryGetValue(m_Handle, out var s) ? s.BuildIndex : -1;
-
-        public bool isLoaded => SceneManager.s_Scenes.ContainsKey(m_Handle);
-
-        public bool IsValid() => m_Handle != 0;
     }
 
     public static class SceneManager
@@ -54,12 +48,6 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName, LoadSceneMode mode) => LoadSceneAsync(sceneName, mode);
 
-        public static void LoadScene(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(sceneBuildIndex, mode);
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             int index = s_BuildNames.IndexOf(sceneName);
@@ -70,11 +58,6 @@ namespace UnityEngine.SceneManagement
             }
             return Load(sceneName, index, mode);
         }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) =>
-            Load(sceneBuildIndex < s_BuildNames.Count ? s_BuildNames[sceneBuildIndex] : "", sceneBuildIndex, mode);
 
         private static AsyncOperation Load(string name, int buildIndex, LoadSceneMode mode)
         {

@@ -12,9 +12,7 @@ namespace UnityEngine.Video
     public enum VideoAudioOutputMode
     {
         None,
-        AudioSource,
-        Direct,
-        APIOnly
+        AudioSource
     }
 
     public sealed class VideoPlayer : Behaviour

@@ -131,14 +131,7 @@ namespace UnityEngine.UI
         public LineType lineType
         {
             get => m_LineType;
-            set
-            {
-                if (m_LineType != value)
-                {
-                    m_LineType = value;
-                    m_ContentType = ContentType.Custom;
-                }
-            }
+            set => SetCustom(ref m_LineType, value);
         }
 
         public InputType inputType
@@ -146,10 +139,8 @@ namespace UnityEngine.UI
             get => m_InputType;
             set
             {
-                if (m_InputType != value)
+                if (SetCustom(ref m_InputType, value))
                 {
-                    m_InputType = value;
-                    m_ContentType = ContentType.Custom;
                     UpdateLabel();
                 }
             }
@@ -158,14 +149,7 @@ namespace UnityEngine.UI
         public TouchScreenKeyboardType keyboardType
         {
             get => m_KeyboardType;
-            set
-            {
-                if (m_KeyboardType != value)
-                {
-                    m_KeyboardType = value;
-                    m_ContentType = ContentType.Custom;
-                }
-            }
+            set => SetCustom(ref m_KeyboardType, value);
         }
 
         public CharacterValidation characterValidation
@@ -176,6 +160,18 @@ namespace UnityEngine.UI
                 m_CharacterValidation = value;
                 m_ContentType = ContentType.Custom;
             }
+        }
+
+        /// <summary>Changes a setting apart from the content type, which then becomes Custom; tells whether it changed.</summary>
+        private bool SetCustom<T>(ref T field, T value) where T : struct, Enum
+        {
+            if (field.Equals(value))
+            {
+                return false;
+            }
+            field = value;
+            m_ContentType = ContentType.Custom;
+            return true;
         }
 
         public bool isFocused => m_AllowInput;

@@ -2,7 +2,7 @@
 // out as application/x-www-form-urlencoded. The callback runs on the main thread: once when the
 // request ends, and with UseStreaming also once per StreamFragmentSize bytes received (State
 // Processing) before the final call (State Finished, IsStreamingFinished). A request that fails
-// ends in Error, ConnectionTimedOut or TimedOut with Exception set and a null response. Like the
+// ends in Error, ConnectionTimedOut or TimedOut with a null response. Like the
 // library, sending makes its cache folder, persistentDataPath/HTTPCache; nothing is cached there.
 using System;
 using System.Collections.Generic;
@@ -70,8 +70,6 @@ namespace BestHTTP
 
         public HTTPRequestStates State { get; private set; } = HTTPRequestStates.Initial;
 
-        public Exception Exception { get; private set; }
-
         public void AddField(string fieldName, string value)
         {
             m_Fields.Add(new KeyValuePair<string, string>(fieldName, value));
@@ -110,7 +108,7 @@ namespace BestHTTP
                         if (read == size)
                         {
                             response.AddFragment(fragment);
-                            Report(generation, HTTPRequestStates.Processing, response, null);
+                            Report(generation, HTTPRequestStates.Processing, response);
                         }
                         else if (read > 0)
                         {
@@ -125,13 +123,13 @@ namespace BestHTTP
                     await body.CopyToAsync(data, timeout.Token);
                     response.Data = data.ToArray();
                 }
-                Report(generation, HTTPRequestStates.Finished, response, null);
+                Report(generation, HTTPRequestStates.Finished, response);
             }
             catch (Exception ex)
             {
                 HTTPRequestStates state = timeout.IsCancellationRequested ? HTTPRequestStates.TimedOut
                     : HasTimeout(ex) ? HTTPRequestStates.ConnectionTimedOut : HTTPRequestStates.Error;
-                Report(generation, state, null, ex);
+                Report(generation, state, null);
             }
         }
 
@@ -147,9 +145,9 @@ namespace BestHTTP
             return false;
         }
 
-        /// <summary>State, Exception and the finished flag change on the main thread, right before
-        /// the callback, so each call sees its own state.</summary>
-        private void Report(int generation, HTTPRequestStates state, HTTPResponse response, Exception error)
+        /// <summary>State and the finished flag change on the main thread, right before the callback,
+        /// so each call sees its own state.</summary>
+        private void Report(int generation, HTTPRequestStates state, HTTPResponse response)
         {
             EngineLoop.Post(() =>
             {
@@ -158,7 +156,6 @@ namespace BestHTTP
                     return;
                 }
                 State = state;
-                Exception = error;
                 if (response != null && state == HTTPRequestStates.Finished)
                 {
                     response.IsStreamingFinished = true;

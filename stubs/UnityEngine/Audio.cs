@@ -16,8 +16,6 @@ namespace UnityEngine
     {
         public int samples { get; private set; }
 
-        public int channels { get; private set; }
-
         public int frequency { get; private set; }
 
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
@@ -46,7 +44,6 @@ namespace UnityEngine
             {
                 if (Tag(d, i) == "fmt " && i + 24 <= d.Length)
                 {
-                    channels = BitConverter.ToInt16(d, i + 10);
                     frequency = BitConverter.ToInt32(d, i + 12);
                     blockAlign = BitConverter.ToInt16(d, i + 20);
                 }
@@ -83,7 +80,6 @@ namespace UnityEngine
                 int rate = (mpeg1 ? s_Mpeg1Rates : s_Mpeg2Rates)[rateIndex] * 1000;
                 int sampleRate = s_SampleRates[srIndex] >> (mpeg1 ? 0 : version == 2 ? 1 : 2);
                 frequency = sampleRate;
-                channels = (d[i + 3] >> 6) == 3 ? 1 : 2;
                 samples += mpeg1 ? 1152 : 576;
                 i += (mpeg1 ? 144 : 72) * rate / sampleRate + ((d[i + 2] >> 1) & 1) - 1;
             }

@@ -195,7 +195,7 @@ namespace UnityEngine
             }
         }
 
-        public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
+        public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time);
 
         internal object CallByName(string methodName, object value)
         {

@@ -19,7 +19,6 @@ namespace UnityEngine
             public MonoBehaviour Target;
             public string Method;
             public float Time;
-            public float Repeat;
         }
 
         private static readonly List<Behaviour> s_Behaviours = new List<Behaviour>();
@@ -386,9 +385,9 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- invoke and destroy
 
-        internal static void AddInvoke(MonoBehaviour target, string method, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour target, string method, float time)
         {
-            s_Invokes.Add(new InvokeEntry { Target = target, Method = method, Time = Time.time + time, Repeat = repeat });
+            s_Invokes.Add(new InvokeEntry { Target = target, Method = method, Time = Time.time + time });
         }
 
         internal static void CancelInvoke(MonoBehaviour target, string method)
@@ -409,14 +408,7 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                if (e.Repeat > 0f)
-                {
-                    e.Time += e.Repeat;
-                }
-                else
-                {
-                    s_Invokes.Remove(e);
-                }
+                s_Invokes.Remove(e);
                 e.Target.CallByName(e.Method, null);
             }
         }

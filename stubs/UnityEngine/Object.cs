@@ -130,13 +130,13 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)Clone(original, parent, worldPositionStays, null, null);
+            (T)Clone(original, parent, worldPositionStays);
 
-        public static Object Instantiate(Object original) => Clone(original, null, true, null, null);
+        public static Object Instantiate(Object original) => Clone(original, null, true);
 
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null, null);
+        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false);
 
-        private static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        private static Object Clone(Object original, Transform parent, bool worldPositionStays)
         {
             if (!IsAlive(original))
             {
@@ -164,11 +164,6 @@ namespace UnityEngine
             if (parent != null)
             {
                 clone.transform.SetParent(parent, worldPositionStays);
-            }
-            if (position.HasValue)
-            {
-                clone.transform.position = position.Value;
-                clone.transform.rotation = rotation.Value;
             }
             clone.m_Constructing = false;
             foreach (GameObject go in map.Values.OfType<GameObject>())

@@ -48,10 +48,6 @@ namespace UnityEngine.EventSystems
         public BaseEventData(EventSystem eventSystem)
         {
         }
-
-        public bool used { get; private set; }
-
-        public void Reset() => used = false;
     }
 
     public class PointerEventData : BaseEventData
@@ -66,8 +62,6 @@ namespace UnityEngine.EventSystems
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
         }
-
-        public GameObject pointerEnter { get; set; }
 
         /// <summary>The object that received the last press; kept when pointerPress changes.</summary>
         public GameObject lastPress { get; private set; }
@@ -86,13 +80,11 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject rawPointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
         public RaycastResult pointerPressRaycast { get; set; }
         public List<GameObject> hovered { get; } = new List<GameObject>();
         public bool eligibleForClick { get; set; }
-        public int pointerId { get; set; } = -1;
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
@@ -111,8 +103,6 @@ namespace UnityEngine.EventSystems
     {
         public GameObject gameObject { get; set; }
         public BaseRaycaster module;
-        public float index;
-        public int depth;
         public int sortingOrder;
     }
 

@@ -112,12 +112,6 @@ namespace UnityEngine.EventSystems
                     ? b.sortingOrder.CompareTo(a.sortingOrder)
                     : order[b.gameObject].CompareTo(order[a.gameObject]));
             }
-            for (int i = 0; i < raycastResults.Count; i++)
-            {
-                RaycastResult r = raycastResults[i];
-                r.index = i;
-                raycastResults[i] = r;
-            }
         }
 
         private static void Number(Transform t, Dictionary<GameObject, int> order)

@@ -39,10 +39,9 @@ namespace UnityEngine.EventSystems
         {
             if (!m_Pointers.TryGetValue(id, out PointerEventData data))
             {
-                data = new PointerEventData(eventSystem) { pointerId = id, position = position };
+                data = new PointerEventData(eventSystem) { position = position };
                 m_Pointers[id] = data;
             }
-            data.Reset();
             data.delta = fresh ? Vector2.zero : position - data.position;
             data.position = position;
             data.button = PointerEventData.InputButton.Left;
@@ -92,7 +91,6 @@ namespace UnityEngine.EventSystems
             data.clickCount = pressed == data.lastPress && now - data.clickTime < k_DoubleClickTime ? data.clickCount + 1 : 1;
             data.clickTime = now;
             data.pointerPress = pressed;
-            data.rawPointerPress = over;
             data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
             if (data.pointerDrag != null)
             {
@@ -110,7 +108,6 @@ namespace UnityEngine.EventSystems
             }
             data.eligibleForClick = false;
             data.pointerPress = null;
-            data.rawPointerPress = null;
             if (dragged)
             {
                 ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
@@ -144,7 +141,6 @@ namespace UnityEngine.EventSystems
                 ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
                 data.eligibleForClick = false;
                 data.pointerPress = null;
-                data.rawPointerPress = null;
             }
             ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
         }
@@ -165,7 +161,6 @@ namespace UnityEngine.EventSystems
                     data.hovered.RemoveAll(h => ReferenceEquals(h, go));
                 }
             }
-            data.pointerEnter = target;
             foreach (GameObject go in chain)
             {
                 if (!data.hovered.Exists(h => ReferenceEquals(h, go)))

@@ -183,11 +183,10 @@ namespace UnityEngine.UI
             {
                 return;
             }
-            int depth = 0;
-            Collect(transform, c, eventData.position, eventCamera, ref depth, resultAppendList);
+            Collect(transform, c, eventData.position, eventCamera, resultAppendList);
         }
 
-        private void Collect(Transform t, Canvas c, Vector2 sp, Camera cam, ref int depth, List<RaycastResult> results)
+        private void Collect(Transform t, Canvas c, Vector2 sp, Camera cam, List<RaycastResult> results)
         {
             if (!t.gameObject.activeInHierarchy)
             {
@@ -200,7 +199,6 @@ namespace UnityEngine.UI
             Graphic g = t.GetComponent<Graphic>();
             if (g != null && g.isActiveAndEnabled)
             {
-                depth++;
                 if (g.raycastTarget && !g.canvasRenderer.cull &&
                     RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, sp, cam) && g.Raycast(sp, cam))
                 {
@@ -208,14 +206,13 @@ namespace UnityEngine.UI
                     {
                         gameObject = g.gameObject,
                         module = this,
-                        depth = depth,
                         sortingOrder = c.DrawOrder
                     });
                 }
             }
             foreach (Transform child in t)
             {
-                Collect(child, c, sp, cam, ref depth, results);
+                Collect(child, c, sp, cam, results);
             }
         }
     }

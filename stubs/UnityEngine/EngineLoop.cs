@@ -19,7 +19,6 @@ namespace UnityEngine
             public MonoBehaviour Target;
             public string Method;
             public float Time;
-            public float Repeat;
         }
 
         private static readonly List<Behaviour> s_Behaviours = new List<Behaviour>();
@@ -386,18 +385,15 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- invoke and destroy
 
-        internal static void AddInvoke(MonoBehaviour target, string method, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour target, string method, float time)
         {
-            s_Invokes.Add(new InvokeEntry { Target = target, Method = method, Time = Time.time + time, Repeat = repeat });
+            s_Invokes.Add(new InvokeEntry { Target = target, Method = method, Time = Time.time + time });
         }
 
         internal static void CancelInvoke(MonoBehaviour target, string method)
         {
             s_Invokes.RemoveAll(e => e.Target == (object)target && (method == null || e.Method == method));
         }
-
-        internal static bool IsInvoking(MonoBehaviour target, string method) =>
-            s_Invokes.Any(e => e.Target == (object)target && (method == null || e.Method == method));
 
         private static void RunInvokes()
         {
@@ -412,14 +408,7 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                if (e.Repeat > 0f)
-                {
-                    e.Time += e.Repeat;
-                }
-                else
-                {
-                    s_Invokes.Remove(e);
-                }
+                s_Invokes.Remove(e);
                 e.Target.CallByName(e.Method, null);
             }
         }
@@ -461,14 +450,9 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
         public static float realtimeSinceStartup => (float)s_Clock.Elapsed.TotalSeconds;
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
-        public static float timeSinceLevelLoad => time;
 
         internal static void BeginFrame()
         {

@@ -112,12 +112,6 @@ namespace UnityEngine.EventSystems
                     ? b.sortingOrder.CompareTo(a.sortingOrder)
                     : order[b.gameObject].CompareTo(order[a.gameObject]));
             }
-            for (int i = 0; i < raycastResults.Count; i++)
-            {
-                RaycastResult r = raycastResults[i];
-                r.index = i;
-                raycastResults[i] = r;
-            }
         }
 
         private static void Number(Transform t, Dictionary<GameObject, int> order)
@@ -128,11 +122,6 @@ namespace UnityEngine.EventSystems
                 Number(child, order);
             }
         }
-
-        public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
-
-        public bool IsPointerOverGameObject(int pointerId) =>
-            currentInputModule is StandaloneInputModule m && m.IsPointerOverGameObject(pointerId);
     }
 
     public abstract class BaseRaycaster : UIBehaviour

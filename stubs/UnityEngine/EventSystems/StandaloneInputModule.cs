@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.EventSystems.StandaloneInputModule: each frame it reads the touches
 // from Input, or the mouse's left button when no finger is down, raycasts through the EventSystem
 // and sends pointer enter/exit, down, up, click, potential drag, begin drag (past the drag
-// threshold), drag, drop and end drag to the objects under the pointer, as the engine's module does.
+// threshold), drag and end drag to the objects under the pointer, as the engine's module does.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -35,17 +35,13 @@ namespace UnityEngine.EventSystems
             ProcessPointer(mouse, Input.GetMouseButtonDown(0), Input.GetMouseButtonUp(0), false);
         }
 
-        internal bool IsPointerOverGameObject(int pointerId) =>
-            m_Pointers.TryGetValue(pointerId, out PointerEventData data) && data.pointerEnter != null;
-
         private PointerEventData Pointer(int id, Vector2 position, bool fresh)
         {
             if (!m_Pointers.TryGetValue(id, out PointerEventData data))
             {
-                data = new PointerEventData(eventSystem) { pointerId = id, position = position };
+                data = new PointerEventData(eventSystem) { position = position };
                 m_Pointers[id] = data;
             }
-            data.Reset();
             data.delta = fresh ? Vector2.zero : position - data.position;
             data.position = position;
             data.button = PointerEventData.InputButton.Left;
@@ -95,7 +91,6 @@ namespace UnityEngine.EventSystems
             data.clickCount = pressed == data.lastPress && now - data.clickTime < k_DoubleClickTime ? data.clickCount + 1 : 1;
             data.clickTime = now;
             data.pointerPress = pressed;
-            data.rawPointerPress = over;
             data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
             if (data.pointerDrag != null)
             {
@@ -111,13 +106,8 @@ namespace UnityEngine.EventSystems
             {
                 ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
             }
-            else if (dragged)
-            {
-                ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.dropHandler);
-            }
             data.eligibleForClick = false;
             data.pointerPress = null;
-            data.rawPointerPress = null;
             if (dragged)
             {
                 ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
@@ -151,7 +141,6 @@ namespace UnityEngine.EventSystems
                 ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
                 data.eligibleForClick = false;
                 data.pointerPress = null;
-                data.rawPointerPress = null;
             }
             ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
         }
@@ -172,7 +161,6 @@ namespace UnityEngine.EventSystems
                     data.hovered.RemoveAll(h => ReferenceEquals(h, go));
                 }
             }
-            data.pointerEnter = target;
             foreach (GameObject go in chain)
             {
                 if (!data.hovered.Exists(h => ReferenceEquals(h, go)))

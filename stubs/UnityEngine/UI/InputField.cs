@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine.UI.InputField. Setting text filters it by the content type and the
-// character limit, shows it in the text component (masked for passwords; the placeholder only
-// while empty) and raises onValueChanged. Editing starts when the field is selected or
+// Stand-in for UnityEngine.UI.InputField. Setting text filters it by the content type, shows it
+// in the text component (masked for passwords; the placeholder only while empty) and raises
+// onValueChanged. Editing starts when the field is selected or
 // ActivateInputField is called (isFocused) and ends, raising onEndEdit, when it is deselected or
 // DeactivateInputField is called. There is no on-screen keyboard: a test sets text while focused.
 using System;
@@ -44,9 +44,7 @@ namespace UnityEngine.UI
 
         public enum LineType
         {
-            SingleLine,
-            MultiLineSubmit,
-            MultiLineNewline
+            SingleLine
         }
 
         [Serializable]
@@ -66,7 +64,6 @@ namespace UnityEngine.UI
         [SerializeField] private TouchScreenKeyboardType m_KeyboardType;
         [SerializeField] private LineType m_LineType;
         [SerializeField] private CharacterValidation m_CharacterValidation;
-        [SerializeField] private int m_CharacterLimit;
         [SerializeField] private char m_AsteriskChar = '*';
         [SerializeField] protected string m_Text = "";
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
@@ -134,14 +131,7 @@ namespace UnityEngine.UI
         public LineType lineType
         {
             get => m_LineType;
-            set
-            {
-                if (m_LineType != value)
-                {
-                    m_LineType = value;
-                    m_ContentType = ContentType.Custom;
-                }
-            }
+            set => SetCustom(ref m_LineType, value);
         }
 
         public InputType inputType
@@ -149,10 +139,8 @@ namespace UnityEngine.UI
             get => m_InputType;
             set
             {
-                if (m_InputType != value)
+                if (SetCustom(ref m_InputType, value))
                 {
-                    m_InputType = value;
-                    m_ContentType = ContentType.Custom;
                     UpdateLabel();
                 }
             }
@@ -161,14 +149,7 @@ namespace UnityEngine.UI
         public TouchScreenKeyboardType keyboardType
         {
             get => m_KeyboardType;
-            set
-            {
-                if (m_KeyboardType != value)
-                {
-                    m_KeyboardType = value;
-                    m_ContentType = ContentType.Custom;
-                }
-            }
+            set => SetCustom(ref m_KeyboardType, value);
         }
 
         public CharacterValidation characterValidation
@@ -181,10 +162,16 @@ namespace UnityEngine.UI
             }
         }
 
-        public int characterLimit
+        /// <summary>Changes a setting apart from the content type, which then becomes Custom; tells whether it changed.</summary>
+        private bool SetCustom<T>(ref T field, T value) where T : struct, Enum
         {
-            get => m_CharacterLimit;
-            set => m_CharacterLimit = Math.Max(0, value);
+            if (field.Equals(value))
+            {
+                return false;
+            }
+            field = value;
+            m_ContentType = ContentType.Custom;
+            return true;
         }
 
         public bool isFocused => m_AllowInput;
@@ -208,10 +195,6 @@ namespace UnityEngine.UI
             var kept = new System.Text.StringBuilder();
             foreach (char c in value)
             {
-                if (m_CharacterLimit > 0 && kept.Length >= m_CharacterLimit)
-                {
-                    break;
-                }
                 if (IsValid(kept.ToString(), c))
                 {
                     kept.Append(c);

@@ -1,4 +1,5 @@
 using System.Linq;
+using BELREDOR.Dialogue;
 using BELREDOR.Net.Json;
 using BELREDOR.PB;
 using BELREDOR.Service;
@@ -78,6 +79,25 @@ namespace PictureBooks.Tests
             string late = OssServices.PutObjectFromBytes(new byte[] { 5 }, ".bin");
             EngineLoop.RunFrames(20);
             Assert.False(Stored(late));
+        }
+
+        [Fact]
+        public void S3_BackKeyAsksBeforeQuitting()
+        {
+            var prefab = new GameObject("Quite", typeof(RectTransform));
+            prefab.AddComponent<QuiteDialogue>();
+            Resources.Provide("Prefabs/Dialogues/" + EnumDialogue.ScenesQuite, prefab);
+            Player.Program.Start();
+            EngineLoop.RunFrame();
+
+            Input.PressKey(KeyCode.Escape);
+            EngineLoop.RunFrame();
+            Dialogue asked = DialogueManager.Instance.GetDialogue(EnumDialogue.ScenesQuite);
+            Assert.True(asked.gameObject.activeSelf);
+            Assert.False(EngineLoop.QuitRequested);
+
+            asked.Operate();
+            Assert.True(EngineLoop.QuitRequested);
         }
 
         /// <summary>An undoable step that records whether it was undone.</summary>

@@ -54,33 +54,11 @@ namespace PictureBooks.Tests
             typeof(CoursewareManager).GetField(nameof(CoursewareManager.OnOpenedCourseware), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
-        internal static RectTransform Ui(string name, Transform parent, params Type[] components)
-        {
-            var rect = (RectTransform)new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray()).transform;
-            rect.SetParent(parent, false);
-            return rect;
-        }
-
-        internal static RectTransform Ui(string name, Transform parent, Vector2 size, params Type[] components)
-        {
-            RectTransform rect = Ui(name, parent, components);
-            rect.sizeDelta = size;
-            return rect;
-        }
-
         /// <summary>Sets a field the scene or prefab would have wired, public or [SerializeField].</summary>
         internal static T Wire<T>(T target, string field, object value)
         {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    info.SetValue(target, value);
-                    return target;
-                }
-            }
-            throw new ArgumentException(field);
+            Set(target, field, value);
+            return target;
         }
 
         /// <summary>A scroll view of the size; its content hangs from its top left corner.</summary>

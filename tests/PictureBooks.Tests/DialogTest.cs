@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using BELREDOR.Dialogue;
 using BELREDOR.Misc;
 using BELREDOR.PB;
@@ -18,10 +17,6 @@ namespace PictureBooks.Tests
     /// </summary>
     public abstract class DialogTest : ServiceTest
     {
-        /// <summary>Sets a field as the prefab's wiring does.</summary>
-        protected static void Set(object owner, string field, object value) =>
-            owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(owner, value);
-
         /// <summary>A UI part of type C under parent, named name.</summary>
         protected static C Ui<C>(Component parent, string name = null) where C : Component
         {
@@ -78,7 +73,7 @@ namespace PictureBooks.Tests
         }
 
         /// <summary>Drags a picker column down by one step, which goes back one value.</summary>
-        protected static void DragDown(YTimeMove column)
+        protected internal static void DragDown(YTimeMove column)
         {
             var data = new PointerEventData(null);
             Input.SetMousePosition(new Vector2(100, 500));

@@ -153,10 +153,5 @@ namespace PictureBooks.Tests
             Input.SetMouseButton(0, false);
             EngineLoop.RunFrame();
         }
-
-        private static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-        }
     }
 }

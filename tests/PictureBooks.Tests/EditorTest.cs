@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using BELREDOR.Courseware;
 using BELREDOR.Dialogue;
@@ -50,23 +49,9 @@ namespace PictureBooks.Tests
         }
 
 
-        protected static GameObject Ui(string name, Transform parent, params Type[] components)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            foreach (Type t in components)
-            {
-                go.AddComponent(t);
-            }
-            return go;
-        }
+        protected static new GameObject Ui(string name, Transform parent, params Type[] components) => AppTest.Ui(name, parent, components).gameObject;
 
         protected static T Ui<T>(string name, Transform parent) where T : Component => Ui(name, parent, typeof(T)).GetComponent<T>();
-
-        protected static void Wire(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
-        }
 
         protected static GameObject Prefab(string path, GameObject go)
         {
@@ -101,8 +86,8 @@ namespace PictureBooks.Tests
             YGuideItem item = guideItem.GetComponent<YGuideItem>();
             item.indexText = Ui<Text>("Index", guideItem.transform);
             item.guideText = Ui<Text>("Guide", guideItem.transform);
-            Wire(item, "indexImge", Ui<RawImage>("IndexImage", guideItem.transform));
-            Wire(item, "deleteImg", Ui("Delete", guideItem.transform).transform);
+            Set(item, "indexImge", Ui<RawImage>("IndexImage", guideItem.transform));
+            Set(item, "deleteImg", Ui("Delete", guideItem.transform).transform);
 
             LGameObjectData data = Resources.Load<LGameObjectData>("Page/GameObjectData");
             foreach ((ObjectType type, GameObject go) in new[]
@@ -125,7 +110,7 @@ namespace PictureBooks.Tests
 
             Dialog<MaskDialogue>("MaskDialogue");
             LoadingScene loading = Dialog<LoadingScene>("LoadingScene");
-            Wire(loading, "longIng", Ui("Loading", loading.transform));
+            Set(loading, "longIng", Ui("Loading", loading.transform));
             SaveDialogue save = Dialog<SaveDialogue>("Save");
             save.effectGo = Ui("Effect", save.transform);
             save.effectRT = (RectTransform)save.effectGo.transform;
@@ -134,8 +119,8 @@ namespace PictureBooks.Tests
             save.stateText = Ui<Text>("State", save.transform);
             Dialog<QuiteDialogue>("Quite");
             ShowErrorDialogue error = Dialog<ShowErrorDialogue>("ShowError");
-            Wire(error, "title", Ui<Text>("Title", error.transform));
-            Wire(error, "btnText", Ui<Text>("Button", error.transform));
+            Set(error, "title", Ui<Text>("Title", error.transform));
+            Set(error, "btnText", Ui<Text>("Button", error.transform));
             SelectedTypeDialogue kind = Dialog<SelectedTypeDialogue>("SelectedType");
             kind.flagRT = (RectTransform)Ui("Flag", kind.transform).transform;
             Dialog<Loading>("Loading");
@@ -167,9 +152,9 @@ namespace PictureBooks.Tests
             ScrollRect scroll = Ui<ScrollRect>("Scroll Pages", Ui("Background", left.transform).transform);
             scroll.content = (RectTransform)Ui("Content", scroll.transform).transform;
             LeftPageLayoutMenu strip = left.AddComponent<LeftPageLayoutMenu>();
-            Wire(strip, "content", scroll.content);
-            Wire(strip, "scrollRect", scroll);
-            Wire(left.AddComponent<LeftPageMenu>(), "addBtn", Ui<Button>("Add", left.transform));
+            Set(strip, "content", scroll.content);
+            Set(strip, "scrollRect", scroll);
+            Set(left.AddComponent<LeftPageMenu>(), "addBtn", Ui<Button>("Add", left.transform));
 
             var camera = new GameObject("Render Camera", typeof(Camera), typeof(RenderCanvas), typeof(FilterCamera));
             camera.GetComponent<Camera>().targetTexture = new RenderTexture(Screen.width, Screen.height, 24);
@@ -183,14 +168,14 @@ namespace PictureBooks.Tests
             ticker.SetActive(true);
 
             Top = Ui<TopMenus>("Top", canvas.transform);
-            Wire(Top, "unDo", Ui<Button>("Undo", Top.transform));
-            Wire(Top, "reDo", Ui<Button>("Redo", Top.transform));
+            Set(Top, "unDo", Ui<Button>("Undo", Top.transform));
+            Set(Top, "reDo", Ui<Button>("Redo", Top.transform));
             Ui<Bottom>("Bottom", canvas.transform);
             Ui<PageCopyOrDeleMenu>("Page Menu", canvas.transform);
             // The asset bar, which each page opened fills with the chosen theme's tiles.
             GameObject assets = Ui("Assets", canvas.transform);
             assets.SetActive(false);
-            Wire(assets.AddComponent<AssetsMenu>(), "assetItemPrefab", Prefab("Test/AssetItem", Ui("AssetItem", null, typeof(RawImage), typeof(AssetItem))));
+            Set(assets.AddComponent<AssetsMenu>(), "assetItemPrefab", Prefab("Test/AssetItem", Ui("AssetItem", null, typeof(RawImage), typeof(AssetItem))));
             assets.SetActive(true);
         }
 
@@ -220,7 +205,7 @@ namespace PictureBooks.Tests
             GameObject figure = Ui("Figure", null, typeof(SkeletonGraphic), typeof(AInterBynamic));
             Ui("FollowUI", figure.transform, typeof(RawImage), typeof(AssetItemTrigger));
             figure.GetComponent<AInterBynamic>().MText = Ui<Text>("Text", figure.transform);
-            Wire(bundle, "m_Asset", Prefab("Test/Figure" + taskId, figure));
+            Set(bundle, "m_Asset", Prefab("Test/Figure" + taskId, figure));
         }
 
         /// <summary>The first pixel of a seeded image of the backend's assets, and of a texture.</summary>

@@ -286,7 +286,7 @@ namespace PictureBooks.Tests
         {
             OpenCopy();
             GameObject right = Ui("Right", null);
-            Wire(right.AddComponent<RightToolsMenu>(), "selectBg", Ui("Select", right.transform).transform);
+            Set(right.AddComponent<RightToolsMenu>(), "selectBg", Ui("Select", right.transform).transform);
             YGuideMenu menu = Ui<YGuideMenu>("Guide Menu", right.transform);
             menu.text = Ui<Text>("Text", Ui("Guide Button", right.transform).transform);
             menu.guideContent = Ui<YGuideContent>("Guide Content", menu.transform);

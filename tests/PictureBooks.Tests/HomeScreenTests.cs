@@ -83,13 +83,6 @@ namespace PictureBooks.Tests
             return component;
         }
 
-        internal static RectTransform Ui(string name, Transform parent, params Type[] components)
-        {
-            var rect = (RectTransform)new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray()).transform;
-            rect.SetParent(parent, false);
-            return rect;
-        }
-
         /// <summary>An inactive component of type T on its own object, wired, for the test to finish and show.</summary>
         internal static T Built<T>(Transform parent = null) where T : Component
         {

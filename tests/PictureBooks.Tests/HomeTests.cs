@@ -13,13 +13,6 @@ namespace PictureBooks.Tests
 {
     public class HomeTests : AppTest
     {
-        private static RectTransform Ui(string name, Transform parent, params System.Type[] components)
-        {
-            var rect = (RectTransform)new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray()).transform;
-            rect.SetParent(parent, false);
-            return rect;
-        }
-
         private static PointerEventData Pointer(float x, float y) => new PointerEventData(null) { position = new Vector2(x, y), delta = new Vector2(0, y) };
 
         /// <summary>Builds the banner strip, 600 by 200, under a canvas named "Canvas" and waits for the banners' pictures.</summary>

@@ -182,8 +182,8 @@ namespace PictureBooks.Tests
             OverViewMenu overview = Ui<OverViewMenu>("Over View", Top.transform);
             ScrollRect scroll = Ui<ScrollRect>("Scroll", overview.transform);
             RectTransform content = (RectTransform)Ui("Content", Ui("Viewport", scroll.transform).transform).transform;
-            Wire(overview, "contentRect", content);
-            Wire(overview, "scrollRect", scroll);
+            Set(overview, "contentRect", content);
+            Set(overview, "scrollRect", scroll);
             overview.OnOpenMenu();
             Assert.Same(LpageCtrl.Instance.CurrentTexture, Thums.current_page_thum_gameObect.page_thum_rawImage.texture);
             RunUntil(() => content.childCount == 2);

@@ -64,18 +64,6 @@ namespace PictureBooks.Tests
             base.Dispose();
         }
 
-        /// <summary>A UI object with a RectTransform and the components, under parent.</summary>
-        internal static RectTransform Ui(string name, Transform parent, params Type[] components)
-        {
-            var go = new GameObject(name, typeof(RectTransform));
-            go.transform.SetParent(parent, false);
-            foreach (Type t in components)
-            {
-                go.AddComponent(t);
-            }
-            return (RectTransform)go.transform;
-        }
-
         /// <summary>A component on a new UI object under parent, its fields wired before it wakes, as a scene's are.</summary>
         internal static T Wired<T>(Transform parent, Action<T> wire = null) where T : Component
         {
@@ -94,12 +82,6 @@ namespace PictureBooks.Tests
             rect.anchorMax = Vector2.one;
             rect.sizeDelta = Vector2.zero;
             return rect;
-        }
-
-        /// <summary>The scene's wiring of a private field.</summary>
-        internal static void Set(object target, string field, object value)
-        {
-            target.GetType().GetField(field, Any).SetValue(target, value);
         }
 
         internal static void Set(object target, params (string Field, object Value)[] fields)

@@ -1,7 +1,5 @@
-using System.Reflection;
 using BELREDOR.PictureBooks.UI;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -9,9 +7,6 @@ namespace PictureBooks.Tests
 {
     public class TimePickerTests : AppTest
     {
-        private static void Wire(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
         /// <summary>A picker column named after its value, with slots "0" to "8" and the drag handler.</summary>
         private static YTimeMove Column(string name, GameObject picker, YTimeControl control)
         {
@@ -21,20 +16,10 @@ namespace PictureBooks.Tests
             {
                 new GameObject(slot.ToString(), typeof(RectTransform), typeof(Text)).transform.SetParent(column.transform, false);
             }
-            Wire(control, name == "Month" ? "month" : "day", column);
+            Set(control, name == "Month" ? "month" : "day", column);
             var move = column.AddComponent<YTimeMove>();
-            Wire(move, "timeControl", control);
+            Set(move, "timeControl", control);
             return move;
-        }
-
-        private static void DragDown(YTimeMove column)
-        {
-            var data = new PointerEventData(null);
-            Input.SetMousePosition(new Vector2(100, 500));
-            column.OnPointerDown(data);
-            Input.SetMousePosition(new Vector2(100, 488));
-            column.OnDrag(data);
-            column.OnPointerUp(data);
         }
 
         private static string Shown(YTimeMove column) => column.transform.Find("4").GetComponent<Text>().text;
@@ -52,12 +37,12 @@ namespace PictureBooks.Tests
             YTimeControl.monthValue = 0;
             YTimeControl.dayValue = 0;
 
-            DragDown(hours);
-            DragDown(minutes);
+            DialogTest.DragDown(hours);
+            DialogTest.DragDown(minutes);
             Assert.Equal("23", Shown(hours));
             Assert.Equal("59", Shown(minutes));
 
-            DragDown(hours);
+            DialogTest.DragDown(hours);
             Assert.Equal("22", Shown(hours));
         }
     }

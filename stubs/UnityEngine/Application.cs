@@ -88,9 +88,9 @@ namespace UnityEngine
             lowMemory?.Invoke();
         }
 
-        internal static void RaiseLog(string message, string stackTrace, LogType type)
+        internal static void RaiseLog(string message, LogType type)
         {
-            logMessageReceived?.Invoke(message, stackTrace, type);
+            logMessageReceived?.Invoke(message, Environment.StackTrace, type);
         }
     }
 
@@ -116,7 +116,7 @@ namespace UnityEngine
                 TextWriter w = type == LogType.Log ? Console.Out : Console.Error;
                 w.WriteLine((type == LogType.Log ? "" : "[" + type + "] ") + text);
             }
-            Application.RaiseLog(text, Environment.StackTrace, type);
+            Application.RaiseLog(text, type);
         }
 
         public static void Log(object message) => Write(LogType.Log, message);

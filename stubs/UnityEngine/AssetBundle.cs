@@ -29,7 +29,7 @@ namespace UnityEngine
             if (asset == null)
             {
                 var prefab = new GameObject(name, true);
-                GameObject.s_All.Remove(prefab);
+                prefab.MakeAsset();
                 asset = prefab;
             }
             asset.name = name;

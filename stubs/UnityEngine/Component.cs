@@ -5,7 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -118,7 +117,7 @@ namespace UnityEngine
             }
         }
 
-        internal virtual void SendLifecycle(string message)
+        internal void SendLifecycle(string message)
         {
             EngineLoop.Send(this, message);
         }
@@ -153,7 +152,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
                 return null;
             }
-            var co = new Coroutine(this, routine, null);
+            var co = new Coroutine(this, routine);
             m_Coroutines.Add(co);
             EngineLoop.StartCoroutine(co);
             return co;
@@ -163,7 +162,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            var routine = CallByName(methodName, value) as IEnumerator;
+            var routine = EngineLoop.Send(this, methodName, value) as IEnumerator;
             if (routine == null)
             {
                 return null;
@@ -197,29 +196,11 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time);
 
-        internal object CallByName(string methodName, object value)
+        internal override void OnDestroying()
         {
-            for (Type t = GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            {
-                MethodInfo m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(x => x.Name == methodName && x.GetParameters().Length <= 1);
-                if (m != null)
-                {
-                    object[] args = m.GetParameters().Length == 1 ? new[] { value } : null;
-                    return EngineLoop.Call(this, m, args);
-                }
-            }
-            return null;
-        }
-
-        internal override void SendLifecycle(string message)
-        {
-            base.SendLifecycle(message);
-            if (message == "OnDestroy")
-            {
-                StopAllCoroutines();
-                EngineLoop.CancelInvoke(this, null);
-            }
+            base.OnDestroying();
+            StopAllCoroutines();
+            EngineLoop.CancelInvoke(this, null);
         }
     }
 

@@ -21,17 +21,16 @@ namespace UnityEngine
         internal bool m_Done;
         internal string m_MethodName;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
             m_Stack.Add(routine);
-            m_MethodName = methodName;
         }
 
         internal void Stop()
         {
             m_Done = true;
-            m_Owner?.m_Coroutines.Remove(this);
+            m_Owner.m_Coroutines.Remove(this);
         }
     }
 
@@ -76,10 +75,6 @@ namespace UnityEngine
         /// <summary>Marks the work done.</summary>
         internal void Complete()
         {
-            if (m_IsDone)
-            {
-                return;
-            }
             m_IsDone = true;
         }
 

@@ -232,7 +232,6 @@ namespace UnityEngine
             return Call(target, m, m.GetParameters().Length == 1 ? new[] { argument } : null);
         }
 
-        internal static void Send(Object target, string message) => Send(target, message, null);
 
         private static MethodInfo FindMessage(Type type, string message)
         {
@@ -336,7 +335,7 @@ namespace UnityEngine
         {
             while (!co.m_Done)
             {
-                if (co.m_Owner != null && (!Object.IsAlive(co.m_Owner) || !co.m_Owner.gameObject.activeInHierarchy))
+                if (!Object.IsAlive(co.m_Owner) || !co.m_Owner.gameObject.activeInHierarchy)
                 {
                     co.Stop();
                     return;
@@ -409,7 +408,7 @@ namespace UnityEngine
                     continue;
                 }
                 s_Invokes.Remove(e);
-                e.Target.CallByName(e.Method, null);
+                Send(e.Target, e.Method);
             }
         }
 

@@ -259,7 +259,7 @@ namespace UnityEngine
             {
                 if (c is MonoBehaviour mb)
                 {
-                    mb.CallByName(methodName, value);
+                    EngineLoop.Send(mb, methodName, value);
                 }
             }
         }

@@ -10,7 +10,6 @@ namespace UnityEngine
     public sealed class Camera : Behaviour
     {
         [SerializeField] private RenderTexture m_TargetTexture;
-        private readonly List<CommandBuffer> m_CommandBuffers = new List<CommandBuffer>();
 
         public RenderTexture targetTexture
         {
@@ -24,7 +23,6 @@ namespace UnityEngine
 
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer)
         {
-            m_CommandBuffers.Add(buffer);
         }
     }
 
@@ -46,7 +44,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-        private readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
 
         public Material(Shader shader)
         {
@@ -59,7 +56,6 @@ namespace UnityEngine
             name = source.name;
             color = source.color;
             m_Floats = new Dictionary<string, float>(source.m_Floats);
-            m_Textures = new Dictionary<string, Texture>(source.m_Textures);
         }
 
         public Shader shader { get; set; }
@@ -70,7 +66,9 @@ namespace UnityEngine
 
         public float GetFloat(string name) => m_Floats.TryGetValue(name, out float value) ? value : 0f;
 
-        public void SetTexture(string name, Texture value) => m_Textures[name] = value;
+        public void SetTexture(string name, Texture value)
+        {
+        }
     }
 
     public sealed class Mesh : Object

@@ -165,7 +165,6 @@ namespace UnityEngine
             {
                 clone.transform.SetParent(parent, worldPositionStays);
             }
-            clone.m_Constructing = false;
             foreach (GameObject go in map.Values.OfType<GameObject>())
             {
                 go.m_Constructing = false;

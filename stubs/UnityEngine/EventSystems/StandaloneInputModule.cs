@@ -22,7 +22,7 @@ namespace UnityEngine.EventSystems
                 {
                     bool pressed = touch.phase == TouchPhase.Began;
                     bool released = touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled;
-                    PointerEventData data = Pointer(touch.fingerId, touch.position, pressed);
+                    PointerEventData data = Pointer(touch.fingerId, touch.position);
                     ProcessPointer(data, pressed, released, true);
                     if (released)
                     {
@@ -31,18 +31,18 @@ namespace UnityEngine.EventSystems
                 }
                 return;
             }
-            PointerEventData mouse = Pointer(k_MouseId, Input.mousePosition, false);
+            PointerEventData mouse = Pointer(k_MouseId, Input.mousePosition);
             ProcessPointer(mouse, Input.GetMouseButtonDown(0), Input.GetMouseButtonUp(0), false);
         }
 
-        private PointerEventData Pointer(int id, Vector2 position, bool fresh)
+        private PointerEventData Pointer(int id, Vector2 position)
         {
             if (!m_Pointers.TryGetValue(id, out PointerEventData data))
             {
                 data = new PointerEventData(eventSystem) { position = position };
                 m_Pointers[id] = data;
             }
-            data.delta = fresh ? Vector2.zero : position - data.position;
+            data.delta = position - data.position;
             data.position = position;
             data.button = PointerEventData.InputButton.Left;
             eventSystem.RaycastAll(data, m_Hits);

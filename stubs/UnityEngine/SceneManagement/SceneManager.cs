@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.SceneManagement: scenes are engine assets that are not written here, so
 // loading a scene only swaps the active scene. Single mode destroys every root GameObject not kept
 // by DontDestroyOnLoad; Additive keeps them. The swap and sceneLoaded happen at the start of the
-// next frame, as the engine loads scenes then. Build indexes follow the order of first load.
+// next frame, as the engine loads scenes then.
 // Unloading a scene drops it from the loaded scenes; objects do not record their scene, so none is
 // destroyed.
 using System.Collections.Generic;
@@ -24,13 +24,12 @@ namespace UnityEngine.SceneManagement
             m_Handle = handle;
         }
 
-        public string name => SceneManager.s_Scenes.TryGetValue(m_Handle, out var s) ? s.Name : null;
+        public string name => SceneManager.s_Scenes.TryGetValue(m_Handle, out string s) ? s : null;
     }
 
     public static class SceneManager
     {
-        internal static readonly Dictionary<int, (string Name, int BuildIndex)> s_Scenes = new Dictionary<int, (string, int)>();
-        private static readonly List<string> s_BuildNames = new List<string>();
+        internal static readonly Dictionary<int, string> s_Scenes = new Dictionary<int, string>();
         private static int s_NextHandle;
         private static int s_Active;
 
@@ -50,17 +49,6 @@ namespace UnityEngine.SceneManagement
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
-            int index = s_BuildNames.IndexOf(sceneName);
-            if (index < 0)
-            {
-                s_BuildNames.Add(sceneName);
-                index = s_BuildNames.Count - 1;
-            }
-            return Load(sceneName, index, mode);
-        }
-
-        private static AsyncOperation Load(string name, int buildIndex, LoadSceneMode mode)
-        {
             var op = new AsyncOperation();
             EngineLoop.Post(() =>
             {
@@ -76,12 +64,12 @@ namespace UnityEngine.SceneManagement
                     s_Scenes.Clear();
                 }
                 int handle = ++s_NextHandle;
-                s_Scenes[handle] = (name, buildIndex);
+                s_Scenes[handle] = sceneName;
                 if (mode == LoadSceneMode.Single)
                 {
                     s_Active = handle;
                 }
-                Debug.Log("SceneManager: loaded scene '" + name + "' (" + mode + ")");
+                Debug.Log("SceneManager: loaded scene '" + sceneName + "' (" + mode + ")");
                 sceneLoaded?.Invoke(new Scene(handle), mode);
                 op.Complete();
             });
@@ -93,9 +81,9 @@ namespace UnityEngine.SceneManagement
             var op = new AsyncOperation();
             EngineLoop.Post(() =>
             {
-                foreach (KeyValuePair<int, (string Name, int BuildIndex)> scene in new List<KeyValuePair<int, (string, int)>>(s_Scenes))
+                foreach (KeyValuePair<int, string> scene in new List<KeyValuePair<int, string>>(s_Scenes))
                 {
-                    if (scene.Key != s_Active && scene.Value.Name == sceneName)
+                    if (scene.Key != s_Active && scene.Value == sceneName)
                     {
                         s_Scenes.Remove(scene.Key);
                         Debug.Log("SceneManager: unloaded scene '" + sceneName + "'");
@@ -107,13 +95,12 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        /// <summary>Back to the first scene, which has no name and no build index.</summary>
+        /// <summary>Back to the first scene, which has no name.</summary>
         private static void Clear()
         {
             s_Scenes.Clear();
-            s_BuildNames.Clear();
             s_Active = ++s_NextHandle;
-            s_Scenes[s_Active] = ("", -1);
+            s_Scenes[s_Active] = "";
         }
     }
 }

@@ -76,12 +76,12 @@ namespace UnityEngine.UI
             var corners = new Vector3[4];
             rt.GetWorldCorners(corners);
             Canvas c = Canvas.Nearest(rt);
-            Transform root = c != null ? c.rootCanvas.transform : null;
+            Matrix4x4? toRoot = c != null ? c.rootCanvas.transform.worldToLocalMatrix : null;
             var min = new Vector2(float.MaxValue, float.MaxValue);
             var max = new Vector2(float.MinValue, float.MinValue);
             foreach (Vector3 corner in corners)
             {
-                Vector2 p = root != null ? root.InverseTransformPoint(corner) : corner;
+                Vector2 p = toRoot.HasValue ? toRoot.Value.MultiplyPoint3x4(corner) : corner;
                 min = Vector2.Min(min, p);
                 max = Vector2.Max(max, p);
             }

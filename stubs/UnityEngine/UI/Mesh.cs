@@ -17,34 +17,25 @@ namespace UnityEngine.UI
     public class VertexHelper
     {
         private readonly List<UIVertex> m_Vertices = new List<UIVertex>();
-        private readonly List<int> m_Indices = new List<int>();
 
         public int currentVertCount => m_Vertices.Count;
 
         public void Clear()
         {
             m_Vertices.Clear();
-            m_Indices.Clear();
         }
 
         /// <summary>Appends a stream of triangles, three vertices each.</summary>
         public void AddUIVertexTriangleStream(List<UIVertex> verts)
         {
-            foreach (UIVertex v in verts)
-            {
-                m_Indices.Add(m_Vertices.Count);
-                m_Vertices.Add(v);
-            }
+            m_Vertices.AddRange(verts);
         }
 
         /// <summary>Writes the triangles as a stream, three vertices each.</summary>
         public void GetUIVertexStream(List<UIVertex> stream)
         {
             stream.Clear();
-            foreach (int i in m_Indices)
-            {
-                stream.Add(m_Vertices[i]);
-            }
+            stream.AddRange(m_Vertices);
         }
     }
 

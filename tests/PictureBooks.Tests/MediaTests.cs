@@ -248,7 +248,7 @@ namespace PictureBooks.Tests
             ZoomMenu zoom = Wired<ZoomMenu>(canvas, z => z.lightBtn = Ui("Light", z.transform, typeof(Button)).GetComponent<Button>());
             Wired<MagnifyMenu>(canvas, m => m.zoomMenu = zoom);
             Wired<AssetsMenu>(canvas);
-            CanvasGroup texts = Wired<TextBoxMenu>(canvas, t => Set(t, "canvasGroup", t.gameObject.AddComponent<CanvasGroup>())).GetComponent<CanvasGroup>();
+            CanvasGroup texts = Wired<TextBoxMenu>(canvas, t => t.gameObject.AddComponent<CanvasGroup>()).GetComponent<CanvasGroup>();
             texts.GetComponent<TextBoxMenu>().OpenMenu();
             Wired<RightToolsMenu>(canvas, r => Set(r, "selectBg", Ui("Selected", r.transform)));
             YRecordMenu menu = Wired<YRecordMenu>(canvas, y => y.text = Ui("Label", Ui("Tool", y.transform), typeof(Text)).GetComponent<Text>());

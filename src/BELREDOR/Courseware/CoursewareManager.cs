@@ -1168,20 +1168,24 @@ namespace BELREDOR.Courseware
                     // failure the old page stays current with is_alter still 1.
                     if (currentPM.is_alter == 1)
                     {
+                        void SaveAndSwitch()
+                        {
+                            CoursewareHelper.SavePage(currentPM, (tempCM) =>
+                            {
+                                currentPM.is_alter = 0;
+                                // pageId must already be in pageModelDic. OpenPage ensures
+                                // this, because both GetPageModel paths add the page before
+                                // this runs.
+                                currentPM = pageModelDic[pageId];
+                                callback(currentPM);
+                            }, errorCallback);
+                        }
                         if (textureBytes != null && textureBytes.Length > 0)
                         {
                             OssServices.RxPutObjectFromBytesInThread(textureBytes, ".png").Subscribe(url =>
                             {
                                 currentPM.icon_url = url;
-                                CoursewareHelper.SavePage(currentPM, (tempCM) =>
-                                {
-                                    currentPM.is_alter = 0;
-                                    // pageId must already be in pageModelDic. OpenPage ensures
-                                    // this, because both GetPageModel paths add the page before
-                                    // this runs.
-                                    currentPM = pageModelDic[pageId];
-                                    callback(currentPM);
-                                }, errorCallback);
+                                SaveAndSwitch();
                             }, error =>
                             {
                                 errorCallback(error.Message);
@@ -1189,12 +1193,7 @@ namespace BELREDOR.Courseware
                         }
                         else
                         {
-                            CoursewareHelper.SavePage(currentPM, (tempCM) =>
-                            {
-                                currentPM.is_alter = 0;
-                                currentPM = pageModelDic[pageId];
-                                callback(currentPM);
-                            }, errorCallback);
+                            SaveAndSwitch();
                         }
                     }
                     else

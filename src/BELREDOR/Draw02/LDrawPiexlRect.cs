@@ -1,5 +1,4 @@
 using BELREDOR.Misc;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -7,14 +6,13 @@ namespace BELREDOR.Draw02
 {
     /// <summary>
     /// The pixel canvas of the graffiti board: a texture of the rect's size, shown by the RawImage
-    /// on this object. Brushes change its bytes; Apply shows them; AddHistory keeps a copy of the
-    /// canvas after each finished stroke.
+    /// on this object. Brushes change its bytes; Apply shows them. Nothing undoes a stroke of the
+    /// board, so AddHistory keeps no copy.
     /// </summary>
     [RequireComponent(typeof(RawImage))]
     public class LDrawPiexlRect : MonoBehaviour
     {
         private byte[] pixels;
-        private readonly Stack<byte[]> history = new Stack<byte[]>();
 
         public Texture2D Texture { get; private set; }
 
@@ -45,7 +43,6 @@ namespace BELREDOR.Draw02
 
         public void AddHistory()
         {
-            history.Push((byte[])pixels.Clone());
         }
     }
 }

@@ -157,10 +157,7 @@ namespace BELREDOR.Service
 
             TimerCallback time = OnTimerCallback;
             // The new schedule replaces the running one.
-            if (timer != null)
-            {
-                timer.Dispose();
-            }
+            CloseTimeLock();
             // Timer takes (callback, state, first delay, repeat interval), so `period` is the
             // first delay and `dueTime` is the repeat.
             timer = new Timer(time, null, period, dueTime);

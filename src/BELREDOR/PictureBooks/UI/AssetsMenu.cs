@@ -98,24 +98,6 @@ namespace BELREDOR.PictureBooks.UI
             }
         }
 
-        public void Valid()
-        {
-            SetValid(true);
-        }
-
-        public void InValid()
-        {
-            SetValid(false);
-        }
-
-        private void SetValid(bool valid)
-        {
-            CanvasGroup group = gameObject.GetComment<CanvasGroup>();
-            group.interactable = valid;
-            group.blocksRaycasts = valid;
-            group.alpha = valid ? 1f : 0.5f;
-        }
-
         private void ShowAssets(Result<CategoryAssetModel> assets)
         {
             if (assets == null)

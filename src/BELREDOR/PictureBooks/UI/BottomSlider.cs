@@ -29,10 +29,7 @@ namespace BELREDOR.PictureBooks.UI
 
         public void SetValue(float value)
         {
-            UnityAction<float, float> change = onChange;
-            onChange = null;
-            slider.value = value;
-            onChange = change;
+            slider.SetValueWithoutNotify(value);
         }
 
         public void ActiveSlider(UnityAction<float, float> onChange)

@@ -32,12 +32,13 @@ namespace BELREDOR.PictureBooks.UI
 
         protected bool dirty = true;
         private readonly List<RectTransform> cells = new List<RectTransform>();
-        private readonly Dictionary<RectTransform, int> realIndexes = new Dictionary<RectTransform, int>();
+        private Dictionary<RectTransform, int> realIndexes = new Dictionary<RectTransform, int>();
         private readonly HashSet<RectTransform> filled = new HashSet<RectTransform>();
         private UnityAction<GameObject, int, int> filledBy;
         private (int, int, int, int, int, ArrangeType) layout;
         private Vector2 cellSize;
         private ScrollRect scroll;
+        private readonly Vector3[] viewCorners = new Vector3[4];
 
         protected virtual void OnEnable()
         {
@@ -83,11 +84,7 @@ namespace BELREDOR.PictureBooks.UI
             {
                 known[cells[i]] = realIndexes.TryGetValue(cells[i], out int index) ? index : i;
             }
-            realIndexes.Clear();
-            foreach (var pair in known)
-            {
-                realIndexes.Add(pair.Key, pair.Value);
-            }
+            realIndexes = known;
             scroll = GetComponentInParent<ScrollRect>();
             cellSize = new Vector2(cell_x, cell_y);
             if (cells.Count > 0)
@@ -118,9 +115,8 @@ namespace BELREDOR.PictureBooks.UI
             if (scroll != null)
             {
                 RectTransform view = scroll.viewport != null ? scroll.viewport : (RectTransform)scroll.transform;
-                var corners = new Vector3[4];
-                view.GetWorldCorners(corners);
-                Vector3 topLeft = transform.InverseTransformPoint(corners[1]);
+                view.GetWorldCorners(viewCorners);
+                Vector3 topLeft = transform.InverseTransformPoint(viewCorners[1]);
                 Rect area = ((RectTransform)transform).rect;
                 float offset = arrangeType == ArrangeType.Vertical ? area.yMax - topLeft.y : topLeft.x - area.xMin;
                 float line = arrangeType == ArrangeType.Vertical ? cellSize.y : cellSize.x;

@@ -9,7 +9,6 @@ namespace BELREDOR.PictureBooks.UI
     public class TextBoxMenu : BottomMenuBase
     {
         public bool textsOpen;
-        [SerializeField] CanvasGroup canvasGroup;
 
         public override void OpenMenu()
         {
@@ -21,23 +20,6 @@ namespace BELREDOR.PictureBooks.UI
         {
             base.CloseMenu();
             textsOpen = false;
-        }
-
-        public void InValid()
-        {
-            SetValid(false);
-        }
-
-        public void Valid()
-        {
-            SetValid(true);
-        }
-
-        void SetValid(bool valid)
-        {
-            canvasGroup.interactable = valid;
-            canvasGroup.blocksRaycasts = valid;
-            canvasGroup.alpha = valid ? 1f : 0.5f;
         }
     }
 }

@@ -36,7 +36,7 @@ namespace BELREDOR.PictureBooks.UI
                 {
                     DialogueManager.Instance.OpenDialogue(EnumDialogue.ShowError, result =>
                     {
-                        if (result == EnumDialogueResult.Operate)
+                        if (result == EnumDialogueResult.Close)
                         {
                             LoadThemeFourth(thirdContent, sedContent);
                         }
@@ -51,9 +51,7 @@ namespace BELREDOR.PictureBooks.UI
                 content.anchoredPosition = new Vector2(-pRect.rect.width / 2, pRect.rect.height / 2);
                 for (int i = 0; i < list.Count && i < 28; i++)
                 {
-                    YBgThirdTypeItem item = OMUtil.CreateGameObject<YBgThirdTypeItem>(prefabName, content.position, Quaternion.identity, content);
-                    item.Initialie(list[i]);
-                    themeList.Add(item);
+                    themeList.Add(OMUtil.CreateGameObject<YBgThirdTypeItem>(prefabName, content.position, Quaternion.identity, content));
                 }
                 if (m_grid == null)
                 {

@@ -17,7 +17,7 @@ namespace BELREDOR.PB
 
         public TextBoxAdaptive mAdaptive
         {
-            get { return GetComponent<TextBoxAdaptive>() ?? gameObject.AddComponent<TextBoxAdaptive>(); }
+            get { return gameObject.GetComment<TextBoxAdaptive>(); }
         }
 
         /// <summary>

@@ -117,11 +117,7 @@ namespace BELREDOR.PB
             Color[] colors = ColorModel.HexColorsToColors(color);
             if (page_gradient == null)
             {
-                page_gradient = page_gameObect.GetComponent<Gradient>();
-            }
-            if (page_gradient == null)
-            {
-                page_gradient = page_gameObect.AddComponent<Gradient>();
+                page_gradient = page_gameObect.GetComment<Gradient>();
             }
             if (colors.Length > 0)
             {

@@ -53,8 +53,7 @@ namespace BELREDOR.PB
 
         private static ObservableHorizontalDragAddVerticalSlideTrigger Trigger(Component component)
         {
-            var trigger = component.GetComponent<ObservableHorizontalDragAddVerticalSlideTrigger>();
-            return trigger != null ? trigger : component.gameObject.AddComponent<ObservableHorizontalDragAddVerticalSlideTrigger>();
+            return component.gameObject.GetComment<ObservableHorizontalDragAddVerticalSlideTrigger>();
         }
     }
 }

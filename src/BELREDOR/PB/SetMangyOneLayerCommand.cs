@@ -20,10 +20,11 @@ namespace BELREDOR.PB
             {
                 elements.Reverse();
             }
+            List<LElementGamObject> top = page.TopElements();
             foreach (LElementGamObject element in elements)
             {
                 LElementGamObject next = null;
-                foreach (LElementGamObject other in page.TopElements())
+                foreach (LElementGamObject other in top)
                 {
                     bool beyond = up ? other.element_layer > element.element_layer : other.element_layer < element.element_layer;
                     bool nearer = next == null || (up ? other.element_layer < next.element_layer : other.element_layer > next.element_layer);

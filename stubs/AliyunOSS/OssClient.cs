@@ -57,7 +57,7 @@ namespace Aliyun.OSS
 
         private static HttpResponseMessage Send(HttpRequestMessage request)
         {
-            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(60));
+            using var timeout = new CancellationTokenSource(HttpTransport.RequestTimeout);
             return HttpTransport.Client.Send(request, timeout.Token);
         }
 

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -67,6 +68,12 @@ namespace Backend
 
     internal static class Api
     {
+        /// <summary>Random bytes as hex: codes, keys and tokens.</summary>
+        public static string Secret(int bytes)
+        {
+            return Convert.ToHexString(RandomNumberGenerator.GetBytes(bytes));
+        }
+
         public static readonly JsonSerializerOptions Json = new JsonSerializerOptions
         {
             PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower,

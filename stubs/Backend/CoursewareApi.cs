@@ -72,7 +72,7 @@ namespace Backend
             cm.Remove("page_list");
             cm["page_ids"] ??= new JsonArray();
             cm["temp"] = 0;
-            int index = r.Store.Coursewares.FindIndex(c => Api.S(c, "courseware_id") == id);
+            int index = r.Store.Coursewares.IndexOf(r.Store.FindCourseware(id));
             if (index >= 0)
             {
                 r.Store.Coursewares[index] = cm;

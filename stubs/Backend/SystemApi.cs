@@ -3,7 +3,6 @@
 // page.
 using System;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -24,11 +23,6 @@ namespace Backend
             app.Get(s, "share", Share);
         }
 
-        private static string Secret(int bytes)
-        {
-            return Convert.ToHexString(RandomNumberGenerator.GetBytes(bytes));
-        }
-
         /// <summary>
         /// OSSModel: the endpoint names the host "localhost" so that the app's
         /// "http://{bucket}.localhost:{port}/" object urls reach this server.
@@ -39,9 +33,9 @@ namespace Backend
             {
                 ["endpoint"] = "http://localhost:" + r.Server.Port,
                 ["oss_bucket"] = Store.UploadBucket,
-                ["access_key_id"] = "STS." + Secret(8),
-                ["access_key_secret"] = Secret(16),
-                ["security_token"] = Secret(32),
+                ["access_key_id"] = "STS." + Api.Secret(8),
+                ["access_key_secret"] = Api.Secret(16),
+                ["security_token"] = Api.Secret(32),
                 ["expiration"] = DateTime.UtcNow.AddHours(1).ToString("yyyy-MM-ddTHH:mm:ssZ"),
             });
         }

@@ -199,11 +199,6 @@ namespace Backend
             return Api.Ok(user, "修改成功");
         }
 
-        private static string Secret()
-        {
-            return Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
-        }
-
         /// <summary>
         /// Answers {"redirect_uri": ".../callback?code=CODE"}; the app takes what follows the '='.
         /// </summary>
@@ -214,7 +209,7 @@ namespace Backend
             {
                 return Results.NotFound();
             }
-            string code = Secret();
+            string code = Api.Secret(16).ToLowerInvariant();
             r.Store.AuthCodes[code] = module;
             return Api.Reply(new JsonObject { ["redirect_uri"] = r.Server.BaseUrl + module + "/oauth2/callback?code=" + code });
         }
@@ -240,8 +235,8 @@ namespace Backend
             {
                 return Results.Text("{\"error\":\"invalid_grant\"}", "application/json", statusCode: 400);
             }
-            string access = Secret();
-            string refresh = Secret();
+            string access = Api.Secret(16).ToLowerInvariant();
+            string refresh = Api.Secret(16).ToLowerInvariant();
             r.Store.AccessTokens[access] = module;
             r.Store.RefreshTokens[refresh] = module;
             return Api.Reply(new JsonObject

@@ -35,7 +35,6 @@ namespace BestHTTP
 
     public class HTTPRequest
     {
-        private static readonly TimeSpan RequestTimeout = TimeSpan.FromSeconds(60);
         private static int s_Generation;
 
         private readonly Uri m_Uri;
@@ -86,7 +85,7 @@ namespace BestHTTP
 
         private async Task RunAsync(int generation)
         {
-            using var timeout = new CancellationTokenSource(RequestTimeout);
+            using var timeout = new CancellationTokenSource(HttpTransport.RequestTimeout);
             try
             {
                 using var message = new HttpRequestMessage(m_Method == HTTPMethods.Post ? HttpMethod.Post : HttpMethod.Get, m_Uri);

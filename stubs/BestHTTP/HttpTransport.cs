@@ -13,6 +13,7 @@ namespace BestHTTP
     internal static class HttpTransport
     {
         internal static readonly TimeSpan ConnectTimeout = TimeSpan.FromSeconds(20);
+        internal static readonly TimeSpan RequestTimeout = TimeSpan.FromSeconds(60);
 
         internal static readonly HttpClient Client = new HttpClient(new SocketsHttpHandler
         {

@@ -11,7 +11,7 @@ namespace DG.Tweening
     public static class DOTween
     {
         public static TweenerCore<float, float, FloatOptions> To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) =>
-            ShortcutExtensions.Run(new TweenerCore<float, float, FloatOptions>(), null, () => new Vector4(getter(), 0f, 0f, 0f), v => setter(v.x), new Vector4(endValue, 0f, 0f, 0f), duration);
+            ShortcutExtensions.RunFloat(new TweenerCore<float, float, FloatOptions>(), null, () => getter(), v => setter(v), endValue, duration);
     }
 
     public static class ShortcutExtensions
@@ -29,16 +29,22 @@ namespace DG.Tweening
             return t;
         }
 
+        internal static T RunFloat<T>(T t, object target, Func<float> get, Action<float> set, float end, float duration) where T : Tween =>
+            Run(t, target, () => new Vector4(get(), 0f, 0f, 0f), v => set(v.x), new Vector4(end, 0f, 0f, 0f), duration);
+
         private static Tweener Run(object target, Func<Vector4> get, Action<Vector4> set, Vector4 end, float duration) =>
             Run(new ShortcutTweener(), target, get, set, end, duration);
 
+        private static Tweener RunFloat(object target, Func<float> get, Action<float> set, float end, float duration) =>
+            RunFloat(new ShortcutTweener(), target, get, set, end, duration);
+
         private static Tweener Axis(object target, Func<Vector3> get, Action<Vector3> set, int axis, float end, float duration) =>
-            Run(target, () => new Vector4(get()[axis], 0f, 0f, 0f), v =>
+            RunFloat(target, () => get()[axis], x =>
             {
                 Vector3 p = get();
-                p[axis] = v.x;
+                p[axis] = x;
                 set(p);
-            }, new Vector4(end, 0f, 0f, 0f), duration);
+            }, end, duration);
 
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration) =>
             Run(target, () => target.position, v => target.position = v, endValue, duration);
@@ -123,19 +129,19 @@ namespace DG.Tweening
             Run(target, () => target.color, v => target.color = v, endValue, duration);
 
         public static Tweener DOFade(this Graphic target, float endValue, float duration) =>
-            Run(target, () => new Vector4(target.color.a, 0f, 0f, 0f), v =>
+            RunFloat(target, () => target.color.a, a =>
             {
                 Color c = target.color;
-                c.a = v.x;
+                c.a = a;
                 target.color = c;
-            }, new Vector4(endValue, 0f, 0f, 0f), duration);
+            }, endValue, duration);
 
         public static Tweener DOFade(this CanvasGroup target, float endValue, float duration) =>
-            Run(target, () => new Vector4(target.alpha, 0f, 0f, 0f), v => target.alpha = v.x, new Vector4(endValue, 0f, 0f, 0f), duration);
+            RunFloat(target, () => target.alpha, a => target.alpha = a, endValue, duration);
 
         public static Tweener DOHorizontalNormalizedPos(this ScrollRect target, float endValue, float duration, bool snapping) =>
-            Run(target, () => new Vector4(target.horizontalNormalizedPosition, 0f, 0f, 0f),
-                v => target.horizontalNormalizedPosition = snapping ? Mathf.Round(v.x) : v.x, new Vector4(endValue, 0f, 0f, 0f), duration);
+            RunFloat(target, () => target.horizontalNormalizedPosition,
+                x => target.horizontalNormalizedPosition = snapping ? Mathf.Round(x) : x, endValue, duration);
 
         /// <summary>Kills the tweens on the target without completing them; returns how many.</summary>
         public static int DOKill(this Component target) => Tween.KillTarget(target);

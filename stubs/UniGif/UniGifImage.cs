@@ -2,12 +2,8 @@
 // shows its first frame (decoded with ImageSharp) in the RawImage beside it. It does not animate.
 using System;
 using System.IO;
-using System.Threading.Tasks;
-using BestHTTP;
-using SixLabors.ImageSharp;
-using SixLabors.ImageSharp.Formats.Gif;
-using SixLabors.ImageSharp.PixelFormats;
 using UnityEngine;
+using UnityEngine.Networking;
 using UnityEngine.UI;
 
 [RequireComponent(typeof(RawImage))]
@@ -20,28 +16,18 @@ public class UniGifImage : MonoBehaviour
     {
         m_Frame = null;
         int load = ++m_Load;
-        Task.Run(async () =>
+        HttpTransport.Fetch(url, reply =>
         {
-            try
+            var frame = new Texture2D(2, 2);
+            if (reply.Failure != null || reply.Code >= 400 || !frame.LoadImage(reply.Data))
             {
-                var uri = new Uri(url);
-                byte[] bytes = uri.IsFile ? await File.ReadAllBytesAsync(uri.LocalPath) : await HttpTransport.Client.GetByteArrayAsync(uri);
-                Image<Rgba32> image = SixLabors.ImageSharp.Image.Load<Rgba32>(bytes, new GifDecoder());
-                EngineLoop.Post(() =>
-                {
-                    if (load == m_Load && this != null)
-                    {
-                        var frame = new Texture2D(image.Width, image.Height);
-                        frame.FromImage(image);
-                        frame.name = Path.GetFileName(uri.LocalPath);
-                        m_Frame = frame;
-                    }
-                    image.Dispose();
-                });
+                Debug.LogError("UniGif: cannot load " + url + ": " + (reply.Failure ?? reply.Code + " " + reply.Reason));
+                return;
             }
-            catch (Exception ex)
+            if (load == m_Load && this != null)
             {
-                EngineLoop.Post(() => Debug.LogError("UniGif: cannot load " + url + ": " + ex.Message));
+                frame.name = Path.GetFileName(new Uri(url).LocalPath);
+                m_Frame = frame;
             }
         });
     }

@@ -61,7 +61,6 @@ namespace PictureBooks.Tests
         public void E2_AddImageFigureTextBoxAndVoiceInput()
         {
             OpenCopy();
-            Assert.Equal(0, Call<int, string>(cb => AssetsManager.InitializeTextbox(cb)).Item1);
             FigureBundle(502);
             var centre = new Vector3(Screen.width / 2, Screen.height / 2);
             var dragged = new Texture2D(4, 4);
@@ -102,26 +101,25 @@ namespace PictureBooks.Tests
             Assert.Equal(3, Page.GetElementCount());
         }
 
-        /// <summary>E3: a drag, a turn and a pinch between start and end are one undo step; the top bar undoes and redoes it.</summary>
+        /// <summary>E3: a drag of an element, and of a group by its member, through the trigger is one undo step; the top bar undoes and redoes it.</summary>
         [Fact]
-        public void E3_MoveRotateScaleIsOneUndoStep()
+        public void E3_DragIsOneUndoStep()
         {
             OpenCopy();
-            LImageGameObject cat = Element<LImageGameObject>();
-            AssetItemTrigger trigger = cat.assetItemTrigger;
+            LImageGameObject cat = Element<LImageGameObject>(), fish = Element<LImageGameObject>(1);
             Button undo = Top.transform.Find("Undo").GetComponent<Button>(), redo = Top.transform.Find("Redo").GetComponent<Button>();
             var before = Pose(cat);
             Assert.False(undo.interactable);
 
-            LElementManage.Instance.TransformStartElement(Inter(cat));
             var drag = new PointerEventData(EventSystem.current) { delta = new Vector2(40, 20) };
-            trigger.OnBeginDrag(drag);
-            trigger.OnDrag(drag);
-            trigger.OnDrag(drag);
-            trigger.OnEndDrag(drag);
-            cat.element_rectTransform.localEulerAngles = new Vector3(0, 0, 30);
-            cat.element_rectTransform.localScale *= 2;
-            LElementManage.Instance.TransformEndElement(Inter(cat));
+            void Drag(AssetItemTrigger trigger)
+            {
+                trigger.OnBeginDrag(drag);
+                trigger.OnDrag(drag);
+                trigger.OnDrag(drag);
+                trigger.OnEndDrag(drag);
+            }
+            Drag(cat.assetItemTrigger);
             var after = Pose(cat);
             Assert.Equal(before.Item1 + new Vector3(80, 40), after.Item1);
             Assert.True(undo.interactable && !redo.interactable);
@@ -133,8 +131,17 @@ namespace PictureBooks.Tests
             Assert.Equal(after, Pose(cat));
             LpageCtrl.Instance.Save();
             Assert.Equal(DataConversion.GetInstance().ToMatrixStr(cat.element_rectTransform), CoursewareManager.CurrentPM.image_list[0].matrix);
+
+            LElementManage.Instance.AddGroupItem(Inter(cat));
+            LElementManage.Instance.AddGroupItem(Inter(fish));
+            LElementManage.Instance.Group();
+            LGroupGameObject group = Element<LGroupGameObject>();
+            var grouped = Pose(group);
+            Drag(fish.assetItemTrigger);
+            Assert.Equal(grouped.Item1 + new Vector3(80, 40), Pose(group).Item1);
+            Top.OnUndoBtnClick();
+            Assert.Equal(grouped, Pose(group));
         }
-    
 
         /// <summary>E4: copy, delete (undone), mirror and lock an element.</summary>
         [Fact]
@@ -170,7 +177,7 @@ namespace PictureBooks.Tests
             Assert.True(cat.element_rectTransform.localScale.x > 0);
         }
 
-        /// <summary>E4: layer order, text style, an image's frame and an element's sound.</summary>
+        /// <summary>E4: layer order, text style, an image's frame, and a figure's new sound played at its tap.</summary>
         [Fact]
         public void E4_LayersStyleFrameAndSound()
         {
@@ -201,11 +208,17 @@ namespace PictureBooks.Tests
             RunUntil(() => cat.element_rawImage.texture != null);
             Assert.Equal(Pixel("img/yellow.png"), Pixel(cat.element_rawImage.texture));
 
-            int soundId = elements.GetSoundId(Inter(text));
-            elements.SetSoundUrl(Inter(text), "http://sounds/1.mp3");
-            ETextBoxModel model = CoursewareManager.CurrentPM.textbox_list[0];
-            Assert.Equal((soundId, "http://sounds/1.mp3"), (model.sound_id, model.sound_url));
-            Assert.Equal(soundId, text.ainter_textBox.MProperties.soundId);
+            FigureBundle(502);
+            elements.AddElement(new CategoryAssetModel { name = "小鸟", category_id = 115, asset_type = 2, task_id = 502, scale = "1" }, new Vector3(Screen.width / 2, Screen.height / 2), null);
+            RunUntil(() => Page.GetElementCount() == 4);
+            LEDynamicGameObject bird = Element<LEDynamicGameObject>();
+            string tone = Backend.AssetsUrl + "/sounds/tone.wav";
+            int soundId = elements.GetSoundId(Inter(bird));
+            elements.SetSoundUrl(Inter(bird), tone);
+            EDynamicModel model = CoursewareManager.CurrentPM.dynamic_list[0];
+            Assert.Equal((soundId, tone), (model.sound_id, model.sound_url));
+            bird.ainert_Image.PlaySound();
+            Assert.Equal(soundId, AInterBynamic.currentPlaySound);
         }
     
 
@@ -280,7 +293,7 @@ namespace PictureBooks.Tests
         }
     
 
-        /// <summary>E9: a teaching guide added from the guide menu, written, hidden by its item, listed again and deleted.</summary>
+        /// <summary>E9: two teaching guides added from the guide menu and written; one hidden by its item; listed again, each item edits and deletes its own guide.</summary>
         [Fact]
         public void E9_TeachingGuides()
         {
@@ -295,29 +308,41 @@ namespace PictureBooks.Tests
             menu.guideContent.addBtn = (RectTransform)Ui("Add", menu.guideContent.content).transform;
             EngineLoop.RunFrame();
 
-            menu.OpenMenu();
-            menu.guideContent.AddBtnClick();
-            YGuideItem item = menu.guideContent.content.GetChild(0).GetComponent<YGuideItem>();
-            Transform guide = Page.page_eduGuide_transform.GetChild(0);
-            EduGuideModel model = CoursewareManager.CurrentPM.edu_guides.Single();
-            Assert.Same(model, item.guideModel);
-            InputField input = guide.GetComponentInChildren<InputField>();
-            input.text = "先看小猫在做什么";
-            input.onEndEdit.Invoke(input.text);
-            Assert.Equal(("先看小猫在做什么", "先看小猫在做什么"), (item.guideText.text, model.text));
+            YGuideItem Item(int index) => menu.guideContent.content.GetChild(index).GetComponent<YGuideItem>();
+            InputField Input(int index) => Page.page_eduGuide_transform.GetChild(index).GetComponentInChildren<InputField>();
+            void Write(int index, string text)
+            {
+                Input(index).text = text;
+                Input(index).onEndEdit.Invoke(text);
+            }
 
-            item.OnSingleClick(new PointerEventData(EventSystem.current));
-            Assert.Equal((false, "1"), (guide.gameObject.activeSelf, model.is_active));
+            menu.OpenMenu();
+            string[] texts = { "先看小猫在做什么", "再数一数鱼" };
+            for (int i = 0; i < 2; i++)
+            {
+                menu.guideContent.AddBtnClick();
+                Write(i, texts[i]);
+            }
+            EduGuideModel[] models = CoursewareManager.CurrentPM.edu_guides.ToArray();
+            Assert.Equal(texts, new[] { Item(0).guideText.text, Item(1).guideText.text });
+            Assert.Equal(texts, models.Select(x => x.text));
+            Assert.Same(models[0], Item(0).guideModel);
+
+            Transform guide = Page.page_eduGuide_transform.GetChild(0);
+            Item(0).OnSingleClick(new PointerEventData(EventSystem.current));
+            Assert.Equal((false, "1"), (guide.gameObject.activeSelf, models[0].is_active));
             menu.CloseMenu();
             menu.OpenMenu();
-            item = menu.guideContent.content.GetChild(0).GetComponent<YGuideItem>();
-            Assert.Equal(("1", "先看小猫在做什么"), (item.indexText.text, item.guideText.text));
-            item.OnSingleClick(new PointerEventData(EventSystem.current));
+            Assert.Equal(("1", texts[0]), (Item(0).indexText.text, Item(0).guideText.text));
+            Item(0).OnSingleClick(new PointerEventData(EventSystem.current));
             Assert.True(guide.gameObject.activeSelf);
 
-            item.DeleteItem();
-            Assert.Empty(CoursewareManager.CurrentPM.edu_guides);
-            Assert.Equal(1, menu.guideContent.content.childCount);
+            // The reopened list's items edit and delete their own guides.
+            Write(1, "再数一数鱼吧");
+            Assert.Equal(new[] { texts[0], "再数一数鱼吧" }, new[] { Item(0).guideText.text, Item(1).guideText.text });
+            Item(0).DeleteItem();
+            Assert.Same(models[1], CoursewareManager.CurrentPM.edu_guides.Single());
+            Assert.Equal(2, menu.guideContent.content.childCount);
         }
     
 

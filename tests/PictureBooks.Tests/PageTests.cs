@@ -94,13 +94,15 @@ namespace PictureBooks.Tests
         }
     
 
-        /// <summary>E7: saving an altered book from the top bar uploads a thumbnail, stores the page and the deck, and keeps a local copy.</summary>
+        /// <summary>E7: a book altered only by typing into a text box is saved from the top bar: a thumbnail is uploaded, the page and the deck stored, and a local copy kept.</summary>
         [Fact]
         public void E7_SaveTheBook()
         {
             OpenCopy();
-            LElementManage.Instance.AddElement(new CategoryAssetModel { name = "小狗", category_id = 112, asset_type = 1, oss_id = "112", scale = "1" }, new Vector3(Screen.width / 2, Screen.height / 2), null);
-            RunUntil(() => Page.GetElementCount() == 4);
+            LInputField input = Element<LTextboxGameObject>().inputField;
+            input.ActivateInputField();
+            input.text = "小猫钓鱼了";
+            input.DeactivateInputField();
             Thums.ParentTranform.GetChild(1).SetSiblingIndex(0);
             string[] order = Strip();
 
@@ -108,7 +110,7 @@ namespace PictureBooks.Tests
             var save = (SaveDialogue)DialogueManager.Instance.GetDialogue(EnumDialogue.Save);
             RunUntil(() => save.successfulGo.activeSelf);
             JsonObject page = StoredPage(CoursewareManager.CurrentPM.page_id);
-            Assert.Equal(new[] { "111", "121", "112" }, page["image_list"].AsArray().Select(x => x["oss_id"].ToString()));
+            Assert.Equal("小猫钓鱼了", page["textbox_list"][0]["text"].ToString());
             Texture2D icon = Ok<Texture2D>((ok, err) => HttpHelper.LoadTexture(page["icon_url"].ToString(), ok, err));
             Assert.Equal((1280, 720), (icon.width, icon.height));
             lock (Backend.Store)

@@ -75,8 +75,10 @@ namespace BELREDOR.PB
 
         public static void Initialize()
         {
-            // Preloads the top theme level into the cache and ignores the outcome.
+            // Preloads the top theme level into the cache and ignores the outcome, and the text
+            // box styles that the voice-input box reads at once.
             LoadCategory(EnumAssetType.Theme, 1, (state, count) => { });
+            InitializeTextbox();
         }
 
         public static void Dispose()

@@ -495,6 +495,9 @@ namespace BELREDOR.PB
         {
             ElementModel model = Refresh();
             model.sound_url = url;
+            // The figure's tap plays what its properties hold.
+            ainert_Image.MProperties.soundId = model.sound_id;
+            ainert_Image.MProperties.soundUrl = model.sound_url;
         }
     }
 }

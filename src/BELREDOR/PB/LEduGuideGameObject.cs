@@ -28,8 +28,8 @@ namespace BELREDOR.PB
         }
 
         /// <summary>
-        /// A new empty guide at a screen position; callback gets its model now and after each
-        /// edit.
+        /// A new empty guide at a screen position; callback gets its model now and, as the guide's
+        /// listener on the page, after each edit until the guide menu lets its item go.
         /// </summary>
         public void Creat(Vector3 position, int id, UnityAction<EduGuideModel> callback)
         {
@@ -39,7 +39,7 @@ namespace BELREDOR.PB
             guide_rectTransform.position = position;
             SetActive(true);
             Refresh();
-            onChanged += callback;
+            SingletonNotMono<LElementManage>.Instance.AddEudGuidListern(model.element_id, callback);
             onChanged?.Invoke(model);
         }
 

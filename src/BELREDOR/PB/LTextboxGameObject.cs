@@ -89,6 +89,15 @@ namespace BELREDOR.PB
             content_text_rectTransform = inputField.m_TextComponent
                 .GetComponent<RectTransform>();
             assetItemTrigger = element_gameObect.GetComponent<AssetItemTrigger>();
+            // An edit of the text marks the book altered, as the other element edits do; a pooled
+            // object comes back here, so its listener is taken off first.
+            inputField.onEndEdit.RemoveListener(MarkAltered);
+            inputField.onEndEdit.AddListener(MarkAltered);
+        }
+
+        private static void MarkAltered(string text)
+        {
+            CoursewareManager.IsAlter = true;
         }
 
         /// <summary>

@@ -45,9 +45,13 @@ namespace BELREDOR.PictureBooks.UI
         public int categoryId;
         public AInterBase interBase;
 
-        public UnityAction<Transform> onBeignDrag;
+        /// <summary>
+        /// A drag of the element the trigger resolves to is one undo step: its start and end go to
+        /// LElementManage.
+        /// </summary>
+        public UnityAction<Transform> onBeignDrag = target => LElementManage.Instance.TransformStartElement(target.GetComponent<AInterBase>());
         public UnityAction<Transform> onDrag;
-        public UnityAction<Transform> onEndDrag;
+        public UnityAction<Transform> onEndDrag = target => LElementManage.Instance.TransformEndElement(target.GetComponent<AInterBase>());
         public UnityAction<Transform> onSingleClick;
         public UnityAction<Transform> onDoubleClick;
         public void OnBeginDrag(PointerEventData eventData)

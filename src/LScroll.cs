@@ -40,12 +40,6 @@ public class LScroll : Singleton<LScroll>
     float offset;
     #endregion
 
-    private void Awake()
-    {
-        // The note field is the content the ticker moves, under this strip.
-        lScrollInput = GetComponentInChildren<LScrollInput>(true);
-    }
-
     private void Start()
     {
         // An edited note is saved and restarts the ticker only when it is non-empty and differs

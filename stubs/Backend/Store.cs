@@ -62,8 +62,6 @@ namespace Backend
         public string GoodsPrice { get; set; }
         public int GoodsType { get; set; }
         public int PayType { get; set; }
-        [JsonIgnore]
-        public bool Paid { get; set; }
     }
 
     /// <summary>

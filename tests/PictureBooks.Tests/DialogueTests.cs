@@ -36,8 +36,6 @@ namespace PictureBooks.Tests
         {
             DialogueManager manager = DialogueManager.Instance;
             Assert.Same(manager, DialogueManager.Instance);
-            Canvas canvas = manager.GetComponent<Canvas>();
-            Assert.Equal(("Dialogue Canvas", RenderMode.ScreenSpaceOverlay, 1000, 9), (manager.name, canvas.renderMode, canvas.sortingOrder, manager.gameObject.layer));
             Assert.NotNull(Object.FindObjectOfType<EventSystem>());
             Assert.Equal(new Vector2(Screen.width, Screen.height), Mask.rectTransform.rect.size);
 

@@ -396,33 +396,9 @@ namespace PictureBooks.Tests
             Assert.Equal(2, Page.page_element_transform.GetComponentsInChildren<AInterBynamic>().Length);
         }
 
-        /// <summary>E6: a text box keeps its saved transparency and text size when its page is left and opened again.</summary>
+        /// <summary>E6: a text box without a fill picture opens, and keeps its saved transparency and text size when its page is left and opened again.</summary>
         [Fact]
         public void E6_TextBoxKeepsTransparencyAndTextSizeOverHideAndShow()
-        {
-            OpenCopy();
-            string first = CoursewareManager.PageIdList[0], second = CoursewareManager.PageIdList[1];
-            lock (Backend.Store)
-            {
-                Backend.Store.Pages[second]["textbox_list"][0]["transparency"] = 102;
-            }
-            Thums.all_page_thum_gameObject_list.First(x => x.page_id == second).OnClick();
-            RunUntil(() => Page.page_id == second && Page.GetElementCount() == 2);
-            LTextboxGameObject box = Element<LTextboxGameObject>();
-            int size = box.inputField.m_TextComponent.fontSize;
-            Assert.Equal((int)(36 * ConstValues.CanvasScaleWidth), size);
-
-            Thums.all_page_thum_gameObject_list.First(x => x.page_id == first).OnClick();
-            RunUntil(() => Page.page_id == first && box.element_rawImage.texture == null);
-            Thums.all_page_thum_gameObject_list.First(x => x.page_id == second).OnClick();
-            RunUntil(() => Page.page_id == second && box.element_rawImage.texture != null);
-            Assert.Equal(0.4f, box.element_rawImage.color.a, 3);
-            Assert.Equal(0.4f, box.inputField.m_TextComponent.color.a, 3);
-            Assert.Equal(size, box.inputField.m_TextComponent.fontSize);
-        }
-
-        [Fact]
-        public void E6_TextBoxWithoutFillPictureOpensAndKeepsItsStyleOverHideAndShow()
         {
             OpenCopy();
             string first = CoursewareManager.PageIdList[0], second = CoursewareManager.PageIdList[1];
@@ -434,6 +410,8 @@ namespace PictureBooks.Tests
             Thums.all_page_thum_gameObject_list.First(x => x.page_id == second).OnClick();
             RunUntil(() => Page.page_id == second && Page.GetElementCount() == 2);
             LTextboxGameObject box = Element<LTextboxGameObject>();
+            int size = box.inputField.m_TextComponent.fontSize;
+            Assert.Equal((int)(36 * ConstValues.CanvasScaleWidth), size);
 
             Thums.all_page_thum_gameObject_list.First(x => x.page_id == first).OnClick();
             RunUntil(() => Page.page_id == first && box.element_rawImage.color.a == 0f);
@@ -441,6 +419,7 @@ namespace PictureBooks.Tests
             RunUntil(() => Page.page_id == second);
             Assert.Equal(0.4f, box.element_rawImage.color.a, 3);
             Assert.Equal(0.4f, box.inputField.m_TextComponent.color.a, 3);
+            Assert.Equal(size, box.inputField.m_TextComponent.fontSize);
         }
     }
 }

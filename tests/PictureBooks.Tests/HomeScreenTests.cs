@@ -247,7 +247,8 @@ namespace PictureBooks.Tests
 
         /// <summary>
         /// H2: the "more" list makes at most 21 tiles for all the user's courseware and loads the next
-        /// page of 30 when scrolled to it, filling the tiles that came into view before it arrived.
+        /// page of 30 when scrolled to it, filling the tiles that came into view before it arrived;
+        /// the user's videos page in the same way.
         /// </summary>
         [Fact]
         public void H2_MoreListPagesInAsItScrolls()
@@ -256,7 +257,7 @@ namespace PictureBooks.Tests
             Provide<RHomeItemTrigger>(ItemPrefab);
             HomeServices.OnUserChange(true);
             int userId = SignIn().user_id;
-            Decks(userId, 0, "课件", 35);
+            string first = Decks(userId, 0, "课件", 35)[0];
             GridAndLoop grid = Row(null, "more");
             var scroll = grid.GetComponentInParent<ScrollRect>();
             ((RectTransform)scroll.transform).sizeDelta = new Vector2(300, 400);
@@ -274,6 +275,17 @@ namespace PictureBooks.Tests
             EngineLoop.RunFrames(2);
             var shown = Tiles(grid).OrderBy(t => -t.transform.localPosition.y).ThenBy(t => t.transform.localPosition.x).Select(t => t.nameText.text);
             Assert.Equal(Enumerable.Range(15, 21).Select(i => "课件" + i.ToString("00")), shown);
+
+            // The user's videos come thirty a page too, the second page after the first.
+            lock (Backend.Store)
+            {
+                Backend.Store.Pages[first] = new JsonObject { ["videos"] = new JsonArray(Enumerable.Range(0, 35).Select(i => (JsonNode)new JsonObject { ["oss_url"] = "v" + i }).ToArray()) };
+                Backend.Store.FindCourseware(first)["page_ids"].AsArray().Add(first);
+            }
+            Assert.Equal((EnumLoadState.OK, 35), Call<EnumLoadState, int>(cb => HomeServices.LoadVideos(userId, 1, cb)));
+            Assert.Equal(30, HomeServices.VideoList.data.Count);
+            Assert.Equal((EnumLoadState.OK, 35), Call<EnumLoadState, int>(cb => HomeServices.LoadVideos(userId, 2, cb)));
+            Assert.Equal(35, HomeServices.VideoList.data.Select(v => v.oss_url).Distinct().Count());
         }
 
         /// <summary>The links the app opened in the browser while the action ran.</summary>
@@ -606,7 +618,7 @@ namespace PictureBooks.Tests
             return link;
         }
 
-        /// <summary>H7: the browsed book and a played video are shared to WeChat, QQ and Moments through the SDK, and as QR codes.</summary>
+        /// <summary>H7: the browsed book and a played video are shared to WeChat, QQ and Moments through the SDK, and as QR codes (one with an icon in its middle reads back too).</summary>
         [Fact]
         public void H7_BookAndVideoAreSharedAndShownAsQRCodes()
         {
@@ -623,6 +635,11 @@ namespace PictureBooks.Tests
             Assert.StartsWith(Backend.AssetsUrl, cover);
             Assert.Equal(new[] { (PlatformType.WeChat, book, "小猫钓鱼", cover), (PlatformType.QQ, book, "小猫钓鱼", cover), (PlatformType.WeChatMoments, book, "小猫钓鱼", cover) }, Shares());
             Assert.Equal(book, QRCode(panel.ShareQRCode));
+            Texture2D icon = new Texture2D(64, 64);
+            icon.SetPixels32(Enumerable.Repeat(new Color32(255, 0, 0, 255), 64 * 64).ToArray());
+            Texture2D withIcon = QRService.GetQRCodeTexture(book, 256, 256, icon);
+            Assert.Equal(Color.red, withIcon.GetPixel(128, 128));
+            Assert.Equal(book, QRService.Recognition(withIcon));
 
             ProvideVideoDialog();
             var video = new RecVideoModel { name = "我的视频", oss_url = Backend.AssetsUrl + "/videos/sample.mp4", cover_url = Backend.AssetsUrl + "/img/red.png" };

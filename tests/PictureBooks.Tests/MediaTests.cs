@@ -120,7 +120,7 @@ namespace PictureBooks.Tests
             {
                 field = t.m_Content = Ui("Field", t.transform);
                 ((RectTransform)t.transform).sizeDelta = field.sizeDelta = new Vector2(100, 40);
-                input = field.gameObject.AddComponent<LScrollInput>();
+                input = t.lScrollInput = field.gameObject.AddComponent<LScrollInput>();
                 input.textComponent = Ui("Text", field, typeof(Text)).GetComponent<Text>();
                 input.placeholder = Ui("Hint", field, typeof(Text)).GetComponent<Text>();
             });

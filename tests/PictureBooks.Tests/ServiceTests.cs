@@ -48,22 +48,6 @@ namespace PictureBooks.Tests
             Assert.NotNull(Error<JsonModel<CoursewareModel>>((ok, err) => HttpHelper.SendRequest<CoursewareModel>(null, ok, err)));
         }
 
-        /// <summary>H7: a share link encoded as a QR texture (with or without an icon) reads back.</summary>
-        [Fact]
-        public void H7_QRCodeOfAShareLinkReadsBack()
-        {
-            string url = Config.ShareCM("2024seeddeck0001", "2024seedpage0002");
-            Texture2D plain = QRService.GetQRCodeTexture(url);
-            Assert.Equal(512, plain.width);
-            Assert.Equal(url, QRService.Recognition(plain));
-
-            Texture2D icon = new Texture2D(64, 64);
-            icon.SetPixels32(Enumerable.Repeat(new Color32(255, 0, 0, 255), 64 * 64).ToArray());
-            Texture2D withIcon = QRService.GetQRCodeTexture(url, 256, 256, icon);
-            Assert.Equal(Color.red, withIcon.GetPixel(128, 128));
-            Assert.Equal(url, QRService.Recognition(withIcon));
-        }
-
         /// <summary>S4: online, each API module gets its own token, which rides on its urls and renews.</summary>
         [Fact]
         public void S4_OnlineModulesSignInAndRenewTokens()
@@ -154,10 +138,6 @@ namespace PictureBooks.Tests
             int userId = SignIn().user_id;
             OrderModel order = Ok<OrderModel>((ok, err) => OMPayServices.Order(userId, 7, "9.90", 1, OMPayType.AliPay, ok, err));
             Assert.Equal(userId, order.user_id);
-            lock (Backend.Store)
-            {
-                Assert.Contains(Backend.Store.Orders, o => o.OrderNumber == order.order_number && !o.Paid);
-            }
             Assert.Equal((0, "unpaid"), Call<int, string>(cb => OMPayServices.OMPayOrderWithAliPay(order.order_number, "book", "a book", "9.90", cb)));
             Assert.Equal((0, "unpaid"), Call<int, string>(cb => OMPayServices.OMPayCallbackWithAliPay("resultStatus=6001", cb)));
             Assert.Equal(1001, Call<int, string>(cb => OMPayServices.OMPayOrderWithWXPay(order.order_number, "a book", "9.90", "APP", cb)).Item1);

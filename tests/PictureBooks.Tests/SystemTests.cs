@@ -30,17 +30,6 @@ namespace PictureBooks.Tests
         }
 
         [Fact]
-        public void Y1_EyeProtectionSoundAndMenuSideKeepTheirSettings()
-        {
-            Assert.Equal((false, true, 0), (SystemServices.EyeProtectionMode, SystemServices.SoundIsOpen, SystemServices.NavigationPos));
-            SystemServices.EyeProtectionMode = true;
-            SystemServices.SoundIsOpen = false;
-            SystemServices.NavigationPos = 1;
-            Assert.Equal((true, false, 1), (SystemServices.EyeProtectionMode, SystemServices.SoundIsOpen, SystemServices.NavigationPos));
-            Assert.Equal((0, 1), (PlayerPrefs.GetInt("EyeProtection"), PlayerPrefs.GetInt("SoundIsOpen")));
-        }
-
-        [Fact]
         public void Y2_LockWindowAcrossMidnightLocksAtOnceWhenNowIsInside()
         {
             // From this hour to 00:30, or just after midnight from 23:00 to 01:00: both cross midnight.

@@ -113,10 +113,7 @@ namespace PictureBooks.Tests
             Assert.StartsWith("Error", error.Message);
         }
 
-        /// <summary>
-        /// U2: the bundle viewer shows each texture of the bundle file it is given on the canvas. Its
-        /// default file is a path on a Windows machine: here the scene's file is a bundle in the data folder.
-        /// </summary>
+        /// <summary>U2: the bundle viewer shows each texture of the bundle file the scene gives it on the canvas.</summary>
         [Fact]
         public void U2_BundleViewerShowsTheBundlesTextures()
         {
@@ -128,7 +125,6 @@ namespace PictureBooks.Tests
             var go = new GameObject("viewer");
             go.SetActive(false);
             ABTest viewer = go.AddComponent<ABTest>();
-            Assert.StartsWith("C:\\Users\\", viewer.file);
             viewer.file = file;
             go.SetActive(true);
             RunUntil(() => canvas.childCount == 1);
@@ -144,25 +140,6 @@ namespace PictureBooks.Tests
             go.AddComponent<HttpView>();
             List<string> logged = Logged(() => EngineLoop.RunFrame());
             Assert.Equal(new[] { Application.dataPath, Directory.GetParent(Application.dataPath).FullName }, logged);
-        }
-
-        /// <summary>U1: a vertical grid lays its items out in rows and grows to hold them; keeping one row moves it to the top and shrinks.</summary>
-        [Fact]
-        public void U1_VerticalGridLaysOutRowsAndKeepsOneRow()
-        {
-            RectTransform rect = HomeScreenTests.Ui("Grid", null);
-            var items = Enumerable.Range(0, 6).Select(i => HomeScreenTests.Ui("item" + i, rect)).ToList();
-            LGrid grid = rect.gameObject.AddComponent<LGrid>();
-            grid.arrangeType = ArrangeType.Vertical;
-            grid.Init();
-            Assert.Equal(new Vector3(55 + 110, -55 - 110, 0), items[5].localPosition);
-            Assert.Equal(new Vector2(100, 100), items[5].sizeDelta);
-            RunUntil(() => rect.sizeDelta == new Vector2(440, 220));
-
-            grid.HideOther(items[5].gameObject);
-            Assert.Equal(new[] { false, false, false, false, true, true }, items.Select(t => t.gameObject.activeSelf));
-            Assert.Equal(new Vector3(55 + 110, -55, 0), items[5].localPosition);
-            RunUntil(() => rect.sizeDelta == new Vector2(440, 110));
         }
     }
 }

@@ -195,7 +195,8 @@ namespace BELREDOR.PictureBooks.UI
                         {
                             if (result == EnumDialogueResult.Close)
                             {
-                                // Confirming the dialog retries the whole second-level load.
+                                // The error dialog's one button (重试) closes it, which retries
+                                // the whole second-level load.
                                 LoadThemeSed();
                             }
                         });

@@ -192,7 +192,8 @@ namespace BELREDOR.PictureBooks.UI
                         {
                             if (result == EnumDialogueResult.Close)
                             {
-                                // Confirming the dialog retries with the same second-level panel.
+                                // The error dialog's one button (重试) closes it, which retries
+                                // with the same second-level panel.
                                 LoadThemeThird(sedContent);
                             }
                         });

@@ -26,8 +26,7 @@ namespace Backend
         public Certification CertifiedMsg { get; set; }
 
         /// <summary>
-        /// The password as the app sent it (Base64 of MD5 for login, reset and change; plain for
-        /// register).
+        /// The password as the app sent it (Base64 of MD5 for register, login, reset and change).
         /// </summary>
         [JsonIgnore]
         public string Password { get; set; }

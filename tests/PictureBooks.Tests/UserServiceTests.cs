@@ -71,7 +71,7 @@ namespace PictureBooks.Tests
             Assert.Equal("abc12345", UserServices.GetUserPwd(user.user_id));
         }
 
-        /// <summary>A3: a code for type 1 registers the phone with its name, once.</summary>
+        /// <summary>A3: a code for type 1 registers the phone with its name and password, once.</summary>
         [Fact]
         public void A3_RegisterOnce()
         {
@@ -84,6 +84,7 @@ namespace PictureBooks.Tests
                 Assert.Equal("小明", Backend.Store.FindUserByPhone(phone).Username);
             }
             Assert.Equal(1003, SendSms(phone, 1));
+            Assert.Equal(phone, PassLogin(phone, "abc12345").phone);
         }
 
         /// <summary>A4: a forgotten password is reset by SMS code in two steps, then signs in.</summary>

@@ -209,8 +209,8 @@ namespace BELREDOR.Service
 			List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>();
 			KeyValuePair<string, string> phoneField = new KeyValuePair<string, string>("phone", phone);
 			KeyValuePair<string, string> nameField = new KeyValuePair<string, string>("name", name);
-			KeyValuePair<string, string> pwdField = new KeyValuePair<string, string>("password", pwd);
-			KeyValuePair<string, string> repwdField = new KeyValuePair<string, string>("password_confirmation", repwd);
+			KeyValuePair<string, string> pwdField = new KeyValuePair<string, string>("password", Encrypt(pwd));
+			KeyValuePair<string, string> repwdField = new KeyValuePair<string, string>("password_confirmation", Encrypt(repwd));
 			KeyValuePair<string, string> codeField = new KeyValuePair<string, string>("code", code);
 			KeyValuePair<string, string> appIdField = new KeyValuePair<string, string>("app_id", Config.APPID.ToString());
 			list.Add(phoneField);

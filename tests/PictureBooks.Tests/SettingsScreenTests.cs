@@ -179,6 +179,25 @@ namespace PictureBooks.Tests
             Assert.False(over.gameObject.activeSelf);
         }
 
+        /// <summary>A start of 7:30 (hours as the picker opens on them, unpadded) after one of 17:30 is saved too.</summary>
+        [Fact]
+        public void Y2_AChangedStartTimeIsSavedThoughTheOldOneEndsWithIt()
+        {
+            SystemServices.SetTimeLock(17, 30, 21, 0);
+            SetSystemDialogue system = OpenSettings();
+            EngineLoop.RunFrame();
+            YSyetemTime time = Singleton<YSyetemTime>.Instance;
+            YTimeControl picker = system.GetComponentInChildren<YTimeControl>();
+            foreach (string hour in new[] { "17", "7" })
+            {
+                picker.monthList[3].GetComponent<Text>().text = hour;
+                picker.dayList[3].GetComponent<Text>().text = "30";
+                time.FirstStartBtnClick();
+                time.MaskClick();
+            }
+            Assert.Equal(new[] { 7, 30 }, SystemServices.GetTimers().Take(2));
+        }
+
         [Fact]
         public void Y3_GateFromSettingsTurnsTheLockOnAndOffAndAWrongAnswerGetsANewQuestion()
         {

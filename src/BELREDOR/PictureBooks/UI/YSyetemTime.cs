@@ -106,8 +106,8 @@ namespace BELREDOR.PictureBooks.UI
         {
 
             // oldStart and oldEnd start empty, so the first call always reaches SetTimeLock. Later
-            // calls reach it only when a value is not contained in the stored string.
-            if (!oldStart.Contains(start) || !oldEnd.Contains(end))
+            // calls reach it only when a value differs from the stored one.
+            if (oldStart != start || oldEnd != end)
             {
                 var strStart = start.Split(':');
                 var strEnd = end.Split(':');

@@ -19,7 +19,7 @@ namespace PictureBooks.Tests
 
         private RectTransform Thumb(int index) => (RectTransform)Strip.GetChild(index);
 
-        /// <summary>R1: a book opens in review with its thumbnails, note and music; a tapped figure plays its sound, a tapped thumbnail opens its page, and leaving goes home.</summary>
+        /// <summary>R1: a book opens in review with its thumbnails, note and music; a tapped figure plays its sound, a tapped thumbnail opens its page, and leaving goes home and stops the music.</summary>
         [Fact]
         public void R1_ReviewShowsTheBookSwitchesPagesPlaysAFigureAndLeavesHome()
         {
@@ -66,6 +66,7 @@ namespace PictureBooks.Tests
 
             Singleton<LReviewpageCtrl>.Instance.Clear();
             RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.Home);
+            Assert.False(SoundManager.IsPlaying(SoundType.Background));
             Assert.Null(CoursewareManager.CurrentCM);
             Assert.Empty(SingletonNotMono<LReviewPageManage>.Instance.all_page_Object_list);
         }

@@ -204,6 +204,7 @@ namespace BELREDOR.PB {
             SingletonNotMono<LReviewThumManage>.Instance.Clear();
             //清除特效
             EffectServices.CloseEffect();
+            SoundManager.Instance.StopAllPlayingSound();
             //清除bundle数据
             SingletonNotMono<LtextureResourePool>.Instance.ClearMemery();
 

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text.Json.Nodes;
 using BELREDOR.Courseware;
 using BELREDOR.Dialogue;
+using BELREDOR.Draw02;
 using BELREDOR.Misc;
 using BELREDOR.Native;
 using BELREDOR.Net.Json;
@@ -741,7 +742,7 @@ namespace PictureBooks.Tests
             return path;
         }
 
-        /// <summary>B10: a photo picked from the album, or taken with the camera, goes into my photos: shown at once, uploaded, then kept on the server; a cancelled pick adds nothing.</summary>
+        /// <summary>B10: a photo picked from the album, or taken with the camera, by the panel's buttons goes into my photos: shown at once, uploaded, then kept on the server; a cancelled pick adds nothing.</summary>
         [Fact]
         public void B10_PickedPhotosAreUploadedToMyPhotos()
         {
@@ -752,7 +753,7 @@ namespace PictureBooks.Tests
             RunUntil(() => Listed(photos));
 
             DevicePhotos.Put(PictureFile(40, 30));
-            PickerManager.Instance.OpenAlbum(photos.AddItem);
+            photos.AlbumBtnClick();
             RunUntil(() => Uploads(userId, 3).Length == 1);
             RunUntil(() => !uploading.activeSelf);
             Transform cell = Cells(photos).Single();
@@ -762,15 +763,15 @@ namespace PictureBooks.Tests
             Assert.StartsWith("http://picturebooks.localhost:", model.url);
 
             DevicePhotos.Put(PictureFile(20, 50));
-            PickerManager.Instance.OpenCamera(photos.AddItem);
+            photos.CameraBtnClick();
             RunUntil(() => Uploads(userId, 3).Length == 2);
-            PickerManager.Instance.OpenAlbum(photos.AddItem);
+            photos.AlbumBtnClick();
             EngineLoop.RunFrames(5);
             Assert.Equal(2, Cells(photos).Length);
             Assert.Equal(2, Uploads(userId, 3).Length);
         }
 
-        /// <summary>B5: a saved doodle is uploaded and heads my doodles at once; a long press offers to delete it and a tap on the offer deletes it here and on the server.</summary>
+        /// <summary>B5: a doodle saved from the graffiti board is uploaded and heads my doodles at once; a long press offers to delete it and a tap on the offer deletes it here and on the server.</summary>
         [Fact]
         public void B5_MyDoodlesSaveAndDelete()
         {
@@ -794,11 +795,12 @@ namespace PictureBooks.Tests
             RunUntil(() => Listed(doodles));
             Assert.Equal(AssetsMenu.LoadAssetsType.GraffitiMaterial, AssetsMenu.loadAssetsType);
 
-            var drawing = new Texture2D(24, 16);
-            doodles.AddItem(drawing);
+            LDrawPiexlRect board = Ui("Draw", canvas, new Vector2(24, 16), typeof(RawImage), typeof(LDrawPiexlRect)).GetComponent<LDrawPiexlRect>();
+            EngineLoop.RunFrame();
+            Singleton<LMainSceenManage>.Instance.GraffitiSave();
             RunUntil(() => Uploads(userId, 4).Length == 1);
             Transform cell = Cells(doodles).Single();
-            Assert.Same(drawing, cell.Find("Picture").GetComponent<RawImage>().texture);
+            Assert.Same(board.Texture, cell.Find("Picture").GetComponent<RawImage>().texture);
             var model = (UserUploadModel)grid.UniRxCategoryAssetModeldDictionary[(RectTransform)cell].model.Value;
             RunUntil(() => model.material_id != 0);
             Assert.Equal(Uploads(userId, 4)[0], (model.material_id, model.url));

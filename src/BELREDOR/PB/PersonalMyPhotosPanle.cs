@@ -367,6 +367,18 @@ namespace BELREDOR.PB
             });
         }
 
+        /// <summary>The album button: the picked photo is uploaded into my photos.</summary>
+        public void AlbumBtnClick()
+        {
+            PickerManager.Instance.OpenAlbum(AddItem);
+        }
+
+        /// <summary>The camera button: the photo taken is uploaded into my photos.</summary>
+        public void CameraBtnClick()
+        {
+            PickerManager.Instance.OpenCamera(AddItem);
+        }
+
         private void EeventTriggter(IReactiveProperty<AssetModel> baseModel, UIBehaviour comment)
         {
             RawImage image = comment.GetComponent<RawImage>();

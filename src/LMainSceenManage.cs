@@ -1,4 +1,3 @@
-using BELREDOR.Draw02;
 using BELREDOR.Misc;
 using BELREDOR.Net.Json;
 using BELREDOR.PB;
@@ -19,15 +18,6 @@ public class LMainSceenManage : Singleton<LMainSceenManage>
     {
         GraffitiLoad = true;
         OMScenesManager.LoadScene(EnumSceneType.Graffiti, LoadSceneMode.Additive);
-    }
-
-    /// <summary>
-    /// The drawing scene's save button: the graffiti board's picture is uploaded into the user's
-    /// doodles.
-    /// </summary>
-    public void GraffitiSave()
-    {
-        FindObjectOfType<PersonalGradditiPanle>().AddItem(FindObjectOfType<LDrawPiexlRect>().Texture);
     }
 
     public void ClipperAddNoose(AssetModel model)

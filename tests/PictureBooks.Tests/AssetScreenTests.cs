@@ -7,6 +7,7 @@ using System.Text.Json.Nodes;
 using BELREDOR.Courseware;
 using BELREDOR.Dialogue;
 using BELREDOR.Draw02;
+using BELREDOR.Graffiti;
 using BELREDOR.Misc;
 using BELREDOR.Native;
 using BELREDOR.Net.Json;
@@ -796,8 +797,14 @@ namespace PictureBooks.Tests
             Assert.Equal(AssetsMenu.LoadAssetsType.GraffitiMaterial, AssetsMenu.loadAssetsType);
 
             LDrawPiexlRect board = Ui("Draw", canvas, new Vector2(24, 16), typeof(RawImage), typeof(LDrawPiexlRect)).GetComponent<LDrawPiexlRect>();
+            var host = new GameObject("Graffiti");
+            LDrawMono mono = host.AddComponent<LDrawMono>();
+            Set(mono, "drawRect", board);
+            LBaseDraw graffiti = host.AddComponent<LBaseDraw>();
+            Set(graffiti, "drawMono", mono);
+            Set(graffiti, "drawRect", board);
             EngineLoop.RunFrame();
-            Singleton<LMainSceenManage>.Instance.GraffitiSave();
+            graffiti.SaveBtnClick();
             RunUntil(() => Uploads(userId, 4).Length == 1);
             Transform cell = Cells(doodles).Single();
             Assert.Same(board.Texture, cell.Find("Picture").GetComponent<RawImage>().texture);

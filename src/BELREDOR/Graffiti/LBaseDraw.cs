@@ -43,5 +43,11 @@ namespace BELREDOR.Graffiti
             drawColor = color;
             Draw.LDrawParameter.LBrushColor = color;
         }
+
+        /// <summary>The board's save button: its picture is uploaded into the user's doodles.</summary>
+        public void SaveBtnClick()
+        {
+            FindObjectOfType<PB.PersonalGradditiPanle>().AddItem(drawRect.Texture);
+        }
     }
 }

@@ -359,11 +359,13 @@ namespace PictureBooks.Tests
             Assert.Equal("new12345", UserServices.GetUserPwd(phone));
         }
 
+        /// <summary>A6: the profile lists the remembered accounts; a tap switches, and deleting the signed-in one signs out and drops its kept password.</summary>
         [Fact]
         public void A6_ProfileListsRememberedAccountsSwitchesAndDeletes()
         {
             string phoneA = NewPhone(), phoneB = NewPhone();
             UserBaseModel a = SignIn(phoneA), b = SignIn(phoneB);
+            GivePassword(phoneA, "abc12345");
             UserServices.InitializeUsers();
             SetPersonDialogue person = Person;
             person.Show();
@@ -381,6 +383,7 @@ namespace PictureBooks.Tests
             headA.DeleteClick();
             Get<UserDeleteDialogue>(EnumDialogue.UserDelete).Operate();
             Assert.False(UserServices.IsLogin);
+            Assert.Null(UserServices.GetUserPwd(phoneA));
             Assert.Equal(new[] { headB }, SetPersonDialogue.userAvatars);
             Assert.Equal(new[] { headB.transform, person.addBtnRect }, person.userContent.Cast<Transform>());
 
@@ -417,6 +420,7 @@ namespace PictureBooks.Tests
             RunUntil(() => home.userAvatar.texture != null);
         }
 
+        /// <summary>A7: the profile shows the server's info and saves the edited fields there; the new name is kept locally too.</summary>
         [Fact]
         public void A7_ProfileShowsTheServerInfoAndSavesEditedFields()
         {
@@ -458,6 +462,8 @@ namespace PictureBooks.Tests
                 return (user.Sex, user.PersonalProfile, user.Birthday, user.Username) == (0, "爱唱歌", birthday, "小画家");
             });
             Assert.False(Part<RectTransform>(age, "mask").gameObject.activeSelf);
+            RunUntil(() => UserServices.CurrentUser.username == "小画家");
+            Assert.Equal("小画家", JsonUtil.JsonToObject<UserBaseModel>(PlayerPrefs.GetString(UserServices.UserId + "base")).username);
         }
     }
 }

@@ -198,7 +198,7 @@ namespace PictureBooks.Tests
 
         private static bool Shown(CategoryThreeItem item) => item.GetComponent<RawImage>().texture != null;
 
-        /// <summary>B1: the material panel opens on the first category of each level; choosing another first level reloads the two below it.</summary>
+        /// <summary>B1: the material panel opens on the first category of each level (loaded once; a parent without any fails); choosing another first level reloads the two below it.</summary>
         [Fact]
         public void B1_CategoryLevelsFollowTheChoice()
         {
@@ -208,6 +208,8 @@ namespace PictureBooks.Tests
             Assert.Equal(new[] { "陆地动物", "海洋动物" }, Names(p.sed.content));
             Assert.Equal(new[] { "小猫", "小狗", "小兔", "大象", "小鸟" }, Names(p.third.content));
             Assert.Equal((1, 11), (ConstValues.SelectedFirstCategoryId, ConstValues.SelectedSecondCategoryId));
+            Assert.Equal((EnumLoadState.More, 5), Call<EnumLoadState, int>(cb => AssetsManager.LoadCategory(EnumAssetType.Category, 3, cb, 11)));
+            Assert.Equal((EnumLoadState.Fail, 0), Call<EnumLoadState, int>(cb => AssetsManager.LoadCategory(EnumAssetType.Category, 3, cb, 999)));
 
             Transform page = OpenPage(113);
             AssetPanel();
@@ -470,7 +472,7 @@ namespace PictureBooks.Tests
         private static string[] BackgroundNames(ThemePanels p) =>
             p.fourth.content.Cast<Transform>().Select(t => t.GetComponent<YBgThirdTypeItem>().themeModel.name).ToArray();
 
-        /// <summary>B2: the theme scene opens on the first theme of each level with its backgrounds; a background starts a new book on it, once however often it is tapped.</summary>
+        /// <summary>B2: the theme scene opens on the first theme of each level with its backgrounds (the theme's colours load too); a background starts a new book on it, once however often it is tapped.</summary>
         [Fact]
         public void B2_ThemeScenePicksABackgroundForANewBook()
         {
@@ -483,6 +485,8 @@ namespace PictureBooks.Tests
             Assert.Equal(new[] { "森林", "城堡" }, Names(p.third.content));
             Assert.Equal(new[] { "森林早晨", "森林夜晚", "森林秋天" }, BackgroundNames(p));
             Assert.Equal((1001, 1011, 1111), (ConstValues.SelectedFirstThemeId, ConstValues.SelectedSecThemeId, ConstValues.SelectedThirdThemeId));
+            Assert.Equal((EnumLoadState.OK, 2), Call<EnumLoadState, int>(cb => AssetsManager.LoadThemeColor(1111, cb)));
+            Assert.Equal("#FF8C5AFF", AssetsManager.GetThemeColor(1111).data[1].bottom_color_value);
 
             p.third.content.GetChild(1).GetComponent<Toggle>().isOn = true;
             RunUntil(() => BackgroundNames(p).SequenceEqual(new[] { "城堡" }));
@@ -819,7 +823,7 @@ namespace PictureBooks.Tests
             RunUntil(() => Cells(doodles).Length == 0);
         }
 
-        /// <summary>B6: the related-assets panel lists the other materials of a material's category, keeps them for the same one, and a tap places one.</summary>
+        /// <summary>B6: the related-assets panel lists the other materials of a material's category, keeps them for the same one, and a tap places one; a material without any is reported.</summary>
         [Fact]
         public void B6_RelatedAssetsOfAMaterial()
         {
@@ -841,6 +845,7 @@ namespace PictureBooks.Tests
             Assert.Equal(first, Tiles(content));
             related.ActiveRelatedAsset(121);
             RunUntil(() => Tiles(content).Length == 1 && Tiles(content)[0].texture != null);
+            Assert.Equal("Data is Null", Error<List<CategoryAssetModel>>((ok, err) => AssetsManager.GetReationCategory(999999, ok, err)));
 
             Transform page = OpenPage(122);
             AssetPanel();

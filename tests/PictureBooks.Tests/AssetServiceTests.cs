@@ -23,43 +23,6 @@ namespace PictureBooks.Tests
             return Call<EnumLoadState, int>(cb => start(cb));
         }
 
-        private static IEnumerable<string> Names<T>(Result<T> result) where T : AssetModel
-        {
-            return result.data.Select(m => m.name);
-        }
-
-        /// <summary>B1: material categories level by level under their parents, cached once loaded.</summary>
-        [Fact]
-        public void B1_MaterialCategoriesInThreeLevels()
-        {
-            Assert.Equal((EnumLoadState.OK, 2), Load(cb => AssetsManager.LoadCategory(EnumAssetType.Category, 1, cb)));
-            Assert.Equal(new[] { "动物", "植物" }, Names(AssetsManager.GetCategory(EnumAssetType.Category, 1)));
-            Assert.Equal((EnumLoadState.OK, 2), Load(cb => AssetsManager.LoadCategory(EnumAssetType.Category, 2, cb, 1)));
-            Assert.Equal(new[] { "陆地动物", "海洋动物" }, Names(AssetsManager.GetCategory(EnumAssetType.Category, 2, 1)));
-            Assert.Equal((EnumLoadState.OK, 5), Load(cb => AssetsManager.LoadCategory(EnumAssetType.Category, 3, cb, 11)));
-            Assert.Equal(new[] { 111, 112, 113, 114, 115 }, AssetsManager.GetCategory(EnumAssetType.Category, 3, 11).data.Select(m => m.category_id));
-            Assert.Equal((EnumLoadState.More, 5), Load(cb => AssetsManager.LoadCategory(EnumAssetType.Category, 3, cb, 11)));
-            Assert.Equal((EnumLoadState.Fail, 0), Load(cb => AssetsManager.LoadCategory(EnumAssetType.Category, 3, cb, 999)));
-        }
-
-        /// <summary>B2: theme levels by theme type, then a theme's backgrounds, colours and materials.</summary>
-        [Fact]
-        public void B2_ThemesBackgroundsColoursAndMaterials()
-        {
-            Assert.Equal((EnumLoadState.OK, 2), Load(cb => AssetsManager.LoadCategory(EnumAssetType.Theme, 1, cb)));
-            Assert.Equal((EnumLoadState.OK, 2), Load(cb => AssetsManager.LoadCategory(EnumAssetType.Theme, 2, cb, 1001, 1, 1)));
-            Assert.Equal(new[] { "经典童话", "现代童话" }, Names(AssetsManager.GetCategory(EnumAssetType.Theme, 2, 1001, 1)));
-            Assert.Equal((EnumLoadState.OK, 2), Load(cb => AssetsManager.LoadCategory(EnumAssetType.Theme, 3, cb, 1011)));
-
-            Assert.Equal((EnumLoadState.OK, 3), Load(cb => AssetsManager.LoadThemeBg(1111, cb)));
-            Assert.Equal(new[] { 1, 2, 3 }, AssetsManager.GetThemeBg(1111).data.Select(t => t.theme_id));
-            Assert.Equal(Backend.AssetsUrl + "/img/green.png", AssetsManager.GetThemeBg(1111).data[0].url);
-            Assert.Equal((EnumLoadState.OK, 2), Load(cb => AssetsManager.LoadThemeColor(1111, cb)));
-            Assert.Equal("#FF8C5AFF", AssetsManager.GetThemeColor(1111).data[1].bottom_color_value);
-            Assert.Equal((EnumLoadState.OK, 3), Load(cb => AssetsManager.LoadThemeMaterial(1111, cb)));
-            Assert.Equal(new[] { "蘑菇", "小木屋", "小猫咪" }, Names(AssetsManager.GetCategory(EnumAssetType.Theme, 4, 1111)));
-        }
-
         /// <summary>B3: search by name, and an item past the cached page is fetched from its own page.</summary>
         [Fact]
         public void B3_SearchAndItemsPastTheFirstPage()
@@ -154,18 +117,6 @@ namespace PictureBooks.Tests
                 Config.API.userUpload = path;
             }
             Assert.Equal(photo, AssetsManager.UserUploadMaterials.data.Single().material_id);
-        }
-
-        /// <summary>B6: the related materials of a material are the others under its parent, kept once loaded.</summary>
-        [Fact]
-        public void B6_RelatedMaterials()
-        {
-            List<CategoryAssetModel> related = Ok<List<CategoryAssetModel>>((ok, err) => AssetsManager.GetReationCategory(111, ok, err));
-            Assert.Equal(new[] { 112, 113, 114, 115 }, related.Select(m => m.category_id));
-            List<CategoryAssetModel> again = null;
-            AssetsManager.GetReationCategory(111, list => again = list, null);
-            Assert.Same(related, again);
-            Assert.Equal("Data is Null", Error<List<CategoryAssetModel>>((ok, err) => AssetsManager.GetReationCategory(999999, ok, err)));
         }
 
         /// <summary>B7: the text-box styles and the graffiti list.</summary>

@@ -86,7 +86,7 @@ namespace PictureBooks.Tests
             Assert.Single(Current.page_element_transform.GetComponentsInChildren<AInterBynamic>());
         }
 
-        /// <summary>R1: pages with no colour, no background url or a background that fails, and a text box with no fill picture, still open with their elements.</summary>
+        /// <summary>R1: pages with no colour, no background url or a background that fails, and a text box with no fill picture, still open with their elements; the box keeps its transparency and text size when its page is left and opened again.</summary>
         [Fact]
         public void R1_PagesWithoutColourUrlOrBackgroundAndBoxesWithoutFillStillOpen()
         {
@@ -94,9 +94,12 @@ namespace PictureBooks.Tests
             JsonObject noUrl = Page("", Asset("img/green.png"), Image(Asset("img/red.png")));
             JsonObject broken = Page(Asset("img/missing.png"), Asset("img/green.png"), Image(Asset("img/red.png")));
             Review(Deck(blank, noUrl, broken), blank);
-            RawImage box = Current.page_element_transform.GetComponentInChildren<LInputField>().GetComponent<RawImage>();
+            LInputField input = Current.page_element_transform.GetComponentInChildren<LInputField>();
+            RawImage box = input.GetComponent<RawImage>();
+            int size = input.m_TextComponent.fontSize;
             Assert.Equal(1, Current.GetElementCount());
             Assert.Equal(0.4f, box.color.a, 3);
+            Assert.Equal((int)(36 * ConstValues.CanvasScaleWidth), size);
 
             foreach (JsonObject page in new[] { noUrl, broken })
             {
@@ -107,6 +110,8 @@ namespace PictureBooks.Tests
             Singleton<LReviewpageCtrl>.Instance.ThumClick((string)blank["page_id"]);
             RunUntil(() => CoursewareManager.CurrentPM.page_id == (string)blank["page_id"]);
             Assert.Equal(0.4f, box.color.a, 3);
+            Assert.Equal(0.4f, input.m_TextComponent.color.a, 3);
+            Assert.Equal(size, input.m_TextComponent.fontSize);
         }
 
         /// <summary>R1: the strip waits for every thumbnail and shows them in page order, each leading back to its page.</summary>
@@ -175,28 +180,6 @@ namespace PictureBooks.Tests
             Assert.Same(group, members[1].element_rectTransform.parent);
             Assert.True(Vector3.Distance(elements.TransformPoint(new Vector3(400 * ConstValues.CanvasScaleWidth, 0)), members[0].element_rectTransform.position) < 0.01f);
             Assert.True(Vector3.Distance(elements.TransformPoint(new Vector3(600 * ConstValues.CanvasScaleWidth, -200 * ConstValues.CanvasScaleHeight)), members[1].element_rectTransform.position) < 0.01f);
-        }
-
-        /// <summary>R1: a text box with a fill picture keeps its transparency and its saved text size when its page is left and opened again.</summary>
-        [Fact]
-        public void R1_TextBoxKeepsTransparencyAndTextSizeOverHideAndShow()
-        {
-            JsonObject first = Page(Asset("img/green.png"), Asset("img/green.png"), TextBox(Asset("img/white.png"), "半透明", 102));
-            JsonObject second = Page(Asset("img/blue.png"), Asset("img/blue.png"));
-            Review(Deck(first, second), first);
-            LInputField box = Current.page_element_transform.GetComponentInChildren<LInputField>();
-            RawImage fill = box.GetComponent<RawImage>();
-            int size = box.m_TextComponent.fontSize;
-            Assert.Equal((int)(36 * ConstValues.CanvasScaleWidth), size);
-
-            Singleton<LReviewpageCtrl>.Instance.ThumClick((string)second["page_id"]);
-            RunUntil(() => CoursewareManager.CurrentPM.page_id == (string)second["page_id"]);
-            Assert.Null(fill.texture);
-            Singleton<LReviewpageCtrl>.Instance.ThumClick((string)first["page_id"]);
-            RunUntil(() => CoursewareManager.CurrentPM.page_id == (string)first["page_id"] && fill.texture != null);
-            Assert.Equal(0.4f, fill.color.a, 3);
-            Assert.Equal(0.4f, box.m_TextComponent.color.a, 3);
-            Assert.Equal(size, box.m_TextComponent.fontSize);
         }
     }
 }

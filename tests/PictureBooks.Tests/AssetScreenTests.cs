@@ -56,13 +56,6 @@ namespace PictureBooks.Tests
             typeof(CoursewareManager).GetField(nameof(CoursewareManager.OnOpenedCourseware), BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
-        /// <summary>Sets a field the scene or prefab would have wired, public or [SerializeField].</summary>
-        internal static T Wire<T>(T target, string field, object value)
-        {
-            Set(target, field, value);
-            return target;
-        }
-
         /// <summary>A scroll view of the size; its content hangs from its top left corner.</summary>
         private static ScrollRect Scroll(string name, Transform parent, Vector2 size, out RectTransform content)
         {
@@ -80,8 +73,8 @@ namespace PictureBooks.Tests
             RectTransform tile = Ui("Asset_Type", null, typeof(Toggle), typeof(Image));
             YBgSedTypeItem item = tile.gameObject.AddComponent<YBgSedTypeItem>();
             item.toggle = tile.GetComponent<Toggle>();
-            Wire(item, "text", Ui("Text", tile, typeof(Text)).GetComponent<Text>());
-            Wire(item, "itemImage", tile.GetComponent<Image>());
+            Set(item, "text", Ui("Text", tile, typeof(Text)).GetComponent<Text>());
+            Set(item, "itemImage", tile.GetComponent<Image>());
             Resources.Provide("Prefabs/Theme/Asset_Type", tile.gameObject);
         }
 
@@ -90,8 +83,8 @@ namespace PictureBooks.Tests
         {
             RectTransform tile = Ui("Asset_ThirdContent", null, new Vector2(128, 128), typeof(RawImage), typeof(CategoryThreeItemTrigger));
             CategoryThreeItem item = tile.gameObject.AddComponent<CategoryThreeItem>();
-            Wire(item, "rawImage", tile.GetComponent<RawImage>());
-            Wire(item, "trigger", tile.GetComponent<CategoryThreeItemTrigger>());
+            Set(item, "rawImage", tile.GetComponent<RawImage>());
+            Set(item, "trigger", tile.GetComponent<CategoryThreeItemTrigger>());
             item.nameText = Ui("Name", tile, typeof(Text)).GetComponent<Text>();
             RectTransform pop = Ui("Collect", tile, typeof(RawImage), typeof(Asset_Collect));
             item.asset_Collect = pop.GetComponent<Asset_Collect>();
@@ -129,16 +122,16 @@ namespace PictureBooks.Tests
             (p.sed.scrollRect, p.sed.content) = (sedScroll, sedContent);
             (p.third.scrollRect, p.third.content) = (thirdScroll, thirdContent);
             p.third.parent = thirdParent;
-            Wire(p.first, "parentPanel", firstParent);
-            Wire(p.first, "sedParent", sedParent);
-            Wire(p.first, "sedContent", p.sed);
-            Wire(p.sed, "categoryPanel", panel);
-            Wire(p.sed, "firstParent", firstParent);
-            Wire(p.sed, "sedParent", sedParent);
-            Wire(p.sed, "thirdParent", thirdParent);
-            Wire(p.sed, "firstContent", p.first);
+            Set(p.first, "parentPanel", firstParent);
+            Set(p.first, "sedParent", sedParent);
+            Set(p.first, "sedContent", p.sed);
+            Set(p.sed, "categoryPanel", panel);
+            Set(p.sed, "firstParent", firstParent);
+            Set(p.sed, "sedParent", sedParent);
+            Set(p.sed, "thirdParent", thirdParent);
+            Set(p.sed, "firstContent", p.first);
             p.sed.thirdContent = p.third;
-            Wire(p.third, "categoryDrag", thirdParent.gameObject.AddComponent<CategoryDrag>());
+            Set(p.third, "categoryDrag", thirdParent.gameObject.AddComponent<CategoryDrag>());
             return p;
         }
 
@@ -189,9 +182,9 @@ namespace PictureBooks.Tests
             RectTransform rect = Ui("ThemePanelManagel", null);
             rect.gameObject.SetActive(false);
             MiddleManage panel = rect.gameObject.AddComponent<MiddleManage>();
-            Wire(panel, "paneBtnList", new List<Toggle> { Ui("Tab", rect, typeof(Toggle)).GetComponent<Toggle>() });
-            Wire(panel, "maskTransform", Ui("Mask", rect));
-            Wire(panel, "selecTransform", Ui("Bar", rect));
+            Set(panel, "paneBtnList", new List<Toggle> { Ui("Tab", rect, typeof(Toggle)).GetComponent<Toggle>() });
+            Set(panel, "maskTransform", Ui("Mask", rect));
+            Set(panel, "selecTransform", Ui("Bar", rect));
             rect.gameObject.SetActive(true);
             return panel;
         }
@@ -298,17 +291,17 @@ namespace PictureBooks.Tests
             mask.GetComponent<ScrollRect>().content = content;
             RectTransform entry = Ui("Entry", null, new Vector2(180, 60), typeof(Image), typeof(Button));
             Ui("Text", entry, typeof(Text));
-            Wire(content.gameObject.AddComponent<LMenulayout>(), "itemPrefab", Template(entry));
+            Set(content.gameObject.AddComponent<LMenulayout>(), "itemPrefab", Template(entry));
             RectTransform button = Ui("More", section, typeof(Image), typeof(Button));
             Ui("Text", button, typeof(Text));
             bool first = level == "First";
-            Wire(menu, first ? "firstlayout" : "Secondlayout", content.GetComponent<LMenulayout>());
-            Wire(menu, first ? "maskFirstRectTransform" : "maskSecondRectTransform", mask);
-            Wire(menu, first ? "conentFirstRectTransform" : "conentSecondRectTransform", content);
-            Wire(menu, first ? "firstRectTransform" : "SecondRectTransform", section);
-            Wire(menu, first ? "firstButton" : "SecondButton", button.GetComponent<Button>());
-            Wire(menu, first ? "firstButtonSprite" : "SecondButtonSprite", Ui("Arrow", button));
-            Wire(menu, first ? "firstHideSize" : "secondHideSize", 60f);
+            Set(menu, first ? "firstlayout" : "Secondlayout", content.GetComponent<LMenulayout>());
+            Set(menu, first ? "maskFirstRectTransform" : "maskSecondRectTransform", mask);
+            Set(menu, first ? "conentFirstRectTransform" : "conentSecondRectTransform", content);
+            Set(menu, first ? "firstRectTransform" : "SecondRectTransform", section);
+            Set(menu, first ? "firstButton" : "SecondButton", button.GetComponent<Button>());
+            Set(menu, first ? "firstButtonSprite" : "SecondButtonSprite", Ui("Arrow", button));
+            Set(menu, first ? "firstHideSize" : "secondHideSize", 60f);
         }
 
         /// <summary>
@@ -325,20 +318,20 @@ namespace PictureBooks.Tests
             RectTransform third = Ui("Third", root, new Vector2(800, 700));
             ScrollRect scroll = Scroll("Mask", third, new Vector2(800, 700), out RectTransform content);
             LLoopCreatGameObject grid = content.gameObject.AddComponent<LLoopCreatGameObject>();
-            Wire(grid, "itemPrefab", Cell());
-            Wire(menu, "loopCreatGameObject", grid);
-            Wire(menu, "ThirdRectTransform", third);
-            Wire(menu, "maskThirdRectTransform", (RectTransform)scroll.transform);
-            Wire(menu, "LongImageProfable", Overlay());
+            Set(grid, "itemPrefab", Cell());
+            Set(menu, "loopCreatGameObject", grid);
+            Set(menu, "ThirdRectTransform", third);
+            Set(menu, "maskThirdRectTransform", (RectTransform)scroll.transform);
+            Set(menu, "LongImageProfable", Overlay());
             return menu;
         }
 
         private static LClassifLoad CategorySidePanel()
         {
             LClassifLoad menu = SidePanel<LClassifLoad>();
-            Wire(menu, "classifStyleToggle", Tab(menu.transform));
-            Wire(menu, "secondScroll", menu.transform.Find("Second/Mask").GetComponent<ScrollRect>());
-            Wire(menu, "parentRect", (RectTransform)menu.transform);
+            Set(menu, "classifStyleToggle", Tab(menu.transform));
+            Set(menu, "secondScroll", menu.transform.Find("Second/Mask").GetComponent<ScrollRect>());
+            Set(menu, "parentRect", (RectTransform)menu.transform);
             menu.gameObject.SetActive(true);
             return menu;
         }
@@ -417,13 +410,13 @@ namespace PictureBooks.Tests
         {
             ProvideTypeTile();
             RectTransform tab = Ui("Asset_FirstTheme", null, typeof(Toggle));
-            Wire(tab.gameObject.AddComponent<YBgFirstTheme>(), "text", Ui("Text", tab, typeof(Text)).GetComponent<Text>());
+            Set(tab.gameObject.AddComponent<YBgFirstTheme>(), "text", Ui("Text", tab, typeof(Text)).GetComponent<Text>());
             Resources.Provide("Prefabs/Theme/Asset_FirstTheme", tab.gameObject);
             RectTransform bg = Ui("Asset_Bg", null, new Vector2(300, 200), typeof(FilletImage));
             YBgThirdTypeItem bgItem = bg.gameObject.AddComponent<YBgThirdTypeItem>();
             bgItem.rawImage = bg.GetComponent<FilletImage>();
             bgItem.themeName = Ui("Name", bg, typeof(Text)).GetComponent<Text>();
-            Wire(bgItem, "loading", Ui("Loading", bg).gameObject);
+            Set(bgItem, "loading", Ui("Loading", bg).gameObject);
             Resources.Provide("Prefabs/Theme/Asset_Bg", bg.gameObject);
 
             RectTransform panel = Ui("Theme", Ui("Canvas", null, typeof(Canvas)), new Vector2(1000, 1400));
@@ -441,16 +434,16 @@ namespace PictureBooks.Tests
             (p.third.scrollRect, p.third.content) = (thirdScroll, thirdContent);
             p.fourth = fourthScroll.gameObject.AddComponent<YAssetFourthContent>();
             (p.fourth.scrollRect, p.fourth.content) = (fourthScroll, fourthContent);
-            Wire(p.first, "sedContent", p.sed);
+            Set(p.first, "sedContent", p.sed);
             p.sed.thirdParent = (RectTransform)thirdScroll.transform;
             p.sed.thirdContent = p.third;
-            Wire(p.third, "themePanel", panel);
-            Wire(p.third, "typeRect", types);
-            Wire(p.third, "sedContent", (RectTransform)sedScroll.transform);
-            Wire(p.third, "thirdContent", (RectTransform)thirdScroll.transform);
-            Wire(p.third, "fourthParent", (RectTransform)fourthScroll.transform);
+            Set(p.third, "themePanel", panel);
+            Set(p.third, "typeRect", types);
+            Set(p.third, "sedContent", (RectTransform)sedScroll.transform);
+            Set(p.third, "thirdContent", (RectTransform)thirdScroll.transform);
+            Set(p.third, "fourthParent", (RectTransform)fourthScroll.transform);
             p.third.fourthContent = p.fourth;
-            Wire(p.third, "sed", p.sed);
+            Set(p.third, "sed", p.sed);
             types.gameObject.SetActive(true);
             return p;
         }
@@ -461,10 +454,10 @@ namespace PictureBooks.Tests
             RectTransform dialog = Ui("LoadingScene", null, new Vector2(Screen.width, Screen.height));
             LoadingScene loading = dialog.gameObject.AddComponent<LoadingScene>();
             RectTransform image = Ui("Image", dialog, typeof(RawImage));
-            Wire(loading, "rawImage", image.GetComponent<RawImage>());
-            Wire(loading, "rect", image);
-            Wire(loading, "longIng", Ui("Loading", dialog).gameObject);
-            Wire(loading, "selfRectTransform", dialog);
+            Set(loading, "rawImage", image.GetComponent<RawImage>());
+            Set(loading, "rect", image);
+            Set(loading, "longIng", Ui("Loading", dialog).gameObject);
+            Set(loading, "selfRectTransform", dialog);
             dialog.gameObject.SetActive(false);
             Resources.Provide("Prefabs/Dialogues/LoadingScene", dialog.gameObject);
         }
@@ -518,9 +511,9 @@ namespace PictureBooks.Tests
             Player.Program.Start();
             RunUntil(() => AssetsManager.GetCategory(EnumAssetType.Theme, 1)?.data.Count == 2);
             LFairyTaleLoad menu = SidePanel<LFairyTaleLoad>();
-            Wire(menu, "themeStyleToggle", Tab(menu.transform));
+            Set(menu, "themeStyleToggle", Tab(menu.transform));
             Text style = Ui("Style", menu.transform, typeof(Text)).GetComponent<Text>();
-            Wire(menu, "themeStyleText", style);
+            Set(menu, "themeStyleText", style);
             menu.gameObject.SetActive(true);
             RunUntil(() => CellNames(menu).Length == 3 && Cells(menu).All(Drawn));
             Assert.Equal("童话", style.text);
@@ -540,9 +533,9 @@ namespace PictureBooks.Tests
             RectTransform bar = Ui("Assets", parent, new Vector2(1600, 200));
             bar.gameObject.SetActive(false);
             AssetsMenu menu = bar.gameObject.AddComponent<AssetsMenu>();
-            Wire(menu, "scrollRect", Scroll("Scroll", bar, new Vector2(1600, 200), out content));
-            Wire(menu, "content", content);
-            Wire(menu, "assetItemPrefab", Template(Ui("AssetItem", null, new Vector2(128, 128), typeof(RawImage), typeof(AssetItem))));
+            Set(menu, "scrollRect", Scroll("Scroll", bar, new Vector2(1600, 200), out content));
+            Set(menu, "content", content);
+            Set(menu, "assetItemPrefab", Template(Ui("AssetItem", null, new Vector2(128, 128), typeof(RawImage), typeof(AssetItem))));
             bar.gameObject.SetActive(true);
             return menu;
         }
@@ -557,8 +550,8 @@ namespace PictureBooks.Tests
             RectTransform canvas = Ui("Canvas", null, typeof(Canvas));
             AssetsMenu menu = AssetBar(canvas, out RectTransform content);
             RectTransform notice = Ui("Recording", canvas, typeof(SoundRecordUI));
-            Wire(notice.GetComponent<SoundRecordUI>(), "panel", Ui("Panel", notice).gameObject);
-            Wire(notice.GetComponent<SoundRecordUI>(), "hintText", Ui("Text", notice, typeof(Text)).GetComponent<Text>());
+            Set(notice.GetComponent<SoundRecordUI>(), "panel", Ui("Panel", notice).gameObject);
+            Set(notice.GetComponent<SoundRecordUI>(), "hintText", Ui("Text", notice, typeof(Text)).GetComponent<Text>());
             RectTransform bar = Ui("Search", canvas, new Vector2(600, 100));
             RVoiceSearchControl search = Ui("Voice", bar, typeof(Image)).gameObject.AddComponent<RVoiceSearchControl>();
             search.assetsMenu = menu;
@@ -601,8 +594,8 @@ namespace PictureBooks.Tests
             RectTransform rect = Ui("Collection", Ui("Canvas", null, typeof(Canvas)), new Vector2(1000, 700));
             rect.gameObject.SetActive(false);
             RPersonalAssetsMenu personal = rect.gameObject.AddComponent<RPersonalAssetsMenu>();
-            Wire(personal, "scrollRect", Scroll("Scroll", rect, new Vector2(1000, 700), out RectTransform content));
-            Wire(personal, "content", content);
+            Set(personal, "scrollRect", Scroll("Scroll", rect, new Vector2(1000, 700), out RectTransform content));
+            Set(personal, "content", content);
             rect.gameObject.SetActive(true);
             return personal;
         }
@@ -672,22 +665,23 @@ namespace PictureBooks.Tests
             RectTransform menuRect = Ui("LongMenu", canvas);
             menuRect.gameObject.SetActive(false);
             longMenu = menuRect.gameObject.AddComponent<LLongGameObject>();
-            Wire(longMenu, "menu", Ui("Menu", menuRect)).transform.Find("Menu").gameObject.SetActive(false);
-            Wire(longMenu, "deleteButton", Ui("Delete", menuRect, typeof(Image), typeof(Button)).GetComponent<Button>());
-            Wire(longMenu, "modifyButton", Ui("Modify", menuRect, typeof(Image), typeof(Button)).GetComponent<Button>());
+            Set(longMenu, "menu", Ui("Menu", menuRect));
+            longMenu.transform.Find("Menu").gameObject.SetActive(false);
+            Set(longMenu, "deleteButton", Ui("Delete", menuRect, typeof(Image), typeof(Button)).GetComponent<Button>());
+            Set(longMenu, "modifyButton", Ui("Modify", menuRect, typeof(Image), typeof(Button)).GetComponent<Button>());
             menuRect.gameObject.SetActive(true);
 
             RectTransform rect = Ui("Photos", canvas, new Vector2(800, 700));
             rect.gameObject.SetActive(false);
             PersonalMyPhotosPanle photos = rect.gameObject.AddComponent<PersonalMyPhotosPanle>();
-            Wire(photos, "myPhoToggle", Tab(canvas));
+            Set(photos, "myPhoToggle", Tab(canvas));
             Scroll("Scroll", rect, new Vector2(800, 700), out RectTransform content);
             LLoopCreatGameObject grid = content.gameObject.AddComponent<LLoopCreatGameObject>();
-            Wire(grid, "itemPrefab", Cell());
-            Wire(photos, "loopCreatGameObject", grid);
-            Wire(photos, "LongImageProfable", Overlay());
-            Wire(photos, "userUploadingIcon", Ui("Uploading", rect));
-            Wire(photos, "selecTransform", Ui("Selected", rect));
+            Set(grid, "itemPrefab", Cell());
+            Set(photos, "loopCreatGameObject", grid);
+            Set(photos, "LongImageProfable", Overlay());
+            Set(photos, "userUploadingIcon", Ui("Uploading", rect));
+            Set(photos, "selecTransform", Ui("Selected", rect));
             rect.gameObject.SetActive(true);
             return photos;
         }
@@ -786,27 +780,22 @@ namespace PictureBooks.Tests
             RectTransform rect = Ui("Doodles", canvas, new Vector2(800, 700));
             rect.gameObject.SetActive(false);
             PersonalGradditiPanle doodles = rect.gameObject.AddComponent<PersonalGradditiPanle>();
-            Wire(doodles, "personalStyleToggle", Tab(canvas));
-            Wire(doodles, "NotpersonalToggle", new List<Toggle>());
-            Wire(doodles, "personalBtnList", new List<Toggle> { Tab(canvas), Tab(canvas), Tab(canvas) });
-            Wire(doodles, "personaGameObject", Ui("Personal", canvas).gameObject);
-            Wire(doodles, "middManage", AssetPanel());
+            Set(doodles, "personalStyleToggle", Tab(canvas));
+            Set(doodles, "NotpersonalToggle", new List<Toggle>());
+            Set(doodles, "personalBtnList", new List<Toggle> { Tab(canvas), Tab(canvas), Tab(canvas) });
+            Set(doodles, "personaGameObject", Ui("Personal", canvas).gameObject);
+            Set(doodles, "middManage", AssetPanel());
             Scroll("Scroll", rect, new Vector2(800, 700), out RectTransform content);
             LLoopCreatGameObject grid = content.gameObject.AddComponent<LLoopCreatGameObject>();
-            Wire(grid, "itemPrefab", Cell());
-            Wire(doodles, "loopCreatGameObject", grid);
-            Wire(doodles, "LongImageProfable", Overlay());
+            Set(grid, "itemPrefab", Cell());
+            Set(doodles, "loopCreatGameObject", grid);
+            Set(doodles, "LongImageProfable", Overlay());
             rect.gameObject.SetActive(true);
             RunUntil(() => Listed(doodles));
             Assert.Equal(AssetsMenu.LoadAssetsType.GraffitiMaterial, AssetsMenu.loadAssetsType);
 
             LDrawPiexlRect board = Ui("Draw", canvas, new Vector2(24, 16), typeof(RawImage), typeof(LDrawPiexlRect)).GetComponent<LDrawPiexlRect>();
-            var host = new GameObject("Graffiti");
-            LDrawMono mono = host.AddComponent<LDrawMono>();
-            Set(mono, "drawRect", board);
-            LBaseDraw graffiti = host.AddComponent<LBaseDraw>();
-            Set(graffiti, "drawMono", mono);
-            Set(graffiti, "drawRect", board);
+            LBaseDraw graffiti = GraffitiBoard(board);
             EngineLoop.RunFrame();
             graffiti.SaveBtnClick();
             RunUntil(() => Uploads(userId, 4).Length == 1);
@@ -832,8 +821,8 @@ namespace PictureBooks.Tests
             RectTransform rect = Ui("Related", Ui("Canvas", null, typeof(Canvas)), new Vector2(1600, 200));
             rect.gameObject.SetActive(false);
             RelateAssetMenu related = rect.gameObject.AddComponent<RelateAssetMenu>();
-            Wire(related, "scrollRect", Scroll("Scroll", rect, new Vector2(1600, 200), out RectTransform content));
-            Wire(related, "content", content);
+            Set(related, "scrollRect", Scroll("Scroll", rect, new Vector2(1600, 200), out RectTransform content));
+            Set(related, "content", content);
             rect.gameObject.SetActive(true);
             Assert.Same(related, RelateAssetMenu.Instance);
 

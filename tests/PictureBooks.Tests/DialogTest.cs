@@ -4,7 +4,6 @@ using BELREDOR.Misc;
 using BELREDOR.PB;
 using BELREDOR.PictureBooks.UI;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -17,22 +16,6 @@ namespace PictureBooks.Tests
     /// </summary>
     public abstract class DialogTest : ServiceTest
     {
-        /// <summary>A UI part of type C under parent, named name.</summary>
-        protected static C Ui<C>(Component parent, string name = null) where C : Component
-        {
-            C part = DialogueTests.Ui<C>(parent.transform);
-            part.name = name ?? typeof(C).Name;
-            return part;
-        }
-
-        /// <summary>A UI part under owner named after its field and set on it.</summary>
-        protected static C Wire<C>(Component owner, string field) where C : Component
-        {
-            C part = Ui<C>(owner, field);
-            Set(owner, field, part);
-            return part;
-        }
-
         /// <summary>A button set on its field, with the label its code reads from child 0.</summary>
         protected static Button WireButton(Component owner, string field)
         {
@@ -59,29 +42,6 @@ namespace PictureBooks.Tests
             owner.GetComponentsInChildren<C>(true).First(c => c.name == name);
 
         protected static string Label(Component owner, string button) => Part<Button>(owner, button).transform.GetChild(0).GetComponent<Text>().text;
-
-        /// <summary>A picker column named after its value, rows "1" to "7" (row 4 in the middle), with its drag handler.</summary>
-        protected static void Column(YTimeControl control, string name)
-        {
-            RectTransform column = Ui<RectTransform>(control, name);
-            for (int row = 1; row <= 7; row++)
-            {
-                Ui<Text>(column, row.ToString());
-            }
-            Set(control, name.ToLowerInvariant(), column.gameObject);
-            Set(column.gameObject.AddComponent<YTimeMove>(), "timeControl", control);
-        }
-
-        /// <summary>Drags a picker column down by one step, which goes back one value.</summary>
-        protected internal static void DragDown(YTimeMove column)
-        {
-            var data = new PointerEventData(null);
-            Input.SetMousePosition(new Vector2(100, 500));
-            column.OnPointerDown(data);
-            Input.SetMousePosition(new Vector2(100, 488));
-            column.OnDrag(data);
-            column.OnPointerUp(data);
-        }
 
         /// <summary>The notice dialog (UserRecommend) that screens show their messages in.</summary>
         protected static void ProvideNotice()

@@ -12,15 +12,6 @@ namespace PictureBooks.Tests
 {
     public class DialogueTests : AppTest
     {
-        /// <summary>A UI object with component T, under parent.</summary>
-        internal static T Ui<T>(Transform parent = null) where T : Component
-        {
-            var go = new GameObject(typeof(T).Name, typeof(RectTransform));
-            go.transform.SetParent(parent);
-            T c = go.GetComponent<T>();
-            return c != null ? c : go.AddComponent<T>();
-        }
-
         /// <summary>A first-commit dialog put on the dialog canvas in code, hidden as a loaded prefab would wait.</summary>
         internal static T Dialog<T>() where T : Dialogue
         {

@@ -1,7 +1,6 @@
 using System.Reflection;
 using BELREDOR.Draw;
 using BELREDOR.Draw02;
-using BELREDOR.Graffiti;
 using BELREDOR.PictureBooks.UI;
 using BELREDOR.UI;
 using UnityEngine;
@@ -23,12 +22,7 @@ namespace PictureBooks.Tests
             Screen.SetResolution(400, 200, true);
             RawImage board = Surface(new Vector2(200, 100));
             LDrawPiexlRect canvas = board.gameObject.AddComponent<LDrawPiexlRect>();
-            var host = new GameObject("Graffiti");
-            LDrawMono mono = host.AddComponent<LDrawMono>();
-            Set(mono, "drawRect", canvas);
-            LBaseDraw graffiti = host.AddComponent<LBaseDraw>();
-            Set(graffiti, "drawMono", mono);
-            Set(graffiti, "drawRect", canvas);
+            GraffitiBoard(canvas);
             GraffitiBasePanel panel = new GameObject("Colours").AddComponent<GraffitiBasePanel>();
             LColorTriggerItem red = Swatch(Color.red), blue = Swatch(Color.blue);
             LDrawParameter.LBrushSize = 10;

@@ -49,10 +49,6 @@ namespace PictureBooks.Tests
         }
 
 
-        protected static new GameObject Ui(string name, Transform parent, params Type[] components) => AppTest.Ui(name, parent, components).gameObject;
-
-        protected static T Ui<T>(string name, Transform parent) where T : Component => Ui(name, parent, typeof(T)).GetComponent<T>();
-
         protected static GameObject Prefab(string path, GameObject go)
         {
             Resources.Provide(path, go);
@@ -62,74 +58,74 @@ namespace PictureBooks.Tests
         /// <summary>The prefabs of the object pool, the page thumbnail and the dialogs the editor opens.</summary>
         private static void ProvidePrefabs()
         {
-            GameObject page = Ui("PageItem", null, typeof(RawImage));
+            GameObject page = Ui("PageItem", null, typeof(RawImage)).gameObject;
             Ui("Element", page.transform);
             Ui("EduGuide", page.transform);
             Ui("Draw", page.transform);
 
-            GameObject image = Ui("ImageElement", null, typeof(RawImage), typeof(AInterImage), typeof(AssetItemTrigger));
-            image.GetComponent<AInterImage>().MText = Ui<Text>("Text", image.transform);
+            GameObject image = Ui("ImageElement", null, typeof(RawImage), typeof(AInterImage), typeof(AssetItemTrigger)).gameObject;
+            image.GetComponent<AInterImage>().MText = Ui<Text>(image.transform, "Text");
             image.GetComponent<AssetItemTrigger>().interBase = image.GetComponent<AInterImage>();
 
-            GameObject textbox = Ui("TextBoxElement", null, typeof(RawImage), typeof(LInputField), typeof(AinterTextBox), typeof(AssetItemTrigger));
+            GameObject textbox = Ui("TextBoxElement", null, typeof(RawImage), typeof(LInputField), typeof(AinterTextBox), typeof(AssetItemTrigger)).gameObject;
             LInputField input = textbox.GetComponent<LInputField>();
-            input.textViewport = (RectTransform)Ui("Text Area", textbox.transform).transform;
-            input.m_TextComponent = Ui<Text>("Text", input.textViewport);
+            input.textViewport = Ui("Text Area", textbox.transform);
+            input.m_TextComponent = Ui<Text>(input.textViewport, "Text");
             textbox.GetComponent<AssetItemTrigger>().InterType = AssetType.InterTextbox;
             textbox.GetComponent<AssetItemTrigger>().interBase = textbox.GetComponent<AinterTextBox>();
 
-            GameObject guide = Ui("EduGuide", null, typeof(RawImage));
-            Ui<InputField>("Input", guide.transform).textComponent = Ui<Text>("Text", guide.transform);
-            Ui<Text>("Index", guide.transform);
+            GameObject guide = Ui("EduGuide", null, typeof(RawImage)).gameObject;
+            Ui<InputField>(guide.transform, "Input").textComponent = Ui<Text>(guide.transform, "Text");
+            Ui<Text>(guide.transform, "Index");
 
-            GameObject guideItem = Ui("EduGuideBtn", null, typeof(RawImage), typeof(YGuideItem));
+            GameObject guideItem = Ui("EduGuideBtn", null, typeof(RawImage), typeof(YGuideItem)).gameObject;
             YGuideItem item = guideItem.GetComponent<YGuideItem>();
-            item.indexText = Ui<Text>("Index", guideItem.transform);
-            item.guideText = Ui<Text>("Guide", guideItem.transform);
-            Set(item, "indexImge", Ui<RawImage>("IndexImage", guideItem.transform));
+            item.indexText = Ui<Text>(guideItem.transform, "Index");
+            item.guideText = Ui<Text>(guideItem.transform, "Guide");
+            Set(item, "indexImge", Ui<RawImage>(guideItem.transform, "IndexImage"));
             Set(item, "deleteImg", Ui("Delete", guideItem.transform).transform);
 
             LGameObjectData data = Resources.Load<LGameObjectData>("Page/GameObjectData");
             foreach ((ObjectType type, GameObject go) in new[]
             {
                 (ObjectType.PageItem, page), (ObjectType.ImageElement, image), (ObjectType.TextBoxElement, textbox),
-                (ObjectType.Group, Ui("Group", null, typeof(RawImage), typeof(AinterGroup))), (ObjectType.Icon, Ui("Icon", null, typeof(RawImage))),
-                (ObjectType.Frame, Ui("Frame", null, typeof(RawImage))), (ObjectType.EduGuide, guide), (ObjectType.EduGuideBtn, guideItem),
+                (ObjectType.Group, Ui("Group", null, typeof(RawImage), typeof(AinterGroup)).gameObject), (ObjectType.Icon, Ui("Icon", null, typeof(RawImage)).gameObject),
+                (ObjectType.Frame, Ui("Frame", null, typeof(RawImage)).gameObject), (ObjectType.EduGuide, guide), (ObjectType.EduGuideBtn, guideItem),
             })
             {
                 data.prefabList.First(x => x.prefabType == type).prefab = Prefab("Test/" + type, go);
             }
 
-            GameObject thum = Ui("page_icon_item", null, typeof(FilletImage));
+            GameObject thum = Ui("page_icon_item", null, typeof(FilletImage)).gameObject;
             Ui("RawImage", thum.transform, typeof(RawImage));
             Ui("Music", thum.transform, typeof(RawImage));
             Prefab("Prefabs/Left/page_icon_item", thum);
-            GameObject topIcon = Ui("top_page_icon", null, typeof(FilletImage));
+            GameObject topIcon = Ui("top_page_icon", null, typeof(FilletImage)).gameObject;
             Ui("Text", topIcon.transform, typeof(Text));
             Prefab("Prefabs/Top/top_page_icon", topIcon);
 
             Dialog<MaskDialogue>("MaskDialogue");
             LoadingScene loading = Dialog<LoadingScene>("LoadingScene");
-            Set(loading, "longIng", Ui("Loading", loading.transform));
+            Set(loading, "longIng", Ui("Loading", loading.transform).gameObject);
             SaveDialogue save = Dialog<SaveDialogue>("Save");
-            save.effectGo = Ui("Effect", save.transform);
+            save.effectGo = Ui("Effect", save.transform).gameObject;
             save.effectRT = (RectTransform)save.effectGo.transform;
-            save.successfulGo = Ui("Successful", save.transform);
-            save.failureGo = Ui("Failure", save.transform);
-            save.stateText = Ui<Text>("State", save.transform);
+            save.successfulGo = Ui("Successful", save.transform).gameObject;
+            save.failureGo = Ui("Failure", save.transform).gameObject;
+            save.stateText = Ui<Text>(save.transform, "State");
             Dialog<QuiteDialogue>("Quite");
             ShowErrorDialogue error = Dialog<ShowErrorDialogue>("ShowError");
-            Set(error, "title", Ui<Text>("Title", error.transform));
-            Set(error, "btnText", Ui<Text>("Button", error.transform));
+            Set(error, "title", Ui<Text>(error.transform, "Title"));
+            Set(error, "btnText", Ui<Text>(error.transform, "Button"));
             SelectedTypeDialogue kind = Dialog<SelectedTypeDialogue>("SelectedType");
-            kind.flagRT = (RectTransform)Ui("Flag", kind.transform).transform;
+            kind.flagRT = Ui("Flag", kind.transform);
             Dialog<Loading>("Loading");
         }
 
         /// <summary>A dialog prefab, hidden until it is shown.</summary>
         private static T Dialog<T>(string name) where T : Dialogue
         {
-            GameObject go = Ui(name, null, typeof(T));
+            GameObject go = Ui(name, null, typeof(T)).gameObject;
             go.SetActive(false);
             return Prefab("Prefabs/Dialogues/" + name, go).GetComponent<T>();
         }
@@ -141,41 +137,41 @@ namespace PictureBooks.Tests
             {
                 return;
             }
-            GameObject canvas = Ui("Canvas", null, typeof(Canvas), typeof(GraphicRaycaster));
-            var works = (RectTransform)Ui("Works", Ui("Work Canvas", canvas.transform).transform, typeof(LpageCtrl)).transform;
+            GameObject canvas = Ui("Canvas", null, typeof(Canvas), typeof(GraphicRaycaster)).gameObject;
+            var works = Ui("Works", Ui("Work Canvas", canvas.transform).transform, typeof(LpageCtrl));
             works.sizeDelta = new Vector2(2048, 1152);
-            RectTransform pages = (RectTransform)Ui("Pages", works).transform;
+            RectTransform pages = Ui("Pages", works);
             pages.anchorMin = Vector2.zero;
             pages.anchorMax = Vector2.one;
 
-            GameObject left = Ui("Left", null, typeof(Canvas));
-            ScrollRect scroll = Ui<ScrollRect>("Scroll Pages", Ui("Background", left.transform).transform);
-            scroll.content = (RectTransform)Ui("Content", scroll.transform).transform;
+            GameObject left = Ui("Left", null, typeof(Canvas)).gameObject;
+            ScrollRect scroll = Ui<ScrollRect>(Ui("Background", left.transform).transform, "Scroll Pages");
+            scroll.content = Ui("Content", scroll.transform);
             LeftPageLayoutMenu strip = left.AddComponent<LeftPageLayoutMenu>();
             Set(strip, "content", scroll.content);
             Set(strip, "scrollRect", scroll);
-            Set(left.AddComponent<LeftPageMenu>(), "addBtn", Ui<Button>("Add", left.transform));
+            Set(left.AddComponent<LeftPageMenu>(), "addBtn", Ui<Button>(left.transform, "Add"));
 
             var camera = new GameObject("Render Camera", typeof(Camera), typeof(RenderCanvas), typeof(FilterCamera));
             camera.GetComponent<Camera>().targetTexture = new RenderTexture(Screen.width, Screen.height, 24);
 
-            GameObject ticker = Ui("LScroll", canvas.transform);
+            GameObject ticker = Ui("LScroll", canvas.transform).gameObject;
             ticker.SetActive(false);
             LScroll lScroll = ticker.AddComponent<LScroll>();
-            lScroll.m_Content = (RectTransform)Ui("Content", ticker.transform).transform;
+            lScroll.m_Content = Ui("Content", ticker.transform);
             lScroll.lScrollInput = lScroll.m_Content.gameObject.AddComponent<LScrollInput>();
-            lScroll.lScrollInput.textComponent = Ui<Text>("Text", lScroll.m_Content);
+            lScroll.lScrollInput.textComponent = Ui<Text>(lScroll.m_Content, "Text");
             ticker.SetActive(true);
 
-            Top = Ui<TopMenus>("Top", canvas.transform);
-            Set(Top, "unDo", Ui<Button>("Undo", Top.transform));
-            Set(Top, "reDo", Ui<Button>("Redo", Top.transform));
-            Ui<Bottom>("Bottom", canvas.transform);
-            Ui<PageCopyOrDeleMenu>("Page Menu", canvas.transform);
+            Top = Ui<TopMenus>(canvas.transform, "Top");
+            Set(Top, "unDo", Ui<Button>(Top.transform, "Undo"));
+            Set(Top, "reDo", Ui<Button>(Top.transform, "Redo"));
+            Ui<Bottom>(canvas.transform, "Bottom");
+            Ui<PageCopyOrDeleMenu>(canvas.transform, "Page Menu");
             // The asset bar, which each page opened fills with the chosen theme's tiles.
-            GameObject assets = Ui("Assets", canvas.transform);
+            GameObject assets = Ui("Assets", canvas.transform).gameObject;
             assets.SetActive(false);
-            Set(assets.AddComponent<AssetsMenu>(), "assetItemPrefab", Prefab("Test/AssetItem", Ui("AssetItem", null, typeof(RawImage), typeof(AssetItem))));
+            Set(assets.AddComponent<AssetsMenu>(), "assetItemPrefab", Prefab("Test/AssetItem", Ui("AssetItem", null, typeof(RawImage), typeof(AssetItem)).gameObject));
             assets.SetActive(true);
         }
 
@@ -202,9 +198,9 @@ namespace PictureBooks.Tests
         protected static void FigureBundle(int taskId)
         {
             AssetBundle bundle = Ok<AssetBundle>((ok, err) => ABServices.LoadBynamicAB(taskId, ok, err));
-            GameObject figure = Ui("Figure", null, typeof(SkeletonGraphic), typeof(AInterBynamic));
+            GameObject figure = Ui("Figure", null, typeof(SkeletonGraphic), typeof(AInterBynamic)).gameObject;
             Ui("FollowUI", figure.transform, typeof(RawImage), typeof(AssetItemTrigger));
-            figure.GetComponent<AInterBynamic>().MText = Ui<Text>("Text", figure.transform);
+            figure.GetComponent<AInterBynamic>().MText = Ui<Text>(figure.transform, "Text");
             Set(bundle, "m_Asset", Prefab("Test/Figure" + taskId, figure));
         }
 
@@ -218,8 +214,6 @@ namespace PictureBooks.Tests
             }
             return texture.GetPixel(0, 0);
         }
-
-        protected static Color32 Pixel(Texture texture) => ((Texture2D)texture).GetPixel(0, 0);
 
         protected static (Vector3, Vector3, Vector3) Pose(LElementGamObject element)
         {

@@ -298,14 +298,14 @@ namespace PictureBooks.Tests
         public void E9_TeachingGuides()
         {
             OpenCopy();
-            GameObject right = Ui("Right", null);
+            GameObject right = Ui("Right", null).gameObject;
             Set(right.AddComponent<RightToolsMenu>(), "selectBg", Ui("Select", right.transform).transform);
-            YGuideMenu menu = Ui<YGuideMenu>("Guide Menu", right.transform);
-            menu.text = Ui<Text>("Text", Ui("Guide Button", right.transform).transform);
-            menu.guideContent = Ui<YGuideContent>("Guide Content", menu.transform);
-            menu.guideContent.scrollRect = Ui<ScrollRect>("Scroll", menu.transform);
-            menu.guideContent.content = (RectTransform)Ui("Content", menu.guideContent.scrollRect.transform).transform;
-            menu.guideContent.addBtn = (RectTransform)Ui("Add", menu.guideContent.content).transform;
+            YGuideMenu menu = Ui<YGuideMenu>(right.transform, "Guide Menu");
+            menu.text = Ui<Text>(Ui("Guide Button", right.transform).transform, "Text");
+            menu.guideContent = Ui<YGuideContent>(menu.transform, "Guide Content");
+            menu.guideContent.scrollRect = Ui<ScrollRect>(menu.transform, "Scroll");
+            menu.guideContent.content = Ui("Content", menu.guideContent.scrollRect.transform);
+            menu.guideContent.addBtn = Ui("Add", menu.guideContent.content);
             EngineLoop.RunFrame();
 
             YGuideItem Item(int index) => menu.guideContent.content.GetChild(index).GetComponent<YGuideItem>();

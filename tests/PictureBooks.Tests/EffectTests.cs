@@ -36,7 +36,7 @@ namespace PictureBooks.Tests
             RectTransform rect = Ui("RightTools", parent);
             rect.gameObject.SetActive(false);
             RightToolsMenu tools = rect.gameObject.AddComponent<RightToolsMenu>();
-            Wire(tools, "selectBg", Ui("SelectBg", rect));
+            Set(tools, "selectBg", Ui("SelectBg", rect));
             rect.gameObject.SetActive(true);
             return tools;
         }
@@ -55,7 +55,7 @@ namespace PictureBooks.Tests
             RectTransform rect = Ui("Effects", canvas, new Vector2(1600, 200));
             rect.gameObject.SetActive(false);
             EffectsMenu menu = rect.gameObject.AddComponent<EffectsMenu>();
-            Wire(menu, "panelType", MenuPanelType.RightTools);
+            Set(menu, "panelType", MenuPanelType.RightTools);
             RectTransform scroll = Ui("Scroll Asset", rect, new Vector2(1600, 200), typeof(ScrollRect));
             scroll.GetComponent<ScrollRect>().content = Ui("Content", scroll);
             menu.scrollRect = scroll.GetComponent<ScrollRect>();
@@ -157,7 +157,7 @@ namespace PictureBooks.Tests
             RectTransform sliderRect = Ui("Slider", canvas, typeof(Slider));
             sliderRect.gameObject.SetActive(false);
             Slider slider = sliderRect.GetComponent<Slider>();
-            Wire(sliderRect.gameObject.AddComponent<BottomSlider>(), "slider", slider);
+            Set(sliderRect.gameObject.AddComponent<BottomSlider>(), "slider", slider);
             sliderRect.gameObject.SetActive(true);
             RectTransform rect = Ui("FilterMenu", canvas);
             rect.gameObject.SetActive(false);
@@ -168,12 +168,12 @@ namespace PictureBooks.Tests
                 new FilterModel { Name = "暖色", MmMaterial = warm },
             };
             RectTransform filters = Ui("Filters", rect, typeof(ToggleGroup));
-            Wire(menu, "showText", Ui("Text", Ui("Filter button", canvas), typeof(Text)).GetComponent<Text>());
-            Wire(menu, "FilterPrefable", Template(preview));
-            Wire(menu, "FilterPrefableParent", filters);
-            Wire(menu, "filterCamera", camera);
-            Wire(menu, "filterToggleGroup", filters.GetComponent<ToggleGroup>());
-            Wire(menu, "bottomSlider", sliderRect.GetComponent<BottomSlider>());
+            Set(menu, "showText", Ui("Text", Ui("Filter button", canvas), typeof(Text)).GetComponent<Text>());
+            Set(menu, "FilterPrefable", Template(preview));
+            Set(menu, "FilterPrefableParent", filters);
+            Set(menu, "filterCamera", camera);
+            Set(menu, "filterToggleGroup", filters.GetComponent<ToggleGroup>());
+            Set(menu, "bottomSlider", sliderRect.GetComponent<BottomSlider>());
             rect.gameObject.SetActive(true);
 
             menu.OpenMenu();

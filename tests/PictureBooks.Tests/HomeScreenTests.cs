@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -286,29 +285,6 @@ namespace PictureBooks.Tests
             Assert.Equal(30, HomeServices.VideoList.data.Count);
             Assert.Equal((EnumLoadState.OK, 35), Call<EnumLoadState, int>(cb => HomeServices.LoadVideos(userId, 2, cb)));
             Assert.Equal(35, HomeServices.VideoList.data.Select(v => v.oss_url).Distinct().Count());
-        }
-
-        /// <summary>The links the app opened in the browser while the action ran.</summary>
-        internal static List<string> Opened(Action action)
-        {
-            var opened = new List<string>();
-            Application.LogCallback log = (message, stack, type) =>
-            {
-                if (message.StartsWith("Application.OpenURL: "))
-                {
-                    opened.Add(message.Substring("Application.OpenURL: ".Length));
-                }
-            };
-            Application.logMessageReceived += log;
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Application.logMessageReceived -= log;
-            }
-            return opened;
         }
 
         /// <summary>The activity space with its rows and tabs, the tabs each a toggle.</summary>

@@ -55,18 +55,7 @@ namespace PictureBooks.Tests
             }
             Assert.Equal(new[] { -1200f, -600f, 0f }, Xs(control));
 
-            var opened = new List<string>();
-            Application.LogCallback log = (message, stack, type) =>
-            {
-                if (message.StartsWith("Application.OpenURL: "))
-                {
-                    opened.Add(message.Substring("Application.OpenURL: ".Length));
-                }
-            };
-            Application.logMessageReceived += log;
-            control.transform.GetChild(1).GetComponent<RADTrigger>().OnPointerClick(Pointer(300, 700));
-            Application.logMessageReceived -= log;
-            Assert.Equal(new[] { "每日推荐" }, opened);
+            Assert.Equal(new[] { "每日推荐" }, Opened(() => control.transform.GetChild(1).GetComponent<RADTrigger>().OnPointerClick(Pointer(300, 700))));
         }
 
         [Fact]

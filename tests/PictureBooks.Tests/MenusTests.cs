@@ -20,22 +20,6 @@ namespace PictureBooks.Tests
             public void OnLongPress(PointerEventData eventData) => longs++;
         }
 
-        static RectTransform Canvas()
-        {
-            var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas), typeof(GraphicRaycaster));
-            EngineLoop.RunFrame();
-            return (RectTransform)canvas.transform;
-        }
-
-        static RectTransform Child(Transform parent, string name, Vector2 size, params System.Type[] components)
-        {
-            var go = new GameObject(name, components);
-            var rect = go.GetComponent<RectTransform>() ?? go.AddComponent<RectTransform>();
-            rect.SetParent(parent, false);
-            rect.sizeDelta = size;
-            return rect;
-        }
-
         static void Press(Vector2 at, bool down)
         {
             Input.SetMousePosition(at);
@@ -48,8 +32,8 @@ namespace PictureBooks.Tests
         public void U1_GestureDispatchRaisesClickDoubleClickAndLongPress()
         {
             new GameObject("EventSystem", typeof(EventSystem), typeof(StandaloneInputModule));
-            RectTransform item = Child(Canvas(), "Item", new Vector2(200, 200), typeof(RectTransform), typeof(RawImage));
-            GestureCounter counter = Child(item, "Face", new Vector2(200, 200), typeof(RectTransform), typeof(RawImage)).parent.gameObject.AddComponent<GestureCounter>();
+            RectTransform item = Ui("Item", Ui("Canvas", null, typeof(Canvas), typeof(GraphicRaycaster)), new Vector2(200, 200), typeof(RawImage));
+            GestureCounter counter = Ui("Face", item, new Vector2(200, 200), typeof(RawImage)).parent.gameObject.AddComponent<GestureCounter>();
             GestureDispatcher.Create();
             Vector2 centre = new Vector2(Screen.width / 2, Screen.height / 2);
 
@@ -72,11 +56,11 @@ namespace PictureBooks.Tests
         [Fact]
         public void U1_GridShowAllRestoresHorizontalOrder()
         {
-            RectTransform gridRect = Child(Canvas(), "Grid", new Vector2(400, 400), typeof(RectTransform));
+            RectTransform gridRect = Ui("Grid", Ui("Canvas", null, typeof(Canvas)), new Vector2(400, 400));
             var items = new List<Transform>();
             for (int i = 0; i < 6; i++)
             {
-                items.Add(Child(gridRect, "item" + i, new Vector2(100, 100), typeof(RectTransform)));
+                items.Add(Ui("item" + i, gridRect, new Vector2(100, 100)));
             }
             LGrid grid = gridRect.gameObject.AddComponent<LGrid>();
             grid.arrangeType = ArrangeType.Horizontal;
@@ -98,11 +82,11 @@ namespace PictureBooks.Tests
         [Fact]
         public void E10_CaptionScrollsAndStopsForEmptyText()
         {
-            RectTransform area = Child(Canvas(), "Caption", new Vector2(300, 40), typeof(RectTransform));
+            RectTransform area = Ui("Caption", Ui("Canvas", null, typeof(Canvas)), new Vector2(300, 40));
             ScrollText scroll = area.gameObject.AddComponent<ScrollText>();
             scroll.mRectTranform = area;
-            scroll.text1Rect = Child(area, "Text1", new Vector2(100, 40), typeof(RectTransform), typeof(Text));
-            scroll.text2Rect = Child(area, "Text2", new Vector2(100, 40), typeof(RectTransform), typeof(Text));
+            scroll.text1Rect = Ui("Text1", area, new Vector2(100, 40), typeof(Text));
+            scroll.text2Rect = Ui("Text2", area, new Vector2(100, 40), typeof(Text));
             scroll.text1 = scroll.text1Rect.GetComponent<Text>();
             scroll.text2 = scroll.text2Rect.GetComponent<Text>();
 
@@ -122,15 +106,15 @@ namespace PictureBooks.Tests
         [Fact]
         public void B5_DragTriggerTellsItemDragFromListSlide()
         {
-            RectTransform canvas = Child(Canvas(), "Panel", new Vector2(400, 400), typeof(RectTransform));
+            RectTransform canvas = Ui("Panel", Ui("Canvas", null, typeof(Canvas)), new Vector2(400, 400));
             ScrollRect list = canvas.gameObject.AddComponent<ScrollRect>();
             list.horizontal = false;
-            list.content = Child(canvas, "Content", new Vector2(400, 2000), typeof(RectTransform));
-            RectTransform photo = Child(list.content, "Photo", new Vector2(100, 100), typeof(RectTransform), typeof(RawImage));
+            list.content = Ui("Content", canvas, new Vector2(400, 2000));
+            RectTransform photo = Ui("Photo", list.content, new Vector2(100, 100), typeof(RawImage));
             var trigger = photo.gameObject.AddComponent<ObservableHorizontalDragAddVerticalSlideTrigger>();
             RectTransform copy = null;
             var drops = new List<PointerEventData>();
-            trigger.OnHorizontalDragAddVerticalSlideAsObservable(list, r => copy = Child(canvas, "Copy", Vector2.zero, typeof(RectTransform)), r => r.gameObject.SetActive(false)).Subscribe(drops.Add);
+            trigger.OnHorizontalDragAddVerticalSlideAsObservable(list, r => copy = Ui("Copy", canvas, Vector2.zero), r => r.gameObject.SetActive(false)).Subscribe(drops.Add);
 
             Vector2 contentStart = list.content.anchoredPosition;
             Drag(trigger, new Vector2(30, 0), new Vector2(30, 2), new Vector2(30, 0), new Vector2(40, 10));
@@ -143,8 +127,8 @@ namespace PictureBooks.Tests
             Assert.Single(drops);
             Assert.Equal(contentStart.y + 2 + 100, list.content.anchoredPosition.y);
 
-            var bare = Child(canvas, "Bare", new Vector2(50, 50), typeof(RectTransform)).gameObject.AddComponent<ObservableHorizontalDragAddVerticalSlideTrigger>();
-            bare.OnHorizontalDragAddVerticalSlideAsObservable(null, r => Child(canvas, "Copy2", Vector2.zero, typeof(RectTransform)), null).Subscribe(drops.Add);
+            var bare = Ui("Bare", canvas, new Vector2(50, 50)).gameObject.AddComponent<ObservableHorizontalDragAddVerticalSlideTrigger>();
+            bare.OnHorizontalDragAddVerticalSlideAsObservable(null, r => Ui("Copy2", canvas, Vector2.zero), null).Subscribe(drops.Add);
             Drag(bare, new Vector2(30, 0), new Vector2(30, 0), new Vector2(30, 0));
             Assert.Equal(2, drops.Count);
         }
@@ -170,16 +154,16 @@ namespace PictureBooks.Tests
         [Fact]
         public void U1_MaskCullsClippablesOutsideItsRect()
         {
-            RectTransform outer = Child(Canvas(), "Outer", new Vector2(400, 400), typeof(RectTransform));
+            RectTransform outer = Ui("Outer", Ui("Canvas", null, typeof(Canvas)), new Vector2(400, 400));
             outer.gameObject.SetActive(false);
             Lmask2dImage outerMask = outer.gameObject.AddComponent<Lmask2dImage>();
             outerMask.targetCom = outer;
-            RectTransform inner = Child(outer, "Inner", new Vector2(400, 400), typeof(RectTransform));
+            RectTransform inner = Ui("Inner", outer, new Vector2(400, 400));
             inner.anchoredPosition = new Vector2(300, 0);
             Lmask2dImage innerMask = inner.gameObject.AddComponent<Lmask2dImage>();
             innerMask.targetCom = inner;
-            RawImage right = Child(inner, "Right", new Vector2(50, 50), typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>();
-            RawImage left = Child(inner, "Left", new Vector2(50, 50), typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>();
+            RawImage right = Ui("Right", inner, new Vector2(50, 50), typeof(RawImage)).GetComponent<RawImage>();
+            RawImage left = Ui("Left", inner, new Vector2(50, 50), typeof(RawImage)).GetComponent<RawImage>();
             right.rectTransform.anchoredPosition = new Vector2(150, 0);
             left.rectTransform.anchoredPosition = new Vector2(-150, 0);
             outer.gameObject.SetActive(true);

@@ -181,9 +181,9 @@ namespace PictureBooks.Tests
             Assert.Equal(Pixel("img/blue.png"), Pixel(secondThum.page_thum_rawImage.texture));
             Assert.Same(RenderCanvas.Instance.MRenderTexture, Thums.current_page_thum_gameObect.page_thum_rawImage.texture);
 
-            OverViewMenu overview = Ui<OverViewMenu>("Over View", Top.transform);
-            ScrollRect scroll = Ui<ScrollRect>("Scroll", overview.transform);
-            RectTransform content = (RectTransform)Ui("Content", Ui("Viewport", scroll.transform).transform).transform;
+            OverViewMenu overview = Ui<OverViewMenu>(Top.transform, "Over View");
+            ScrollRect scroll = Ui<ScrollRect>(overview.transform, "Scroll");
+            RectTransform content = Ui("Content", Ui("Viewport", scroll.transform).transform);
             Set(overview, "contentRect", content);
             Set(overview, "scrollRect", scroll);
             overview.OnOpenMenu();

@@ -1,4 +1,3 @@
-using System;
 using System.Reflection;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -64,32 +63,12 @@ namespace PictureBooks.Tests
             base.Dispose();
         }
 
-        /// <summary>A component on a new UI object under parent, its fields wired before it wakes, as a scene's are.</summary>
-        internal static T Wired<T>(Transform parent, Action<T> wire = null) where T : Component
-        {
-            var go = new GameObject(typeof(T).Name, typeof(RectTransform));
-            go.SetActive(false);
-            go.transform.SetParent(parent, false);
-            T part = go.AddComponent<T>();
-            wire?.Invoke(part);
-            go.SetActive(true);
-            return part;
-        }
-
         internal static RectTransform Stretch(RectTransform rect)
         {
             rect.anchorMin = Vector2.zero;
             rect.anchorMax = Vector2.one;
             rect.sizeDelta = Vector2.zero;
             return rect;
-        }
-
-        internal static void Set(object target, params (string Field, object Value)[] fields)
-        {
-            foreach ((string field, object value) in fields)
-            {
-                Set(target, field, value);
-            }
         }
 
         internal static T Get<T>(object target, string field)
@@ -281,11 +260,6 @@ namespace PictureBooks.Tests
             EngineLoop.RunFrame();
             Input.SetMouseButton(0, false);
             EngineLoop.RunFrame();
-        }
-
-        protected static Color32 Pixel(Texture texture)
-        {
-            return ((Texture2D)texture).GetPixel(1, 1);
         }
     }
 }

@@ -76,11 +76,11 @@ namespace PictureBooks.Tests
             UseBackend();
             UserFeedbackDialogue dialog = DialogueTests.Dialog<UserFeedbackDialogue>();
             Transform t = dialog.transform;
-            (dialog.anonymousToggle, dialog.userDataRect, dialog.feedbackRect) = (DialogueTests.Ui<Toggle>(t), DialogueTests.Ui<RectTransform>(t), DialogueTests.Ui<RectTransform>(t));
-            dialog.submitRect = DialogueTests.Ui<Button>(t).transform as RectTransform;
+            (dialog.anonymousToggle, dialog.userDataRect, dialog.feedbackRect) = (Ui<Toggle>(t), Ui<RectTransform>(t), Ui<RectTransform>(t));
+            dialog.submitRect = Ui<Button>(t).transform as RectTransform;
             (dialog.sucessObj, dialog.opitonsObj) = (new GameObject("Success"), new GameObject("Options"));
             dialog.sucessObj.SetActive(false);
-            (dialog.feedBackContent, dialog.userName, dialog.userPhone, dialog.userEmail) = (DialogueTests.Ui<InputField>(t), DialogueTests.Ui<InputField>(t), DialogueTests.Ui<InputField>(t), DialogueTests.Ui<InputField>(t));
+            (dialog.feedBackContent, dialog.userName, dialog.userPhone, dialog.userEmail) = (Ui<InputField>(t), Ui<InputField>(t), Ui<InputField>(t), Ui<InputField>(t));
             EnumDialogueResult? result = null;
             dialog.onDialogueCompleted = r => result = r;
 

@@ -16,28 +16,11 @@ namespace PictureBooks.Tests
     /// <summary>The layout helpers the screens use (U1) and the developer components (U2).</summary>
     public class UiHelperTests : AppTest
     {
-        /// <summary>The messages the app logged while the action ran.</summary>
-        private static List<string> Logged(Action action)
-        {
-            var logged = new List<string>();
-            Application.LogCallback log = (message, stack, type) => logged.Add(message);
-            Application.logMessageReceived += log;
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Application.logMessageReceived -= log;
-            }
-            return logged;
-        }
-
         /// <summary>U1: a pooled copy is scaled by the screen's zoom ratio with its root (offsets, font, grid layout) or only below it.</summary>
         [Fact]
         public void U1_PooledCopiesAreScaledWithOrWithoutTheirRoot()
         {
-            RectTransform item = HomeScreenTests.Ui("item", null, typeof(Text), typeof(GridLayoutGroup));
+            RectTransform item = Ui("item", null, typeof(Text), typeof(GridLayoutGroup));
             item.offsetMin = new Vector2(-100, -60);
             item.offsetMax = new Vector2(100, 60);
             item.GetComponent<Text>().fontSize = 31;
@@ -45,7 +28,7 @@ namespace PictureBooks.Tests
             grid.cellSize = new Vector2(80, 40);
             grid.spacing = new Vector2(10, 10);
             grid.padding = new RectOffset(20, 20, 8, 8);
-            RectTransform label = HomeScreenTests.Ui("label", item, typeof(Text));
+            RectTransform label = Ui("label", item, typeof(Text));
             label.GetComponent<Text>().fontSize = 40;
             Resources.Provide("Prefabs/Test/Item", item.gameObject);
             float ratio = ConstValues.ZoomRatio;
@@ -72,12 +55,12 @@ namespace PictureBooks.Tests
         [Fact]
         public void U1_GradientShadesAPageBackgroundBottomToTop()
         {
-            RectTransform item = HomeScreenTests.Ui("page", null, typeof(RawImage));
-            HomeScreenTests.Ui("Element", item);
-            HomeScreenTests.Ui("EduGuide", item);
+            RectTransform item = Ui("page", null, typeof(RawImage));
+            Ui("Element", item);
+            Ui("EduGuide", item);
             Resources.Provide("Prefabs/Test/PageItem", item.gameObject);
             Resources.Load<LGameObjectData>("Page/GameObjectData").prefabList.Single(i => i.prefabType == ObjectType.PageItem).prefab = item.gameObject;
-            var page = new LPageGameObject(HomeScreenTests.Ui("Pages", null));
+            var page = new LPageGameObject(Ui("Pages", null));
             page.Creat(new PageModel("gradient-page") { theme_id = -1, theme_color = "#FF0000#0000FF" }, null);
 
             // The quad a raw image sends to its mesh effects: bottom-left, top-left, top-right, bottom-right.
@@ -121,7 +104,7 @@ namespace PictureBooks.Tests
             red.SetPixels32(Enumerable.Repeat(new Color32(255, 0, 0, 255), 16).ToArray());
             string file = Path.Combine(Application.persistentDataPath, "200581.assetbundle");
             File.WriteAllBytes(file, red.EncodeToPNG());
-            Transform canvas = HomeScreenTests.Ui("Canvas", null, typeof(Canvas));
+            Transform canvas = Ui("Canvas", null, typeof(Canvas));
             var go = new GameObject("viewer");
             go.SetActive(false);
             ABTest viewer = go.AddComponent<ABTest>();

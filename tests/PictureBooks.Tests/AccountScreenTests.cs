@@ -143,6 +143,25 @@ namespace PictureBooks.Tests
             Assert.Equal(0, Call<int, string>(cb => UserServices.ResetPassword(phone, pwd, pwd, Backend.LastSmsCode(phone), cb)).Item1);
         }
 
+        /// <summary>
+        /// The set-password dialog opened from the profile of a new account signed in by code, or,
+        /// given a password, signed in again with it.
+        /// </summary>
+        private static SetPasswordDialogue OpenSetPassword(string phone, string pwd = null)
+        {
+            SignIn(phone);
+            if (pwd != null)
+            {
+                GivePassword(phone, pwd);
+                Ok<UserBaseModel>((ok, err) => UserServices.PassLogin(phone, pwd, ok, err));
+            }
+            Person.Show();
+            Person.SetPwd();
+            SetPasswordDialogue dialog = Get<SetPasswordDialogue>(EnumDialogue.SetPassword);
+            RunUntil(() => dialog.gameObject.activeSelf);
+            return dialog;
+        }
+
         /// <summary>Taps "get code" and waits for the countdown's first second on the button.</summary>
         private static void SendCode(Component dialog, Action tap)
         {
@@ -274,13 +293,9 @@ namespace PictureBooks.Tests
         public void A4_SetPasswordByCodeFromTheProfileOfAnAccountWithoutOne()
         {
             string phone = NewPhone();
-            SignIn(phone);
-            Person.Show();
-            Person.SetPwd();
-            SetPasswordDialogue pwd = Get<SetPasswordDialogue>(EnumDialogue.SetPassword);
+            SetPasswordDialogue pwd = OpenSetPassword(phone);
             EnumDialogueResult? result = null;
             pwd.onDialogueCompleted = r => result = r;
-            RunUntil(() => pwd.gameObject.activeSelf);
             Assert.Equal((SetPwdState.ResetPwd, phone), (pwd.pwdState, Part<Text>(pwd, "userPhone").text));
 
             SendCode(pwd, pwd.SetCode);
@@ -303,13 +318,7 @@ namespace PictureBooks.Tests
         public void A4_ForgottenOldPasswordIsResetByCodeAndClosesTheSetPasswordDialog()
         {
             string phone = NewPhone();
-            SignIn(phone);
-            GivePassword(phone, "old12345");
-            Ok<UserBaseModel>((ok, err) => UserServices.PassLogin(phone, "old12345", ok, err));
-            Person.Show();
-            Person.SetPwd();
-            SetPasswordDialogue pwd = Get<SetPasswordDialogue>(EnumDialogue.SetPassword);
-            RunUntil(() => pwd.gameObject.activeSelf);
+            SetPasswordDialogue pwd = OpenSetPassword(phone, "old12345");
             EnumDialogueResult? result = null;
             pwd.onDialogueCompleted = r => result = r;
 
@@ -332,15 +341,9 @@ namespace PictureBooks.Tests
         public void A5_ChangePasswordWithTheOldOneFromTheProfile()
         {
             string phone = NewPhone();
-            SignIn(phone);
-            GivePassword(phone, "old12345");
-            Ok<UserBaseModel>((ok, err) => UserServices.PassLogin(phone, "old12345", ok, err));
-            Person.Show();
-            Person.SetPwd();
-            SetPasswordDialogue pwd = Get<SetPasswordDialogue>(EnumDialogue.SetPassword);
+            SetPasswordDialogue pwd = OpenSetPassword(phone, "old12345");
             EnumDialogueResult? result = null;
             pwd.onDialogueCompleted = r => result = r;
-            RunUntil(() => pwd.gameObject.activeSelf);
             Assert.Equal(SetPwdState.ChangePwd, pwd.pwdState);
 
             (pwd.fields[0].text, pwd.fields[1].text, pwd.fields[2].text) = ("old12345", "new12345", "new99999");

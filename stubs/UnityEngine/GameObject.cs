@@ -335,6 +335,7 @@ namespace UnityEngine
             {
                 return;
             }
+            SetActive(false);
             foreach (Transform child in m_Transform.m_Children.ToArray())
             {
                 child.gameObject.DestroyNow();

@@ -64,8 +64,11 @@ namespace PictureBooks.Tests
             RunUntil(() => CoursewareManager.CurrentPM.page_id == (string)first["page_id"] && SoundManager.IsPlaying(SoundType.Background));
             Assert.Same(figure, Current.page_element_transform.GetComponentInChildren<AInterBynamic>());
 
-            Singleton<LReviewpageCtrl>.Instance.Clear();
-            RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.Home);
+            Assert.DoesNotContain(Logged(() =>
+            {
+                Singleton<LReviewpageCtrl>.Instance.Clear();
+                RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.Home);
+            }), m => m.Contains("Exception"));
             Assert.False(SoundManager.IsPlaying(SoundType.Background));
             Assert.Null(CoursewareManager.CurrentCM);
             Assert.Empty(SingletonNotMono<LReviewPageManage>.Instance.all_page_Object_list);

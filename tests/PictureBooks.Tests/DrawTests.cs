@@ -15,7 +15,7 @@ namespace PictureBooks.Tests
     {
         private static readonly Color32 Red = new Color32(255, 0, 0, 255), Blue = new Color32(0, 0, 255, 255), White = new Color32(255, 255, 255, 255);
 
-        /// <summary>E11: on the graffiti board, the pen paints its stroke, the eraser clears across it and the fill repaints only the area it starts in.</summary>
+        /// <summary>E11: on the graffiti board, the pen paints its stroke, also after one released off the board, the eraser clears across it and the fill repaints only the area it starts in.</summary>
         [Fact]
         public void E11_PenEraserAndFillChangeTheRightPixelsOfTheBoard()
         {
@@ -37,6 +37,12 @@ namespace PictureBooks.Tests
             Assert.Equal(Red, At(100, 50));
             Assert.Equal(Red, At(60, 54));
             Assert.Equal(0, At(60, 60).a);
+
+            // A stroke released off the board is ended there; the next stroke paints as it goes.
+            Stroke(new Vector2(120, 135), new Vector2(350, 135), 8);
+            Stroke(new Vector2(120, 65), new Vector2(280, 65), 8);
+            Assert.Equal(Red, At(100, 15));
+            Assert.Equal(0, At(150, 68).a);
 
             ModeButton(Draw02Mode.Rubber).SetActive();
             Stroke(new Vector2(200, 60), new Vector2(200, 140), 8);

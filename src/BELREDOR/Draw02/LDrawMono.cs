@@ -116,6 +116,12 @@ namespace BELREDOR.Draw02
                         MousePaint();
                     }
                 }
+                // A release over other UI, where MousePaint does not run, still ends the open stroke
+                // at the release point.
+                if (Input.GetMouseButtonUp(0))
+                {
+                    EndLine(Input.mousePosition);
+                }
             }
 
         }

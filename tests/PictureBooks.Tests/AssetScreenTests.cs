@@ -543,7 +543,7 @@ namespace PictureBooks.Tests
         private static RawImage[] Tiles(Transform content) =>
             content.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetComponent<RawImage>()).ToArray();
 
-        /// <summary>B3: a typed search and a spoken one fill the asset bar with what they found; holding the voice button swaps the hint for the listening notice.</summary>
+        /// <summary>B3: a typed search and a spoken one fill the asset bar with what they found; the search bar widens once for the hidden hint; holding the voice button swaps the hint for the listening notice.</summary>
         [Fact]
         public void B3_TypedOrSpokenSearchFillsTheAssetBar()
         {
@@ -565,6 +565,8 @@ namespace PictureBooks.Tests
             RunUntil(() => Tiles(content).Length == 7 && Tiles(content).All(t => t.texture != null));
             Assert.Equal((AssetsMenu.LoadAssetsType.SearchAssets, "小"), (AssetsMenu.loadAssetsType, AssetsMenu.searchKey));
             Assert.False(hint.activeSelf);
+            Assert.Equal(930f, bar.sizeDelta.x);
+            search.inputField.onEndEdit.Invoke("小");
             Assert.Equal(930f, bar.sizeDelta.x);
 
             search.OnPointerDown(new PointerEventData(null));

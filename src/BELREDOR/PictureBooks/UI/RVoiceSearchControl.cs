@@ -32,10 +32,13 @@ namespace BELREDOR.PictureBooks.UI
             InputField.SubmitEvent inputField = new InputField.SubmitEvent();
             inputField.AddListener((str) => {
                 SearchAssets(str);
-                searchText.transform.parent.gameObject.SetActive(false);
                 // Widening when the hint hides is undone in OnPointerUp. The activeSelf checks
                 // keep each add paired with one subtract.
-                bottomTrans.sizeDelta = new Vector2(bottomTrans.sizeDelta.x + inputFieldWidth, bottomTrans.sizeDelta.y);
+                if (searchText.transform.parent.gameObject.activeSelf)
+                {
+                    searchText.transform.parent.gameObject.SetActive(false);
+                    bottomTrans.sizeDelta = new Vector2(bottomTrans.sizeDelta.x + inputFieldWidth, bottomTrans.sizeDelta.y);
+                }
             });
             return inputField;
         }

@@ -237,6 +237,26 @@ namespace PictureBooks.Tests
             Assert.Null(Singleton<LMainSceenManage>.Instance.asstModel);
         }
 
+        /// <summary>E12: a photo wider than its area, and not taller, is shrunk to the area's width with its shape kept.</summary>
+        [Fact]
+        public void E12_WidePhotoKeepsItsShapeInItsArea()
+        {
+            Singleton<LMainSceenManage>.Instance.ClipperAddNoose(new UserUploadModel { url = Asset("img/yellow.png") });
+            RectTransform canvas = Ui("Canvas", null, typeof(Canvas));
+            LCanvasInit screen = Wired<LCanvasInit>(canvas);
+            RectTransform area = Ui("PhotoArea", canvas);
+            area.sizeDelta = new Vector2(2, 8);
+            RawImage photo = Ui("Photo", area, typeof(RawImage)).GetComponent<RawImage>();
+            Wired<LClipperAddNooseInit>(canvas, i =>
+            {
+                i.CutRawImage = Ui("Cut", canvas, typeof(RawImage)).GetComponent<RawImage>();
+                Set(i, ("canvasInit", screen), ("lineCamera", new GameObject("LineCamera").AddComponent<Camera>()), ("reaImage", new List<RawImage>()), ("TargetReaImage", photo),
+                    ("targetrecRectTransform", photo.rectTransform), ("CLipperAndroid", new Material(Shader.Find("Clipper"))));
+            });
+            RunUntil(() => photo.texture != null);
+            Assert.Equal((2, 2), (photo.texture.width, photo.texture.height));
+        }
+
         /// <summary>E13: the recorder's clock runs while recording; stopping uploads the video and its cover and puts the video on the page and in the record menu.</summary>
         [Fact]
         public void E13_RecordingTheScreenAddsAVideoToThePage()
@@ -270,6 +290,7 @@ namespace PictureBooks.Tests
             replay.PauseRecord();
             Assert.True(NatCorderU.Core.ScreenRecorder.IsPaused);
             replay.ResumeRecord();
+            Assert.False(NatCorderU.Core.ScreenRecorder.IsPaused);
             replay.StopRecord();
             Assert.Equal(1f, texts.alpha);
 

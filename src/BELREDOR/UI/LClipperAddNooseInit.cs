@@ -58,7 +58,7 @@ namespace BELREDOR.UI
         float height = (float) tex.height;
         float width = (float) tex.width;
         // A tall image is shrunk to the parent's height with its aspect kept, e.g. 1000x2000 in a
-        // 500-high parent becomes 250x500; a wide image instead fills the parent, ignoring aspect.
+        // 500-high parent becomes 250x500; a wide image is shrunk to the parent's width likewise.
         if ((float) tex.height > parent.rect.height)
         {
           height = parent.rect.height;
@@ -66,8 +66,8 @@ namespace BELREDOR.UI
         }
         else if ((float) tex.width > parent.rect.width)
         {
-          height = parent.rect.height;
           width = parent.rect.width;
+          height = (float) tex.height / ((float) tex.width * 1f) * width;
         }
         Texture2D tex2D = new Texture2D(tex.width, tex.height, TextureFormat.ARGB32, false);
         // Making the copy through a JPG encode keeps the result editable for resizing and drops

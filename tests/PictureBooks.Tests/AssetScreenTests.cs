@@ -258,6 +258,25 @@ namespace PictureBooks.Tests
             }
         }
 
+        /// <summary>B1: a tile reused for another material while its old thumbnail still downloads shows the new material only.</summary>
+        [Fact]
+        public void B1_ReusedTileShowsItsNewMaterialOnly()
+        {
+            CategoryPanels p = BuildCategoryPanels();
+            RunUntil(() => p.third.content.childCount == 5 && p.third.content.GetComponentsInChildren<CategoryThreeItem>().All(Shown));
+            CategoryThreeItem tile = p.third.content.GetChild(0).GetComponent<CategoryThreeItem>();
+            CategoryAssetModel dog = p.third.content.GetChild(1).GetComponent<CategoryThreeItem>().model;
+            Texture dogPicture = p.third.content.GetChild(1).GetComponent<RawImage>().texture;
+            var late = new CategoryAssetModel { name = "迟到", thum_url = Backend.AssetsUrl + "/img/blue.png?late=" + Guid.NewGuid().ToString("N") };
+
+            tile.InitDate(late);
+            tile.InitDate(dog);
+            RunUntil(() => BELREDOR.Net.NetUtil.CheckFileExists(Config.ImageDirectory, BELREDOR.Net.NetUtil.StrToMD5(late.thum_url)));
+            EngineLoop.RunFrame();
+            Assert.Equal(Pixel(dogPicture), Pixel(tile.GetComponent<RawImage>().texture));
+            Assert.Equal(dog.name, tile.nameText.text);
+        }
+
         /// <summary>A prefab out of the scene, for a field that Instantiates it.</summary>
         internal static GameObject Template(RectTransform rect)
         {
@@ -336,6 +355,16 @@ namespace PictureBooks.Tests
             return menu;
         }
 
+        /// <summary>The theme side panel with its style tab and label; the theme tabs must be loaded.</summary>
+        private static LFairyTaleLoad ThemeSidePanel()
+        {
+            LFairyTaleLoad menu = SidePanel<LFairyTaleLoad>();
+            Set(menu, "themeStyleToggle", Tab(menu.transform));
+            Set(menu, "themeStyleText", Ui("Style", menu.transform, typeof(Text)).GetComponent<Text>());
+            menu.gameObject.SetActive(true);
+            return menu;
+        }
+
         /// <summary>A tab that is on, with its label.</summary>
         private static Toggle Tab(Transform parent)
         {
@@ -395,6 +424,18 @@ namespace PictureBooks.Tests
             EImageModel placed = Placed(page);
             Assert.Equal((212, "212"), (placed.category_id, placed.oss_id));
             Assert.Equal(drop, (Vector2)page.GetChild(0).position);
+        }
+
+        /// <summary>B1: a drag icon that the closing panel has already returned is not returned again when its drag ends, so two later drags get two icons.</summary>
+        [Fact]
+        public void B1_DragIconReturnedOnceWhenThePanelClosesMidDrag()
+        {
+            OpenPage();
+            var icons = new IconPool();
+            GameObject dragged = icons.Get();
+            icons.ClearAll();
+            icons.Release(dragged);
+            Assert.NotSame(icons.Get(), icons.Get());
         }
 
         private sealed class ThemePanels
@@ -510,11 +551,8 @@ namespace PictureBooks.Tests
             typeof(PictureBookManager).GetProperty(nameof(PictureBookManager.IsCheckVersion)).SetValue(null, false);
             Player.Program.Start();
             RunUntil(() => AssetsManager.GetCategory(EnumAssetType.Theme, 1)?.data.Count == 2);
-            LFairyTaleLoad menu = SidePanel<LFairyTaleLoad>();
-            Set(menu, "themeStyleToggle", Tab(menu.transform));
-            Text style = Ui("Style", menu.transform, typeof(Text)).GetComponent<Text>();
-            Set(menu, "themeStyleText", style);
-            menu.gameObject.SetActive(true);
+            LFairyTaleLoad menu = ThemeSidePanel();
+            Text style = menu.transform.Find("Style").GetComponent<Text>();
             RunUntil(() => CellNames(menu).Length == 3 && Cells(menu).All(Drawn));
             Assert.Equal("童话", style.text);
             Assert.Equal(new[] { "经典童话", "现代童话" }, Entries(menu, "First"));
@@ -845,24 +883,34 @@ namespace PictureBooks.Tests
             Assert.False(related.active);
         }
 
-        /// <summary>B4: in the editor's category panel a long press offers to collect a material and a tap on the offer collects the one pressed last, also before the personal panel was opened.</summary>
-        [Fact]
-        public void B4_SidePanelCollectsTheMaterialPressedLast()
+        /// <summary>B4: in the editor's category or theme panel a long press offers to collect a material and a tap on the offer collects the one pressed last, also before the personal panel was opened; signed out, a tap collects nothing and the offer stays.</summary>
+        [Theory]
+        [InlineData(false, 113)]
+        [InlineData(true, 11113)]
+        public void B4_SidePanelCollectsTheMaterialPressedLast(bool themes, int pressedLast)
         {
-            int userId = SignIn().user_id;
-            LClassifLoad menu = CategorySidePanel();
-            RunUntil(() => CellNames(menu).Length == 5);
+            // A fresh data folder remembers no users: signed out.
+            UserServices.InitializeUsers();
+            if (themes)
+            {
+                Call<EnumLoadState, int>(cb => AssetsManager.LoadCategory(EnumAssetType.Theme, 1, cb));
+            }
+            LThreeLevelMenu menu = themes ? ThemeSidePanel() : CategorySidePanel();
+            RunUntil(() => CellNames(menu).Length == (themes ? 3 : 5));
 
             LongPress(Cells(menu)[0], () => LThreeLevelMenu.LongImage != null && LThreeLevelMenu.LongImage.isActiveAndEnabled);
+            Text label = LThreeLevelMenu.LongImageRectTransform.Find("Text").GetComponent<Text>();
+            Click(LThreeLevelMenu.LongImage);
+            Assert.Equal("点击收藏", label.text);
+            int userId = SignIn().user_id;
             LThreeLevelMenu.LongImage.gameObject.SetActive(false);
             LongPress(Cells(menu)[2], () => LThreeLevelMenu.LongImage.isActiveAndEnabled);
-            Text label = LThreeLevelMenu.LongImageRectTransform.Find("Text").GetComponent<Text>();
             Assert.Equal("点击收藏", label.text);
             Click(LThreeLevelMenu.LongImage);
             Assert.Equal("已收藏", label.text);
             RunUntil(() => Collected(userId).Length == 1 && !LThreeLevelMenu.LongImage.isActiveAndEnabled);
             EngineLoop.RunFor(0.5f);
-            Assert.Equal(new[] { 113 }, Collected(userId));
+            Assert.Equal(new[] { pressedLast }, Collected(userId));
         }
     }
 }

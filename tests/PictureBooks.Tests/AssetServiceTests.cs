@@ -23,7 +23,7 @@ namespace PictureBooks.Tests
             return Call<EnumLoadState, int>(cb => start(cb));
         }
 
-        /// <summary>B3: search by name, and an item past the cached page is fetched from its own page.</summary>
+        /// <summary>B3: search by name, and an item past the cached page is fetched from its own page, for each of two keys at once.</summary>
         [Fact]
         public void B3_SearchAndItemsPastTheFirstPage()
         {
@@ -31,11 +31,11 @@ namespace PictureBooks.Tests
             Assert.All(AssetsManager.GetSearch("小").data, m => Assert.Contains("小", m.name));
             Assert.Equal((EnumLoadState.Fail, 0), Load(cb => AssetsManager.Search("", cb)));
 
-            string key = "检索" + NewPhone();
-            List<JsonObject> added = Enumerable.Range(0, 35).Select(i => new JsonObject
+            string key = "检索" + NewPhone(), other = "查找" + NewPhone();
+            List<JsonObject> added = new[] { key, other }.SelectMany((k, n) => Enumerable.Range(0, 35).Select(i => new JsonObject
             {
-                ["category_id"] = 900000 + i, ["parent_id"] = 0, ["deep"] = 3, ["type"] = "material", ["name"] = key + i.ToString("D2"),
-            }).ToList();
+                ["category_id"] = 900000 + 100 * n + i, ["parent_id"] = 0, ["deep"] = 3, ["type"] = "material", ["name"] = k + i.ToString("D2"),
+            })).ToList();
             lock (Backend.Store)
             {
                 Backend.Store.Categories.AddRange(added);
@@ -43,8 +43,13 @@ namespace PictureBooks.Tests
             try
             {
                 Assert.Equal((EnumLoadState.OK, 35), Load(cb => AssetsManager.Search(key, cb)));
+                Assert.Equal((EnumLoadState.OK, 35), Load(cb => AssetsManager.Search(other, cb)));
                 Assert.Equal(30, AssetsManager.GetSearch(key).data.Count);
+                CategoryAssetModel otherItem = null;
+                AssetsManager.GetSearch(other, 33, m => otherItem = m);
                 Assert.Equal(key + "32", Call<CategoryAssetModel>(cb => AssetsManager.GetSearch(key, 32, cb)).name);
+                RunUntil(() => otherItem != null);
+                Assert.Equal(other + "33", otherItem.name);
                 Assert.Equal(35, AssetsManager.GetSearch(key).data.Count);
             }
             finally
@@ -56,7 +61,7 @@ namespace PictureBooks.Tests
             }
         }
 
-        /// <summary>B4: collected materials are listed latest first; a failed collect leaves the list as it is.</summary>
+        /// <summary>B4: collected materials are listed latest first; a failed collect leaves the list as it is; a collect before the list was loaded is answered.</summary>
         [Fact]
         public void B4_CollectMaterials()
         {
@@ -79,6 +84,10 @@ namespace PictureBooks.Tests
                 Config.API.collectMaterial = path;
             }
             Assert.Equal(2, AssetsManager.GetCategory(EnumAssetType.User, 4).data.Count);
+
+            // A material collected before the collected list was ever loaded.
+            AssetsManager.Dispose();
+            Assert.True(Call<bool>(cb => AssetsManager.UserCollectMaterial(113, cb)));
         }
 
         /// <summary>B5: photos and doodles are uploaded, listed, edited and deleted; a failed upload leaves the list as it is.</summary>

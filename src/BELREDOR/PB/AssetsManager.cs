@@ -683,9 +683,12 @@ namespace BELREDOR.PB
 
                 HttpHelper.SendRequest(Config.Url(Config.API.collectMaterial), list, (state) =>
                 {
-                    // categoryDic must already hold UserCollectKey, which LoadUserCollectMaterial
-                    // creates; otherwise the indexer throws. On success only total is raised.
-                    categoryDic[UserCollectKey].total++;
+                    // On success only total is raised, and only in a collected list already
+                    // loaded; one not loaded yet gets the new item from the server when it is.
+                    if (categoryDic != null && categoryDic.ContainsKey(UserCollectKey))
+                    {
+                        categoryDic[UserCollectKey].total++;
+                    }
                     completed(true);
                 }, (error) =>
                 {
@@ -988,16 +991,16 @@ namespace BELREDOR.PB
         private static void LoadSearch(string key,int page,int index,UnityAction<CategoryAssetModel> callback)
         {
             task task = null;
-            if (!LoadTest.ContainsKey(page))
+            if (!LoadTest.ContainsKey((key, page)))
             {
                  task = new task(key,page);
-                LoadTest.Add(page,task);
-                // The first request for a page sends it; later ones wait on the same task.
+                LoadTest.Add((key, page),task);
+                // The first request for a key's page sends it; later ones wait on the same task.
                 task.LoadSearch();
             }
             else
             {
-                task = LoadTest[page];
+                task = LoadTest[(key, page)];
             }
             if (task!=null)
             {
@@ -1005,7 +1008,8 @@ namespace BELREDOR.PB
             }
         }
 
-        private static Dictionary<int, task> LoadTest = new Dictionary<int, task>();
+        // A pending task per search key and page: another key's page is another request.
+        private static Dictionary<(string, int), task> LoadTest = new Dictionary<(string, int), task>();
         private class task
         {
             public task(string key, int page)
@@ -1024,14 +1028,14 @@ namespace BELREDOR.PB
                 // A finished task leaves LoadTest, so a later request for the page sends again.
                 LoadModels<CategoryAssetModel>(url, (rect) => 
                 {
-                    LoadTest.Remove(page);
+                    LoadTest.Remove((key, page));
                     FillUpModels(searchDic[key], rect);
                     IsDone = true;
                     callback?.Invoke();
                 },
                 (error)=> 
                 {
-                    LoadTest.Remove(page);
+                    LoadTest.Remove((key, page));
                     Debug.LogError(error);
                 });
             }

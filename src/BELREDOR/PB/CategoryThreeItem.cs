@@ -167,6 +167,12 @@ namespace BELREDOR.PB
                 model.thum_url,
                    (tex) =>
                    {
+                       // A tile released or reused for another asset before this load ends keeps
+                       // what it shows now.
+                       if (model != categoryAssetModel)
+                       {
+                           return;
+                       }
                        rawImage.texture = tex;
                        // SetNativeSize resizes the tile to the downloaded texture's pixel size.
                        rawImage.SetNativeSize();
@@ -175,6 +181,10 @@ namespace BELREDOR.PB
                    (err) =>
                    {
                        Debug.LogWarning("图片加载失败！");
+                       if (model != categoryAssetModel)
+                       {
+                           return;
+                       }
                        rawImage.texture = ConstValues.DefaultTexture;
                    });
         }

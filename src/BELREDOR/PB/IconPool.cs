@@ -20,10 +20,11 @@ namespace BELREDOR.PB
 
         public void Release(GameObject target)
         {
-            LGameobjectPool.Instance.Release(ObjectType.TempRawImage, target);
-            // The Contains check allows Release for an object that ClearAll has already forgotten.
+            // Only an icon still out goes back to the pool: one that ClearAll has already returned
+            // is not returned twice.
             if (IconList.Contains(target))
             {
+                LGameobjectPool.Instance.Release(ObjectType.TempRawImage, target);
                 IconList.Remove(target);
             }
         }

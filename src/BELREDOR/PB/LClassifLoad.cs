@@ -435,6 +435,11 @@ namespace BELREDOR.PB
 
             LongImageClick = LongImage.OnPointerClickAsObservable().Subscribe(delegate (PointerEventData _)
             {
+                // Signed out, nothing can be collected, so the offer is left as it is.
+                if (!UserServices.IsLogin)
+                {
+                    return;
+                }
                 // Without an initialized personal menu, the user's collection is loaded first, and
                 // only if signed in. Otherwise the item is collected right away and the personal
                 // menu is notified.

@@ -386,6 +386,11 @@ namespace BELREDOR.PB
 
             LongImageClick = LongImage.OnPointerClickAsObservable().Subscribe(delegate (PointerEventData _)
             {
+                // Signed out, nothing can be collected, so the offer is left as it is.
+                if (!UserServices.IsLogin)
+                {
+                    return;
+                }
                 if (RPersonalAssetsMenu.Instance == null || !RPersonalAssetsMenu.Instance.isCollectionInit)
                 {
                     if (Service.UserServices.IsLogin)

@@ -237,7 +237,7 @@ namespace PictureBooks.Tests
             login.Operate();
             RunUntil(() => UserServices.IsLogin);
             Assert.Equal(phoneA, UserServices.CurrentUser.phone);
-            Assert.Equal("abc12345", UserServices.GetUserPwd(phoneA));
+            Assert.Equal(UserServices.Encrypt("abc12345"), UserServices.GetUserPwd(phoneA));
             RunUntil(() => home.userName.text == Stored(phoneA).Username);
             Assert.False(login.gameObject.activeSelf);
 
@@ -333,7 +333,7 @@ namespace PictureBooks.Tests
             RunUntil(() => result == EnumDialogueResult.Close);
             Assert.False(pwd.gameObject.activeSelf);
             Assert.False(login.gameObject.activeSelf);
-            Assert.Equal("new12345", UserServices.GetUserPwd(phone));
+            Assert.Equal(UserServices.Encrypt("new12345"), UserServices.GetUserPwd(phone));
             Assert.Equal(UserServices.Encrypt("new12345"), Stored(phone).Password);
         }
 
@@ -359,7 +359,7 @@ namespace PictureBooks.Tests
             RunUntil(() => result == EnumDialogueResult.Operate);
             Assert.Equal("修改密码成功", Notice);
             Assert.Equal(UserServices.Encrypt("new12345"), Stored(phone).Password);
-            Assert.Equal("new12345", UserServices.GetUserPwd(phone));
+            Assert.Equal(UserServices.Encrypt("new12345"), UserServices.GetUserPwd(phone));
         }
 
         /// <summary>A6: the profile lists the remembered accounts; a tap switches, and deleting the signed-in one signs out and drops its kept password.</summary>

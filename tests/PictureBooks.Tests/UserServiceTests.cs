@@ -23,7 +23,7 @@ namespace PictureBooks.Tests
             return Ok<UserBaseModel>((ok, err) => UserServices.PassLogin(phone, pwd, ok, err));
         }
 
-        /// <summary>A2: the password signs in and is kept for the account; a wrong one is refused.</summary>
+        /// <summary>A2: the password signs in and is kept for the account, encrypted; a wrong one is refused.</summary>
         [Fact]
         public void A2_PasswordSignsIn()
         {
@@ -37,7 +37,7 @@ namespace PictureBooks.Tests
             Assert.False(UserServices.IsLogin);
             UserBaseModel user = PassLogin(phone, "abc12345");
             Assert.Equal(user.user_id, UserServices.UserId);
-            Assert.Equal("abc12345", UserServices.GetUserPwd(user.user_id));
+            Assert.Equal(UserServices.Encrypt("abc12345"), UserServices.GetUserPwd(user.user_id));
         }
 
         /// <summary>A3: a code for type 1 registers the phone with its name and password, once.</summary>

@@ -229,16 +229,17 @@ namespace BELREDOR.Service
 			}, HTTPMethods.Post);
 		}
 
-		public static void PassLogin(string phone, string pwd, UnityAction<UserBaseModel> callback, UnityAction<string> errorCallback)
+		public static void PassLogin(string phone, string pwd, UnityAction<UserBaseModel> callback, UnityAction<string> errorCallback, bool pwdEncrypted = false)
 		{
 			List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>();
 			KeyValuePair<string, string> phoneField = new KeyValuePair<string, string>("phone", phone);
-			KeyValuePair<string, string> pwdField = new KeyValuePair<string, string>("password", Encrypt(pwd));
+			// Only the encrypted password is kept (see GetUserPwd); signing in with it again passes pwdEncrypted.
+			KeyValuePair<string, string> pwdField = new KeyValuePair<string, string>("password", pwdEncrypted ? pwd : Encrypt(pwd));
 			list.Add(phoneField);
 			list.Add(pwdField);
 			Login(Config.Url(Config.API.userPassLogin), list, delegate(UserBaseModel model)
 			{
-				PlayerPrefs.SetString(model.phone, pwd);
+				PlayerPrefs.SetString(model.phone, pwdField.Value);
 				callback(model);
 			}, errorCallback);
 		}
@@ -275,7 +276,7 @@ namespace BELREDOR.Service
 					JsonModel jsonModel = JsonUtil.JsonToObject<JsonModel>(jsonStr);
 					if (jsonModel.code == 0)
 					{
-						PlayerPrefs.SetString(phone, pwd);
+						PlayerPrefs.SetString(phone, pwdField.Value);
 						callback(0, "ResetPass Completed");
 					}
 					else
@@ -314,7 +315,7 @@ namespace BELREDOR.Service
 					JsonModel jsonModel = JsonUtil.JsonToObject<JsonModel>(jsonStr);
 					if (jsonModel.code == 0)
 					{
-						PlayerPrefs.SetString(phone, pwd);
+						PlayerPrefs.SetString(phone, pwdField.Value);
 						callback(0, "ResetPass Completed");
 					}
 					else

@@ -176,7 +176,8 @@ namespace BELREDOR.PictureBooks.UI
       {
         Debug.Log((object) ("Phone:" + this.userModel.phone));
         // With no stored password for this phone, the code-login dialogue opens with the phone
-        // filled in; a failed password login ends in the same place.
+        // filled in; a failed password login ends in the same place. A stored password is kept
+        // encrypted and is sent as it is.
         if (string.IsNullOrEmpty(UserServices.GetUserPwd(this.userModel.phone)))
         {
           LoginDialogue loginDialogue = (LoginDialogue) DialogueManager.Instance.GetDialogue(EnumDialogue.Login);
@@ -195,7 +196,7 @@ namespace BELREDOR.PictureBooks.UI
             loginDialogue.CodeLogin();
             loginDialogue.phoneNum.text = this.userModel.phone;
             Debug.Log((object) ("Error:" + error));
-          }));
+          }), true);
         }
       }
       else

@@ -27,7 +27,7 @@ namespace PictureBooks.Tests
             }
         }
 
-        /// <summary>D1: with the STS settings, bytes and files go up directly or through the queue, come down again, and Dispose ends the queue.</summary>
+        /// <summary>D1: with the STS settings, bytes and files go up directly or through the queue, come down again (by a storage url through the client, over a larger older file), and Dispose ends the queue.</summary>
         [Fact]
         public void D1_CloudStorageUploadsAndDownloads()
         {
@@ -44,6 +44,9 @@ namespace PictureBooks.Tests
                 Assert.StartsWith("http://picturebooks.localhost:" + Backend.Port + "/others/" + DateTime.Today.ToString("yyyy-MM-dd") + "/", url);
                 string saved = Path.Combine(Config.Root, "blob.zip");
                 Ok(OssServices.RxDownloadInThread(url, saved));
+                Assert.Equal(blob, File.ReadAllBytes(saved));
+                File.WriteAllBytes(saved, new byte[300 * 1024]);
+                Ok(OssServices.RxDownloadInThread("http://picturebooks.aliyuncs.com" + new Uri(url).AbsolutePath, saved));
                 Assert.Equal(blob, File.ReadAllBytes(saved));
 
                 string clip = Path.Combine(Config.Root, "clip.mp4");
@@ -98,7 +101,7 @@ namespace PictureBooks.Tests
             Assert.Equal("502-3", Assert.Single(Ok<AssetBundle>((ok, err) => ABServices.LoadBynamicAB(502, ok, err)).LoadAllAssets<GameObject>()).name);
         }
 
-        /// <summary>D3: an image is downloaded into the disk cache and then read from it; file downloads keep the body, and an error reply is no file.</summary>
+        /// <summary>D3: an image is downloaded into the disk cache and then read from it; file downloads keep the body in place of an older file, and an error reply is no file.</summary>
         [Fact]
         public void D3_ImagesWithDiskCacheAndFileDownloads()
         {
@@ -114,6 +117,7 @@ namespace PictureBooks.Tests
             Assert.StartsWith("Error URL", Error<Texture2D>((ok, err) => HttpHelper.LoadTexture("img/red.png", ok, err)));
 
             string saved = Path.Combine(Config.Root, "sample.mp4");
+            File.WriteAllBytes(saved, new byte[] { 9 });
             Ok(HttpHelper.DownloadFleAsObservable(Backend.AssetsUrl + "/videos/sample.mp4", saved));
             Assert.Equal(StoredObject(Backend.AssetsUrl + "/videos/sample.mp4"), File.ReadAllBytes(saved));
             string missing = Path.Combine(Config.Root, "none.bundle");

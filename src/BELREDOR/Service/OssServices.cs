@@ -168,7 +168,7 @@ namespace BELREDOR.Service
                         {
                             byte[] buffer = new byte[1024 * 4];
                             int bytesRead = 4096;
-                            using (Stream file = File.Open(savePath, FileMode.OpenOrCreate))
+                            using (Stream file = File.Open(savePath, FileMode.Create))
                             {
                                 bytesRead = requestStream.Read(buffer, 0, bytesRead);
                                 // stop when end of file is reached

@@ -190,6 +190,7 @@ namespace BELREDOR.Net.Http
                 return subject.ObserveOnMainThread();
             }
 
+            bool written = false;
             HTTPRequest request = new HTTPRequest(new Uri(url), (req, resp) =>
             {
                 // An error reply (e.g. a 404 page) is reported as a failure and is not written to
@@ -206,16 +207,16 @@ namespace BELREDOR.Net.Http
 
                 if (fragments != null)
                 {
-                    // FileMode.Append extends any file already at savePath instead of replacing
-                    // it, so each streaming callback adds only its own fragments after the bytes
-                    // written before.
-                    using (FileStream fs = new FileStream(savePath, FileMode.Append))
+                    // The first write replaces any file already at savePath; each later streaming
+                    // callback adds only its own fragments after the bytes written before.
+                    using (FileStream fs = new FileStream(savePath, written ? FileMode.Append : FileMode.Create))
                     {
                         foreach (byte[] data in fragments)
                         {
                             fs.Write(data, 0, data.Length);
                         }
                     }
+                    written = true;
                 }
 
                 // The subject emits and completes only on the last streamed callback, so

@@ -25,6 +25,8 @@ namespace BELREDOR.Service
         // Set when an item is queued or the queue closes; the upload thread waits on it while the
         // queue is empty, and looks at isRuning at least every 100 ms.
         static readonly AutoResetEvent queued = new AutoResetEvent(false);
+        // Guards uploadQueue, which the main thread fills and the upload thread empties.
+        static readonly object queueLock = new object();
 
         public static void Initialized(UnityAction<string> errorCallback = null)
         {
@@ -252,9 +254,15 @@ namespace BELREDOR.Service
             while (isRuning)
             {
                 //如果队列中有数据，发送网络请求上传文件至oss;
-                if (uploadQueue.Count > 0)
+                UploadItem item = default(UploadItem);
+                bool hasItem;
+                lock (queueLock)
                 {
-                    UploadItem item = uploadQueue.Dequeue();
+                    hasItem = uploadQueue.Count > 0;
+                    if (hasItem) item = uploadQueue.Dequeue();
+                }
+                if (hasItem)
+                {
                     try
                     {
                         client.PutObject(bucketName, item.key, item.stream);
@@ -263,7 +271,7 @@ namespace BELREDOR.Service
                     {
                         if (++item.errorCount < 3)
                         {
-                            uploadQueue.Enqueue(item);
+                            lock (queueLock) uploadQueue.Enqueue(item);
                         }
                         Debug.LogError("Upload Error : " + ex.Message);
                     }
@@ -271,7 +279,7 @@ namespace BELREDOR.Service
                     {
                         if (++item.errorCount < 3)
                         {
-                            uploadQueue.Enqueue(item);
+                            lock (queueLock) uploadQueue.Enqueue(item);
                         }
                         Debug.LogError(e.Message);
                     }
@@ -285,9 +293,12 @@ namespace BELREDOR.Service
             string key = UploadFile(extension);
             MemoryStream stream = new MemoryStream(datas);
             UploadItem item = new UploadItem(key, stream);
-            if (uploadQueue == null)
-                uploadQueue = new Queue<UploadItem>();
-            uploadQueue.Enqueue(item);
+            lock (queueLock)
+            {
+                if (uploadQueue == null)
+                    uploadQueue = new Queue<UploadItem>();
+                uploadQueue.Enqueue(item);
+            }
             queued.Set();
             return UrlPrefix + key;
         }

@@ -8,8 +8,8 @@ public class RxHttp : MonoBehaviour {
 	public string url;
 	Subject<string> requestSubject;
 	/// <summary>
-	/// Emits the response text, or errors with the request state plus status and message when a
-	/// response exists.
+	/// Emits the text of a successful response, or errors with the request state plus status and
+	/// message when a response exists.
 	/// </summary>
 	public IObservable<string> OnRequestCompleted
 	{
@@ -33,8 +33,13 @@ public class RxHttp : MonoBehaviour {
 				case HTTPRequestStates.Queued:
 				case HTTPRequestStates.Processing:
 				case HTTPRequestStates.Finished:
-					requestSubject.OnNext ((string)resp.DataAsText);
-					break;
+					// An error status such as 404 is reported as an error, with the state, status and message.
+					if (resp != null && resp.IsSuccess)
+					{
+						requestSubject.OnNext ((string)resp.DataAsText);
+						break;
+					}
+					goto default;
 
 					// The request finished with an unexpected error. The request's Exception property may contain more info about the error.
 				default:

@@ -73,7 +73,7 @@ namespace PictureBooks.Tests
             Assert.All(shaded, v => Assert.Equal(v.position.y == 1 ? new Color32(255, 0, 0, 255) : new Color32(0, 0, 255, 255), v.color));
         }
 
-        /// <summary>U2: the request component emits the text its url answers, or an error with the request's state.</summary>
+        /// <summary>U2: the request component emits the text its url answers, or an error with the request's state and any error status.</summary>
         [Fact]
         public void U2_RequestComponentEmitsTheAnswerOrItsError()
         {
@@ -87,13 +87,18 @@ namespace PictureBooks.Tests
             refused.url = "http://127.0.0.1:1/";
             Exception error = null;
             refused.OnRequestCompleted.Subscribe(t => { }, e => error = e);
+            RxHttp missing = go.AddComponent<RxHttp>();
+            missing.url = Backend.AssetsUrl + "/activity/none.html";
+            Exception notFound = null;
+            missing.OnRequestCompleted.Subscribe(t => { }, e => notFound = e);
             go.SetActive(true);
-            RunUntil(() => text != null && error != null);
+            RunUntil(() => text != null && error != null && notFound != null);
             lock (Backend.Store)
             {
                 Assert.Equal(System.Text.Encoding.UTF8.GetString(Backend.Store.GetObject("assets", "activity/index.html")), text);
             }
             Assert.StartsWith("Error", error.Message);
+            Assert.StartsWith("Finished : 404", notFound.Message);
         }
 
         /// <summary>U2: the bundle viewer shows each texture of the bundle file the scene gives it on the canvas.</summary>

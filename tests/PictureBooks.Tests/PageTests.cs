@@ -50,7 +50,7 @@ namespace PictureBooks.Tests
             Assert.Equal(Pixel("img/green.png"), Pixel(Page.page_rawImage.texture));
         }
 
-        /// <summary>E6: the current page is copied with its elements, the strip's order is saved as the page order, and a page is deleted.</summary>
+        /// <summary>E6: the current page is copied with its elements, the strip's order is saved as the page order (the deck's own list, reordered, may be set back), and a page is deleted.</summary>
         [Fact]
         public void E6_CopyReorderAndDeletePages()
         {
@@ -66,6 +66,12 @@ namespace PictureBooks.Tests
             Thums.ParentTranform.GetChild(2).SetSiblingIndex(0);
             LpageCtrl.Instance.Save();
             Assert.Equal(new[] { second, first, copy }, CoursewareManager.PageIdList);
+            var ids = CoursewareManager.PageIdList;
+            ids.Reverse();
+            CoursewareManager.PageIdList = ids;
+            Assert.Equal(new[] { copy, first, second }, CoursewareManager.PageIdList);
+            ids.Reverse();
+            CoursewareManager.PageIdList = ids;
 
             LpageCtrl.Instance.DeletePage();
             RunUntil(() => Page != null && Page.page_id == first);

@@ -583,11 +583,13 @@ namespace BELREDOR.Courseware
                 if (currentCM != null)
                 {
                     // Entries are copied into the existing list, so the deck never shares the
-                    // caller's list. A null value throws.
+                    // caller's list; they are taken first, as value may be that list itself. A
+                    // null value throws.
+                    List<string> ids = new List<string>(value);
                     currentCM.page_ids.Clear();
-                    for (int i = 0; i < value.Count; i++)
+                    for (int i = 0; i < ids.Count; i++)
                     {
-                        currentCM.page_ids.Add(value[i]);
+                        currentCM.page_ids.Add(ids[i]);
                     }
                 }
             }

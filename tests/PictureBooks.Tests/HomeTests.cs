@@ -75,10 +75,14 @@ namespace PictureBooks.Tests
             trigger.toggleGroup = new[] { Ui("tab", canvas, typeof(Toggle)).GetComponent<Toggle>() };
             space.gameObject.SetActive(true);
             EngineLoop.RunFrame();
-            float low = content.position.y;
+            float low = content.position.y, top = scroll.localPosition.y;
 
-            trigger.OnBeginDrag(Pointer(400, 12));
-            trigger.OnEndDrag(Pointer(400, 12));
+            // A second swipe while the content is still rising does not raise it again.
+            for (int i = 0; i < 2; i++)
+            {
+                trigger.OnBeginDrag(Pointer(400, 12));
+                trigger.OnEndDrag(Pointer(400, 12));
+            }
             RunUntil(() => !trigger.toggleGroup[0].interactable);
             Assert.Equal(low + 200f, content.position.y, 2);
             Assert.False(trigger.mask.enabled);
@@ -86,6 +90,7 @@ namespace PictureBooks.Tests
             menu.GetComponent<RHomeListMenu>().LittleClick();
             RunUntil(() => trigger.toggleGroup[0].interactable);
             Assert.Equal(low, content.position.y, 2);
+            Assert.Equal(top, scroll.localPosition.y, 2);
             Assert.True(trigger.mask.enabled);
         }
 

@@ -71,16 +71,16 @@ namespace BELREDOR.PictureBooks.UI
         {
             horizontalScroll.OnEndDrag(eventData);
             // Only the last frame's delta decides the direction, so a swipe that ends moving
-            // upward expands the panel.
+            // upward expands the panel; a swipe while the panel is still moving does nothing.
             if (eventData.delta.y > 0)
             {
-                if (!isMoveUp)
+                if (!isMoveUp && !isMove)
                 {
                     isMove = true;
                     ChangeMoveUp(true);
                 }
             }
-            else if (isMoveUp && horizontalScroll.verticalNormalizedPosition >= 0.95)
+            else if (isMoveUp && !isMove && horizontalScroll.verticalNormalizedPosition >= 0.95)
             {
                 ChangeMoveUp(false);
                 isMove = true;

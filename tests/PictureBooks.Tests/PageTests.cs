@@ -18,7 +18,7 @@ namespace PictureBooks.Tests
     /// <summary>The editor's jobs on pages and on the whole book.</summary>
     public class PageTests : EditorTest
     {
-        /// <summary>E6: a new page opens after the current one; its background changes; switching away saves it with a thumbnail.</summary>
+        /// <summary>E6: a new page opens after the current one; its background changes, and a failed change lifts the mask; switching away saves it with a thumbnail.</summary>
         [Fact]
         public void E6_AddPageChangeBackgroundAndSwitch()
         {
@@ -39,6 +39,17 @@ namespace PictureBooks.Tests
             LpageCtrl.Instance.ChangeCurrentBackgroud(new ColorModel { top_color_value = "#FF0000FF", bottom_color_value = "#0000FFFF" }, null, Assert.Fail);
             Assert.Equal((-1, "#FF0000FF#0000FFFF"), (CoursewareManager.CurrentPM.theme_id, CoursewareManager.CurrentPM.theme_color));
             Assert.Equal((Color.red, Color.blue), (Page.page_gradient.ColorTop, Page.page_gradient.ColorBottom));
+
+            // A background picked in the theme panel that cannot be loaded takes the mask and the
+            // tile's indicator down again.
+            Ui<YThemeManager>(null, "Themes").operate = ThemeOperate.ChangeThemeBg;
+            YBgThirdTypeItem tile = Ui<YBgThirdTypeItem>(null, "Background");
+            GameObject indicator = Ui("Loading", tile.transform).gameObject;
+            Set(tile, "loading", indicator);
+            tile.themeModel = new ThemeModel { theme_id = 5, url = Backend.AssetsUrl + "/img/missing.png" };
+            tile.OnPointerClick(new PointerEventData(null));
+            RunUntil(() => !indicator.activeSelf);
+            Assert.False(DialogueManager.Instance.GetDialogue(EnumDialogue.MaskDialogue).gameObject.activeSelf);
 
             Thums.all_page_thum_gameObject_list.First(x => x.page_id == first).OnClick();
             RunUntil(() => CoursewareManager.CurrentPM.page_id == first && Page.page_id == first);

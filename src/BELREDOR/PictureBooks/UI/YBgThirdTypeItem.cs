@@ -114,8 +114,8 @@ namespace BELREDOR.PictureBooks.UI
                      });//切换到新的绘本
                     break;
                 case ThemeOperate.ChangeThemeBg:
-                    // On failure only the error is logged, and the mask and indicator are left
-                    // showing.
+                    // On failure the error is logged and the mask and indicator are taken down,
+                    // as on success.
                     lpageCtrl.ChangeCurrentBackgroud(themeModel, () =>
                     {
                         DialogueManager.Instance.GetDialogue(EnumDialogue.MaskDialogue).Hide();
@@ -123,6 +123,8 @@ namespace BELREDOR.PictureBooks.UI
                     }, (error) =>
                      {
                          Debug.LogError(error);
+                         DialogueManager.Instance.GetDialogue(EnumDialogue.MaskDialogue).Hide();
+                         loading.gameObject.SetActive(false);
                      });
                     break;
             }

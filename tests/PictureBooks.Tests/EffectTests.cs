@@ -136,7 +136,8 @@ namespace PictureBooks.Tests
         /// <summary>
         /// B9: the filter menu previews the page through each filter; choosing one puts its own copy
         /// on the filter camera with the strength slider at its value, the slider sets the strength,
-        /// and the page keeps the filter; a filter without strength hides the slider.
+        /// and the page keeps the filter; a filter without strength hides the slider, and one without
+        /// a material takes the filter off.
         /// </summary>
         [Fact]
         public void B9_FilterMenuSetsThePageFilterAndItsStrength()
@@ -166,6 +167,7 @@ namespace PictureBooks.Tests
             {
                 new FilterModel { Name = "原图", MmMaterial = new Material(Shader.Find("BELREDOR/UI/Default")) },
                 new FilterModel { Name = "暖色", MmMaterial = warm },
+                new FilterModel { Name = "无" },
             };
             RectTransform filters = Ui("Filters", rect, typeof(ToggleGroup));
             Set(menu, "showText", Ui("Text", Ui("Filter button", canvas), typeof(Text)).GetComponent<Text>());
@@ -178,7 +180,7 @@ namespace PictureBooks.Tests
 
             menu.OpenMenu();
             Toggle[] toggles = filters.GetComponentsInChildren<Toggle>();
-            Assert.Equal(new[] { "原图", "暖色" }, toggles.Select(t => t.GetComponentInChildren<Text>().text));
+            Assert.Equal(new[] { "原图", "暖色", "无" }, toggles.Select(t => t.GetComponentInChildren<Text>().text));
             Assert.All(toggles, t => Assert.Same(pageTexture, t.GetComponent<FilletImage>().texture));
 
             toggles[1].isOn = true;
@@ -196,12 +198,15 @@ namespace PictureBooks.Tests
             Assert.Equal(-1f, camera.GetFilerValue());
             Assert.False(sliderRect.gameObject.activeSelf);
             Assert.False(toggles[1].isOn);
+            toggles[2].isOn = true;
+            Assert.Null(camera.materal);
+            Assert.Null(CoursewareManager.CurrentPM.filter);
 
             menu.CloseMenu();
             var newPage = new Texture2D(4, 4);
             pageImage.texture = newPage;
             menu.OpenMenu();
-            Assert.Equal(2, filters.childCount);
+            Assert.Equal(3, filters.childCount);
             Assert.All(toggles, t => Assert.Same(newPage, t.GetComponent<FilletImage>().texture));
             Assert.All(toggles, t => Assert.False(t.transform.Find("backgroud").GetComponent<FilletImage>().enabled));
         }

@@ -96,8 +96,10 @@ namespace BELREDOR.PictureBooks.UI
                         {
                             bg.enabled = true;
                             // Reselecting the toggle whose material is already current clears the
-                            // selection instead of reapplying it.
-                            if (currentSelect != material)
+                            // selection instead of reapplying it. The toggle without a material
+                            // always applies, as the old toggle's off has already cleared
+                            // currentSelect to null.
+                            if (currentSelect != material || material == null)
                             {
                                 currentSelect = material;
                                 CoursewareManager.IsAlter = true;

@@ -214,6 +214,23 @@ namespace PictureBooks.Tests
             }
         }
 
+        /// <summary>H2: a user without books: signing in again refills the other rows in place of adding to them.</summary>
+        [Fact]
+        public void H2_UserRowsWithoutBooksRefillOnSignIn()
+        {
+            UseBackend();
+            Provide<RHomeItemTrigger>(ItemPrefab);
+            string phone = NewPhone();
+            Decks(SignIn(phone).user_id, 0, "课件", 1);
+            HomeUserContent rows = UserRows();
+            RunUntil(() => rows.userCW.transform.childCount == 1);
+            Transform shown = rows.userCW.transform.GetChild(0);
+
+            SignIn(phone);
+            RunUntil(() => rows.userCW.transform.Cast<Transform>().Any(t => t != shown));
+            Assert.Equal(new[] { "课件01" }, Names(rows.userCW));
+        }
+
         /// <summary>H2: a failed load of the rows asks the user, and their go-ahead loads them again.</summary>
         [Fact]
         public void H2_FailedUserRowsRetryOnTheDialogsGoAhead()

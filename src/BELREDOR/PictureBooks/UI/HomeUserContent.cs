@@ -52,12 +52,12 @@ namespace BELREDOR.PictureBooks.UI
 
 
         /// <summary>
-        /// The picture-book row having children stands for all four rows being filled, so a repeat
-        /// call clears first instead of adding duplicates.
+        /// A repeat call clears the rows first instead of adding duplicates, whichever of them
+        /// were filled.
         /// </summary>
         public void UserSpaceInit()
         {
-            if (userPB.transform.childCount > 0)
+            if (userPB.transform.childCount + userCW.transform.childCount + userVideos.transform.childCount + userCollect.transform.childCount > 0)
             {
                 UserSpaceClear();
             }

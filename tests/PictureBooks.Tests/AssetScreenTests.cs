@@ -502,6 +502,37 @@ namespace PictureBooks.Tests
             Assert.Equal(new[] { opened[0].page_id }, CoursewareManager.CurrentCM.page_ids);
         }
 
+        /// <summary>B2: theme levels of more than 25 themes ask for their next page within their own theme as their tiles fill.</summary>
+        [Fact]
+        public void B2_ThemeLevelsPageInWithinTheirTheme()
+        {
+            List<JsonObject> added = Enumerable.Range(0, 58).Select(i => new JsonObject
+            {
+                ["category_id"] = 900000 + i, ["parent_id"] = i < 24 ? 1001 : 1011, ["deep"] = i < 24 ? 2 : 3, ["type"] = "theme",
+                ["theme_type"] = 1, ["name"] = "主题" + i, ["thum_url"] = Backend.AssetsUrl + "/img/red.png",
+            }).ToList();
+            lock (Backend.Store)
+            {
+                Backend.Store.Categories.AddRange(added);
+            }
+            try
+            {
+                OMScenesManager.LoadScene(EnumSceneType.Theme, UnityEngine.SceneManagement.LoadSceneMode.Single);
+                RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.Theme);
+                ThemePanels p = BuildThemePanels();
+                RunUntil(() => p.sed.m_grid?.onInitializeItem != null && AssetsManager.GetCategory(EnumAssetType.Theme, 3, 1011)?.data.Count == 36);
+                Assert.Equal(26, AssetsManager.GetCategory(EnumAssetType.Theme, 2, 1001).data.Count);
+                Assert.Null(AssetsManager.GetCategory(EnumAssetType.Theme, 2, 2));
+            }
+            finally
+            {
+                lock (Backend.Store)
+                {
+                    Backend.Store.Categories.RemoveAll(added.Contains);
+                }
+            }
+        }
+
         /// <summary>B2: the start preloads the theme tabs, so the editor's theme panel opens on the fairy-tale themes, their levels and materials, and follows a choice.</summary>
         [Fact]
         public void B2_SidePanelOpensOnTheFairyTaleThemesPreloadedAtStart()

@@ -594,7 +594,7 @@ namespace PictureBooks.Tests
             return link;
         }
 
-        /// <summary>H7: the browsed book and a played video are shared to WeChat, QQ and Moments through the SDK, and as QR codes (one with an icon in its middle reads back too).</summary>
+        /// <summary>H7: the browsed book and a played video are shared to WeChat, QQ and Moments through the SDK, and as QR codes (ones with an icon in their middle, square or wide, read back too).</summary>
         [Fact]
         public void H7_BookAndVideoAreSharedAndShownAsQRCodes()
         {
@@ -616,6 +616,9 @@ namespace PictureBooks.Tests
             Texture2D withIcon = QRService.GetQRCodeTexture(book, 256, 256, icon);
             Assert.Equal(Color.red, withIcon.GetPixel(128, 128));
             Assert.Equal(book, QRService.Recognition(withIcon));
+            Texture2D wide = QRService.GetQRCodeTexture(book, 512, 256, icon);
+            Assert.Equal(Color.red, wide.GetPixel(286, 128));
+            Assert.Equal(book, QRService.Recognition(wide));
 
             ProvideVideoDialog();
             var video = new RecVideoModel { name = "我的视频", oss_url = Backend.AssetsUrl + "/videos/sample.mp4", cover_url = Backend.AssetsUrl + "/img/red.png" };

@@ -39,7 +39,7 @@ namespace BELREDOR.Service
                 {
                     // Each matrix cell becomes exactly one texture pixel: set cells are black and
                     // clear cells are white.
-                    if (bitMatrix[y,x])
+                    if (bitMatrix[x,y])
                     {
                         texture.SetPixel(x,y,Color.black);
                     }
@@ -66,9 +66,9 @@ namespace BELREDOR.Service
 
                 // Only pixels within half the icon's size of the texture center are overwritten
                 // with icon pixels.
-                for (int y = 0; y < qrCodeHeight; y++)
+                for (int y = 0; y < qrCodeWidht; y++)
                 {
-                    for (int x = 0; x < qrCodeWidht; x++)
+                    for (int x = 0; x < qrCodeHeight; x++)
                     {
                         // 把起点移到中间
                         tempY = y - centerX;

@@ -52,6 +52,8 @@ namespace PictureBooks.Tests
         [Fact]
         public void Y4_CacheSizeCountsBundlesInTaskFoldersAndClearingEmptiesIt()
         {
+            // Before the first request there is no HTTP cache folder.
+            Assert.Equal(0f, SystemServices.CacheSize);
             string bundle = Config.DynamicDirectory + "/12/12-2.assetbundle";
             Write(Config.ABDirectory + "/1.assetbundle", 1024 * 1024);
             Write(bundle, 2 * 1024 * 1024);

@@ -303,9 +303,8 @@ namespace BELREDOR.Service
 
                 long bestHttpSize = 0;
                 string bestHttpPath = Application.persistentDataPath + "/HTTPCache";
-                // GetFiles throws DirectoryNotFoundException when a folder is missing, and there
-                // is no catch here.
-                string[] httpFiles = Directory.GetFiles(bestHttpPath);
+                // BestHTTP makes its cache folder on the first request; until then it holds nothing.
+                string[] httpFiles = Directory.Exists(bestHttpPath) ? Directory.GetFiles(bestHttpPath) : new string[0];
                 for (int i = 0; i < httpFiles.Length; i++)
                 {
                     FileInfo fi = new FileInfo(httpFiles[i]);

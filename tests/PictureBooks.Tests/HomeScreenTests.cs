@@ -281,6 +281,17 @@ namespace PictureBooks.Tests
                 Backend.Store.Pages[first] = new JsonObject { ["videos"] = new JsonArray(Enumerable.Range(0, 35).Select(i => (JsonNode)new JsonObject { ["oss_url"] = "v" + i }).ToArray()) };
                 Backend.Store.FindCourseware(first)["page_ids"].AsArray().Add(first);
             }
+            // A failed first load of the videos leaves them to the next load.
+            string videos = Config.API.homeVideoList;
+            Config.API.homeVideoList = "api/v2/nothing";
+            try
+            {
+                Assert.Equal(EnumLoadState.Fail, Call<EnumLoadState, int>(cb => HomeServices.LoadVideos(userId, 1, cb)).Item1);
+            }
+            finally
+            {
+                Config.API.homeVideoList = videos;
+            }
             Assert.Equal((EnumLoadState.OK, 35), Call<EnumLoadState, int>(cb => HomeServices.LoadVideos(userId, 1, cb)));
             Assert.Equal(30, HomeServices.VideoList.data.Count);
             Assert.Equal((EnumLoadState.OK, 35), Call<EnumLoadState, int>(cb => HomeServices.LoadVideos(userId, 2, cb)));

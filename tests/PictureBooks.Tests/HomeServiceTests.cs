@@ -1,4 +1,5 @@
 using System.Linq;
+using BELREDOR.Misc;
 using BELREDOR.Net.Json;
 using BELREDOR.PB;
 using BELREDOR.Service;
@@ -25,6 +26,17 @@ namespace PictureBooks.Tests
             Assert.DoesNotContain("2024seedpage0001", HomeServices.CurrentCM.page_ids);
 
             Assert.Equal(0, Call<int, string>(cb => HomeServices.SetMySelectedCM(copy.courseware_id, cb)).Item1);
+            // A failed first load of the collection leaves it to the next load.
+            string list = Config.API.homeCoursewareList;
+            Config.API.homeCoursewareList = "api/v2/nothing";
+            try
+            {
+                Assert.Equal(EnumLoadState.Fail, Call<EnumLoadState, int>(cb => HomeServices.LoadCollectCourseware(userId, 1, cb)).Item1);
+            }
+            finally
+            {
+                Config.API.homeCoursewareList = list;
+            }
             Assert.Equal(EnumLoadState.OK, Call<EnumLoadState, int>(cb => HomeServices.LoadCollectCourseware(userId, 1, cb)).Item1);
             Assert.Contains(HomeServices.CollectList.data, c => c.courseware_id == copy.courseware_id);
             Assert.Equal(0, Call<int, string>(cb => HomeServices.SetMySelectedCM(copy.courseware_id, cb, 0)).Item1);

@@ -223,8 +223,8 @@ namespace BELREDOR.Service {
             }
             else {
                 // Same page-coverage check as LoadCourseware. On the first call the list is
-                // created empty and the request always goes out.
-                if (CollectList.data.Count >= page * PerPage || CollectList.data.Count == CollectList.total) {
+                // created empty and the request always goes out; a list still empty fetches again.
+                if (CollectList.data.Count > 0 && (CollectList.data.Count >= page * PerPage || CollectList.data.Count == CollectList.total)) {
                     Debug.Log("本地已经存在，或者数据已经取完，直接返回");
                     callback(EnumLoadState.More, CollectList.total);
                     return;
@@ -263,10 +263,8 @@ namespace BELREDOR.Service {
                 VideoList.data = new List<RecVideoModel>();
             }
             else {
-                // Until the first response sets total, total is 0 and Count is 0, so the equality
-                // holds. A second call made before the first returns would report More with a
-                // total of 0.
-                if (VideoList.data.Count >= page * PerPage || VideoList.data.Count == VideoList.total) {
+                // A list still empty (the first request failed or has not returned) fetches again.
+                if (VideoList.data.Count > 0 && (VideoList.data.Count >= page * PerPage || VideoList.data.Count == VideoList.total)) {
                     Debug.Log("本地已经存在，或者数据已经取完，直接返回");
                     callback(EnumLoadState.More, VideoList.total);
                     return;

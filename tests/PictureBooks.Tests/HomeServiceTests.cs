@@ -50,6 +50,7 @@ namespace PictureBooks.Tests
             Assert.Equal(0, Call<int, string>(cb => HomeServices.DeleteCourseware(copy.courseware_id, cb, -1)).Item1);
             Assert.Empty(HomeServices.CoursewareDic[-1].data);
             Assert.Equal(1005, Call<int, string>(cb => HomeServices.DeleteCourseware(copy.courseware_id, cb, -1)).Item1);
+            Assert.Equal(0, HomeServices.CoursewareDic[-1].total);
 
             KindergartenModel kg = Ok<KindergartenModel>((ok, err) => HomeServices.KindergartenRecommend(1, ok, err, true));
             Assert.Equal(new[] { "小猫钓鱼" }, kg.book.Select(b => b.courseware_name));

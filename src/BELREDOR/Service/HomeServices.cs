@@ -360,18 +360,17 @@ namespace BELREDOR.Service {
             HttpHelper.SendRequest(url,
             delegate (string jsonStr) {
                 if (!string.IsNullOrEmpty(jsonStr)) {
-                    // The local lists are updated before the response code is read, so they change
-                    // even when the server reports failure.
+                    // The local lists change only when the server reports the deletion done.
                     JsonModel<RecCoursewareModel> jsonModel = LitJson.JsonMapper.ToObject<JsonModel<RecCoursewareModel>>(jsonStr);
                     // Type 2 stands for the collected list here. Any other type removes the item
                     // from CoursewareDic under that key.
-                    if (type == 2 && CollectList != null && CollectList.data != null) {
+                    if (jsonModel.code == 0 && type == 2 && CollectList != null && CollectList.data != null) {
                         // If no item matches, Find returns null and nothing is removed, but total
                         // is still decremented.
                         CollectList.data.Remove(CollectList.data.Find(model => model.courseware_id == soueId));
                         CollectList.total--;
                     }
-                    else if (type != 2 && CoursewareDic != null && CoursewareDic.ContainsKey(type)) {
+                    else if (jsonModel.code == 0 && type != 2 && CoursewareDic != null && CoursewareDic.ContainsKey(type)) {
                         CoursewareDic[type].data.Remove(CoursewareDic[type].data.Find(model => model.courseware_id == soueId));
                         CoursewareDic[type].total--;
                     }

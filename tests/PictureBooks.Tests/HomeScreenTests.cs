@@ -298,6 +298,17 @@ namespace PictureBooks.Tests
                 Backend.Store.Pages[first] = new JsonObject { ["videos"] = new JsonArray(Enumerable.Range(0, 35).Select(i => (JsonNode)new JsonObject { ["oss_url"] = "v" + i }).ToArray()) };
                 Backend.Store.FindCourseware(first)["page_ids"].AsArray().Add(first);
             }
+            // A failed first load of the videos leaves them to the next load.
+            string videos = Config.API.homeVideoList;
+            Config.API.homeVideoList = "api/v2/nothing";
+            try
+            {
+                Assert.Equal(EnumLoadState.Fail, Call<EnumLoadState, int>(cb => HomeServices.LoadVideos(userId, 1, cb)).Item1);
+            }
+            finally
+            {
+                Config.API.homeVideoList = videos;
+            }
             Assert.Equal((EnumLoadState.OK, 35), Call<EnumLoadState, int>(cb => HomeServices.LoadVideos(userId, 1, cb)));
             Assert.Equal(30, HomeServices.VideoList.data.Count);
             Assert.Equal((EnumLoadState.OK, 35), Call<EnumLoadState, int>(cb => HomeServices.LoadVideos(userId, 2, cb)));
@@ -611,7 +622,7 @@ namespace PictureBooks.Tests
             return link;
         }
 
-        /// <summary>H7: the browsed book and a played video are shared to WeChat, QQ and Moments through the SDK, and as QR codes (one with an icon in its middle reads back too).</summary>
+        /// <summary>H7: the browsed book and a played video are shared to WeChat, QQ and Moments through the SDK, and as QR codes (ones with an icon in their middle, square or wide, read back too).</summary>
         [Fact]
         public void H7_BookAndVideoAreSharedAndShownAsQRCodes()
         {
@@ -633,6 +644,9 @@ namespace PictureBooks.Tests
             Texture2D withIcon = QRService.GetQRCodeTexture(book, 256, 256, icon);
             Assert.Equal(Color.red, withIcon.GetPixel(128, 128));
             Assert.Equal(book, QRService.Recognition(withIcon));
+            Texture2D wide = QRService.GetQRCodeTexture(book, 512, 256, icon);
+            Assert.Equal(Color.red, wide.GetPixel(286, 128));
+            Assert.Equal(book, QRService.Recognition(wide));
 
             ProvideVideoDialog();
             var video = new RecVideoModel { name = "我的视频", oss_url = Backend.AssetsUrl + "/videos/sample.mp4", cover_url = Backend.AssetsUrl + "/img/red.png" };

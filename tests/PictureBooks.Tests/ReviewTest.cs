@@ -51,6 +51,7 @@ namespace PictureBooks.Tests
             Ui("Number", thumb, typeof(Text));
             Resources.Provide("Prefabs/Top/top_page_icon_review", thumb.gameObject);
             Resources.Provide("Prefabs/Dialogues/MaskDialogue", Ui("Mask", null, typeof(MaskDialogue)).gameObject);
+            Resources.Provide("Prefabs/Dialogues/Loading", Ui("Loading", null, typeof(Loading)).gameObject);
             SceneManager.sceneLoaded += BuildScene;
         }
 

@@ -74,29 +74,30 @@ namespace PictureBooks.Tests
             Assert.Empty(SingletonNotMono<LReviewPageManage>.Instance.all_page_Object_list);
         }
 
-        /// <summary>R1: an image or figure that fails to load leaves out only itself, not the rest of the page.</summary>
+        /// <summary>R1: an image or figure that fails to load leaves out only itself, not the rest of the page, and its failure is logged.</summary>
         [Fact]
         public void R1_AFailedImageOrFigureLeavesTheRestOfThePage()
         {
-            int task = FigureTask();
+            int task = FigureTask(), missing = NewId();
             JsonObject page = Page(Asset("img/green.png"), Asset("img/green.png"),
-                Image(Asset("img/missing.png"), -400, 0), Image(Asset("img/red.png"), 400, 0), Figure(NewId(), -600, -300), Figure(task, 600, -300));
+                Image(Asset("img/missing.png"), -400, 0), Image(Asset("img/red.png"), 400, 0), Figure(missing, -600, -300), Figure(task, 600, -300));
 
-            Review(Deck(page), page);
+            Assert.Contains(Logged(() => Review(Deck(page), page)), m => m.StartsWith(missing + "恢复出错"));
 
             Assert.Equal(1, Current.GetElementCount());
             Assert.Equal(Red, Pixel(Current.page_element_transform.GetComponentInChildren<AInterImage>().GetComponent<RawImage>().texture));
             Assert.Single(Current.page_element_transform.GetComponentsInChildren<AInterBynamic>());
         }
 
-        /// <summary>R1: pages with no colour, no background url or a background that fails, and a text box with no fill picture, still open with their elements; the box keeps its transparency and text size when its page is left and opened again.</summary>
+        /// <summary>R1: pages with no colour, no background url or a background that fails, and a text box with no fill picture, still open with their elements, also when a failing background fails again as its page is opened again; the box keeps its transparency and text size when its page is left and opened again.</summary>
         [Fact]
         public void R1_PagesWithoutColourUrlOrBackgroundAndBoxesWithoutFillStillOpen()
         {
             JsonObject blank = Page(null, Asset("img/green.png"), TextBox(null, "没有底图", 102));
             JsonObject noUrl = Page("", Asset("img/green.png"), Image(Asset("img/red.png")));
             JsonObject broken = Page(Asset("img/missing.png"), Asset("img/green.png"), Image(Asset("img/red.png")));
-            Review(Deck(blank, noUrl, broken), blank);
+            JsonObject local = Page("pages/sea.png", Asset("img/green.png"), Image(Asset("img/red.png")));
+            Review(Deck(blank, noUrl, broken, local), blank);
             LInputField input = Current.page_element_transform.GetComponentInChildren<LInputField>();
             RawImage box = input.GetComponent<RawImage>();
             int size = input.m_TextComponent.fontSize;
@@ -104,7 +105,7 @@ namespace PictureBooks.Tests
             Assert.Equal(0.4f, box.color.a, 3);
             Assert.Equal((int)(36 * ConstValues.CanvasScaleWidth), size);
 
-            foreach (JsonObject page in new[] { noUrl, broken })
+            foreach (JsonObject page in new[] { noUrl, broken, local })
             {
                 Singleton<LReviewpageCtrl>.Instance.ThumClick((string)page["page_id"]);
                 RunUntil(() => CoursewareManager.CurrentPM.page_id == (string)page["page_id"] && Current.GetElementCount() == 1);
@@ -115,6 +116,83 @@ namespace PictureBooks.Tests
             Assert.Equal(0.4f, box.color.a, 3);
             Assert.Equal(0.4f, input.m_TextComponent.color.a, 3);
             Assert.Equal(size, input.m_TextComponent.fontSize);
+
+            Singleton<LReviewpageCtrl>.Instance.ThumClick((string)local["page_id"]);
+            RunUntil(() => CoursewareManager.CurrentPM.page_id == (string)local["page_id"]);
+        }
+
+        /// <summary>R1: a page that cannot be fetched leaves the page that was shown up with its note, and the loading dialog comes down.</summary>
+        [Fact]
+        public void R1_APageThatCannotBeFetchedLeavesTheShownPage()
+        {
+            JsonObject page = Page(Asset("img/green.png"), Asset("img/green.png"), Image(Asset("img/red.png")));
+            page["note"] = "小猫去钓鱼";
+            Review(Deck(page), page);
+            BELREDOR.Dialogue.Dialogue loading = BELREDOR.Dialogue.DialogueManager.Instance.GetDialogue(BELREDOR.Dialogue.EnumDialogue.Loading);
+
+            Singleton<LReviewpageCtrl>.Instance.ThumClick("page" + NewId());
+
+            Assert.True(loading.gameObject.activeSelf);
+            RunUntil(() => !loading.gameObject.activeSelf);
+            Assert.True(Current.page_gameObect.activeSelf);
+            Assert.True(Note.gameObject.activeSelf);
+            Assert.Equal((string)page["page_id"], CoursewareManager.CurrentPM.page_id);
+        }
+
+        /// <summary>R1: with the current page deleted, its figure is gone from it, another built page still opens, and a page not built yet is fetched and opened.</summary>
+        [Fact]
+        public void R1_AfterTheCurrentPageIsDeletedOtherPagesOpen()
+        {
+            int task = FigureTask();
+            JsonObject figure = Figure(task, 0, 0);
+            JsonObject first = Page(Asset("img/green.png"), Asset("img/green.png"), Image(Asset("img/red.png")));
+            JsonObject second = Page(Asset("img/blue.png"), Asset("img/blue.png"), figure);
+            JsonObject third = Page(null, Asset("img/green.png"), Image(Asset("img/yellow.png")));
+            Review(Deck(first, second, third), first);
+            LReviewPageManage pages = SingletonNotMono<LReviewPageManage>.Instance;
+            Singleton<LReviewpageCtrl>.Instance.ThumClick((string)second["page_id"]);
+            RunUntil(() => CoursewareManager.CurrentPM.page_id == (string)second["page_id"] && Current.GetElementById((int)figure["element_id"], ElementType.Dynamic) != null);
+            LReviewPageGameObject deleted = Current;
+
+            pages.DeletePageCurrentPage();
+
+            Assert.Null(deleted.GetElementById((int)figure["element_id"], ElementType.Dynamic));
+            bool shown = false;
+            Assert.True(pages.OpenUI((string)first["page_id"], () => shown = true));
+            Assert.True(shown && Current.page_gameObect.activeSelf);
+            Assert.Equal((string)first["page_id"], Current.page_id);
+            pages.DeletePageCurrentPage();
+            Singleton<LReviewpageCtrl>.Instance.ThumClick((string)third["page_id"]);
+            RunUntil(() => CoursewareManager.CurrentPM.page_id == (string)third["page_id"] && Current.GetElementCount() == 1);
+        }
+
+        /// <summary>R1: an image from its asset bundle with no scale saved still opens, and an image object the pool hands out again keeps its caption size.</summary>
+        [Fact]
+        public void R1_BundleImageWithoutScaleOpensAndAReusedImageKeepsItsCaptionSize()
+        {
+            float ratio = ConstValues.ZoomRatio;
+            ConstValues.ZoomRatio = 1.5f;
+            try
+            {
+                JsonObject image = Image(null, 0, 0, "111");
+                image["scale"] = "";
+                JsonObject first = Page(Asset("img/green.png"), Asset("img/green.png"), image);
+                JsonObject second = Page(Asset("img/green.png"), Asset("img/green.png"), Image(Asset("img/red.png")));
+                Review(Deck(first, second), first);
+                Text caption = ((LReviewImageGameObject)Current.GetElementById((int)image["element_id"], ElementType.Image)).ImageText;
+                int size = caption.fontSize;
+
+                SingletonNotMono<LReviewPageManage>.Instance.DeletePageCurrentPage();
+                Singleton<LReviewpageCtrl>.Instance.ThumClick((string)second["page_id"]);
+
+                RunUntil(() => Current != null && Current.GetElementCount() == 1);
+                Assert.Same(caption, Current.page_element_transform.GetComponentInChildren<AInterImage>().MText);
+                Assert.Equal(size, caption.fontSize);
+            }
+            finally
+            {
+                ConstValues.ZoomRatio = ratio;
+            }
         }
 
         /// <summary>R1: the strip waits for every thumbnail and shows them in page order, each leading back to its page.</summary>

@@ -190,6 +190,7 @@ namespace BELREDOR.PB
                 });
             }, (s) =>
             {
+                UnityEngine.Debug.LogError(one.task_id + "恢复出错" + s);
                 this.RecoverEDynamicTask(sameOssid, () =>
                 {
                     RecoverEDynamicSameOssid(modelList, callback);

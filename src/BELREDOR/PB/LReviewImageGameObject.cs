@@ -53,8 +53,8 @@ namespace BELREDOR.PB {
             ainert_Image = element_gameObect.GetComponent<AInterImage> ();
             ImageText = ainert_Image.MText;
             ImageTextRectTransform = ImageText.rectTransform;
-            // Font size is scaled by ZoomRatio on every call, so calling this twice on the same
-            // object scales it twice.
+            // Font size is scaled by ZoomRatio on every call; Destory scales it back before the
+            // object returns to the pool.
             ImageText.fontSize = (int) ( ImageText.fontSize * ConstValues.ZoomRatio );
         }
 
@@ -182,8 +182,11 @@ namespace BELREDOR.PB {
                         element_rawImage.SetNativeSize ();
 
                         element_rectTransform.sizeDelta = new Vector2 (t2d.width * ConstValues.CanvasScaleWidth, t2d.height * ConstValues.CanvasScaleHeight);
-                        // Unlike the URL branch, an empty scale here is not defaulted and
-                        // float.Parse throws.
+                        // As in the URL branch, an empty scale defaults to "0.2".
+                        if ( string.IsNullOrEmpty( model.scale ) )
+                        {
+                            model.scale = "0.2";
+                        }
                         var scaleValue = float.Parse (model.scale);
                         var currentScale = element_rectTransform.localScale;
                         // Scale multiplies the current local scale, so a reused object that was
@@ -327,6 +330,7 @@ namespace BELREDOR.PB {
             if (element_gameObect != null) {
                 //销毁前把尺寸恢复 避免对象池 大小异常
                 element_rectTransform.sizeDelta = new Vector2 (100, 100);
+                ImageText.fontSize = Mathf.RoundToInt (ImageText.fontSize / ConstValues.ZoomRatio);
 
                 LGameobjectPool.Instance.Release (ObjectType.RevievImageElement, element_gameObect);
                 element_gameObect = null;

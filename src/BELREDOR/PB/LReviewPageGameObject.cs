@@ -413,6 +413,7 @@ namespace BELREDOR.PB {
                     }
                 }, (string err) => {
                     Debug.LogError(err);
+                    complete?.Invoke();
                 }));
 
 
@@ -484,7 +485,7 @@ namespace BELREDOR.PB {
 
             lGroupGameObjects.Clear();
             lImageGameObjects.Clear();
-            // lEDynamicObjects is not cleared, so its entries stay after Delete.
+            lEDynamicObjects.Clear();
             lTextboxGameObjects.Clear();
         }
         #endregion

@@ -22,14 +22,14 @@ namespace BELREDOR.PB
 
         /// <summary>
         /// Returns false and changes nothing when no page has this id; otherwise hides the current
-        /// page first, so a current page must already exist.
+        /// page first, if there is one.
         /// </summary>
         public bool OpenUI(string pageID,UnityAction complete)
         {
             LReviewPageGameObject to_opej_page = all_page_Object_list.Find(x => x.page_id.Equals(pageID));
             if (to_opej_page != null)
             {
-                current_pageObject.Hide();
+                current_pageObject?.Hide();
                 to_opej_page.Show(complete);
                 current_pageObject = to_opej_page;
                 return true;

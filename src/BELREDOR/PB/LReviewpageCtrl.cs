@@ -162,7 +162,7 @@ namespace BELREDOR.PB {
             {
                 DialogueManager.Instance.OpenDialogue(EnumDialogue.Loading, null);
                 // 关闭现有绘本页面
-                SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.Hide();
+                SingletonNotMono<LReviewPageManage>.Instance.current_pageObject?.Hide();
                 // IsAlter is reset before fetching so the new page starts unmodified.
                 CoursewareManager.IsAlter = false;
                 CoursewareManager.OpenPage(pageID, (newPageModel, isWait) =>
@@ -177,6 +177,9 @@ namespace BELREDOR.PB {
                 }, (string error) =>
                 {
                     Debug.LogError("打开页错误：" + error);
+                    // No other page opened, so the page that was shown comes back.
+                    SingletonNotMono<LReviewPageManage>.Instance.current_pageObject?.Show(null);
+                    EveryOpenPageUI(CoursewareManager.CurrentPM);
                 }, null);
             }
 

@@ -18,6 +18,8 @@ namespace PictureBooks.Tests
     /// <summary>The editor's jobs on pages and on the whole book.</summary>
     public class PageTests : EditorTest
     {
+        private static RawImage Mask => DialogueManager.Instance.transform.Find("Mask Panel").GetComponent<RawImage>();
+
         /// <summary>E6: a new page opens after the current one; its background changes; switching away saves it with a thumbnail.</summary>
         [Fact]
         public void E6_AddPageChangeBackgroundAndSwitch()
@@ -39,6 +41,13 @@ namespace PictureBooks.Tests
             LpageCtrl.Instance.ChangeCurrentBackgroud(new ColorModel { top_color_value = "#FF0000FF", bottom_color_value = "#0000FFFF" }, null, Assert.Fail);
             Assert.Equal((-1, "#FF0000FF#0000FFFF"), (CoursewareManager.CurrentPM.theme_id, CoursewareManager.CurrentPM.theme_color));
             Assert.Equal((Color.red, Color.blue), (Page.page_gradient.ColorTop, Page.page_gradient.ColorBottom));
+            // A background that fails to load, and an asset that is no background, leave the mask closed.
+            string failed = null;
+            LpageCtrl.Instance.ChangeCurrentBackgroud(new ThemeModel { theme_id = 5, url = Backend.AssetsUrl + "/img/none.png" }, () => Assert.Fail("changed"), e => failed = e);
+            RunUntil(() => failed != null);
+            Assert.False(Mask.raycastTarget);
+            LpageCtrl.Instance.ChangeCurrentBackgroud(new AssetModel(), () => Assert.Fail("changed"), Assert.Fail);
+            Assert.False(Mask.raycastTarget);
 
             Thums.all_page_thum_gameObject_list.First(x => x.page_id == first).OnClick();
             RunUntil(() => CoursewareManager.CurrentPM.page_id == first && Page.page_id == first);
@@ -75,6 +84,11 @@ namespace PictureBooks.Tests
             RunUntil(() => Page != null && Page.page_id == second && Page.GetElementCount() == 2);
             Assert.Null(StoredPage(first));
             Assert.Equal(new[] { second }, CoursewareManager.PageIdList);
+            // The last page goes too, its thumbnail with it, though no page is left to open.
+            LpageCtrl.Instance.DeletePage();
+            RunUntil(() => CoursewareManager.PageIdList.Count == 0);
+            Assert.Empty(Thums.all_page_thum_gameObject_list);
+            Assert.Null(StoredPage(second));
         }
     
 
@@ -91,6 +105,25 @@ namespace PictureBooks.Tests
             Assert.Equal(second, CoursewareManager.CurrentPM.page_id);
             Assert.Equal("小猫等了很久", StoredPage(first)["note"].ToString());
             Assert.Equal(0, CoursewareManager.RefreshPage(first).is_alter);
+        }
+
+        /// <summary>E6: a page that cannot be fetched leaves the current page in use: the loading dialog and the mask go and the note scroll shows again.</summary>
+        [Fact]
+        public void E6_PageThatFailsToOpenLeavesTheEditorInUse()
+        {
+            OpenCopy();
+            string first = CoursewareManager.PageIdList[0], second = CoursewareManager.PageIdList[1];
+            lock (Backend.Store)
+            {
+                Backend.Store.Pages.Remove(second);
+            }
+            Dialogue loading = DialogueManager.Instance.GetDialogue(EnumDialogue.Loading);
+            Thums.all_page_thum_gameObject_list.First(x => x.page_id == second).OnClick();
+            Assert.True(loading.gameObject.activeSelf);
+            RunUntil(() => !loading.gameObject.activeSelf);
+            Assert.True(LScroll.Instance.gameObject.activeSelf);
+            Assert.False(Mask.raycastTarget);
+            Assert.Equal(first, Page.page_id);
         }
     
 

@@ -195,14 +195,15 @@ namespace BELREDOR.PB
                 () =>
                 {
                     // Takes the next page, or the one before if the deleted page was last; with a
-                    // single page the index becomes -1 and throws.
+                    // single page there is none and the id stays empty.
                     index++;
                     if (index == all_page_thum_gameObject_list.Count)
                     {
                         index -= 2;
                     }
 
-                    id = all_page_thum_gameObject_list[index].page_id;
+                    if (index >= 0)
+                        id = all_page_thum_gameObject_list[index].page_id;
                     if (current_page_thum_gameObect != null)
                     {
                         current_page_thum_gameObect.Delete();

@@ -70,8 +70,16 @@ namespace BELREDOR.PB
         public void ChangeCurrentBackgroud(AssetModel model, UnityAction complete, UnityAction<string> error)
         {
             DialogueManager dialogue_manager = DialogueManager.Instance;
-            // The mask is closed only in the success callbacks. Model types other than theme or
-            // colour do nothing after the mask opens.
+            // The mask closes when the change ends, failed or not. Model types other than theme or
+            // colour close it at once.
+            UnityAction<string> fail = delegate (string err)
+            {
+                DialogueManager.CloseMask();
+                if (error != null)
+                {
+                    error(err);
+                }
+            };
             DialogueManager.OpenMask();
             if (model is ThemeModel)
             {
@@ -84,7 +92,7 @@ namespace BELREDOR.PB
                     }
                     DialogueManager.CloseMask();
                     CoursewareManager.IsAlter = true;
-                }, error);
+                }, fail);
             }
             else if (model is ColorModel)
             {
@@ -97,7 +105,11 @@ namespace BELREDOR.PB
                     }
                     DialogueManager.CloseMask();
                     CoursewareManager.IsAlter = true;
-                }, error);
+                }, fail);
+            }
+            else
+            {
+                DialogueManager.CloseMask();
             }
         }
         #endregion
@@ -195,6 +207,10 @@ namespace BELREDOR.PB
                 }
             }, delegate (string error) {
                 Debug.LogError("打开页错误：" + error);
+                // The close handlers have run: the loading dialogue and mask go and the note
+                // scroll comes back, as after an opened page.
+                DialogueManager.Instance.HideDialogue(EnumDialogue.Loading);
+                LScroll.Instance.OpenUI();
             },TextureBytes);
         }
 
@@ -413,13 +429,15 @@ namespace BELREDOR.PB
             //截图
             CurrentTexture = RenderCanvas.Instance.GetScreenPixe();
 
+            // Without a capture there are no bytes, so no earlier page's screenshot is uploaded.
+            TextureBytes = null;
             if (CurrentTexture != null)
             {
                 // The PNG is encoded before the bilinear downscale, so TextureBytes stays at full
                 // resolution while CurrentTexture becomes 200x200.
                 TextureBytes = CurrentTexture.EncodeToPNG();
+                TextureScale.Bilinear(CurrentTexture, 200, 200);
             }
-            TextureScale.Bilinear(CurrentTexture, 200, 200);
 
             //同步页数据
             if (SingletonNotMono<LPageManage>.Instance != null)

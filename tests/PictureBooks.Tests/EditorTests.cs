@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using BELREDOR;
 using BELREDOR.Courseware;
 using BELREDOR.Dialogue;
@@ -54,6 +55,32 @@ namespace PictureBooks.Tests
             DialogueManager.Instance.GetDialogue(EnumDialogue.ShowError).Close();
             RunUntil(() => OMScenesManager.CurrentScene == EnumSceneType.Home);
             Assert.Null(CoursewareManager.CurrentCM);
+        }
+
+        /// <summary>E1: a page whose first image and first figure cannot be loaded opens with the ones after them.</summary>
+        [Fact]
+        public void E1_PageOpensWithTheElementsAfterOnesThatFail()
+        {
+            OpenCopy();
+            FigureBundle(502);
+            string second = CoursewareManager.PageIdList[1];
+            lock (Backend.Store)
+            {
+                var images = (JsonArray)Backend.Store.Pages[second]["image_list"];
+                JsonNode missing = images[0].DeepClone();
+                missing["oss_id"] = "999";
+                missing["element_id"] = 990001;
+                images.Insert(0, missing);
+                var figures = (JsonArray)Backend.Store.Pages[second]["dynamic_list"];
+                foreach (int task in new[] { 999, 502 })
+                {
+                    figures.Add(new JsonObject { ["element_id"] = 990000 + task, ["page_id"] = second, ["group_id"] = -1000, ["layer"] = 3, ["matrix"] = "1,0,0,1,0,0", ["transparency"] = 255, ["task_id"] = task });
+                }
+            }
+            Thums.all_page_thum_gameObject_list.First(x => x.page_id == second).OnClick();
+            RunUntil(() => Page.page_id == second && Page.GetElementCount() == 3);
+            Assert.Equal(Pixel("img/yellow.png"), Pixel(Element<LImageGameObject>().element_rawImage.texture));
+            Assert.Equal(990502, Element<LEDynamicGameObject>().element_id);
         }
 
         /// <summary>E2: a catalogue image, an animated figure and a text box dropped on the page, and the voice-input box.</summary>
@@ -177,6 +204,71 @@ namespace PictureBooks.Tests
             Assert.True(cat.element_rectTransform.localScale.x > 0);
         }
 
+        /// <summary>E4: with a zoom ratio, an image's caption keeps its size when the image is deleted and brought back, and in a group's copy, a figure's too.</summary>
+        [Fact]
+        public void E4_CaptionsKeepTheirSizeUnderAZoomRatio()
+        {
+            float ratio = ConstValues.ZoomRatio;
+            ConstValues.ZoomRatio = 0.5f;
+            try
+            {
+                OpenCopy();
+                FigureBundle(502);
+                LElementManage elements = LElementManage.Instance;
+                elements.AddElement(new CategoryAssetModel { name = "小鸟", category_id = 115, asset_type = 2, task_id = 502, scale = "1" }, new Vector3(Screen.width / 2, Screen.height / 2), null);
+                RunUntil(() => Page.GetElementCount() == 4);
+                LImageGameObject cat = Element<LImageGameObject>();
+                LEDynamicGameObject bird = Element<LEDynamicGameObject>();
+                (int catSize, int birdSize) = (cat.ImageText.fontSize, bird.ImageText.fontSize);
+                Assert.Equal(7, catSize);
+                elements.DeleteElemet(Inter(cat));
+                Top.OnUndoBtnClick();
+                RunUntil(() => Page.GetElementCount() == 4 && cat.element_rawImage.texture != null);
+                Assert.Equal(catSize, cat.ImageText.fontSize);
+
+                elements.AddGroupItem(Inter(cat));
+                elements.AddGroupItem(Inter(bird));
+                elements.Group();
+                LGroupGameObject group = Element<LGroupGameObject>();
+                elements.CopyElement(group.ainter_group);
+                LGroupGameObject copy = Elements().OfType<LGroupGameObject>().Single(x => x != group);
+                Assert.Equal(catSize, copy.child_element_list.OfType<LImageGameObject>().Single().ImageText.fontSize);
+                Assert.Equal(birdSize, copy.child_element_list.OfType<LEDynamicGameObject>().Single().ImageText.fontSize);
+            }
+            finally
+            {
+                ConstValues.ZoomRatio = ratio;
+            }
+        }
+
+        /// <summary>E4: with a canvas scaled from its reference size, a figure's copy keeps the figure's scale and an image's new pose is sized to the canvas.</summary>
+        [Fact]
+        public void E4_CopyAndPoseOnAScaledCanvas()
+        {
+            (float width, float height) = (ConstValues.CanvasWidth, ConstValues.CanvasHeight);
+            (ConstValues.CanvasWidth, ConstValues.CanvasHeight) = (1024f, 864f);
+            try
+            {
+                OpenCopy();
+                FigureBundle(502);
+                LElementManage elements = LElementManage.Instance;
+                elements.AddElement(new CategoryAssetModel { name = "小鸟", category_id = 115, asset_type = 2, task_id = 502, scale = "1" }, new Vector3(Screen.width / 2, Screen.height / 2), null);
+                RunUntil(() => Page.GetElementCount() == 4);
+                LEDynamicGameObject bird = Element<LEDynamicGameObject>();
+                elements.CopyElement(Inter(bird));
+                RunUntil(() => Page.GetElementCount() == 5);
+                Assert.True(Vector3.Distance(bird.element_rectTransform.localScale, Element<LEDynamicGameObject>(1).element_rectTransform.localScale) < 0.001f);
+
+                LImageGameObject cat = Element<LImageGameObject>();
+                elements.SetPos(new Texture2D(4, 2) { name = "2" }, Inter(cat));
+                Assert.Equal(new Vector2(2f, 1.5f), cat.element_rectTransform.sizeDelta);
+            }
+            finally
+            {
+                (ConstValues.CanvasWidth, ConstValues.CanvasHeight) = (width, height);
+            }
+        }
+
         /// <summary>E4: layer order, text style, an image's frame, and a figure's new sound played at its tap.</summary>
         [Fact]
         public void E4_LayersStyleFrameAndSound()
@@ -250,6 +342,22 @@ namespace PictureBooks.Tests
             Assert.Empty(Elements().OfType<LGroupGameObject>());
             Top.OnUndoBtnClick();
             Assert.Same(Element<LGroupGameObject>().element_rectTransform, fish.element_rectTransform.parent);
+        }
+
+        /// <summary>E5: a picked element's frame gone with its canvas is let go when the element is unpicked; picked again, it shows a live frame.</summary>
+        [Fact]
+        public void E5_FrameGoneWithItsCanvasIsLetGo()
+        {
+            OpenCopy();
+            LImageGameObject cat = Element<LImageGameObject>();
+            AssetsOperateManager.Instance.SetMultiSelect(true);
+            cat.assetItemTrigger.OnSingleClick(new PointerEventData(EventSystem.current));
+            Object.Destroy(LFram.Instance.WorkSpaceIcon.gameObject);
+            EngineLoop.RunFrame();
+            cat.assetItemTrigger.OnSingleClick(new PointerEventData(EventSystem.current));
+            cat.assetItemTrigger.OnSingleClick(new PointerEventData(EventSystem.current));
+            Transform frame = LFram.Instance.WorkSpaceIcon.GetChild(0);
+            Assert.True(frame != null && frame.gameObject.activeInHierarchy);
         }
     
 

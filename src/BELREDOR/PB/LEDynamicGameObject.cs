@@ -403,7 +403,10 @@ namespace BELREDOR.PB
             endPos.x += copyPostion.x;
             endPos.y += copyPostion.y;
             Vector3 eulerAngles = element_rectTransform.eulerAngles;
+            // The live scale holds the canvas factors, which Recover applies again, so they are
+            // taken out as Refresh does.
             Vector3 endScale = element_rectTransform.localScale;
+            endScale = new Vector3(endScale.x / ConstValues.CanvasScaleWidth, endScale.y / ConstValues.CanvasScaleHeight, endScale.z);
             copyModel.matrix = DataConversion.GetInstance().ToMatrixStr(endPos, eulerAngles, endScale);
             copyModel.layer = SingletonNotMono<LPageManage>.Instance.current_pageObject.TopLayer;
             LEDynamicGameObject newGameObject = gamObject as LEDynamicGameObject;
@@ -430,6 +433,8 @@ namespace BELREDOR.PB
             model.element_id = temId;
             LEDynamicGameObject newImageGameObject = new LEDynamicGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
             newImageGameObject.CreatGameObject(newObj);
+            // The copied caption was scaled with its source, so it keeps the source's size.
+            newImageGameObject.ImageText.fontSize = ImageText.fontSize;
             newImageGameObject.page_id = this.page_id;
             newImageGameObject.element_id = model.element_id;
             newImageGameObject.assetItemTrigger.isLock = assetItemTrigger.isLock;

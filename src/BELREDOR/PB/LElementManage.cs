@@ -29,7 +29,7 @@ namespace BELREDOR.PB
         }
         /// <summary>
         /// Recovers images one OssId group at a time. The first model of a group is recovered
-        /// alone, and the rest of that group start only after it succeeds. The method then calls
+        /// alone, and the rest of that group start only after it ends. The method then calls
         /// itself on what is left. modelList is consumed, so callers must pass a copy they can
         /// lose.
         /// </summary>
@@ -75,9 +75,10 @@ namespace BELREDOR.PB
                 RecoverTask(sameOssid, () => { RecoverSameOssid(modelList, callback); });
             }, s =>
             {
+                // A failed first model leaves out only itself: the rest of its group and the
+                // later groups still follow.
                 Debug.LogError(one.OssId + "恢复出错" + s);
-                if (callback != null)
-                    callback();
+                RecoverTask(sameOssid, () => { RecoverSameOssid(modelList, callback); });
             });
         }
         /// <summary>
@@ -346,15 +347,13 @@ namespace BELREDOR.PB
             {
                 modelList.Remove(item);
             }
-            // Failure of the first model ends the whole image chain with one callback. The
-            // remaining models keep their objects but are not recovered.
+            // Failure of the first model leaves out only that model, as in RecoverSameOssid.
             recoverImage.Recover(one, () =>
             {
                 RecoverOneTask(sameOssid, () => { RecoverOneSameOssid(modelList, callback); });
             }, s =>
             {
-                if (callback != null)
-                    callback();
+                RecoverOneTask(sameOssid, () => { RecoverOneSameOssid(modelList, callback); });
             });
         }
         private void RecoverOneTask(List<LElementToModel> modelList, UnityAction callback)
@@ -443,8 +442,7 @@ namespace BELREDOR.PB
                 RecoverOneEDynamicTask(sameOssid, () => { RecoverOneEDynamicSameOssid(modelList, callback); });
             }, s =>
             {
-                if (callback != null)
-                    callback();
+                RecoverOneEDynamicTask(sameOssid, () => { RecoverOneEDynamicSameOssid(modelList, callback); });
             });
         }
         private void RecoverOneEDynamicTask(List<LElementToModel> modelList, UnityAction callback)
@@ -588,8 +586,7 @@ namespace BELREDOR.PB
                 RecoverEDynamicTask(sameOssid, () => { RecoverEDynamicSameOssid(modelList, callback); });
             }, s =>
             {
-                if (callback != null)
-                    callback();
+                RecoverEDynamicTask(sameOssid, () => { RecoverEDynamicSameOssid(modelList, callback); });
             });
         }
         private void RecoverEDynamicTask(List<EDynamicModel> modelList, UnityAction callback)

@@ -74,7 +74,9 @@ namespace BELREDOR.PB
         {
             if (frameDic.ContainsKey(traget))
             {
-                LGameobjectPool.Instance.Release(BELREDOR.PB.ObjectType.Frame, frameDic[traget].gameObject);
+                // A frame already destroyed is not returned to the pool, as in Clear.
+                if (frameDic[traget] != null)
+                    LGameobjectPool.Instance.Release(BELREDOR.PB.ObjectType.Frame, frameDic[traget].gameObject);
                 frameDic.Remove(traget);
                 return true;
             }

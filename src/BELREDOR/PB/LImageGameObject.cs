@@ -21,6 +21,10 @@ namespace BELREDOR.PB
         public AssetItemTrigger assetItemTrigger;
         public Text ImageText;
         public RectTransform ImageTextRectTransform;
+        /// <summary>
+        /// The caption's font size before ZoomRatio, put back when the object returns to the pool.
+        /// </summary>
+        private int textFontSize;
 
         /// <summary>
         /// AssetBundle资源加载对象
@@ -58,8 +62,9 @@ namespace BELREDOR.PB
             ImageText = ainert_Image.MText;
             ImageTextRectTransform = ImageText.rectTransform;
             assetItemTrigger = element_gameObect.GetComponent<AssetItemTrigger>();
-            // Scales the caption font by ZoomRatio every time this runs. For example, 20 with a
-            // ratio of 1.5 gives 30.
+            // Scales the caption font by ZoomRatio. For example, 20 with a ratio of 1.5 gives 30;
+            // Destory puts 20 back.
+            textFontSize = ImageText.fontSize;
             ImageText.fontSize = (int)(ImageText.fontSize * ConstValues.ZoomRatio);
         }
 
@@ -433,6 +438,7 @@ namespace BELREDOR.PB
             if (ImageText != null)
             {
                 // Clears the caption and drops the reference, so later text steps see no caption.
+                ImageText.fontSize = textFontSize;
                 DeletImageText();
             }
         }
@@ -557,6 +563,9 @@ namespace BELREDOR.PB
             // Wraps the object that was passed in instead of taking one from the pool, and does
             // not load the texture again.
             getElement.CreatGameObject(newObj);
+            // The copied caption was scaled with its source, so it keeps the source's sizes.
+            getElement.textFontSize = textFontSize;
+            getElement.ImageText.fontSize = ImageText.fontSize;
             getElement.oss_id = oss_id;
             getElement.oss_url = oss_url;
             getElement.abReasoureName = abReasoureName;
@@ -592,6 +601,8 @@ namespace BELREDOR.PB
                         {
                             element_rawImage.texture = texture;
                             element_rawImage.SetNativeSize();
+                            // Sized to the canvas as LoadTexture does.
+                            element_rectTransform.sizeDelta = new Vector2(texture.width * ConstValues.CanvasScaleWidth, texture.height * ConstValues.CanvasScaleHeight);
                             // Keeps the properties panel's texture in step with the one on screen.
                             ainert_Image.MProperties.textureModel.tex = texture;
                         },

@@ -906,6 +906,11 @@ namespace PictureBooks.Tests
             related.ActiveRelatedAsset(121);
             RunUntil(() => Tiles(content).Length == 1 && Tiles(content)[0].texture != null);
             Assert.Equal("Data is Null", Error<List<CategoryAssetModel>>((ok, err) => AssetsManager.GetReationCategory(999999, ok, err)));
+            // Two requests for a category not kept yet both answer.
+            int answered = 0;
+            AssetsManager.GetReationCategory(112, list => answered++, Assert.Fail);
+            AssetsManager.GetReationCategory(112, list => answered++, Assert.Fail);
+            RunUntil(() => answered == 2);
 
             Transform page = OpenPage(122);
             AssetPanel();

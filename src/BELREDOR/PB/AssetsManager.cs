@@ -583,7 +583,8 @@ namespace BELREDOR.PB
                     {
                         relationDic = new Dictionary<int, List<CategoryAssetModel>>();
                     }
-                    relationDic.Add(categoryId, jsonModel.result.data);
+                    // Set, not added: two requests for one category may both answer.
+                    relationDic[categoryId] = jsonModel.result.data;
                     callback(jsonModel.result.data);
                 }
                 else
@@ -660,7 +661,8 @@ namespace BELREDOR.PB
                     {
                         dynamicCategoryDic = new Dictionary<int, DynamicInfoModel>();
                     }
-                    dynamicCategoryDic.Add(categoryId, jsonModel.result);
+                    // Set, not added: two requests for one category may both answer.
+                    dynamicCategoryDic[categoryId] = jsonModel.result;
                     callback(jsonModel.result);
                 }
                 else

@@ -259,7 +259,10 @@ namespace BELREDOR.Service
                 lock (queueLock)
                 {
                     hasItem = uploadQueue.Count > 0;
-                    if (hasItem) item = uploadQueue.Dequeue();
+                    if (hasItem)
+                    {
+                        item = uploadQueue.Dequeue();
+                    }
                 }
                 if (hasItem)
                 {

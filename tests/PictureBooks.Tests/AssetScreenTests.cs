@@ -10,6 +10,7 @@ using BELREDOR.Draw02;
 using BELREDOR.Graffiti;
 using BELREDOR.Misc;
 using BELREDOR.Native;
+using BELREDOR.Net.Http;
 using BELREDOR.Net.Json;
 using BELREDOR.PB;
 using BELREDOR.PictureBooks.UI;
@@ -214,6 +215,49 @@ namespace PictureBooks.Tests
             RunUntil(() => Names(p.third.content).SequenceEqual(new[] { "玫瑰", "向日葵" }));
             Assert.Equal(new[] { "花", "树" }, Names(p.sed.content));
             Assert.Equal((2, 21), (ConstValues.SelectedFirstCategoryId, ConstValues.SelectedSecondCategoryId));
+
+            // Pushing the tiles up folds the two levels above them.
+            var trigger = p.third.content.GetChild(0).GetComponent<CategoryThreeItemTrigger>();
+            var push = new PointerEventData(null) { position = new Vector2(500, 300) };
+            trigger.OnBeginDrag(push);
+            for (int i = 0; i < 3; i++)
+            {
+                push.delta = new Vector2(0, 40);
+                push.position += push.delta;
+                trigger.OnDrag(push);
+            }
+            trigger.OnEndDrag(push);
+            Assert.False(p.first.scrollRect.vertical || p.sed.scrollRect.vertical);
+        }
+
+        /// <summary>B1: the asset panel closed and opened again while it slides away stays open.</summary>
+        [Fact]
+        public void B1_AssetPanelReopenedWhileClosingStaysOpen()
+        {
+            RectTransform canvas = Ui("Canvas", null, typeof(Canvas));
+            AssetsMenu bar = AssetBar(canvas, out _);
+            Wired<LScroll>(canvas, t =>
+            {
+                t.m_Content = Ui("Field", t.transform);
+                t.lScrollInput = t.m_Content.gameObject.AddComponent<BELREDOR.Utils.LScrollInput>();
+                t.lScrollInput.textComponent = Ui("Text", t.m_Content, typeof(Text)).GetComponent<Text>();
+                t.lScrollInput.placeholder = Ui("Hint", t.m_Content, typeof(Text)).GetComponent<Text>();
+            });
+            MiddleManage panel = AssetPanel();
+            panel.MRectTransform.sizeDelta = new Vector2(800, 600);
+            Set(panel, "assetIcon", Ui("Icon", panel.transform, typeof(RawImage)).GetComponent<RawImage>());
+            Set(panel, "iconTextures", new Texture[] { new Texture2D(1, 1), new Texture2D(1, 1) });
+            Set(panel, "scrollRectList", new List<ScrollRect>());
+            panel.bottomAssetMenu = bar;
+            panel.OnOpenMenu();
+            RunUntil(() => panel.MRectTransform.anchoredPosition.y == -600f);
+
+            panel.OnCloseMenu();
+            EngineLoop.RunFrames(2);
+            panel.OnOpenMenu();
+            RunUntil(() => panel.MRectTransform.anchoredPosition.y == -600f);
+            EngineLoop.RunFrame();
+            Assert.True(panel.isOpen && panel.gameObject.activeSelf);
         }
 
         /// <summary>Materials under a category, as the backend would also hold them.</summary>
@@ -768,6 +812,74 @@ namespace PictureBooks.Tests
             EngineLoop.RunFrames(5);
             Assert.Equal(2, Cells(photos).Length);
             Assert.Equal(2, Uploads(userId, 3).Length);
+
+            // A photo the server does not take is not left in the list as if kept.
+            string path = Config.API.userUpload;
+            Config.API.userUpload = "api/v2/nowhere";
+            try
+            {
+                DevicePhotos.Put(PictureFile(30, 30));
+                photos.AlbumBtnClick();
+                bool added = false;
+                RunUntil(() => (added |= Cells(photos).Length == 3) && !uploading.activeSelf);
+                EngineLoop.RunFrame();
+                Assert.Equal(2, Cells(photos).Length);
+            }
+            finally
+            {
+                Config.API.userUpload = path;
+            }
+        }
+
+        /// <summary>B5: a long list of my photos reuses its cells while scrolled: a cell shows the photo it stands for however late an earlier one's picture arrives, and a photo just picked is drawn again, uploaded, when scrolled back to.</summary>
+        [Fact]
+        public void B5_MyPhotosScrolledShowTheirOwnPictures()
+        {
+            int userId = SignIn().user_id;
+            CloudStorage();
+            string red = Backend.AssetsUrl + "/img/red.png", blue = Backend.AssetsUrl + "/img/blue.png";
+            Ok<Texture2D>((ok, err) => HttpHelper.LoadTexture(blue, ok, err));
+            lock (Backend.Store)
+            {
+                // Newest first: 28 blue photos, then 2 red ones.
+                foreach (string url in Enumerable.Repeat(red, 2).Concat(Enumerable.Repeat(blue, 28)))
+                {
+                    Backend.Store.Uploads.Add(new global::Backend.Upload { MaterialId = Backend.Store.NextId(), UserId = userId, Type = 3, Url = url, ThumUrl = url, Name = "照片" });
+                }
+            }
+            PersonalMyPhotosPanle photos = PhotosPanel(out _);
+            LLoopCreatGameObject grid = photos.GetComponentInChildren<LLoopCreatGameObject>();
+            ScrollRect scroll = grid.GetComponentInParent<ScrollRect>();
+            RunUntil(() => Listed(photos) && Cells(photos).All(Drawn));
+            Transform first = Cells(photos)[0];
+            Texture2D Picture(Transform cell) => (Texture2D)cell.Find("Picture").GetComponent<RawImage>().texture;
+            Color bluePixel = Picture(first).GetPixel(0, 0);
+
+            // Down to the red photos, whose pictures load, and back up before they have come.
+            lock (Backend.Store)
+            {
+                scroll.verticalNormalizedPosition = 0;
+                EngineLoop.RunFrame();
+                scroll.verticalNormalizedPosition = 1;
+                EngineLoop.RunFrame();
+            }
+            RunUntil(() => Directory.GetFiles(Config.ImageDirectory).Length == 2);
+            EngineLoop.RunFrame();
+            Assert.Equal(bluePixel, Picture(first).GetPixel(0, 0));
+
+            DevicePhotos.Put(PictureFile(40, 30));
+            photos.AlbumBtnClick();
+            GameObject uploading = photos.transform.Find("Uploading").gameObject;
+            RunUntil(() => Uploads(userId, 3).Length == 31);
+            RunUntil(() => !uploading.activeSelf);
+            Transform picked = grid.UniRxCategoryAssetModeldDictionary.Single(c => ((UserUploadModel)c.Value.model.Value).url == Uploads(userId, 3)[30].Item2).Key;
+            scroll.verticalNormalizedPosition = 0;
+            EngineLoop.RunFrame();
+            Assert.False(uploading.activeSelf);
+            scroll.verticalNormalizedPosition = 1;
+            EngineLoop.RunFrame();
+            Assert.Equal((40, 30), (Picture(picked).width, Picture(picked).height));
+            Assert.False(uploading.activeSelf);
         }
 
         /// <summary>B5: a doodle saved from the graffiti board is uploaded and heads my doodles at once; a long press offers to delete it and a tap on the offer deletes it here and on the server.</summary>
@@ -805,11 +917,20 @@ namespace PictureBooks.Tests
             RunUntil(() => model.material_id != 0);
             Assert.Equal(Uploads(userId, 4)[0], (model.material_id, model.url));
 
+            // The offer on the first doodle is put away; the one on a second doodle deletes only that.
+            graffiti.SaveBtnClick();
+            RunUntil(() => Uploads(userId, 4).Length == 2 && Cells(doodles).Length == 2);
+            Transform second = Cells(doodles).Single(c => c != cell);
+            RunUntil(() => ((UserUploadModel)grid.UniRxCategoryAssetModeldDictionary[(RectTransform)second].model.Value).material_id != 0);
             LongPress(cell, () => LThreeLevelMenu.LongImage != null && LThreeLevelMenu.LongImage.isActiveAndEnabled);
+            LThreeLevelMenu.LongImage.gameObject.SetActive(false);
+            LongPress(second, () => LThreeLevelMenu.LongImage.isActiveAndEnabled);
             Assert.Equal("点击删除", LThreeLevelMenu.LongImageRectTransform.Find("Text").GetComponent<Text>().text);
             Click(LThreeLevelMenu.LongImage);
-            RunUntil(() => Uploads(userId, 4).Length == 0);
-            RunUntil(() => Cells(doodles).Length == 0);
+            RunUntil(() => Uploads(userId, 4).Length == 1 && Cells(doodles).Length == 1);
+            EngineLoop.RunFor(0.5f);
+            Assert.Equal((model.material_id, model.url), Uploads(userId, 4).Single());
+            Assert.Same(cell, Cells(doodles).Single());
         }
 
         /// <summary>B6: the related-assets panel lists the other materials of a material's category, keeps them for the same one, and a tap places one; a material without any is reported.</summary>

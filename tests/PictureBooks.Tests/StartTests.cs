@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using BELREDOR.Dialogue;
 using BELREDOR.Net.Json;
 using BELREDOR.PB;
@@ -60,6 +62,34 @@ namespace PictureBooks.Tests
             Assert.True(pooled == null);
             CommandManager.Instance.UnDoCommand();
             Assert.False(undone[0]);
+        }
+
+        /// <summary>The undo history is one object, also when two threads first ask for it at the same moment.</summary>
+        [Fact]
+        public void S2_TwoThreadsFirstAskingForTheUndoHistoryGetTheSameOne()
+        {
+            object gate = typeof(SingletonNotMono<CommandManager>).GetField("m_objectLock", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            var got = new CommandManager[2];
+            ThreadStart[] asks = Enumerable.Range(0, 2).Select(i => (ThreadStart)(() => got[i] = CommandManager.Instance)).ToArray();
+            // Asked once before, so that the threads have nothing to wait for but the lock.
+            asks[0]();
+            asks[1]();
+            SetStatic(typeof(SingletonNotMono<CommandManager>), "_instance", null);
+            Thread[] askers = asks.Select(ask => new Thread(ask)).ToArray();
+            lock (gate)
+            {
+                foreach (Thread asker in askers)
+                {
+                    asker.Start();
+                }
+                // Both found none and wait at the lock.
+                SpinWait.SpinUntil(() => askers.All(a => a.ThreadState == ThreadState.WaitSleepJoin));
+            }
+            foreach (Thread asker in askers)
+            {
+                asker.Join();
+            }
+            Assert.Same(got[0], got[1]);
         }
 
         [Fact]

@@ -138,8 +138,11 @@ namespace BELREDOR.PB
 
             MRectTransform.DOAnchorPosY(0, 0.4f).OnComplete(() =>
             {
-
-                this.gameObject.SetActive(false);
+                // A reopen during the slide keeps the panel shown.
+                if (!isOpen)
+                {
+                    this.gameObject.SetActive(false);
+                }
             });
             // The flag is set at once, not when the 0.4 s slide ends, so a reopen during the slide
             // starts from the open state.

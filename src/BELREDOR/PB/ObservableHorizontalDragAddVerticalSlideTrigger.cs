@@ -61,7 +61,8 @@ namespace BELREDOR.PB
 		public float IntervalSecond = 0.8f;
 
 		/// <summary>
-		/// Starts the per-frame check that raises the long press event.
+		/// Starts the per-frame check that raises the long press event; it ends when the element is
+		/// destroyed.
 		/// </summary>
 		private void Init()
 		{
@@ -81,7 +82,7 @@ namespace BELREDOR.PB
 						this.raiseTime = null;
 						this.isLong = true;
 					}
-				});
+				}).AddTo(this);
 		}
 		
 		/// <summary>

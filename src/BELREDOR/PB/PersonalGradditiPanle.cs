@@ -148,6 +148,10 @@ namespace BELREDOR.PB
             {
                 HttpHelper.LoadTexture(model.thum_url, delegate (Texture2D tex)
                 {
+                    if (!Shows(rect, model))
+                    {
+                        return;
+                    }
                     rect.Find("Picture").GetComponent<RawImage>().texture = tex;
                     rect.Find("Picture").GetComponent<RawImage>().SetNativeSize();
                     if (!string.IsNullOrEmpty(model.name))
@@ -163,6 +167,10 @@ namespace BELREDOR.PB
                 }, delegate (string err)
                 {
                     Debug.LogWarning("图片加载失败！");
+                    if (!Shows(rect, model))
+                    {
+                        return;
+                    }
                     rect.Find("Picture").GetComponent<RawImage>().texture = ConstValues.DefaultTexture;
                 });
             }
@@ -173,6 +181,16 @@ namespace BELREDOR.PB
             }
         }
 
+
+        /// <summary>
+        /// Whether the cell still stands for the model: a cell recycled for another item while the
+        /// model's picture loaded is left to that item.
+        /// </summary>
+        private bool Shows(RectTransform rect, AssetModel model)
+        {
+            UniRxCategoryAssetModel cell;
+            return loopCreatGameObject.UniRxCategoryAssetModeldDictionary.TryGetValue(rect, out cell) && cell.model.Value == model;
+        }
 
         protected void ShowUI(string path, RectTransform rect)
         {

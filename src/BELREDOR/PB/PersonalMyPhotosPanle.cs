@@ -105,12 +105,16 @@ namespace BELREDOR.PB
 
             if (model != null)
             {
-                // A thum_url that is not a valid URL is taken as a TextureDic key made by
-                // AddItem(Texture2D, int); a key not in the dictionary throws.
+                // A thum_url that is not a valid URL is taken as a TextureDic key made by an
+                // AddItem; a key not in the dictionary throws.
                 if (NetUtil.CheckURLValid(model.thum_url))
                 {
                     HttpHelper.LoadTexture(model.thum_url, (Texture2D tex) =>
                     {
+                        if (!Shows(rect, model))
+                        {
+                            return;
+                        }
                         rect.Find("Picture").GetComponent<RawImage>().texture = tex;
                         rect.Find("Picture").GetComponent<RawImage>().SetNativeSize();
                         // Named items keep native size for the caption layout; unnamed ones are
@@ -130,6 +134,10 @@ namespace BELREDOR.PB
                     (string err) =>
                     {
                         Debug.LogWarning("图片加载失败！" + err);
+                        if (!Shows(rect, model))
+                        {
+                            return;
+                        }
                         rect.Find("Picture").GetComponent<RawImage>().texture = ConstValues.DefaultTexture;
                     });
                 }
@@ -138,6 +146,16 @@ namespace BELREDOR.PB
                     ShowUI(TextureDic[model.thum_url], rect);
                 }
             }
+        }
+
+        /// <summary>
+        /// Whether the cell still stands for the model: a cell recycled for another item while the
+        /// model's picture loaded is left to that item.
+        /// </summary>
+        private bool Shows(RectTransform rect, AssetModel model)
+        {
+            UniRxCategoryAssetModel cell;
+            return loopCreatGameObject.UniRxCategoryAssetModeldDictionary.TryGetValue(rect, out cell) && cell.model.Value == model;
         }
 
         protected void ShowUI(string path, RectTransform rect)
@@ -335,13 +353,19 @@ namespace BELREDOR.PB
             modle.EeventTriggter = EeventTriggter;
 
             RectTransform rect = loopCreatGameObject.AddItem(modle, 0);
-            // The local file is shown at once, before the upload finishes.
+            // The local file is shown at once, before the upload finishes, and kept under a
+            // generated key, as AddItem(Texture2D, int) does, so the cell draws it again through
+            // ShowUI when it is recycled.
             ShowUI(url, rect);
+            modle.ShowUI = ShowUI;
+            tempUpload.thum_url = ConstValues.GenerateID();
+            TextureDic.Add(tempUpload.thum_url, (Texture2D)rect.Find("Picture").GetComponent<RawImage>().texture);
 
             OssServices.RxPutObjectFromFileInThread(url).Subscribe((string imgUrl) =>
             {
                 // The overlay is hidden and the URL set whatever the result; on success the new
-                // record, first in the manager's list, gives the material ID that a delete sends.
+                // record, first in the manager's list, gives the material ID that a delete sends,
+                // and a photo the server did not keep goes, as when the file upload fails.
                 AssetsManager.UserUploadMaterial(imgUrl, (bool isSucess) =>
                 {
                     if (isSucess)
@@ -352,6 +376,13 @@ namespace BELREDOR.PB
                     userUploadingIcon.SetParent(this.transform);
                     tempUpload.url = imgUrl;
                     modle.Model = tempUpload;
+                    if (!isSucess)
+                    {
+                        loopCreatGameObject.DeletItem(rect);
+                        UserGraffitiMaterials.Remove(tempUpload);
+                        DialogueManager.Instance.OpenDialogue(EnumDialogue.ShowError);
+                        DialogueManager.Instance.ShowDetail(EnumDialogue.ShowError, -1, "图片上传失败");
+                    }
                 }, 3);
             },
             (Exception error) =>

@@ -14,12 +14,16 @@ namespace BELREDOR.PB
         {
             get
             {
-                // Created lazily on first access.
+                // Created lazily on first access; checked again under the lock, so a thread that
+                // waited there takes the instance the first one made.
                 if (_instance == null)
                 {
                     lock (m_objectLock)
                     {
-                        _instance = Activator.CreateInstance(typeof(T)) as T;
+                        if (_instance == null)
+                        {
+                            _instance = Activator.CreateInstance(typeof(T)) as T;
+                        }
                     }
                 }
                 return _instance;

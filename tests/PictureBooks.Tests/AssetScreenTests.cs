@@ -441,6 +441,50 @@ namespace PictureBooks.Tests
             Assert.Equal(drop, (Vector2)page.GetChild(0).position);
         }
 
+        /// <summary>B1: the side panel's long material list reuses its cells while scrolled: a cell shows the material it stands for however late an earlier one's picture arrives.</summary>
+        [Fact]
+        public void B1_SidePanelCellsScrolledShowTheirOwnPictures()
+        {
+            // After the five animals, 35 blue materials but two red ones, the 29th and 30th of all.
+            List<JsonObject> added = ExtraMaterials(11, 35, "素材" + NewPhone());
+            foreach (JsonObject material in added.Take(23).Concat(added.Skip(25)))
+            {
+                material["thum_url"] = Backend.AssetsUrl + "/img/blue.png";
+            }
+            lock (Backend.Store)
+            {
+                Backend.Store.Categories.AddRange(added);
+            }
+            try
+            {
+                LClassifLoad menu = CategorySidePanel();
+                RunUntil(() => CellNames(menu).Length == 28 && Cells(menu).All(Drawn));
+                ScrollRect scroll = menu.transform.Find("Third/Mask").GetComponent<ScrollRect>();
+                RawImage first = Cells(menu)[0].Find("Picture").GetComponent<RawImage>();
+                Color yellow = ((Texture2D)first.texture).GetPixel(0, 0);
+                int cached = Directory.GetFiles(Config.ImageDirectory).Length;
+
+                // Down to the red ones, whose pictures load, and back up before they have come.
+                lock (Backend.Store)
+                {
+                    scroll.verticalNormalizedPosition = 0;
+                    EngineLoop.RunFrame();
+                    scroll.verticalNormalizedPosition = 1;
+                    EngineLoop.RunFrame();
+                }
+                RunUntil(() => Directory.GetFiles(Config.ImageDirectory).Length == cached + 1);
+                EngineLoop.RunFrame();
+                Assert.Equal(yellow, ((Texture2D)first.texture).GetPixel(0, 0));
+            }
+            finally
+            {
+                lock (Backend.Store)
+                {
+                    Backend.Store.Categories.RemoveAll(added.Contains);
+                }
+            }
+        }
+
         private sealed class ThemePanels
         {
             public YAssetFirstContent first;

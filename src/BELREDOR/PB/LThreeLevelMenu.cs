@@ -352,8 +352,9 @@ namespace BELREDOR.PB
             // Loads the thumbnail and name into an item's Picture and Name children.
             HttpHelper.LoadTexture(model.thum_url, (Texture2D tex) =>
             {
-                // The load completes later, so the item may already be destroyed by then.
-                if (rect != null)
+                // The load completes later, so the item may already be destroyed, or recycled for
+                // another item, by then.
+                if (rect != null && Shows(rect, model))
                 {
                     //赋值图片
                     if (tex != null)
@@ -370,9 +371,22 @@ namespace BELREDOR.PB
                 , (string err) =>
                 {
                     Debug.LogWarning("图片加载失败！");
-                    rect.Find("Picture").GetComponent<RawImage>().texture = ConstValues.DefaultTexture;
+                    if (rect != null && Shows(rect, model))
+                    {
+                        rect.Find("Picture").GetComponent<RawImage>().texture = ConstValues.DefaultTexture;
+                    }
                 }, 0);
 
+        }
+
+        /// <summary>
+        /// Whether the cell still stands for the model: a cell recycled for another item while the
+        /// model's picture loaded is left to that item.
+        /// </summary>
+        private bool Shows(RectTransform rect, AssetModel model)
+        {
+            UniRxCategoryAssetModel cell;
+            return loopCreatGameObject.UniRxCategoryAssetModeldDictionary.TryGetValue(rect, out cell) && cell.model.Value == model;
         }
 
         protected virtual void LongClick(AssetModel model, RectTransform rect)

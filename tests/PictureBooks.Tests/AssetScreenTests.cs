@@ -814,6 +814,25 @@ namespace PictureBooks.Tests
             Assert.Equal(red, Placed(page).oss_url);
 
             Transform blueCell = Cells(photos)[0];
+            // A delete the server refuses keeps the photo.
+            string path = Config.API.delUserMaterial;
+            Config.API.delUserMaterial = "api/v2/nowhere";
+            bool refused = false;
+            Application.LogCallback log = (message, stack, type) => refused |= type == LogType.Error;
+            Application.logMessageReceived += log;
+            try
+            {
+                LongPress(blueCell, () => longMenu.transform.Find("Menu").gameObject.activeSelf);
+                longMenu.transform.Find("Delete").GetComponent<Button>().onClick.Invoke();
+                RunUntil(() => refused);
+                EngineLoop.RunFrame();
+                Assert.Equal(2, Cells(photos).Length);
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+                Config.API.delUserMaterial = path;
+            }
             LongPress(blueCell, () => longMenu.transform.Find("Menu").gameObject.activeSelf);
             longMenu.transform.Find("Delete").GetComponent<Button>().onClick.Invoke();
             RunUntil(() => blueCell == null && Uploads(userId, 3).Length == 1);

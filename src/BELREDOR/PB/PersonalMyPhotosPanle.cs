@@ -183,13 +183,15 @@ namespace BELREDOR.PB
             // this panel for another item.
             LLongGameObject.Instance.deleteAction -= Instance_deleteAction;
             UserUploadModel model = arg1 as UserUploadModel;
-            loopCreatGameObject.DeletItem(arg0);
-            UserGraffitiMaterials.Remove(model);
-            // The cell and list entry go before the server answers, and the result is ignored, so
-            // a failed delete still hides the photo here.
+            // The cell and list entry go once the server has deleted the photo; a failed delete
+            // keeps it here.
             AssetsManager.DeleteUserMaterial(model.material_id, (bool isSucess) =>
             {
-
+                if (isSucess)
+                {
+                    loopCreatGameObject.DeletItem(arg0);
+                    UserGraffitiMaterials.Remove(model);
+                }
             }, 1);
         }
 

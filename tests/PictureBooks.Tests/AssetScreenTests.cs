@@ -980,6 +980,20 @@ namespace PictureBooks.Tests
             RunUntil(() => model.material_id != 0);
             Assert.Equal(Uploads(userId, 4)[0], (model.material_id, model.url));
 
+            // A doodle the server does not take is not left in the list as if kept.
+            string path = Config.API.userUpload;
+            Config.API.userUpload = "api/v2/nowhere";
+            try
+            {
+                graffiti.SaveBtnClick();
+                bool added = false;
+                RunUntil(() => (added |= Cells(doodles).Length == 2) && Cells(doodles).Length == 1);
+            }
+            finally
+            {
+                Config.API.userUpload = path;
+            }
+
             // The offer on the first doodle is put away; the one on a second doodle deletes only that.
             graffiti.SaveBtnClick();
             RunUntil(() => Uploads(userId, 4).Length == 2 && Cells(doodles).Length == 2);

@@ -432,6 +432,12 @@ namespace BELREDOR.PB
                                 UserGraffitiMaterials[0].material_id = AssetsManager.UserGraffitiMaterials.data[0].material_id;
                                 Count++;
                             }
+                            else
+                            {
+                                UserGraffitiMaterials.Remove(newItem);
+                                DialogueManager.Instance.OpenDialogue(EnumDialogue.ShowError, null);
+                                DialogueManager.Instance.ShowDetail(EnumDialogue.ShowError, -1, "图片上传失败:" + msg);
+                            }
                         });
 
                     }, 1);
@@ -448,11 +454,19 @@ namespace BELREDOR.PB
                     {
                         ShowUI(model, rect);
                     };
-                    loopCreatGameObject.AddItem(msgCategoryAssetModel, 0);
+                    RectTransform rect = loopCreatGameObject.AddItem(msgCategoryAssetModel, 0);
                     AssetsManager.UserUploadGraffitiMaterial(imgUrl, delegate (int code, string msg) {
                         if (code == 0)
                         {
                             UserGraffitiMaterials[0].material_id = AssetsManager.UserGraffitiMaterials.data[0].material_id;
+                        }
+                        else
+                        {
+                            // A doodle the server did not keep goes, with the error shown.
+                            loopCreatGameObject.DeletItem(rect);
+                            UserGraffitiMaterials.Remove(newItem);
+                            DialogueManager.Instance.OpenDialogue(EnumDialogue.ShowError, null);
+                            DialogueManager.Instance.ShowDetail(EnumDialogue.ShowError, -1, "图片上传失败:" + msg);
                         }
                     });
                 }

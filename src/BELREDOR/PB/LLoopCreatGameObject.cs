@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using BELREDOR.Net.Json;
 using BELREDOR.PictureBooks.UI;
 using UniRx;
 using UnityEngine;
@@ -82,6 +83,16 @@ namespace BELREDOR.PB
                 maxIndex--;
                 dirty = true;
             }
+        }
+
+        /// <summary>
+        /// Whether the cell still stands for the model: a cell recycled for another item while the
+        /// model's picture loaded is left to that item.
+        /// </summary>
+        public bool Shows(RectTransform rect, AssetModel model)
+        {
+            UniRxCategoryAssetModel cell;
+            return UniRxCategoryAssetModeldDictionary.TryGetValue(rect, out cell) && cell.model.Value == model;
         }
 
         public void Clear()

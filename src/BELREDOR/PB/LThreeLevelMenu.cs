@@ -354,7 +354,7 @@ namespace BELREDOR.PB
             {
                 // The load completes later, so the item may already be destroyed, or recycled for
                 // another item, by then.
-                if (rect != null && Shows(rect, model))
+                if (rect != null && loopCreatGameObject.Shows(rect, model))
                 {
                     //赋值图片
                     if (tex != null)
@@ -371,22 +371,12 @@ namespace BELREDOR.PB
                 , (string err) =>
                 {
                     Debug.LogWarning("图片加载失败！");
-                    if (rect != null && Shows(rect, model))
+                    if (rect != null && loopCreatGameObject.Shows(rect, model))
                     {
                         rect.Find("Picture").GetComponent<RawImage>().texture = ConstValues.DefaultTexture;
                     }
                 }, 0);
 
-        }
-
-        /// <summary>
-        /// Whether the cell still stands for the model: a cell recycled for another item while the
-        /// model's picture loaded is left to that item.
-        /// </summary>
-        private bool Shows(RectTransform rect, AssetModel model)
-        {
-            UniRxCategoryAssetModel cell;
-            return loopCreatGameObject.UniRxCategoryAssetModeldDictionary.TryGetValue(rect, out cell) && cell.model.Value == model;
         }
 
         protected virtual void LongClick(AssetModel model, RectTransform rect)

@@ -148,7 +148,7 @@ namespace BELREDOR.PB
             {
                 HttpHelper.LoadTexture(model.thum_url, delegate (Texture2D tex)
                 {
-                    if (!Shows(rect, model))
+                    if (!loopCreatGameObject.Shows(rect, model))
                     {
                         return;
                     }
@@ -167,7 +167,7 @@ namespace BELREDOR.PB
                 }, delegate (string err)
                 {
                     Debug.LogWarning("图片加载失败！");
-                    if (!Shows(rect, model))
+                    if (!loopCreatGameObject.Shows(rect, model))
                     {
                         return;
                     }
@@ -181,16 +181,6 @@ namespace BELREDOR.PB
             }
         }
 
-
-        /// <summary>
-        /// Whether the cell still stands for the model: a cell recycled for another item while the
-        /// model's picture loaded is left to that item.
-        /// </summary>
-        private bool Shows(RectTransform rect, AssetModel model)
-        {
-            UniRxCategoryAssetModel cell;
-            return loopCreatGameObject.UniRxCategoryAssetModeldDictionary.TryGetValue(rect, out cell) && cell.model.Value == model;
-        }
 
         protected void ShowUI(string path, RectTransform rect)
         {

@@ -111,7 +111,7 @@ namespace BELREDOR.PB
                 {
                     HttpHelper.LoadTexture(model.thum_url, (Texture2D tex) =>
                     {
-                        if (!Shows(rect, model))
+                        if (!loopCreatGameObject.Shows(rect, model))
                         {
                             return;
                         }
@@ -134,7 +134,7 @@ namespace BELREDOR.PB
                     (string err) =>
                     {
                         Debug.LogWarning("图片加载失败！" + err);
-                        if (!Shows(rect, model))
+                        if (!loopCreatGameObject.Shows(rect, model))
                         {
                             return;
                         }
@@ -146,16 +146,6 @@ namespace BELREDOR.PB
                     ShowUI(TextureDic[model.thum_url], rect);
                 }
             }
-        }
-
-        /// <summary>
-        /// Whether the cell still stands for the model: a cell recycled for another item while the
-        /// model's picture loaded is left to that item.
-        /// </summary>
-        private bool Shows(RectTransform rect, AssetModel model)
-        {
-            UniRxCategoryAssetModel cell;
-            return loopCreatGameObject.UniRxCategoryAssetModeldDictionary.TryGetValue(rect, out cell) && cell.model.Value == model;
         }
 
         protected void ShowUI(string path, RectTransform rect)

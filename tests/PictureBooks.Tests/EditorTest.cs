@@ -204,6 +204,15 @@ namespace PictureBooks.Tests
             Set(bundle, "m_Asset", Prefab("Test/Figure" + taskId, figure));
         }
 
+        /// <summary>Drops the figure 小鸟 (task 502) in the middle of the open page, after its three elements, and returns it.</summary>
+        protected static LEDynamicGameObject AddBird()
+        {
+            FigureBundle(502);
+            LElementManage.Instance.AddElement(new CategoryAssetModel { name = "小鸟", category_id = 115, asset_type = 2, task_id = 502, scale = "1" }, new Vector3(Screen.width / 2, Screen.height / 2), null);
+            RunUntil(() => Page.GetElementCount() == 4);
+            return Element<LEDynamicGameObject>();
+        }
+
         /// <summary>The first pixel of a seeded image of the backend's assets, and of a texture.</summary>
         protected static Color32 Pixel(string assetKey)
         {

@@ -213,12 +213,9 @@ namespace PictureBooks.Tests
             try
             {
                 OpenCopy();
-                FigureBundle(502);
                 LElementManage elements = LElementManage.Instance;
-                elements.AddElement(new CategoryAssetModel { name = "小鸟", category_id = 115, asset_type = 2, task_id = 502, scale = "1" }, new Vector3(Screen.width / 2, Screen.height / 2), null);
-                RunUntil(() => Page.GetElementCount() == 4);
+                LEDynamicGameObject bird = AddBird();
                 LImageGameObject cat = Element<LImageGameObject>();
-                LEDynamicGameObject bird = Element<LEDynamicGameObject>();
                 (int catSize, int birdSize) = (cat.ImageText.fontSize, bird.ImageText.fontSize);
                 Assert.Equal(7, catSize);
                 elements.DeleteElemet(Inter(cat));
@@ -250,11 +247,8 @@ namespace PictureBooks.Tests
             try
             {
                 OpenCopy();
-                FigureBundle(502);
                 LElementManage elements = LElementManage.Instance;
-                elements.AddElement(new CategoryAssetModel { name = "小鸟", category_id = 115, asset_type = 2, task_id = 502, scale = "1" }, new Vector3(Screen.width / 2, Screen.height / 2), null);
-                RunUntil(() => Page.GetElementCount() == 4);
-                LEDynamicGameObject bird = Element<LEDynamicGameObject>();
+                LEDynamicGameObject bird = AddBird();
                 elements.CopyElement(Inter(bird));
                 RunUntil(() => Page.GetElementCount() == 5);
                 Assert.True(Vector3.Distance(bird.element_rectTransform.localScale, Element<LEDynamicGameObject>(1).element_rectTransform.localScale) < 0.001f);
@@ -300,10 +294,7 @@ namespace PictureBooks.Tests
             RunUntil(() => cat.element_rawImage.texture != null);
             Assert.Equal(Pixel("img/yellow.png"), Pixel(cat.element_rawImage.texture));
 
-            FigureBundle(502);
-            elements.AddElement(new CategoryAssetModel { name = "小鸟", category_id = 115, asset_type = 2, task_id = 502, scale = "1" }, new Vector3(Screen.width / 2, Screen.height / 2), null);
-            RunUntil(() => Page.GetElementCount() == 4);
-            LEDynamicGameObject bird = Element<LEDynamicGameObject>();
+            LEDynamicGameObject bird = AddBird();
             string tone = Backend.AssetsUrl + "/sounds/tone.wav";
             int soundId = elements.GetSoundId(Inter(bird));
             elements.SetSoundUrl(Inter(bird), tone);
@@ -459,9 +450,7 @@ namespace PictureBooks.Tests
         public void E4_FigureCopiedWhileItsBundleIsOutOfMemory()
         {
             OpenCopy();
-            FigureBundle(502);
-            LElementManage.Instance.AddElement(new CategoryAssetModel { name = "小鸟", category_id = 115, asset_type = 2, task_id = 502, scale = "1" }, new Vector3(Screen.width / 2, Screen.height / 2), null);
-            RunUntil(() => Page.GetElementCount() == 4);
+            AddBird();
             // The bundles in memory are let go, as ABServices.DelayUnloadAB does once more than ten
             // are held. Read back from disk, the bundle stand-in would hold a blank placeholder, not
             // the figure, so the file is made unreadable and the copy's load fails the app's way.

@@ -129,7 +129,7 @@ namespace Backend
             return (JsonObject)o.DeepClone();
         }
 
-        public static int I(JsonNode node, string field)
+        public static int IntField(JsonNode node, string field)
         {
             JsonNode v = node?[field];
             if (v is JsonValue value)
@@ -146,7 +146,7 @@ namespace Backend
             return 0;
         }
 
-        public static string S(JsonNode node, string field)
+        public static string StringField(JsonNode node, string field)
         {
             JsonNode v = node?[field];
             return v is JsonValue value && value.TryGetValue(out string s) ? s : v?.ToJsonString();

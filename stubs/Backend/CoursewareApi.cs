@@ -27,7 +27,7 @@ namespace Backend
             app.Post(s, Prefix + "collect", r => Collect(r, "courseware", r["courseware_id"]));
             app.Post(s, Prefix + "videos/collect", r => Collect(r, "video", r["page_material_id"]));
             app.Get(s, Prefix + "templates", r => Api.Page(r.Store.Templates.Select(r.Store.FindCourseware).Where(c => c != null).Select(Summary), r, 100));
-            app.Get(s, Prefix + "covers", r => Api.Page(r.Store.Covers.Where(c => !r.Has("type") || Api.I(c, "cover_type") == r.Int("type")), r));
+            app.Get(s, Prefix + "covers", r => Api.Page(r.Store.Covers.Where(c => !r.Has("type") || Api.IntField(c, "cover_type") == r.Int("type")), r));
             app.Post(s, Prefix + "cover/edit", EditCover);
             app.Get(s, Prefix + "home/banner", r => Api.Page(r.Store.Banners, r, 10));
             app.Get(s, Prefix + "home/recommend", r => Api.Ok(Space(r.Store, UserDecks(r.Store, 0), null)));
@@ -53,7 +53,7 @@ namespace Backend
         private static IResult Save(Req r)
         {
             JsonObject cm = Api.ParseObject(r["courseware"]);
-            string id = Api.S(cm, "courseware_id");
+            string id = Api.StringField(cm, "courseware_id");
             if (string.IsNullOrEmpty(id))
             {
                 return Api.Fail(Codes.BadParameter, "缺少课件");
@@ -62,7 +62,7 @@ namespace Backend
             {
                 foreach (JsonNode page in pages.OfType<JsonObject>())
                 {
-                    string pageId = Api.S(page, "page_id");
+                    string pageId = Api.StringField(page, "page_id");
                     if (pageId != null && !r.Store.Pages.ContainsKey(pageId))
                     {
                         StorePage(r.Store, Api.Clone(page.AsObject()));
@@ -88,7 +88,7 @@ namespace Backend
         {
             page["temp"] = 0;
             page["is_alter"] = 0;
-            store.Pages[Api.S(page, "page_id")] = page;
+            store.Pages[Api.StringField(page, "page_id")] = page;
         }
 
         /// <summary>
@@ -98,12 +98,12 @@ namespace Backend
         private static IResult SavePage(Req r)
         {
             JsonObject page = Api.ParseObject(r["page"]);
-            string id = Api.S(page, "page_id");
+            string id = Api.StringField(page, "page_id");
             if (string.IsNullOrEmpty(id))
             {
                 return Api.Fail(Codes.BadParameter, "缺少页");
             }
-            int temp = Api.I(page, "temp");
+            int temp = Api.IntField(page, "temp");
             if (temp == 2 || temp == -1)
             {
                 r.Store.Pages.Remove(id);
@@ -162,7 +162,7 @@ namespace Backend
             {
                 r.Store.Pages.Remove(pageId);
             }
-            r.Store.Collections.RemoveAll(c => c.Kind == "courseware" && c.Id == Api.S(cm, "courseware_id"));
+            r.Store.Collections.RemoveAll(c => c.Kind == "courseware" && c.Id == Api.StringField(cm, "courseware_id"));
             return Api.Ok(Summary(cm), "已删除");
         }
 
@@ -178,7 +178,7 @@ namespace Backend
                 return Api.Page(Collected(r.Store, userId).Select(Summary), r);
             }
             int type = r.Int("courseware_type", -1);
-            return Api.Page(UserDecks(r.Store, userId).Where(c => type < 0 || Api.I(c, "courseware_type") == type).Select(Summary), r);
+            return Api.Page(UserDecks(r.Store, userId).Where(c => type < 0 || Api.IntField(c, "courseware_type") == type).Select(Summary), r);
         }
 
         /// <summary>
@@ -230,7 +230,7 @@ namespace Backend
 
         private static IResult Kindergarten(Req r)
         {
-            JsonObject kg = r.Store.Kindergartens.Find(k => Api.I(k, "kg_id") == r.Int("kg_id"));
+            JsonObject kg = r.Store.Kindergartens.Find(k => Api.IntField(k, "kg_id") == r.Int("kg_id"));
             if (kg == null)
             {
                 return Api.Fail(Codes.NotFound, "幼儿园不存在");
@@ -241,7 +241,7 @@ namespace Backend
 
         private static List<JsonObject> UserDecks(Store store, int userId)
         {
-            return store.Coursewares.Where(c => Api.I(c, "user_id") == userId).ToList();
+            return store.Coursewares.Where(c => Api.IntField(c, "user_id") == userId).ToList();
         }
 
         private static List<JsonObject> Collected(Store store, int userId)
@@ -255,10 +255,10 @@ namespace Backend
         {
             return new JsonObject
             {
-                ["courseware_id"] = Api.S(cm, "courseware_id"),
-                ["courseware_name"] = Api.S(cm, "courseware_name"),
-                ["thum_url"] = Api.S(cm, "thum_url"),
-                ["courseware_type"] = Api.I(cm, "courseware_type"),
+                ["courseware_id"] = Api.StringField(cm, "courseware_id"),
+                ["courseware_name"] = Api.StringField(cm, "courseware_name"),
+                ["thum_url"] = Api.StringField(cm, "thum_url"),
+                ["courseware_type"] = Api.IntField(cm, "courseware_type"),
             };
         }
 
@@ -276,12 +276,12 @@ namespace Backend
                         {
                             videos.Add(new JsonObject
                             {
-                                ["page_material_id"] = Api.S(v, "element_id"),
-                                ["courseware_id"] = Api.S(cm, "courseware_id"),
-                                ["name"] = Api.S(v, "text") ?? Api.S(cm, "courseware_name"),
-                                ["local_path"] = Api.S(v, "local_path"),
-                                ["oss_url"] = Api.S(v, "oss_url"),
-                                ["cover_url"] = Api.S(v, "cover_url"),
+                                ["page_material_id"] = Api.StringField(v, "element_id"),
+                                ["courseware_id"] = Api.StringField(cm, "courseware_id"),
+                                ["name"] = Api.StringField(v, "text") ?? Api.StringField(cm, "courseware_name"),
+                                ["local_path"] = Api.StringField(v, "local_path"),
+                                ["oss_url"] = Api.StringField(v, "oss_url"),
+                                ["cover_url"] = Api.StringField(v, "cover_url"),
                             });
                         }
                     }
@@ -299,8 +299,8 @@ namespace Backend
             }
             return new JsonObject
             {
-                ["book"] = Of(decks.Where(c => Api.I(c, "courseware_type") == 1)),
-                ["course"] = Of(decks.Where(c => Api.I(c, "courseware_type") == 0)),
+                ["book"] = Of(decks.Where(c => Api.IntField(c, "courseware_type") == 1)),
+                ["course"] = Of(decks.Where(c => Api.IntField(c, "courseware_type") == 0)),
                 ["selected"] = Of(selected ?? new List<JsonObject>()),
                 ["videos"] = new JsonArray(Videos(store, decks).Select(v => (JsonNode)v).ToArray()),
             };

@@ -17,17 +17,17 @@ namespace Backend
         public static void Map(WebApplication app, BackendServer s)
         {
             app.Get(s, Prefix + "categories", Categories);
-            app.Get(s, Prefix + "themes", r => Api.Page(r.Store.Themes.Where(t => Api.I(t, "category_id") == r.Int("category_id")), r));
+            app.Get(s, Prefix + "themes", r => Api.Page(r.Store.Themes.Where(t => Api.IntField(t, "category_id") == r.Int("category_id")), r));
             app.Get(s, Prefix + "themes/materials", r => Api.Page(Children(r.Store, r.Int("category_id")), r));
-            app.Get(s, Prefix + "colors", r => Api.Page(r.Store.Colors.Where(c => r.Int("type") == 0 || Api.I(c, "category_id") == r.Int("type")), r));
+            app.Get(s, Prefix + "colors", r => Api.Page(r.Store.Colors.Where(c => r.Int("type") == 0 || Api.IntField(c, "category_id") == r.Int("type")), r));
             app.Get(s, Prefix + "textboxes", r => Api.Page(r.Store.TextBoxes, r));
             app.Get(s, Prefix + "graffiti", r => Api.Page(r.Store.Graffiti, r));
             app.Get(s, Prefix + "effects", r => Api.Page(r.Store.Effects, r));
-            app.Get(s, Prefix + "search", r => Api.Page(Leaves(r.Store).Where(m => r.Has("name") && (Api.S(m, "name") ?? string.Empty).Contains(r["name"])), r));
+            app.Get(s, Prefix + "search", r => Api.Page(Leaves(r.Store).Where(m => r.Has("name") && (Api.StringField(m, "name") ?? string.Empty).Contains(r["name"])), r));
             app.Get(s, Prefix + "relations", Relations);
             app.Get(s, Prefix + "dynamics", r => Api.Ok(Dynamics(r.Store).ToList()));
-            app.Get(s, Prefix + "dynamics/info/{task_id}", r => DynamicInfo(r, Dynamics(r.Store).FirstOrDefault(d => Api.I(d, "task_id") == r.Int("task_id"))));
-            app.Get(s, Prefix + "dynamics/category/{category_id}", r => DynamicInfo(r, Dynamics(r.Store).FirstOrDefault(d => Api.I(d, "category_id") == r.Int("category_id"))));
+            app.Get(s, Prefix + "dynamics/info/{task_id}", r => DynamicInfo(r, Dynamics(r.Store).FirstOrDefault(d => Api.IntField(d, "task_id") == r.Int("task_id"))));
+            app.Get(s, Prefix + "dynamics/category/{category_id}", r => DynamicInfo(r, Dynamics(r.Store).FirstOrDefault(d => Api.IntField(d, "category_id") == r.Int("category_id"))));
             app.Post(s, Prefix + "materials/collect", Collect);
             app.Get(s, Prefix + "materials/collected", Collected);
             app.Post(s, Prefix + "materials/upload", Upload);
@@ -44,33 +44,33 @@ namespace Backend
         {
             int deep = r.Int("deep", 1);
             IEnumerable<JsonObject> nodes = r.Store.Categories.Where(c =>
-                (!r.Has("type") || Api.S(c, "type") == r["type"])
-                && Api.I(c, "deep") == deep
-                && (deep == 1 || !r.Has("parent_id") || Api.I(c, "parent_id") == r.Int("parent_id"))
-                && (r.Int("theme_type") <= 0 || Api.I(c, "theme_type") == r.Int("theme_type"))
-                && (!r.Has("is_show") || (c["is_show"] == null ? 1 : Api.I(c, "is_show")) == r.Int("is_show")));
+                (!r.Has("type") || Api.StringField(c, "type") == r["type"])
+                && Api.IntField(c, "deep") == deep
+                && (deep == 1 || !r.Has("parent_id") || Api.IntField(c, "parent_id") == r.Int("parent_id"))
+                && (r.Int("theme_type") <= 0 || Api.IntField(c, "theme_type") == r.Int("theme_type"))
+                && (!r.Has("is_show") || (c["is_show"] == null ? 1 : Api.IntField(c, "is_show")) == r.Int("is_show")));
             return Api.Page(nodes, r);
         }
 
         private static IEnumerable<JsonObject> Children(Store store, int parentId)
         {
-            return store.Categories.Where(c => Api.I(c, "parent_id") == parentId);
+            return store.Categories.Where(c => Api.IntField(c, "parent_id") == parentId);
         }
 
         /// <summary>Materials: level 3 of the material tree and level 4 (theme materials) of the theme tree.</summary>
         private static IEnumerable<JsonObject> Leaves(Store store)
         {
-            return store.Categories.Where(c => Api.I(c, "deep") == (Api.S(c, "type") == "theme" ? 4 : 3));
+            return store.Categories.Where(c => Api.IntField(c, "deep") == (Api.StringField(c, "type") == "theme" ? 4 : 3));
         }
 
         private static IEnumerable<JsonObject> Dynamics(Store store)
         {
-            return Leaves(store).Where(c => Api.I(c, "asset_type") == 2);
+            return Leaves(store).Where(c => Api.IntField(c, "asset_type") == 2);
         }
 
         private static JsonObject Material(Store store, int id)
         {
-            return Leaves(store).FirstOrDefault(c => Api.I(c, "category_id") == id);
+            return Leaves(store).FirstOrDefault(c => Api.IntField(c, "category_id") == id);
         }
 
         /// <summary>The other materials under the same parent as category_id.</summary>
@@ -81,13 +81,13 @@ namespace Backend
             {
                 return Api.Fail(Codes.NotFound, "素材不存在");
             }
-            return Api.Page(Leaves(r.Store).Where(c => Api.I(c, "parent_id") == Api.I(material, "parent_id") && c != material), r);
+            return Api.Page(Leaves(r.Store).Where(c => Api.IntField(c, "parent_id") == Api.IntField(material, "parent_id") && c != material), r);
         }
 
         /// <summary>DynamicInfoModel: the urls of the object dynamics/{task_id}.bundle.</summary>
         private static IResult DynamicInfo(Req r, JsonObject dynamic)
         {
-            string key = "dynamics/" + Api.I(dynamic, "task_id") + ".bundle";
+            string key = "dynamics/" + Api.IntField(dynamic, "task_id") + ".bundle";
             if (dynamic == null || r.Store.GetObject(Store.AssetsBucket, key) == null)
             {
                 return Api.Fail(Codes.NotFound, "动态素材不存在");

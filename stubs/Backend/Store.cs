@@ -137,7 +137,7 @@ namespace Backend
 
         public JsonObject FindCourseware(string id)
         {
-            return Coursewares.Find(c => Api.S(c, "courseware_id") == id);
+            return Coursewares.Find(c => Api.StringField(c, "courseware_id") == id);
         }
 
         public byte[] GetObject(string bucket, string key)
@@ -206,9 +206,9 @@ namespace Backend
             Categories = List("categories.json");
             // The image bundle of a material, ABs/{oss_id}.assetbundle in the app's storage bucket,
             // holds the material's picture.
-            foreach (JsonObject material in Categories.Where(c => !string.IsNullOrEmpty(Api.S(c, "oss_id"))))
+            foreach (JsonObject material in Categories.Where(c => !string.IsNullOrEmpty(Api.StringField(c, "oss_id"))))
             {
-                PutObject(UploadBucket, "ABs/" + Api.S(material, "oss_id") + ".assetbundle", GetObject(AssetsBucket, Api.S(material, "thum_url").Substring(assetsUrl.Length + 1)));
+                PutObject(UploadBucket, "ABs/" + Api.StringField(material, "oss_id") + ".assetbundle", GetObject(AssetsBucket, Api.StringField(material, "thum_url").Substring(assetsUrl.Length + 1)));
             }
             Themes = List("themes.json");
             Colors = List("colors.json");
@@ -227,7 +227,7 @@ namespace Backend
                 {
                     foreach (JsonNode page in pages)
                     {
-                        Pages[Api.S(page, "page_id")] = Api.Clone(page.AsObject());
+                        Pages[Api.StringField(page, "page_id")] = Api.Clone(page.AsObject());
                     }
                 }
                 cm.Remove("page_list");

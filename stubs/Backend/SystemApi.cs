@@ -73,7 +73,7 @@ namespace Backend
         private static IResult Share(Req r)
         {
             JsonObject cm = r.Store.FindCourseware(r["courseware_id"]);
-            string title = WebUtility.HtmlEncode(cm != null ? Api.S(cm, "courseware_name") : r.Has("video_url") ? "视频" : "绘本");
+            string title = WebUtility.HtmlEncode(cm != null ? Api.StringField(cm, "courseware_name") : r.Has("video_url") ? "视频" : "绘本");
             string body = r.Has("video_url") ? "<video src=\"" + WebUtility.HtmlEncode(r["video_url"]) + "\" controls></video>"
                 : "<p>" + title + (r.Has("page_id") ? " · " + WebUtility.HtmlEncode(r["page_id"]) : string.Empty) + "</p>";
             return Results.Content("<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>" + title + "</title></head><body>" + body + "</body></html>", "text/html; charset=utf-8");

@@ -36,7 +36,7 @@ public class RxHttp : MonoBehaviour {
 					// An error status such as 404 is reported as an error, with the state, status and message.
 					if (resp != null && resp.IsSuccess)
 					{
-						requestSubject.OnNext ((string)resp.DataAsText);
+						requestSubject.OnNext (resp.DataAsText);
 						break;
 					}
 					goto default;

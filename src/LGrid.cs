@@ -81,12 +81,12 @@ public class LGrid : MonoBehaviour
         {
             rows = ConstraintCount;
             // Count of lines rounds up: 10 items with ConstraintCount 4 gives 3.
-            cols = (int)Mathf.Ceil((float)mChildCount / (float)rows);
+            cols = (int)Mathf.Ceil((float)mChildCount / rows);
         }
         else if (arrangeType == ArrangeType.Vertical)
         {
             cols = ConstraintCount;
-            rows = (int)Mathf.Ceil((float)mChildCount / (float)cols);
+            rows = (int)Mathf.Ceil((float)mChildCount / cols);
         }
 
         //循环遍历子物体

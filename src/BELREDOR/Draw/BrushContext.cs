@@ -73,7 +73,7 @@ namespace BELREDOR.Draw
 
 		public void DrawCircleLine(Vector2 start, Vector2 end, int offset)
 		{
-			LDrawTool.DrawLine(start, end, offset, new UnityAction<int, int>(this.DrawCircleRadius));
+			LDrawTool.DrawLine(start, end, offset, this.DrawCircleRadius);
 		}
 
 		public void EndLine(UnityAction callback)
@@ -86,9 +86,9 @@ namespace BELREDOR.Draw
 			this.posStack.Clear();
 		}
 
-		private void DrawCircleRadius(int arg0, int arg1)
+		private void DrawCircleRadius(int x, int y)
 		{
-			this.DrawCircleRadius(new Vector2((float)arg0, (float)arg1));
+			this.DrawCircleRadius(new Vector2(x, y));
 		}
 
 		private void DrawCircleRadius(Vector3 pos)

@@ -62,15 +62,13 @@ namespace BELREDOR.Draw
 			{
 			case LDrawModeEnum.Brush:
 			{
-				Matrix4x4 mmartrix = Matrix4x4.TRS(pos, Quaternion.identity, Vector3.one);
-				this.brush.Mmartrix = mmartrix;
+				this.brush.Mmartrix = Matrix4x4.TRS(pos, Quaternion.identity, Vector3.one);
 				this.brush.Draw(this.CommandBuffer);
 				break;
 			}
 			case LDrawModeEnum.Pencil:
 			{
-				Matrix4x4 mmartrix = Matrix4x4.TRS(pos, UnityEngine.Random.rotation, Vector3.one);
-				this.pencil.Mmartrix = mmartrix;
+				this.pencil.Mmartrix = Matrix4x4.TRS(pos, UnityEngine.Random.rotation, Vector3.one);
 				this.pencil.Draw(this.CommandBuffer);
 				break;
 			}
@@ -92,15 +90,13 @@ namespace BELREDOR.Draw
 			{
 			case LDrawModeEnum.Brush:
 			{
-				Matrix4x4 mmartrix = Matrix4x4.TRS(pos, Quaternion.identity, Vector3.one);
-				this.brush.Mmartrix = mmartrix;
+				this.brush.Mmartrix = Matrix4x4.TRS(pos, Quaternion.identity, Vector3.one);
 				this.brush.Draw(this.CommandBuffer);
 				break;
 			}
 			case LDrawModeEnum.Pencil:
 			{
-				Matrix4x4 mmartrix = Matrix4x4.TRS(pos, UnityEngine.Random.rotation, Vector3.one);
-				this.pencil.Mmartrix = mmartrix;
+				this.pencil.Mmartrix = Matrix4x4.TRS(pos, UnityEngine.Random.rotation, Vector3.one);
 				this.pencil.Draw(this.CommandBuffer);
 				break;
 			}

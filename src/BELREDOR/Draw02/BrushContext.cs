@@ -44,7 +44,7 @@ namespace BELREDOR.Draw02
         /// Clears only Points. InputPoints are kept so later segments can use earlier samples as
         /// spline control points.
         /// </summary>
-        public void ResetInputPoints()
+        public void ResetPoints()
         {
             ClearPointList(Points);
         }

@@ -254,7 +254,7 @@ namespace BELREDOR.Draw02
                 }
                 node = node.Previous;
             }
-            context.ResetInputPoints();
+            context.ResetPoints();
         }
 
 

@@ -19,17 +19,17 @@ namespace BELREDOR.Draw02
             // Drops repeated positions at the end of the input, for example from a stationary
             // touch. Returns false if any were dropped, and callers then skip drawing. mouseUp
             // runs once per dropped sample on the last point.
-            bool ret = true;
+            bool noneRemoved = true;
             while (context.InputPoints.Count > 1 && context.InputPoints.Last.Value.Position == context.InputPoints.Last.Previous.Value.Position)
             {
                 context.RemoveLastInput();
-                ret = false;
+                noneRemoved = false;
                 if (context.IsLastPoit && mouseUp != null)
                 {
                     mouseUp();
                 }
             }
-            return ret;
+            return noneRemoved;
         }
 
         #region 笔刷插值为各种笔刷的
@@ -244,8 +244,7 @@ namespace BELREDOR.Draw02
         /// </summary>
         public static void DrawMash(BrushContext context, Action<Point> drawAction)
         {
-            LinkedListNode<Point> node = null;
-            node = context.Points.Last;
+            LinkedListNode<Point> node = context.Points.Last;
             while (node != null)
             {
                 if (drawAction != null)

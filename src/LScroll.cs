@@ -37,7 +37,7 @@ public class LScroll : Singleton<LScroll>
     #region 循环滚动
     string text; //要显示的文本内容
     float width; //文本宽度
-    float offset;
+    float shownPosY;
     #endregion
 
     private void Start()
@@ -267,8 +267,7 @@ public class LScroll : Singleton<LScroll>
         StartCoroutine("WaitChange");
         // The text is rebuilt from the single copy each time, so repeated wraps never grow past
         // two copies.
-        string tempTex = "    " + text + text;
-        lScrollInput.text = tempTex;  //追加文本内容
+        lScrollInput.text = "    " + text + text;  //追加文本内容
     }
 
     IEnumerator WaitChange()
@@ -297,9 +296,9 @@ public class LScroll : Singleton<LScroll>
             StopCoroutine("StartPlay");
             isStart = false;
             lScrollInput.isPlay = false;
-            Vector3 noval = m_Content.anchoredPosition3D;
-            noval.x = 0;
-            m_Content.anchoredPosition3D = noval;
+            Vector3 contentPos = m_Content.anchoredPosition3D;
+            contentPos.x = 0;
+            m_Content.anchoredPosition3D = contentPos;
             lScrollInput.text = text;
             lScrollInput.ChanaeWidth();
         }
@@ -358,13 +357,13 @@ public class LScroll : Singleton<LScroll>
         var old = trans.anchoredPosition;
         // Saves the current Y so TrunIn can tween back to it. The strip is parked at -10000 to
         // move it off screen.
-        offset = old.y;
+        shownPosY = old.y;
         old.y = -10000;
         trans.anchoredPosition = old;
     }
     public void TrunIn()
     {
         var trans = transform as RectTransform;
-        trans.DOAnchorPosY(offset, 0.4f);
+        trans.DOAnchorPosY(shownPosY, 0.4f);
     }
 }

@@ -16,7 +16,7 @@ namespace RenderHeads.Media.AVProVideo.Demos
     public class RVideoControl : MonoBehaviour, IPointerClickHandler, IPointerUpHandler
     {
         public CanvasGroup canvasGroup;
-        private float times = 0;
+        private float shownTime = 0;
         /// <summary>视频UI状态</summary>
         private VideoUIState state = VideoUIState.enable;
         /// <summary>视频UI显示最长时间</summary>
@@ -68,7 +68,7 @@ namespace RenderHeads.Media.AVProVideo.Demos
             // during that second.
             canvasGroup.DOFade(0, 1).onComplete = () => { canvasGroup.blocksRaycasts = false; };
             state = VideoUIState.disable;
-            times = 0;
+            shownTime = 0;
         }
 
         private float scale;
@@ -210,10 +210,9 @@ namespace RenderHeads.Media.AVProVideo.Demos
                 // Seeking truncates the slider value to whole seconds.
                 vPlayer.time = (long)value;
                 time = (float)vPlayer.time;
-                // Despite the names, hour holds minutes and mint holds seconds, as in mm:ss.
-                hour = ((int)time) / 60;
-                mint = ((int)time) % 60;
-                text_Time.text = string.Format("{0:D2}:{1:D2}", hour, mint);
+                minute = ((int)time) / 60;
+                second = ((int)time) % 60;
+                text_Time.text = string.Format("{0:D2}:{1:D2}", minute, second);
             }
         }
 
@@ -237,7 +236,7 @@ namespace RenderHeads.Media.AVProVideo.Demos
 
         public bool isShow = false;
         /// <summary>视频播放器标题和视频总时长显示时间</summary>
-        private int hour, mint;
+        private int minute, second;
         private float time;
         private float time_Count;
         private float time_Current;
@@ -253,11 +252,11 @@ namespace RenderHeads.Media.AVProVideo.Demos
                 // hide timer.
                 if (Input.touchCount > 0 || Input.GetMouseButton(0))  //状态为显示时有企图点屏幕操作则重新计时
                 {
-                    times = 0;
+                    shownTime = 0;
                 }
-                if (times < fadeDuration)  //状态为显示时显示时间小于3.5秒
+                if (shownTime < fadeDuration)  //状态为显示时显示时间小于3.5秒
                 {
-                    times += Time.unscaledDeltaTime;
+                    shownTime += Time.unscaledDeltaTime;
                 }
                 else
                 {
@@ -274,9 +273,9 @@ namespace RenderHeads.Media.AVProVideo.Demos
                     image.texture = vPlayer.texture;
                     sliderVideo.maxValue = vPlayer.frameCount / vPlayer.frameRate;
                     time = sliderVideo.maxValue;
-                    hour = ((int)time) / 60;
-                    mint = ((int)time) % 60;
-                    text_Count.text = string.Format("{0:D2}:{1:D2}", hour, mint);
+                    minute = ((int)time) / 60;
+                    second = ((int)time) % 60;
+                    text_Count.text = string.Format("{0:D2}:{1:D2}", minute, second);
                     isShow = !isShow;
                 }
             }

@@ -68,9 +68,9 @@ namespace BELREDOR.Misc
         {
             get
             {
-                string ABDirectory = Root + "/ABs";
-                if (!Directory.Exists(ABDirectory)) Directory.CreateDirectory(ABDirectory);
-                return ABDirectory;
+                string directory = Root + "/ABs";
+                if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
+                return directory;
             }
         }
 
@@ -78,9 +78,9 @@ namespace BELREDOR.Misc
         {
             get
             {
-                string ABDirectory = Root + "/Images";
-                if (!Directory.Exists(ABDirectory)) Directory.CreateDirectory(ABDirectory);
-                return ABDirectory;
+                string directory = Root + "/Images";
+                if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
+                return directory;
             }
         }
 
@@ -88,9 +88,9 @@ namespace BELREDOR.Misc
         {
             get
             {
-                string ABDirectory = Root + "/Dynamic";
-                if (!Directory.Exists(ABDirectory)) Directory.CreateDirectory(ABDirectory);
-                return ABDirectory;
+                string directory = Root + "/Dynamic";
+                if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
+                return directory;
             }
         }
 
@@ -100,9 +100,9 @@ namespace BELREDOR.Misc
             {
                 // Per-user folders put the user id into the path, so they change when the user
                 // changes.
-                string ABDirectory = Root + "/"+UserServices.UserId +"/Sounds";
-                if (!Directory.Exists(ABDirectory)) Directory.CreateDirectory(ABDirectory);
-                return ABDirectory;
+                string directory = Root + "/"+UserServices.UserId +"/Sounds";
+                if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
+                return directory;
             }
         }
 
@@ -110,9 +110,9 @@ namespace BELREDOR.Misc
         {
             get
             {
-                string ABDirectory = Root + "/Musics";
-                if (!Directory.Exists(ABDirectory)) Directory.CreateDirectory(ABDirectory);
-                return ABDirectory;
+                string directory = Root + "/Musics";
+                if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
+                return directory;
             }
         }
 
@@ -120,9 +120,9 @@ namespace BELREDOR.Misc
         {
             get
             {
-                string ABDirectory = Root + "/Particles";
-                if (!Directory.Exists(ABDirectory)) Directory.CreateDirectory(ABDirectory);
-                return ABDirectory;
+                string directory = Root + "/Particles";
+                if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
+                return directory;
             }
         }
 
@@ -131,27 +131,27 @@ namespace BELREDOR.Misc
             get
             {
                 // Effects are split by the numeric value of the platform enum.
-                string ABDirectory = Root + "/Effect/" + (int)Platform;
-                if (!Directory.Exists(ABDirectory)) Directory.CreateDirectory(ABDirectory);
-                return ABDirectory;
+                string directory = Root + "/Effect/" + (int)Platform;
+                if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
+                return directory;
             }
         }
         
         public static string CMDirectory
         {
             get {
-                string ABDirectory = Root + "/"+ UserServices.UserId +"/CM";
-                if (!Directory.Exists(ABDirectory)) Directory.CreateDirectory(ABDirectory);
-                return ABDirectory; ;
+                string directory = Root + "/"+ UserServices.UserId +"/CM";
+                if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
+                return directory;
             }
         }
         public static string RecordDirectory
         {
             get
             {
-                string ABDirectory = Root + "/"+UserServices.UserId+"/Videos";
-                if (!Directory.Exists(ABDirectory)) Directory.CreateDirectory(ABDirectory);
-                return ABDirectory;
+                string directory = Root + "/"+UserServices.UserId+"/Videos";
+                if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
+                return directory;
             }
         }
         

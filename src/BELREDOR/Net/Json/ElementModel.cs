@@ -1,3 +1,5 @@
+using BELREDOR.Misc;
+
 namespace BELREDOR.Net.Json
 {
     /// <summary>
@@ -6,7 +8,7 @@ namespace BELREDOR.Net.Json
     /// </summary>
     public class ElementModel : ElementBaseModel
     {
-        public int group_id = -1000;
+        public int group_id = ConstValues.DEFAULT_GROUP_ID;
         public int layer;
         public string matrix;
         public float Width;

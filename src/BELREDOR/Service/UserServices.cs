@@ -47,10 +47,10 @@ namespace BELREDOR.Service
 
 		public static void InitializeUsers()
 		{
-			if (PlayerPrefs.HasKey("OMUSERS"))
+			if (PlayerPrefs.HasKey(USERS_KEY))
 			{
 				Users = new Dictionary<int, UserBaseModel>();
-				string usersStr = PlayerPrefs.GetString("OMUSERS");
+				string usersStr = PlayerPrefs.GetString(USERS_KEY);
 				string[] userIds = usersStr.Split(new char[1] { '|' }, StringSplitOptions.RemoveEmptyEntries);
 				for (int i = 0; i < userIds.Length; i++)
 				{
@@ -71,11 +71,11 @@ namespace BELREDOR.Service
 				Users = new Dictionary<int, UserBaseModel>();
 				CurrentUser = null;
 			}
-			if (!PlayerPrefs.HasKey("OMRECENTUSER"))
+			if (!PlayerPrefs.HasKey(RECENT_USER))
 			{
 				return;
 			}
-			int recentUserId = int.Parse(PlayerPrefs.GetString("OMRECENTUSER"));
+			int recentUserId = int.Parse(PlayerPrefs.GetString(RECENT_USER));
 			if (Users != null && Users.ContainsKey(recentUserId))
 			{
 				CurrentUser = Users[recentUserId];
@@ -105,9 +105,9 @@ namespace BELREDOR.Service
 
 		public static bool CleanUsersCache()
 		{
-			if (PlayerPrefs.HasKey("OMUSERS"))
+			if (PlayerPrefs.HasKey(USERS_KEY))
 			{
-				PlayerPrefs.DeleteKey("OMUSERS");
+				PlayerPrefs.DeleteKey(USERS_KEY);
 				return true;
 			}
 			return false;
@@ -128,7 +128,7 @@ namespace BELREDOR.Service
 		private static void AddUser(UserBaseModel model)
 		{
 			CurrentUser = model;
-			PlayerPrefs.SetString("OMRECENTUSER", CurrentUser.user_id.ToString());
+			PlayerPrefs.SetString(RECENT_USER, CurrentUser.user_id.ToString());
 			if (Users == null)
 			{
 				Users = new Dictionary<int, UserBaseModel>();
@@ -155,7 +155,7 @@ namespace BELREDOR.Service
 				stringBuilder.Append(key);
 				stringBuilder.Append('|');
 			}
-			PlayerPrefs.SetString("OMUSERS", stringBuilder.ToString());
+			PlayerPrefs.SetString(USERS_KEY, stringBuilder.ToString());
 		}
 
 		public static bool DeleteUser(int userId)
@@ -176,7 +176,7 @@ namespace BELREDOR.Service
 			if (CurrentUser != null && CurrentUser.user_id != targetId && Users.ContainsKey(targetId))
 			{
 				CurrentUser = Users[targetId];
-				PlayerPrefs.SetString("OMRECENTUSER", CurrentUser.user_id.ToString());
+				PlayerPrefs.SetString(RECENT_USER, CurrentUser.user_id.ToString());
 				if (UserServices.OnUserChanged != null)
 				{
 					UserServices.OnUserChanged(true);
@@ -191,7 +191,7 @@ namespace BELREDOR.Service
 			if (CurrentUser != null)
 			{
 				DeleteUserPwd(CurrentUser.user_id);
-				PlayerPrefs.DeleteKey("OMRECENTUSER");
+				PlayerPrefs.DeleteKey(RECENT_USER);
 				CurrentUser = null;
 				CurrentUserInfo = null;
 				UnityEngine.Debug.Log("退出登录成功");

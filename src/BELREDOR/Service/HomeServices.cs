@@ -161,15 +161,15 @@ namespace BELREDOR.Service {
                 CoursewareDic = new Dictionary<int, Result<RecCoursewareModel>>();
             }
             if (CoursewareDic.ContainsKey(type)) {
-                var recR = CoursewareDic[type];
-                if (recR != null && recR.data.Count > 0) {
+                var cached = CoursewareDic[type];
+                if (cached != null && cached.data.Count > 0) {
                     // Skips the request when the cached list already covers this page or holds
                     // every item the server reported. Example: with PerPage 30 and 45 items
                     // cached, page 1 returns at once (45 >= 30), while page 2 fetches (45 < 60)
                     // unless the total is 45.
-                    if (recR.data.Count >= page * PerPage || recR.data.Count == recR.total) {
+                    if (cached.data.Count >= page * PerPage || cached.data.Count == cached.total) {
                         Debug.Log("本地已经存在，或者数据已经取完，直接返回");
-                        callback(EnumLoadState.More, recR.total);
+                        callback(EnumLoadState.More, cached.total);
                         return;
                     }
                 }
@@ -302,12 +302,12 @@ namespace BELREDOR.Service {
         /// <param name="callback"></param>
         /// <param name="isCollect">0:取消收藏，1:收藏</param>
         public static void SetMySelectedCM(string cmId, UnityAction<int, string> callback, int isCollect = 1) {
-            List<KeyValuePair<string, string>> plst = new List<KeyValuePair<string, string>>();
-            KeyValuePair<string, string> data = new KeyValuePair<string, string>("collect", isCollect.ToString());
-            KeyValuePair<string, string> data1 = new KeyValuePair<string, string>("courseware_id", cmId);
-            plst.Add(data);
-            plst.Add(data1);
-            SetSelected(Config.Url(Config.API.homeSeletedCM), plst, callback);
+            List<KeyValuePair<string, string>> fieldList = new List<KeyValuePair<string, string>>();
+            KeyValuePair<string, string> collectField = new KeyValuePair<string, string>("collect", isCollect.ToString());
+            KeyValuePair<string, string> coursewareIdField = new KeyValuePair<string, string>("courseware_id", cmId);
+            fieldList.Add(collectField);
+            fieldList.Add(coursewareIdField);
+            SetSelected(Config.Url(Config.API.homeSeletedCM), fieldList, callback);
         }
         /// <summary>
         /// 编辑 收藏/取消收藏 素材
@@ -316,12 +316,12 @@ namespace BELREDOR.Service {
         /// <param name="callback"></param>
         /// <param name="isCollect">0:取消收藏，1:收藏</param>
         public static void SetMySelectedVideo(string videoId, UnityAction<int, string> callback, int isCollect = 1) {
-            List<KeyValuePair<string, string>> plst = new List<KeyValuePair<string, string>>();
-            KeyValuePair<string, string> data = new KeyValuePair<string, string>("collect", isCollect.ToString());
-            KeyValuePair<string, string> data1 = new KeyValuePair<string, string>("page_material_id", videoId);
-            plst.Add(data);
-            plst.Add(data1);
-            SetSelected(Config.Url(Config.API.homeSeletedVideo), plst, callback);
+            List<KeyValuePair<string, string>> fieldList = new List<KeyValuePair<string, string>>();
+            KeyValuePair<string, string> collectField = new KeyValuePair<string, string>("collect", isCollect.ToString());
+            KeyValuePair<string, string> materialIdField = new KeyValuePair<string, string>("page_material_id", videoId);
+            fieldList.Add(collectField);
+            fieldList.Add(materialIdField);
+            SetSelected(Config.Url(Config.API.homeSeletedVideo), fieldList, callback);
         }
         #endregion
 
@@ -355,8 +355,8 @@ namespace BELREDOR.Service {
         #endregion
 
         #region 删除课件(courseware_id)
-        public static void DeleteCourseware(string soueId, UnityAction<int, string> callback, int type) {
-            string url = Config.Url(Config.API.deleteCourseware) + "?courseware_id=" + soueId;
+        public static void DeleteCourseware(string coursewareId, UnityAction<int, string> callback, int type) {
+            string url = Config.Url(Config.API.deleteCourseware) + "?courseware_id=" + coursewareId;
             HttpHelper.SendRequest(url,
             delegate (string jsonStr) {
                 if (!string.IsNullOrEmpty(jsonStr)) {
@@ -367,11 +367,11 @@ namespace BELREDOR.Service {
                     if (jsonModel.code == 0 && type == 2 && CollectList != null && CollectList.data != null) {
                         // If no item matches, Find returns null and nothing is removed, but total
                         // is still decremented.
-                        CollectList.data.Remove(CollectList.data.Find(model => model.courseware_id == soueId));
+                        CollectList.data.Remove(CollectList.data.Find(model => model.courseware_id == coursewareId));
                         CollectList.total--;
                     }
                     else if (jsonModel.code == 0 && type != 2 && CoursewareDic != null && CoursewareDic.ContainsKey(type)) {
-                        CoursewareDic[type].data.Remove(CoursewareDic[type].data.Find(model => model.courseware_id == soueId));
+                        CoursewareDic[type].data.Remove(CoursewareDic[type].data.Find(model => model.courseware_id == coursewareId));
                         CoursewareDic[type].total--;
                     }
                     // A body that does not parse throws inside ToObject, and this callback is then
@@ -476,11 +476,11 @@ namespace BELREDOR.Service {
             string url = Config.Url(Config.API.coverList) + "?type=" + coverType;
             HttpHelper.SendRequestPageList<CoverModel>(url, delegate (JsonModelPageList<CoverModel> jsonModel) {
                 if (jsonModel.result != null && jsonModel.result.data != null && jsonModel.result.data.Count > 0) {
-                    List<CoverModel> temList = jsonModel.result.data;
+                    List<CoverModel> covers = jsonModel.result.data;
                     // Two calls for the same type made before either returns would both reach Add,
                     // and the second Add would throw on the duplicate key.
-                    coverDic.Add(coverType, temList);
-                    callback(temList);
+                    coverDic.Add(coverType, covers);
+                    callback(covers);
                 }
                 else {
                     errorCallback("Data is Null");
@@ -497,12 +497,12 @@ namespace BELREDOR.Service {
         /// <param name="callback"></param>
         public static void EditCoverName(string coursewareId, string name, UnityAction<int, string> callback) {
             string url = Config.Url(Config.API.coverEdit);
-            List<KeyValuePair<string, string>> plst = new List<KeyValuePair<string, string>>();
-            KeyValuePair<string, string> data = new KeyValuePair<string, string>("courseware_id", coursewareId);
-            KeyValuePair<string, string> data1 = new KeyValuePair<string, string>("name", name);
-            plst.Add(data);
-            plst.Add(data1);
-            HttpHelper.SendRequest(url, plst, delegate (string jsonStr) {
+            List<KeyValuePair<string, string>> fieldList = new List<KeyValuePair<string, string>>();
+            KeyValuePair<string, string> coursewareIdField = new KeyValuePair<string, string>("courseware_id", coursewareId);
+            KeyValuePair<string, string> nameField = new KeyValuePair<string, string>("name", name);
+            fieldList.Add(coursewareIdField);
+            fieldList.Add(nameField);
+            HttpHelper.SendRequest(url, fieldList, delegate (string jsonStr) {
                 try {
                     JsonModel jsonModel = JsonUtil.JsonToObject<JsonModel>(jsonStr);
                     callback(jsonModel.code, jsonModel.msg);
@@ -527,14 +527,14 @@ namespace BELREDOR.Service {
         /// <param name="callback"></param>
         public static void EditCoverImg(string coursewareId, int coverType, string coverUrl, UnityAction<int, string> callback) {
             string url = Config.Url(Config.API.coverEdit);
-            List<KeyValuePair<string, string>> plst = new List<KeyValuePair<string, string>>();
-            KeyValuePair<string, string> data = new KeyValuePair<string, string>("courseware_id", coursewareId);
-            KeyValuePair<string, string> data1 = new KeyValuePair<string, string>("cover_url", coverUrl);
-            KeyValuePair<string, string> data2 = new KeyValuePair<string, string>("cover_type", coverType.ToString());
-            plst.Add(data);
-            plst.Add(data1);
-            plst.Add(data2);
-            HttpHelper.SendRequest(url, plst, delegate (string jsonStr) {
+            List<KeyValuePair<string, string>> fieldList = new List<KeyValuePair<string, string>>();
+            KeyValuePair<string, string> coursewareIdField = new KeyValuePair<string, string>("courseware_id", coursewareId);
+            KeyValuePair<string, string> coverUrlField = new KeyValuePair<string, string>("cover_url", coverUrl);
+            KeyValuePair<string, string> coverTypeField = new KeyValuePair<string, string>("cover_type", coverType.ToString());
+            fieldList.Add(coursewareIdField);
+            fieldList.Add(coverUrlField);
+            fieldList.Add(coverTypeField);
+            HttpHelper.SendRequest(url, fieldList, delegate (string jsonStr) {
                 try {
                     JsonModel jsonModel = JsonUtil.JsonToObject<JsonModel>(jsonStr);
                     callback(jsonModel.code, jsonModel.msg);

@@ -130,8 +130,7 @@ namespace BELREDOR.Misc
         /// <returns></returns>
         public static string ABUrl(string localPath)
         {
-            string url = "file:///" + localPath;
-            return url;
+            return "file:///" + localPath;
         }
         #endregion
     }

@@ -25,8 +25,7 @@ namespace BELREDOR.Service
             System.Random random = new System.Random();
             // The upper bound is exclusive, so the result is 0 to num-1. num 0 gives 0, and a
             // negative num throws.
-            int factor = random.Next(0, num);
-            return factor;
+            return random.Next(0, num);
         }
 
         /// <summary>
@@ -37,8 +36,7 @@ namespace BELREDOR.Service
         {
             System.Random random = new System.Random();
             // The exclusive bound 3 yields only indices 0 to 2, which are Add, Sub and Multiply.
-            int index = random.Next(0, 3);
-            return (Operator)index;
+            return (Operator)random.Next(0, 3);
         }
         
         /// <summary>

@@ -151,8 +151,7 @@ namespace BELREDOR.Service
 
         static void Refresh()
         {
-            string effectIDs = (activeEffectID == -1) ? string.Empty : activeEffectID.ToString();
-            CoursewareManager.CurrentPageEffect = effectIDs;
+            CoursewareManager.CurrentPageEffect = (activeEffectID == -1) ? string.Empty : activeEffectID.ToString();
         }
     }
 }

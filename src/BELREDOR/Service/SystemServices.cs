@@ -155,12 +155,11 @@ namespace BELREDOR.Service
                 period = 0;
             }
 
-            TimerCallback time = OnTimerCallback;
             // The new schedule replaces the running one.
             CloseTimeLock();
             // Timer takes (callback, state, first delay, repeat interval), so `period` is the
             // first delay and `dueTime` is the repeat.
-            timer = new Timer(time, null, period, dueTime);
+            timer = new Timer(OnTimerCallback, null, period, dueTime);
 
             // Times must be filled here, because OnTimerCallback rebuilds today's start and end
             // from it.
@@ -246,8 +245,7 @@ namespace BELREDOR.Service
             int endHour = PlayerPrefs.GetInt("EndHour", 0);
             int endMinute = PlayerPrefs.GetInt("EndMinute", 0);
 
-            int[] times = new int[4] { startHour, startMinute, endHour, endMinute };
-            return times;
+            return new int[4] { startHour, startMinute, endHour, endMinute };
         }
 
         /// <summary>
@@ -322,9 +320,7 @@ namespace BELREDOR.Service
 
                 // The integer division by 1024 truncates to whole KB first. 3,500,000 bytes become
                 // 3417 KB, which is about 3.34 MB.
-                float size = (abSize + bestHttpSize + imageSize) / 1024 / 1024f;
-
-                return size;
+                return (abSize + bestHttpSize + imageSize) / 1024 / 1024f;
             }
         }
 

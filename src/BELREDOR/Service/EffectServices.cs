@@ -40,7 +40,6 @@ namespace BELREDOR.Service
                      {
                          if (jsonModel.result != null && jsonModel.result.data != null && jsonModel.result.data.Count > 0)
                          {
-                             effectModels = new List<EffectModel>();
                              effectModels = jsonModel.result.data;
                              callback(0, "Initialized");
                          }

@@ -443,8 +443,6 @@ namespace BELREDOR.Service {
 
             HttpHelper.SendRequestPageList<TemplateModel>(url, delegate (JsonModelPageList<TemplateModel> jsonModel) {
                 if (jsonModel.result != null && jsonModel.result.data != null && jsonModel.result.data.Count > 0) {
-                    templateModels = new List<TemplateModel>();
-
                     templateModels = jsonModel.result.data;
                     callback(templateModels);
                 }

@@ -131,35 +131,35 @@ namespace BELREDOR.Service
 
             // This is the window length in ms: 22:00 to 07:00 the next day is 9 h, which gives
             // 32,400,000.
-            int dueTime = (int)Math.Abs(endTime.Subtract(startTime).TotalSeconds) * 1000;
-            int period = 0;
+            int period = (int)Math.Abs(endTime.Subtract(startTime).TotalSeconds) * 1000;
+            int dueTime = 0;
 
             // There are three cases: the start is still ahead today, today's end has passed, or we
             // are inside the window.
             if (startTime > start)
             {
                 //当前时间小于开始时间的话 计时开始时间和当前时间之差
-                period = (int)startTime.Subtract(DateTime.Now).TotalSeconds * 1000;
+                dueTime = (int)startTime.Subtract(DateTime.Now).TotalSeconds * 1000;
             }
             else if (start > endTime)
             {
                 //设置明天开始时间到再明天的结束时间 明天还是要计时开始到结束时间的时长
                 startTime = startTime.AddDays(1);
                 endTime = endTime.AddDays(1);
-                period = (int)startTime.Subtract(DateTime.Now).TotalSeconds * 1000;
+                dueTime = (int)startTime.Subtract(DateTime.Now).TotalSeconds * 1000;
             }
             else
             {
                 //当前时间大于开始时间小于结束时间的话 启动结束时间和当前时间之差
-                dueTime = (int)endTime.Subtract(DateTime.Now).TotalSeconds * 1000;
-                period = 0;
+                period = (int)endTime.Subtract(DateTime.Now).TotalSeconds * 1000;
+                dueTime = 0;
             }
 
             // The new schedule replaces the running one.
             CloseTimeLock();
-            // Timer takes (callback, state, first delay, repeat interval), so `period` is the
-            // first delay and `dueTime` is the repeat.
-            timer = new Timer(OnTimerCallback, null, period, dueTime);
+            // Timer takes (callback, state, first delay, repeat interval), so `dueTime` is the
+            // first delay and `period` is the repeat.
+            timer = new Timer(OnTimerCallback, null, dueTime, period);
 
             // Times must be filled here, because OnTimerCallback rebuilds today's start and end
             // from it.

@@ -111,7 +111,7 @@ namespace BELREDOR.Service
         {
             return Observable.Create<string>(observer =>
             {
-                string key = UploadFile(extension);
+                string key = NewUploadKey(extension);
                 MemoryStream stream = new MemoryStream(datas);
                 RxPutObjectFromStreamInThread(key, stream).Subscribe(url =>
                 {
@@ -134,7 +134,7 @@ namespace BELREDOR.Service
             Observable.Start(() =>
             {
                 string extension = System.IO.Path.GetExtension(filePath);
-                string key = UploadFile(extension);
+                string key = NewUploadKey(extension);
                 try
                 {
                     client.PutObject(bucketName, key, filePath);
@@ -203,16 +203,16 @@ namespace BELREDOR.Service
             return subject.ObserveOnMainThread();
         }
 
-        static string UploadFile(string extension)
+        static string NewUploadKey(string extension)
         {
-            string firstPath;
+            string folder;
             if (extension.Equals(".png") || extension.Equals(".jpg") || extension.Equals(".jpeg"))
-                firstPath = "uploads/";
+                folder = "uploads/";
             else if (extension.Equals(".mp4") || extension.Equals(".mov"))
-                firstPath = "videos/";
+                folder = "videos/";
             else
-                firstPath = "others/";
-            return firstPath + System.DateTime.Today.ToString("yyyy-MM-dd") + "/" + System.Guid.NewGuid().ToString() + extension;
+                folder = "others/";
+            return folder + System.DateTime.Today.ToString("yyyy-MM-dd") + "/" + System.Guid.NewGuid().ToString() + extension;
         }
 
         struct UploadItem
@@ -293,7 +293,7 @@ namespace BELREDOR.Service
 
         public static string PutObjectFromBytes(byte[] datas, string extension = ".png")
         {
-            string key = UploadFile(extension);
+            string key = NewUploadKey(extension);
             MemoryStream stream = new MemoryStream(datas);
             UploadItem item = new UploadItem(key, stream);
             lock (queueLock)

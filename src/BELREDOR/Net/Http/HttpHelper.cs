@@ -134,11 +134,11 @@ namespace BELREDOR.Net.Http
                 {
                     // JsonModel results use the tag-less JsonToObject overload, so this closure
                     // keeps the tag and passes it on.
-                    UnityAction<JsonModel<T>> action_a = jsonModel =>
+                    UnityAction<JsonModel<T>> taggedCallback = jsonModel =>
                     {
                         callback(jsonModel, Tag);
                     };
-                    JsonUtil.JsonToObject(jsonStr, action_a, errorCallback);
+                    JsonUtil.JsonToObject(jsonStr, taggedCallback, errorCallback);
                 }, method, null, errorCallback);
         }
 

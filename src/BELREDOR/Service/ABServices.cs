@@ -115,26 +115,26 @@ namespace BELREDOR.Service
         {
             // This is an exchange sort by numeric name prefix; it is not stable for equal numbers.
             // An empty bundle gives null, not an empty array.
-            T[] tArr = ab.LoadAllAssets<T>();
-            if (tArr != null && tArr.Length > 0)
+            T[] assets = ab.LoadAllAssets<T>();
+            if (assets != null && assets.Length > 0)
             {
-                for (int i = 0; i < tArr.Length; i++)
+                for (int i = 0; i < assets.Length; i++)
                 {
-                    for (int j = i + 1; j < tArr.Length; j++)
+                    for (int j = i + 1; j < assets.Length; j++)
                     {
-                        int namei = GetOrderName(tArr[i].name);
-                        int namej = GetOrderName(tArr[j].name);
+                        int orderI = GetOrderName(assets[i].name);
+                        int orderJ = GetOrderName(assets[j].name);
 
-                        if (namei > namej)
+                        if (orderI > orderJ)
                         {
-                            var t = tArr[i];
-                            tArr[i] = tArr[j];
-                            tArr[j] = t;
+                            var t = assets[i];
+                            assets[i] = assets[j];
+                            assets[j] = t;
                         }
                     }
                 }
 
-                return tArr;
+                return assets;
             }
 
             return null;

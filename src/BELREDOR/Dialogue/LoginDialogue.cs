@@ -504,22 +504,22 @@ namespace BELREDOR.Dialogue
                 }
                 else
                 {
-                    GameObject setGameobjext = LGameobjectPool.Instance.Get(ObjectType.UserHead);
-                    setGameobjext.transform.SetParent(setPerson.userContent);
+                    GameObject headObject = LGameobjectPool.Instance.Get(ObjectType.UserHead);
+                    headObject.transform.SetParent(setPerson.userContent);
                     // Keeps the add button after the new avatar.
                     setPerson.addBtnRect.SetAsLastSibling();
-                    YUserHead yUserHead = setGameobjext.GetComment<YUserHead>();
+                    YUserHead yUserHead = headObject.GetComment<YUserHead>();
                     yUserHead.IniteItem(UserServices.CurrentUser, UserState.Login);
                     yUserHead.Inite();                 
                     SetPersonDialogue.userAvatars.Add(yUserHead);
-                    foreach (YUserHead users in SetPersonDialogue.userAvatars)
+                    foreach (YUserHead head in SetPersonDialogue.userAvatars)
                     {
                         // Only one profile may be in the Login state; every other avatar is marked
                         // logged out.
-                        if (users.userModel.user_id != yUserHead.userModel.user_id&&users.userState==UserState.Login)
+                        if (head.userModel.user_id != yUserHead.userModel.user_id&&head.userState==UserState.Login)
                         {
-                            users.userState =UserState.UnLogin;
-                            users.Inite();
+                            head.userState =UserState.UnLogin;
+                            head.Inite();
                         }
                     }
                 }
@@ -527,12 +527,12 @@ namespace BELREDOR.Dialogue
             } else if (OMScenesManager.CurrentScene == EnumSceneType.Home)
             {
                 Singleton<HomeManager>.Instance.userName.text = UserServices.CurrentUser.username;
-                string m = UserServices.CurrentUser.avatar;
-                if (!NetUtil.CheckURLValid(m))
+                string avatarUrl = UserServices.CurrentUser.avatar;
+                if (!NetUtil.CheckURLValid(avatarUrl))
                 {
-                    m = "http://cdn.example/init/courseware_default_log.jpg";
+                    avatarUrl = "http://cdn.example/init/courseware_default_log.jpg";
                 }
-                HttpHelper.LoadTexture(m, tex =>
+                HttpHelper.LoadTexture(avatarUrl, tex =>
                 {
                     Singleton<HomeManager>.Instance.userAvatar.texture = tex;
                     Singleton<HomeManager>.Instance.userAvatar.color = Color.white;

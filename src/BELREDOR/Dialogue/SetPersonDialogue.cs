@@ -167,7 +167,7 @@ namespace BELREDOR.Dialogue
             var pwdDialogue =
                 DialogueManager.Instance.GetDialogue(EnumDialogue.SetPassword) as SetPasswordDialogue;
             UserServices.GetUserInfo(UserServices.UserId,
-                (num, call) =>
+                (code, msg) =>
                 {
                     if (UserServices.CurrentUser.is_password)
                     {
@@ -248,7 +248,7 @@ namespace BELREDOR.Dialogue
             SetContentWidth();
             if (UserServices.IsLogin)
             {
-                UserServices.GetUserInfo(UserServices.UserId, (code, call) =>
+                UserServices.GetUserInfo(UserServices.UserId, (code, msg) =>
                 {
                     userInfoMask.SetActive(false);
                     var info = UserServices.CurrentUserInfo;

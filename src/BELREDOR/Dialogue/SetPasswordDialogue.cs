@@ -53,20 +53,20 @@ namespace BELREDOR.Dialogue
         /// </summary>
         [SerializeField] private RectTransform inputRect;
 
-        private float posy;
+        private float finishPosY;
 
-        private CoroutineHandle setPwd;
+        private CoroutineHandle countDownCor;
 
         private bool isUp = false;
         private float loginTime = 60;
 
-        private List<InputField> list = new List<InputField>();
+        private List<InputField> tappedFields = new List<InputField>();
 
         private void Awake()
         {
             // Stores the finish button's starting height so ShowDetail can restore it or shift it
             // from a fixed base each time.
-            posy = finishBtn.localPosition.y;
+            finishPosY = finishBtn.localPosition.y;
             foreach (var field in fields)
             {
                 // Each subscription is tied to its field's lifetime, so it is removed when that
@@ -90,7 +90,7 @@ namespace BELREDOR.Dialogue
                 fourthRect.gameObject.SetActive(false);
                 thirdRect.gameObject.SetActive(true);
                 ForgetBtn.gameObject.SetActive(true);
-                finishBtn.localPosition = new Vector3(finishBtn.localPosition.x, posy, 0);
+                finishBtn.localPosition = new Vector3(finishBtn.localPosition.x, finishPosY, 0);
                 fields[0].text = string.Empty;
                 fields[1].text = string.Empty;
                 fields[2].text = string.Empty;
@@ -103,7 +103,7 @@ namespace BELREDOR.Dialogue
                 thirdRect.gameObject.SetActive(false);
                 ForgetBtn.gameObject.SetActive(false);
                 finishBtn.localPosition =
-                    new Vector3(finishBtn.localPosition.x, posy - finishBtn.rect.height / 2, 0);
+                    new Vector3(finishBtn.localPosition.x, finishPosY - finishBtn.rect.height / 2, 0);
                 fields[5].text = string.Empty;
                 fields[3].text = string.Empty;
                 fields[4].text = string.Empty;
@@ -126,10 +126,10 @@ namespace BELREDOR.Dialogue
 
         public void ForgetBtnClick()
         {
-            var dia = DialogueManager.Instance.GetDialogue(EnumDialogue.Login) as LoginDialogue;
-            dia.forgetpwdType = ForgetpwdType.ChangeSetpwd;
-            dia.SetPwd();
-            dia.phoneNum.text = UserServices.CurrentUser.phone;
+            var loginDialogue = DialogueManager.Instance.GetDialogue(EnumDialogue.Login) as LoginDialogue;
+            loginDialogue.forgetpwdType = ForgetpwdType.ChangeSetpwd;
+            loginDialogue.SetPwd();
+            loginDialogue.phoneNum.text = UserServices.CurrentUser.phone;
         }
 
         public void FinishClick()
@@ -179,7 +179,7 @@ namespace BELREDOR.Dialogue
                                 {
                                     // Stops the countdown and resets it to 60 so a later reset
                                     // starts with a usable code button.
-                                    Timing.KillCoroutines(setPwd);
+                                    Timing.KillCoroutines(countDownCor);
                                     loginTime = 60;
                                     codeBtn.interactable = true;
                                     codeBtn.transform.GetChild(0).GetComponent<Text>().text = "获取验证码";
@@ -209,7 +209,7 @@ namespace BELREDOR.Dialogue
             {
                 // A second tap during the countdown is blocked only because the countdown disables
                 // the button on its first step.
-                setPwd = Timing.Instance.RunCoroutineOnInstance(SetCountDown());
+                countDownCor = Timing.Instance.RunCoroutineOnInstance(SetCountDown());
             });
         }
 
@@ -327,12 +327,12 @@ namespace BELREDOR.Dialogue
                 case EnumPlatform.IOS:
                     // The panel moves back down only after three different fields have been tapped
                     // while it is raised.
-                    if (list.Count == 3 && isUp)
+                    if (tappedFields.Count == 3 && isUp)
                     {
                         if (inputRect.localPosition.y != 0)
                         {
                             isUp = false;
-                            list.Clear();
+                            tappedFields.Clear();
                             inputRect.DOLocalMoveY(0, 0.2f);
                         }
                     }
@@ -358,9 +358,9 @@ namespace BELREDOR.Dialogue
                             isUp = true;
                         }
                     }
-                    if (!list.Contains(input))
+                    if (!tappedFields.Contains(input))
                     {
-                        list.Add(input);
+                        tappedFields.Add(input);
                     }
                     break;
                 default:
@@ -373,7 +373,7 @@ namespace BELREDOR.Dialogue
             base.Close();
             // Clears the tapped-field set so the count of three starts again the next time the
             // dialogue opens.
-            list.Clear();
+            tappedFields.Clear();
         }
     }
 }

@@ -158,12 +158,12 @@ namespace BELREDOR.Dialogue
 
         private void submitBtnInterCheck()
         {
-            bool ccaninter= !string.IsNullOrEmpty(feedBackContent.text);
+            bool canSubmit= !string.IsNullOrEmpty(feedBackContent.text);
             if (!anonymous)
             {
-                ccaninter &= !string.IsNullOrEmpty(userName.text) && UserServices.IsTelephone(userPhone.text);
+                canSubmit &= !string.IsNullOrEmpty(userName.text) && UserServices.IsTelephone(userPhone.text);
             }
-            submitRect.GetComponent<Button>().interactable = ccaninter;
+            submitRect.GetComponent<Button>().interactable = canSubmit;
         }
     }
 }

@@ -42,14 +42,14 @@ namespace BELREDOR.Misc
         {
             get
             {
-                Canvas canvases = null;
+                Canvas canvas = null;
                 List<Canvas> tmpCanvasList = new List<Canvas>();
                 gameObject.GetComponentsInParent(false, tmpCanvasList);
                 if (tmpCanvasList.Count > 0)
                 {
-                    canvases = tmpCanvasList[tmpCanvasList.Count - 1];
+                    canvas = tmpCanvasList[tmpCanvasList.Count - 1];
                 }
-                return GetCanvasRect(rectTransform, canvases);
+                return GetCanvasRect(rectTransform, canvas);
             }
         }
         private readonly Vector3[] m_WorldCorners = new Vector3[4];

@@ -57,7 +57,7 @@ namespace BELREDOR.Dialogue
                     RectTransform rect = MyPanel.AddComponent<RectTransform>();
                     rect.SetParent(MyCanvas.GetComponent<Transform>());
                     rect.anchorMin = Vector2.zero;
-                    rect.anchorMax = new Vector2(1, 1);
+                    rect.anchorMax = Vector2.one;
                     rect.pivot = Vector2.one / 2;
                     rect.localPosition = Vector3.zero;
                     // Zero offsets on full-stretch anchors make the mask cover the whole canvas.

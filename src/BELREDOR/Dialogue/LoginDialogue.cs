@@ -201,7 +201,7 @@ namespace BELREDOR.Dialogue
             // Same mode as FindPwdFirst but with no back button and a transparent background, for
             // changing the password from settings.
             SetLoginType(InputField.ContentType.IntegerNumber, InputField.ContentType.IntegerNumber, LoginType.FindPwdFirst, "找回密码", "请输入手机号", "请输入验证码", false, string.Empty, false, true, "下一步", false, string.Empty);
-            bgImage.color = new Color(0,0,0,0);
+            bgImage.color = Color.clear;
         }
 
         public void InputEncrypt(InputField input)

@@ -18,14 +18,14 @@ namespace BELREDOR.Service
         /// <summary>
         /// 获取要进行计算的数字
         /// </summary>
-        /// <param name="num">数字最大值</param>
+        /// <param name="max">数字最大值</param>
         /// <returns></returns>
-        public static int GetFactor(int num)
+        public static int GetFactor(int max)
         {
             System.Random random = new System.Random();
-            // The upper bound is exclusive, so the result is 0 to num-1. num 0 gives 0, and a
-            // negative num throws.
-            return random.Next(0, num);
+            // The upper bound is exclusive, so the result is 0 to max-1. max 0 gives 0, and a
+            // negative max throws.
+            return random.Next(0, max);
         }
 
         /// <summary>

@@ -18,15 +18,14 @@ namespace BELREDOR.Service
         /// <summary>
         /// 获取要进行计算的数字
         /// </summary>
-        /// <param name="num">数字最大值</param>
+        /// <param name="max">数字最大值</param>
         /// <returns></returns>
-        public static int GetFactor(int num)
+        public static int GetFactor(int max)
         {
             System.Random random = new System.Random();
-            // The upper bound is exclusive, so the result is 0 to num-1. num 0 gives 0, and a
-            // negative num throws.
-            int factor = random.Next(0, num);
-            return factor;
+            // The upper bound is exclusive, so the result is 0 to max-1. max 0 gives 0, and a
+            // negative max throws.
+            return random.Next(0, max);
         }
 
         /// <summary>
@@ -37,8 +36,7 @@ namespace BELREDOR.Service
         {
             System.Random random = new System.Random();
             // The exclusive bound 3 yields only indices 0 to 2, which are Add, Sub and Multiply.
-            int index = random.Next(0, 3);
-            return (Operator)index;
+            return (Operator)random.Next(0, 3);
         }
         
         /// <summary>

@@ -40,7 +40,6 @@ namespace BELREDOR.Service
                      {
                          if (jsonModel.result != null && jsonModel.result.data != null && jsonModel.result.data.Count > 0)
                          {
-                             effectModels = new List<EffectModel>();
                              effectModels = jsonModel.result.data;
                              callback(0, "Initialized");
                          }
@@ -151,8 +150,7 @@ namespace BELREDOR.Service
 
         static void Refresh()
         {
-            string effectIDs = (activeEffectID == -1) ? string.Empty : activeEffectID.ToString();
-            CoursewareManager.CurrentPageEffect = effectIDs;
+            CoursewareManager.CurrentPageEffect = (activeEffectID == -1) ? string.Empty : activeEffectID.ToString();
         }
     }
 }

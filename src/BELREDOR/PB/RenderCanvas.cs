@@ -148,7 +148,7 @@ namespace BELREDOR.PB
         {
             Texture2D texturetem = GetScreenPixe();
             // The thumbnail is always scaled to 1280x720, whatever the page's aspect ratio.
-            TextureScale.Bilinear(texturetem, 1280, 720);
+            TextureScale.Bilinear(texturetem, ConstValues.THUM_WIDTH, ConstValues.THUM_HEIGHT);
             Courseware.CoursewareManager.CurrentPM.icon_url = Service.OssServices.PutObjectFromBytes(texturetem.EncodeToPNG(), ".png");
             // The reference is dropped before UnloadUnusedAssets so the temporary texture can be
             // released.

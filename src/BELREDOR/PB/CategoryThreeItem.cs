@@ -45,7 +45,7 @@ namespace BELREDOR.PB
             CategoryDrag categoryDrag = null
             )
         {
-            rawImage.color = new Color(1, 1, 1, 1f);
+            rawImage.color = Color.white;
             InitDate(categoryAssetModel);
             this.enumAssetType = enumAssetType;
             // The trigger gets this tile's own handlers, so tap, drag-drop and long press all come

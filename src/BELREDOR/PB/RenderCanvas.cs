@@ -72,11 +72,10 @@ namespace BELREDOR.PB
 
             // World corners are treated as screen pixels. For example, a corner at (320,180) and a
             // 640x360 size on a 1280x720 screen give (0.25, 0.25, 0.5, 0.5).
-            Rect rect = new Rect(corners[0].x / Screen.width,
+            return new Rect(corners[0].x / Screen.width,
                 corners[0].y / Screen.height,
                 width * 1.0f / Screen.width,
                 height * 1.0f / Screen.height);
-            return rect;
         }
 
         /// <summary>
@@ -85,7 +84,7 @@ namespace BELREDOR.PB
         /// <returns></returns>
         public Texture2D GetScreenPixe()
         {
-            int xOffset, yOffset;
+            int width, height;
             RectTransform rt = LpageCtrl.Instance.gameObject.transform as RectTransform;
 
             Vector3[] corners = new Vector3[4];
@@ -105,10 +104,10 @@ namespace BELREDOR.PB
             }
             // Width is the bottom edge (corner 0 to 3) and height is the left edge (0 to 1), both
             // rounded up to whole pixels.
-            xOffset = Mathf.CeilToInt(Vector3.Distance(corners[0], corners[3]));
-            yOffset = Mathf.CeilToInt(Vector3.Distance(corners[0], corners[1]));
+            width = Mathf.CeilToInt(Vector3.Distance(corners[0], corners[3]));
+            height = Mathf.CeilToInt(Vector3.Distance(corners[0], corners[1]));
 
-            Texture2D texturetem = new Texture2D(xOffset, yOffset, TextureFormat.ARGB32, false);
+            Texture2D texturetem = new Texture2D(width, height, TextureFormat.ARGB32, false);
 
             // The previous active render texture is restored after reading so other rendering is
             // not left pointing at the camera target.
@@ -118,12 +117,12 @@ namespace BELREDOR.PB
             {
                 if (Application.platform == RuntimePlatform.WebGLPlayer || Application.platform == RuntimePlatform.WindowsEditor)
                 {
-                    texturetem.ReadPixels(new Rect(canvaChildPoint.x, Screen.height - canvaChildPoint.y, xOffset, yOffset), 0,
+                    texturetem.ReadPixels(new Rect(canvaChildPoint.x, Screen.height - canvaChildPoint.y, width, height), 0,
                        0);
                 }
                 else
                 {
-                    texturetem.ReadPixels(new Rect(canvaChildPoint.x, canvaChildPoint.y, xOffset, yOffset), 0,
+                    texturetem.ReadPixels(new Rect(canvaChildPoint.x, canvaChildPoint.y, width, height), 0,
                         0);
                 }
 

@@ -343,8 +343,8 @@ namespace BELREDOR.PB
                 url += "&theme_type=" + themeType;
             }
             // Levels 1 and 2 ask for up to 100 items per page; deeper levels use PerPage.
-            int cpage = deep <= 2 ? 100 : PerPage;
-            url += "&page=" + page + "&per_page=" + cpage;
+            int perPage = deep <= 2 ? 100 : PerPage;
+            url += "&page=" + page + "&per_page=" + perPage;
             LoadCategoryModels(url, key, callback);
         }
         public static Result<ThemeModel> GetThemeBg(int parentId)
@@ -683,7 +683,7 @@ namespace BELREDOR.PB
                 list.Add(new KeyValuePair<string, string>("material_id", materialId.ToString()));
                 list.Add(new KeyValuePair<string, string>("asset_type", assetType.ToString()));
 
-                HttpHelper.SendRequest(Config.Url(Config.API.collectMaterial), list, (state) =>
+                HttpHelper.SendRequest(Config.Url(Config.API.collectMaterial), list, (jsonStr) =>
                 {
                     // On success only total is raised, and only in a collected list already
                     // loaded; one not loaded yet gets the new item from the server when it is.
@@ -789,7 +789,7 @@ namespace BELREDOR.PB
             if (UserServices.IsLogin)
             {
                 string url = Config.Url(Config.API.delUserMaterial) + "?user_id=" + UserServices.UserId + "&category_id=" + categoryId;
-                HttpHelper.SendRequest(url, (state) =>
+                HttpHelper.SendRequest(url, (jsonStr) =>
                 {
                     Debug.Log("删除用户素材成功：" + categoryId);
                     //删除用户素材0收藏，1上传，2涂鸦
@@ -993,16 +993,16 @@ namespace BELREDOR.PB
         private static void LoadSearch(string key,int page,int index,UnityAction<CategoryAssetModel> callback)
         {
             task task = null;
-            if (!LoadTest.ContainsKey((key, page)))
+            if (!searchTasks.ContainsKey((key, page)))
             {
                  task = new task(key,page);
-                LoadTest.Add((key, page),task);
+                searchTasks.Add((key, page),task);
                 // The first request for a key's page sends it; later ones wait on the same task.
                 task.LoadSearch();
             }
             else
             {
-                task = LoadTest[(key, page)];
+                task = searchTasks[(key, page)];
             }
             if (task!=null)
             {
@@ -1011,7 +1011,7 @@ namespace BELREDOR.PB
         }
 
         // A pending task per search key and page: another key's page is another request.
-        private static Dictionary<(string, int), task> LoadTest = new Dictionary<(string, int), task>();
+        private static Dictionary<(string, int), task> searchTasks = new Dictionary<(string, int), task>();
         private class task
         {
             public task(string key, int page)
@@ -1027,17 +1027,17 @@ namespace BELREDOR.PB
             public void LoadSearch()
             {
                 string url = Config.Url(Config.API.search) + "?name=" + key + "&page=" + page + "&per_page=" + PerPage;
-                // A finished task leaves LoadTest, so a later request for the page sends again.
-                LoadModels<CategoryAssetModel>(url, (rect) => 
+                // A finished task leaves searchTasks, so a later request for the page sends again.
+                LoadModels<CategoryAssetModel>(url, (result) => 
                 {
-                    LoadTest.Remove((key, page));
-                    FillUpModels(searchDic[key], rect);
+                    searchTasks.Remove((key, page));
+                    FillUpModels(searchDic[key], result);
                     IsDone = true;
                     callback?.Invoke();
                 },
                 (error)=> 
                 {
-                    LoadTest.Remove((key, page));
+                    searchTasks.Remove((key, page));
                     Debug.LogError(error);
                 });
             }

@@ -167,28 +167,28 @@ namespace BELREDOR.PB
             rect.Find("Picture").GetComponent<RectTransform>().localPosition = Vector2.zero;
         }
 
-        private void Instance_deleteAction(RectTransform arg0, AssetModel arg1)
+        private void Instance_deleteAction(RectTransform rect, AssetModel asset)
         {
             // Handlers are removed as soon as they fire so the shared long-press menu never calls
             // this panel for another item.
             LLongGameObject.Instance.deleteAction -= Instance_deleteAction;
-            UserUploadModel model = arg1 as UserUploadModel;
+            UserUploadModel model = asset as UserUploadModel;
             // The cell and list entry go once the server has deleted the photo; a failed delete
             // keeps it here.
             AssetsManager.DeleteUserMaterial(model.material_id, (bool isSucess) =>
             {
                 if (isSucess)
                 {
-                    loopCreatGameObject.DeletItem(arg0);
+                    loopCreatGameObject.DeletItem(rect);
                     UserGraffitiMaterials.Remove(model);
                 }
             }, 1);
         }
 
-        private void Instance_modifyAction(RectTransform arg0, AssetModel arg1)
+        private void Instance_modifyAction(RectTransform rect, AssetModel asset)
         {
             LLongGameObject.Instance.modifyAction -= Instance_modifyAction;
-            Singleton<LMainSceenManage>.Instance.ClipperAddNoose(arg1);
+            Singleton<LMainSceenManage>.Instance.ClipperAddNoose(asset);
         }
 
         protected void LongClick(AssetModel baseMolde, RectTransform rect)
@@ -287,10 +287,10 @@ namespace BELREDOR.PB
         protected void OnInitializeItem(GameObject item, int wrapIndex, int realIndex)
         {
             // Pages hold 30 items, so realIndex 0-29 is page 1 and 30-59 is page 2.
-            int temp = realIndex / 30 + 1;//需要加载的具体页数
-            // Reaching index 25 of a page fetches the next one early; at realIndex 25, temp is 1
+            int page = realIndex / 30 + 1;//需要加载的具体页数
+            // Reaching index 25 of a page fetches the next one early; at realIndex 25, page is 1
             // and page 2 is requested, then LoadPageID becomes 2 so it is not asked for again.
-            if (realIndex % 30 == 25 && temp >= LoadPageID)
+            if (realIndex % 30 == 25 && page >= LoadPageID)
             {
                 AssetsManager.LoadUserUploadMaterial(UserServices.UserId, (EnumLoadState state, int count) =>
                 {
@@ -298,8 +298,8 @@ namespace BELREDOR.PB
                     // every page so far.
                     UserGraffitiMaterials.Clear();
                     UserGraffitiMaterials.AddRange(AssetsManager.UserUploadMaterials.data);
-                }, temp + 1);
-                 LoadPageID = temp + 1;
+                }, page + 1);
+                 LoadPageID = page + 1;
             }
 
             loopCreatGameObject.UniRxCategoryAssetModeldDictionary.TryGetValue(item.transform as RectTransform, out UniRxCategoryAssetModel model);

@@ -85,11 +85,11 @@ namespace BELREDOR.PB
                     personaGameObject.SetActive(false);
                 }
             });
-            foreach (var btnImage in personalBtnList)
+            foreach (var toggle in personalBtnList)
             {
-                btnImage.OnValueChangedAsObservable().Subscribe(delegate (bool ison)
+                toggle.OnValueChangedAsObservable().Subscribe(delegate (bool ison)
                 {
-                    RectTransform rect = personalBtnList[personalBtnList.IndexOf(btnImage)].transform as RectTransform;
+                    RectTransform rect = personalBtnList[personalBtnList.IndexOf(toggle)].transform as RectTransform;
                     if (ison)
                     {
                         rect.GetComponentInChildren<Text>().color = selectColor;
@@ -338,13 +338,13 @@ namespace BELREDOR.PB
                 }, mPageID+1);
                 LoadPageID = mPageID+1;
             }
-            UniRxCategoryAssetModel radModel;
-            loopCreatGameObject.UniRxCategoryAssetModeldDictionary.TryGetValue(item.transform as RectTransform, out radModel);
+            UniRxCategoryAssetModel model;
+            loopCreatGameObject.UniRxCategoryAssetModeldDictionary.TryGetValue(item.transform as RectTransform, out model);
             // An item index past the loaded data, or a cell with no bound reactive model, is left
             // showing its previous content until a later initialize call fills it.
-            if (UserGraffitiMaterials.Count> realIndex && radModel != null)
+            if (UserGraffitiMaterials.Count> realIndex && model != null)
             {
-                radModel.model.Value = UserGraffitiMaterials[realIndex];
+                model.model.Value = UserGraffitiMaterials[realIndex];
             }
         }
 

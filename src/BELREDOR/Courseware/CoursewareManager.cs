@@ -334,18 +334,18 @@ namespace BELREDOR.Courseware
         {
             if (currentPM != null)
             {
-                bool flag = false;
+                bool deleted = false;
                 // The same 0..n-1 assumption applies here. Each attempt sets is_alter, so the page
                 // is marked altered even when no element matches.
                 for (int i = 0; i < Enum.GetNames(typeof(ElementType)).Length; i++)
                 {
-                    flag = DeleteElement((ElementType)i, eid);
-                    if (flag)
+                    deleted = DeleteElement((ElementType)i, eid);
+                    if (deleted)
                     {
                         break;
                     }
                 }
-                return flag;
+                return deleted;
             }
             return false;
         }
@@ -814,7 +814,7 @@ namespace BELREDOR.Courseware
 
         public static void SaveCoursewareWithPage(UnityAction<int, string> onComple)
         {
-            CoursewareHelper.SavePage(currentPM, (tempCM) =>
+            CoursewareHelper.SavePage(currentPM, (savedPage) =>
             {
                 // The page is saved first, and the deck only if that succeeds. is_alter is cleared
                 // only on success.
@@ -1172,7 +1172,7 @@ namespace BELREDOR.Courseware
                     {
                         void SaveAndSwitch()
                         {
-                            CoursewareHelper.SavePage(currentPM, (tempCM) =>
+                            CoursewareHelper.SavePage(currentPM, (savedPage) =>
                             {
                                 currentPM.is_alter = 0;
                                 // pageId must already be in pageModelDic. OpenPage ensures

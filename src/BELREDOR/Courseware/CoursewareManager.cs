@@ -419,8 +419,7 @@ namespace BELREDOR.Courseware
         {
             if (videoModel != null)
             {
-                bool flag = DeleteLocalFile(videoModel.local_cover_path) && DeleteLocalFile(videoModel.local_path);
-                return flag;
+                return DeleteLocalFile(videoModel.local_cover_path) && DeleteLocalFile(videoModel.local_path);
             }
             return false;
         }

@@ -585,17 +585,15 @@ namespace BELREDOR.PB
                 }
                 else
                 {
-                    // Saved where the lookup above looks for it.
-                    var savePath = localPath;
-                    HttpHelper.DownloadFleAsObservable(soundUrl, savePath).Subscribe(_ =>
+                    HttpHelper.DownloadFleAsObservable(soundUrl, localPath).Subscribe(_ =>
                     {
                         if (soundType == SoundType.Record)
                         {
-                            Timing.WaitUntilDone(MECLoadLocalAudioClip(soundType, soundKey, savePath, callback, errorCallback));
+                            Timing.WaitUntilDone(MECLoadLocalAudioClip(soundType, soundKey, localPath, callback, errorCallback));
                         }
                         else
                         {
-                            Timing.WaitUntilDone(MECLoadLocalAudioClip(soundType, soundKey, savePath, callback, errorCallback));
+                            Timing.WaitUntilDone(MECLoadLocalAudioClip(soundType, soundKey, localPath, callback, errorCallback));
                         }
                     }, error =>
                     {

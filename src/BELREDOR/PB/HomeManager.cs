@@ -181,7 +181,7 @@ namespace BELREDOR.PB
         //设置界面
         public void OpenSettingPage()
         {
-            DialogueManager.Instance.OpenDialogue(EnumDialogue.SetSystem, (rode) =>
+            DialogueManager.Instance.OpenDialogue(EnumDialogue.SetSystem, (result) =>
             {
 
             });

@@ -91,14 +91,14 @@ namespace BELREDOR.PB
             for (int i = 0; i < cm.page_ids.Count; i++)
             {
                 string tmpPageId = cm.page_ids[i];
-                PageModel paged = cm.page_list.data.Find(x => x.page_id.Equals(tmpPageId));
-                if (paged == null)
+                PageModel page = cm.page_list.data.Find(x => x.page_id.Equals(tmpPageId));
+                if (page == null)
                 {
                     continue;
                 }
                 // Yields a frame per page to spread the thumbnail rebuild across frames.
                 yield return 0;
-                SingletonNotMono<LThumManage>.Instance.Recover(paged, (tran) =>
+                SingletonNotMono<LThumManage>.Instance.Recover(page, (tran) =>
                 {
                     LeftPageLayoutMenu.Instance.AddChild(tran, index, true);
                     index++;
@@ -141,9 +141,9 @@ namespace BELREDOR.PB
                       Material tmpMat = new Material(material);
                       FilterCamera filterCamere = GameObject.FindObjectOfType<FilterCamera>();
                       filterCamere.materal = tmpMat;
-                      float count = 0;
-                      float.TryParse(strs[1], out count);
-                      filterCamere.SetFilerValue(count);
+                      float value = 0;
+                      float.TryParse(strs[1], out value);
+                      filterCamere.SetFilerValue(value);
                   }
                   else
                   {

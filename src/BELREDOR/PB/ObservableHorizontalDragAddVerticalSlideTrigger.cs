@@ -149,7 +149,7 @@ namespace BELREDOR.PB
 				return;
 			}
 
-			var tempDelta = eventData.delta;
+			var delta = eventData.delta;
 			switch (dragType)
 			{
 				case DragType.Horizontal:
@@ -165,7 +165,7 @@ namespace BELREDOR.PB
 				{
 					// Absolute values are summed so back-and-forth movement adds up instead of
 					// cancelling.
-					totalDelta += new Vector2(Mathf.Abs(tempDelta.x), Mathf.Abs(tempDelta.y));
+					totalDelta += new Vector2(Mathf.Abs(delta.x), Mathf.Abs(delta.y));
 					checkTimes++;
 					if (checkTimes > 2)
 					{

@@ -26,7 +26,7 @@ namespace BELREDOR.PB
         {
             // An apiState of 3 or above counts as release: Unity logging is turned off and Bugly's
             // debug flag is false.
-            bool isRelease = (int)Config.API.apiState >= 3;
+            bool isRelease = Config.API.apiState >= APIState.ABTest;
             Debug.unityLogger.logEnabled = !isRelease;
             BuglyInit.InitBuglySetting(!isRelease);
             // Assigned before any Initialize runs so the token result is not missed.

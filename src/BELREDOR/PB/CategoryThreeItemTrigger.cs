@@ -155,9 +155,9 @@ namespace BELREDOR.PB
             // A tap places the asset at a random point within 100 px of the screen centre on each
             // axis, so repeated taps do not stack exactly. Range(int, int) excludes the upper
             // bound.
-            float offset_x = UnityEngine.Random.Range(Screen.width / 2 - 100, Screen.width / 2 + 100);
-            float offset_y = UnityEngine.Random.Range(Screen.height / 2 - 100, Screen.height / 2 + 100);
-            Vector2 vector = new Vector2(offset_x, offset_y);
+            float x = UnityEngine.Random.Range(Screen.width / 2 - 100, Screen.width / 2 + 100);
+            float y = UnityEngine.Random.Range(Screen.height / 2 - 100, Screen.height / 2 + 100);
+            Vector2 vector = new Vector2(x, y);
             if (null != onSelected)
                 onSelected(vector, GetComponent<RawImage>().texture);
         }

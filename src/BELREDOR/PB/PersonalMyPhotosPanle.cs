@@ -437,9 +437,9 @@ namespace BELREDOR.PB
             {
                 // A tap drops the element at a random spot within 100 pixels of screen centre, so
                 // repeated taps do not stack exactly.
-                var tempx = UnityEngine.Random.Range(UnityEngine.Screen.width / 2 - 100, UnityEngine.Screen.width / 2 + 100);
-                var tempy = UnityEngine.Random.Range(UnityEngine.Screen.height / 2 - 100, UnityEngine.Screen.height / 2 + 100);
-                Vector2 screenPos = new Vector2(tempx, tempy);
+                var x = UnityEngine.Random.Range(UnityEngine.Screen.width / 2 - 100, UnityEngine.Screen.width / 2 + 100);
+                var y = UnityEngine.Random.Range(UnityEngine.Screen.height / 2 - 100, UnityEngine.Screen.height / 2 + 100);
+                Vector2 screenPos = new Vector2(x, y);
                 SingletonNotMono<LElementManage>.Instance.AddElement(baseModel.Value, screenPos, image.transform.Find("Picture").GetComponent<RawImage>().texture, (string err) =>
                 {
                     SingletonNotMono<LElementManage>.Instance.MessBoxErrorTwo(() =>

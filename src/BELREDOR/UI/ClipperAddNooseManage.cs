@@ -59,7 +59,7 @@ namespace BELREDOR.UI
       if (this.currentActiveIndex != -1)
       {
         Texture2D texture = this.btnList[this.currentActiveIndex].Save();
-        if ((UnityEngine.Object) texture != (UnityEngine.Object) null)
+        if (texture != null)
           Singleton<LMainSceenManage>.Instance.ClipperAddNooseRecoveryTwoSceen(true, texture);
       }
       else

@@ -39,9 +39,9 @@ namespace BELREDOR.UI
     {
       // The camera and every preview image share one RenderTexture, so the preview shows what the
       // line camera draws.
-      this.lineCamera.targetTexture = (RenderTexture) this.canvasInit.ScreenRenderTexture;
+      this.lineCamera.targetTexture = this.canvasInit.ScreenRenderTexture;
       foreach (RawImage rawImage in this.reaImage)
-        rawImage.texture = (Texture) this.canvasInit.ScreenRenderTexture;
+        rawImage.texture = this.canvasInit.ScreenRenderTexture;
       this.loadTexture();
       // A copy of the material, so changes made to it at runtime do not reach the shared asset.
       this.material = new Material(this.CLipperAndroid);
@@ -52,22 +52,22 @@ namespace BELREDOR.UI
     {
       // Assumes asstModel is a UserUploadModel; any other type leaves uploadModel null.
       UserUploadModel uploadModel = Singleton<LMainSceenManage>.Instance.asstModel as UserUploadModel;
-      HttpHelper.LoadTexture(uploadModel.url, (UnityAction<Texture2D>) (tex =>
+      HttpHelper.LoadTexture(uploadModel.url, tex =>
       {
         RectTransform parent = this.targetrecRectTransform.parent as RectTransform;
-        float height = (float) tex.height;
-        float width = (float) tex.width;
+        float height = tex.height;
+        float width = tex.width;
         // A tall image is shrunk to the parent's height with its aspect kept, e.g. 1000x2000 in a
         // 500-high parent becomes 250x500; a wide image is shrunk to the parent's width likewise.
-        if ((float) tex.height > parent.rect.height)
+        if (tex.height > parent.rect.height)
         {
           height = parent.rect.height;
-          width = (float) tex.width / ((float) tex.height * 1f) * height;
+          width = (float) tex.width / tex.height * height;
         }
-        else if ((float) tex.width > parent.rect.width)
+        else if (tex.width > parent.rect.width)
         {
           width = parent.rect.width;
-          height = (float) tex.height / ((float) tex.width * 1f) * width;
+          height = (float) tex.height / tex.width * width;
         }
         Texture2D tex2D = new Texture2D(tex.width, tex.height, TextureFormat.ARGB32, false);
         // Making the copy through a JPG encode keeps the result editable for resizing and drops
@@ -75,10 +75,10 @@ namespace BELREDOR.UI
         tex2D.LoadImage(tex.EncodeToJPG());
         tex2D.Apply();
         TextureScale.Bilinear(tex2D, (int) width, (int) height);
-        this.TargetReaImage.texture = (Texture) tex2D;
+        this.TargetReaImage.texture = tex2D;
         this.TargetReaImage.SetNativeSize();
         this.targetrecRectTransform.anchoredPosition = Vector2.zero;
-      }), (UnityAction<string>) (err => Debug.LogWarning((object) "图片加载失败！")), 0);
+      }, err => Debug.LogWarning("图片加载失败！"), 0);
     }
   }
 }

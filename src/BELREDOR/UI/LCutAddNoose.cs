@@ -17,7 +17,7 @@ namespace BELREDOR.UI
 
     public virtual Texture2D Save()
     {
-      return (Texture2D) null;
+      return null;
     }
   }
 }

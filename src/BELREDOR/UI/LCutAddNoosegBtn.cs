@@ -56,7 +56,7 @@ namespace BELREDOR.UI
         return;
       this.isShowSavebth = true;
       for (int index = 0; index < this.SaveShowButton.Count; ++index)
-        ((Component) this.SaveShowButton[index]).gameObject.SetActive(true);
+        this.SaveShowButton[index].gameObject.SetActive(true);
     }
 
     public void HideSaveBtn()
@@ -65,7 +65,7 @@ namespace BELREDOR.UI
         return;
       this.isShowSavebth = false;
       for (int index = 0; index < this.SaveShowButton.Count; ++index)
-        ((Component) this.SaveShowButton[index]).gameObject.SetActive(false);
+        this.SaveShowButton[index].gameObject.SetActive(false);
     }
   }
 }

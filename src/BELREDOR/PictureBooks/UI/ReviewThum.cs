@@ -33,9 +33,9 @@ namespace BELREDOR.PictureBooks.UI
       // Copies the list first, so a caller changing its own list during the yield below does not
       // change what gets built.
       List<Texture> thumList = new List<Texture>();
-      thumList.AddRange((IEnumerable<Texture>) list);
+      thumList.AddRange(list);
       yield return 0.0f;
-      if (!(bool) ((UnityEngine.Object) this.prefeb))
+      if (!this.prefeb)
         this.prefeb = Resources.Load("Prefabs/Top/top_page_icon_review") as GameObject;
       if (thumList.Count != 0)
       {
@@ -52,72 +52,72 @@ namespace BELREDOR.PictureBooks.UI
         };
         for (int index = 1; index < thumList.Count; ++index)
           localPosList.Add(localPosList[index - 1] + new Vector3(spaing + size.x, 0.0f, 0.0f));
-        this.contentRect.sizeDelta = new Vector2((size.x + spaing) * (float) thumList.Count, this.contentRect.sizeDelta.y);
-        RectTransform parentRect = (RectTransform) this.contentRect.parent.GetComponent<RectTransform>();
+        this.contentRect.sizeDelta = new Vector2((size.x + spaing) * thumList.Count, this.contentRect.sizeDelta.y);
+        RectTransform parentRect = this.contentRect.parent.GetComponent<RectTransform>();
         // The viewport shrinks to the content when that is narrower than 1800 design units, and
         // otherwise stays at 1800 and scrolls.
-        if ((double) this.contentRect.rect.width < (double) parentWidth)
+        if (this.contentRect.rect.width < parentWidth)
           parentRect.sizeDelta = new Vector2(this.contentRect.rect.width, parentRect.sizeDelta.y);
         else
           parentRect.sizeDelta = new Vector2(parentWidth, parentRect.sizeDelta.y);
         // Moves the content left by half the viewport width, which lines its left edge up for a
         // centre pivot.
-        this.contentRect.localPosition = new Vector3((float) (-(double) parentRect.rect.width * 0.5), 0.0f, 0.0f);
+        this.contentRect.localPosition = new Vector3(-parentRect.rect.width * 0.5f, 0.0f, 0.0f);
         int currentIndex = this.GetCurrentIndex();
         // Gives index/count, e.g. page 5 of 10 gives 0.5; the last page never reaches 1.
-        float normalizedPosition = (float) ((double) currentIndex / (double) thumList.Count);
+        float normalizedPosition = (float) currentIndex / thumList.Count;
         this.scrollRect.horizontalNormalizedPosition = normalizedPosition;
         for (int index = 0; index < thumList.Count; ++index)
         {
           GameObject ins = UnityEngine.Object.Instantiate<GameObject>(this.prefeb);
-          RectTransform rect = (RectTransform) ins.GetComponent<RectTransform>();
-          FilletImage image = ((Component) rect).GetComponent<FilletImage>();
+          RectTransform rect = ins.GetComponent<RectTransform>();
+          FilletImage image = rect.GetComponent<FilletImage>();
           image.texture = thumList[index];
-          rect.SetParent((Transform) this.contentRect);
+          rect.SetParent(this.contentRect);
           rect.sizeDelta = size;
           // Only the current page draws at full scale; every other page draws at 0.85.
           if (index == currentIndex)
           {
             rect.localScale = Vector3.one;
-            this.previousPage = (Transform) rect;
+            this.previousPage = rect;
           }
           else
             rect.localScale = this.normalScale;
           rect.localPosition = localPosList[index];
-          ((Component) rect).GetComponentInChildren<Text>().text = (index + 1).ToString();
+          rect.GetComponentInChildren<Text>().text = (index + 1).ToString();
           rect.ResetChildren(ConstValues.ZoomRatio);
-          TopPageIconTrigger pageIconTrigger = ((Component) rect).GetComponent<TopPageIconTrigger>();
+          TopPageIconTrigger pageIconTrigger = rect.GetComponent<TopPageIconTrigger>();
           // Removes the prefab's own trigger so it cannot handle these events alongside the
           // handlers below.
-          UnityEngine.Object.Destroy((UnityEngine.Object) pageIconTrigger);
+          UnityEngine.Object.Destroy(pageIconTrigger);
           bool isDrag = false;
-          ((UIBehaviour) image).OnBeginDragAsObservable().Subscribe<PointerEventData>((Action<PointerEventData>) (eventData =>
+          image.OnBeginDragAsObservable().Subscribe(eventData =>
           {
             this.scrollRect.OnBeginDrag(eventData);
             isDrag = true;
-          }));
-          ((UIBehaviour) image).OnDragAsObservable().Subscribe<PointerEventData>((Action<PointerEventData>) (eventData => this.scrollRect.OnDrag(eventData)));
-          ((UIBehaviour) image).OnEndDragAsObservable().Subscribe<PointerEventData>((Action<PointerEventData>) (eventData =>
+          });
+          image.OnDragAsObservable().Subscribe(eventData => this.scrollRect.OnDrag(eventData));
+          image.OnEndDragAsObservable().Subscribe(eventData =>
           {
             this.scrollRect.OnEndDrag(eventData);
             isDrag = false;
-          }));
-          ((UIBehaviour) image).OnPointerClickAsObservable().Subscribe<PointerEventData>((Action<PointerEventData>) (eventData =>
+          });
+          image.OnPointerClickAsObservable().Subscribe(eventData =>
           {
             // isDrag is local to each thumbnail, so only a drag that started on this same
             // thumbnail blocks its click.
             if (!isDrag)
             {
-              if ((UnityEngine.Object) this.previousPage != (UnityEngine.Object) null)
-                ((Transform) this.previousPage).DOScale(this.normalScale, 0.2f);
-              this.previousPage = ((Component) image).transform;
+              if (this.previousPage != null)
+                this.previousPage.DOScale(this.normalScale, 0.2f);
+              this.previousPage = image.transform;
               this.previousPage.DOScale(Vector3.one, 0.2f);
               // Tapping the page that is already current only animates; ThumClick fires only when
               // the selection changes.
-              if ((UnityEngine.Object) this.currentPageThum != (UnityEngine.Object) this.previousPage)
+              if (this.currentPageThum != this.previousPage)
               {
                 this.currentPageThum = this.previousPage;
-                Texture texture = ((Component) rect).GetComponent<FilletImage>().texture;
+                Texture texture = rect.GetComponent<FilletImage>().texture;
                 string pageIdByTexture = SingletonNotMono<LReviewThumManage>.Instance.GetPageIDByTexture(texture);
                 // Stops when no page ID matches the texture.
                 if (string.IsNullOrEmpty(pageIdByTexture))
@@ -125,7 +125,7 @@ namespace BELREDOR.PictureBooks.UI
                 Singleton<LReviewpageCtrl>.Instance.ThumClick(pageIdByTexture);
               }
             }
-          }));
+          });
         }
       }
     }

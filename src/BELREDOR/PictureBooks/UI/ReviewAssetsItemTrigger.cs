@@ -50,10 +50,10 @@ namespace BELREDOR.PictureBooks.UI
         return;
       if (!this.isGroupItem && this.interType == AssetType.Dynamic)
       {
-        AInterBynamic interBase = this.interBase as AInterBynamic;
-        if (!((UnityEngine.Object) interBase != (UnityEngine.Object) null))
+        AInterBynamic aInterBynamic = this.interBase as AInterBynamic;
+        if (aInterBynamic == null)
           return;
-        interBase.PlaySound();
+        aInterBynamic.PlaySound();
       }
       else
       {

@@ -47,11 +47,11 @@ namespace BELREDOR.PictureBooks.UI
       // download falls back to ConstValues.DefaultTexture.
       if (!NetUtil.CheckURLValid(url))
         url = "http://assets.example/init/courseware_default_log.jpg";
-      HttpHelper.LoadTexture(url, (UnityAction<Texture2D>) (tex => this.filletImage.texture = (Texture) tex), (UnityAction<string>) (err =>
+      HttpHelper.LoadTexture(url, tex => this.filletImage.texture = tex, err =>
       {
-        Debug.LogWarning((object) "图片加载失败！");
+        Debug.LogWarning("图片加载失败！");
         this.filletImage.texture = ConstValues.DefaultTexture;
-      }), 0);
+      }, 0);
       // The layout work waits 0.2 s in a coroutine, so the name, sizes and colours lag the call by
       // that delay.
       Timing.Instance.RunCoroutineOnInstance(this.ChangeUserUI());
@@ -63,7 +63,7 @@ namespace BELREDOR.PictureBooks.UI
       yield return Timing.WaitForSeconds(0.2f);
       this.loading.SetActive(false);
       this.userName.text = this.userModel.username;
-      RectTransform userNameRect = ((Component) this.userName).GetComponent<RectTransform>();
+      RectTransform userNameRect = this.userName.GetComponent<RectTransform>();
       // Width is estimated as character count times font size, e.g. 4 characters at size 40 give
       // 160 units; real glyph widths are not measured.
       userNameRect.sizeDelta = new Vector2((float) this.userName.text.Length * this.userName.m_TextComponent.fontSize, userNameRect.rect.height);
@@ -73,9 +73,9 @@ namespace BELREDOR.PictureBooks.UI
           // With no CurrentUserInfo the rename button stays visible; with one, it shows only for
           // uncertified users.
           if (UserServices.CurrentUserInfo != null)
-            ((Component) this.editBtn).gameObject.SetActive(!UserServices.CurrentUserInfo.is_certified);
+            this.editBtn.gameObject.SetActive(!UserServices.CurrentUserInfo.is_certified);
           else
-            ((Component) this.editBtn).gameObject.SetActive(true);
+            this.editBtn.gameObject.SetActive(true);
           // The logged-in avatar is 316 square with every corner radius 158, half the side, which
           // makes it a circle.
           this.filletImage.rectTransform.sizeDelta = new Vector2(316f, 316f);
@@ -86,15 +86,15 @@ namespace BELREDOR.PictureBooks.UI
             158,
             158
           };
-          ((Graphic) this.filletImage).color = Color.white;
-          ((Graphic) this.userName.m_TextComponent).color = new Color(((Graphic) this.userName.m_TextComponent).color.r, ((Graphic) this.userName.m_TextComponent).color.g, ((Graphic) this.userName.m_TextComponent).color.b, 1f);
-          RectTransform editBtnRect = ((Component) this.editBtn).GetComponent<RectTransform>();
+          this.filletImage.color = Color.white;
+          this.userName.m_TextComponent.color = new Color(this.userName.m_TextComponent.color.r, this.userName.m_TextComponent.color.g, this.userName.m_TextComponent.color.b, 1f);
+          RectTransform editBtnRect = this.editBtn.GetComponent<RectTransform>();
           // Places the edit button just right of the name's right edge, so it must run after the
           // name width is set above.
           editBtnRect.localPosition = new Vector3(userNameRect.rect.width / 2f + editBtnRect.rect.width, editBtnRect.localPosition.y);
           break;
         case UserState.UnLogin:
-          ((Component) this.editBtn).gameObject.SetActive(false);
+          this.editBtn.gameObject.SetActive(false);
           // Logged-out tiles are a smaller 180 circle (radius 90) drawn at half alpha, together
           // with the name text.
           this.filletImage.rectTransform.sizeDelta = new Vector2(180f, 180f);
@@ -105,8 +105,8 @@ namespace BELREDOR.PictureBooks.UI
             90,
             90
           };
-          ((Graphic) this.filletImage).color = new Color(1f, 1f, 1f, 0.5f);
-          ((Graphic) this.userName.m_TextComponent).color = new Color(((Graphic) this.userName.m_TextComponent).color.r, ((Graphic) this.userName.m_TextComponent).color.g, ((Graphic) this.userName.m_TextComponent).color.b, 0.5f);
+          this.filletImage.color = new Color(1f, 1f, 1f, 0.5f);
+          this.userName.m_TextComponent.color = new Color(this.userName.m_TextComponent.color.r, this.userName.m_TextComponent.color.g, this.userName.m_TextComponent.color.b, 0.5f);
           break;
       }
     }
@@ -115,31 +115,31 @@ namespace BELREDOR.PictureBooks.UI
     {
       if (this.userState == UserState.UnLogin)
         return;
-      ((Component) this.deleteBtn).gameObject.SetActive(true);
+      this.deleteBtn.gameObject.SetActive(true);
       // SetPersonDialogue.deleteGame holds the one delete button that may be visible; any other is
       // hidden before this one takes its place.
-      if ((Object) SetPersonDialogue.deleteGame != (Object) null && (Object) SetPersonDialogue.deleteGame != (Object) ((Component) this.deleteBtn).gameObject)
+      if (SetPersonDialogue.deleteGame != null && SetPersonDialogue.deleteGame != this.deleteBtn.gameObject)
         SetPersonDialogue.deleteGame.SetActive(false);
-      SetPersonDialogue.deleteGame = ((Component) this.deleteBtn).gameObject;
+      SetPersonDialogue.deleteGame = this.deleteBtn.gameObject;
     }
 
     public void DeleteClick()
     {
-      DialogueManager.Instance.OpenDialogue(EnumDialogue.UserDelete, (UnityAction<EnumDialogueResult>) (result =>
+      DialogueManager.Instance.OpenDialogue(EnumDialogue.UserDelete, result =>
       {
         if (result != EnumDialogueResult.Operate)
           return;
         // Deletes the account of UserServices.CurrentUser, not the account of this tile's
         // userModel.
         UserServices.DeleteUser(UserServices.CurrentUser.user_id);
-        Debug.Log((object) "删除账户!!!");
+        Debug.Log("删除账户!!!");
         // The tile goes back to the pool and leaves the shared list, and the dialogue width is
         // then recomputed to match.
         LGameobjectPool.Instance.Release(ObjectType.UserHead, this.gameObject);
-        this.userModel = (UserBaseModel) null;
-        SetPersonDialogue.userAvatars.Remove(((Component) this.transform).GetComponent<YUserHead>());
+        this.userModel = null;
+        SetPersonDialogue.userAvatars.Remove(this.transform.GetComponent<YUserHead>());
         ((SetPersonDialogue) DialogueManager.Instance.GetDialogue(EnumDialogue.SetPerson)).SetContentWidth();
-      }));
+      });
     }
 
     public void ChangeName()
@@ -147,34 +147,34 @@ namespace BELREDOR.PictureBooks.UI
       this.userName.ActivateInputField();
       // Clears earlier listeners so that repeated rename taps do not stack up duplicate requests.
       this.userName.onEndEdit.RemoveAllListeners();
-      this.userName.onEndEdit.AddListener((UnityAction<string>) (code =>
+      this.userName.onEndEdit.AddListener(text =>
       {
         // Empty names, and names equal to the last saved one, are ignored.
         if (string.IsNullOrEmpty(this.userName.text) || !(this.userOldName != this.userName.text))
           return;
-        UserServices.MidifyUserName(this.userModel.user_id, this.userName.text, (UnityAction<int, UserInfoModel>) ((num, result) =>
+        UserServices.MidifyUserName(this.userModel.user_id, this.userName.text, (code, result) =>
         {
           // The callback ignores its status code; the new name is taken as saved and the layout is
           // reflowed just as in ChangeUserUI.
           this.userOldName = this.userName.text;
-          RectTransform userNameRect = ((Component) this.userName).GetComponent<RectTransform>();
+          RectTransform userNameRect = this.userName.GetComponent<RectTransform>();
           userNameRect.sizeDelta = new Vector2((float) this.userName.text.Length * this.userName.m_TextComponent.fontSize, userNameRect.rect.height);
-          RectTransform editBtnRect = ((Component) this.editBtn).GetComponent<RectTransform>();
+          RectTransform editBtnRect = this.editBtn.GetComponent<RectTransform>();
           editBtnRect.localPosition = new Vector3(userNameRect.rect.width / 2f + editBtnRect.rect.width, editBtnRect.localPosition.y);
-        }));
-      }));
+        });
+      });
     }
 
     public void OnSingleClick(PointerEventData eventData)
     {
       // Any tap hides the open delete button; only tiles that are not logged in go on to act.
-      if ((Object) SetPersonDialogue.deleteGame != (Object) null)
+      if (SetPersonDialogue.deleteGame != null)
         SetPersonDialogue.deleteGame.SetActive(false);
       if (this.userState != UserState.UnLogin)
         return;
       if (UserServices.CurrentUser == null)
       {
-        Debug.Log((object) ("Phone:" + this.userModel.phone));
+        Debug.Log("Phone:" + this.userModel.phone);
         // With no stored password for this phone, the code-login dialogue opens with the phone
         // filled in; a failed password login ends in the same place. A stored password is kept
         // encrypted and is sent as it is.
@@ -186,17 +186,17 @@ namespace BELREDOR.PictureBooks.UI
         }
         else
         {
-          UserServices.PassLogin(this.userModel.phone, UserServices.GetUserPwd(this.userModel.phone), (UnityAction<UserBaseModel>) (result =>
+          UserServices.PassLogin(this.userModel.phone, UserServices.GetUserPwd(this.userModel.phone), result =>
           {
             this.userState = UserState.Login;
             this.Inite();
-          }), (UnityAction<string>) (error =>
+          }, error =>
           {
             LoginDialogue loginDialogue = (LoginDialogue) DialogueManager.Instance.GetDialogue(EnumDialogue.Login);
             loginDialogue.CodeLogin();
             loginDialogue.phoneNum.text = this.userModel.phone;
-            Debug.Log((object) ("Error:" + error));
-          }), true);
+            Debug.Log("Error:" + error);
+          }, true);
         }
       }
       else

@@ -29,7 +29,7 @@ namespace BELREDOR.PictureBooks.UI {
             // Places the button after the text by assuming each character is about half the font
             // size wide. Example: 5 characters at font size 40 shift it by 4 * 20 = 80 units.
             editBtn.transform.localPosition +=
-                (Vector3)Vector3.right * (input.text.Length - 1) * (input.textComponent.fontSize / 2f);
+                Vector3.right * (input.text.Length - 1) * (input.textComponent.fontSize / 2f);
 
             editBtn.onClick.AddListener(delegate {
                 input.enabled = true;
@@ -64,7 +64,7 @@ namespace BELREDOR.PictureBooks.UI {
 
             input.onValueChanged.AddListener(delegate (string str) {
                 editBtn.transform.localPosition = startPos +
-                 (Vector3)Vector3.right * (input.text.Length - 1) * (input.textComponent.fontSize / 2f);
+                 Vector3.right * (input.text.Length - 1) * (input.textComponent.fontSize / 2f);
             });
 
             // Stays non-editable until the button is pressed.

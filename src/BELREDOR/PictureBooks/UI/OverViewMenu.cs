@@ -105,7 +105,7 @@ namespace BELREDOR.PictureBooks.UI
 
             for (int i = 0; i < textures.Count; i++)
             {
-                GameObject g = Instantiate(prefeb) as GameObject;
+                GameObject g = Instantiate(prefeb);
                 RectTransform rect = g.GetComponent<RectTransform>();
                 rect.GetComponent<FilletImage>().texture = textures[i].texture;
                 rect.GetComponent<FilletImage>().uv = textures[i].uv;

@@ -181,7 +181,7 @@ namespace BELREDOR.PictureBooks.UI
                             int addCount = model.work.Count - activityPB.transform.childCount;
                             for (int i = 0; i < addCount; i++)
                             {
-                                GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/HomeManager/ActivityPBPrefab"), activityPB.transform);
+                                Instantiate(Resources.Load<GameObject>("Prefabs/HomeManager/ActivityPBPrefab"), activityPB.transform);
                             }
                         }
                         // Children left over from a longer earlier list keep their old data, but
@@ -207,7 +207,7 @@ namespace BELREDOR.PictureBooks.UI
                             int addCount = model.video.Count - videoPB.transform.childCount;
                             for (int i = 0; i < addCount; i++)
                             {
-                                GameObject go = Instantiate(Resources.Load<GameObject>("Prefabs/HomeManager/ActivityPBPrefab"), videoPB.transform);
+                                Instantiate(Resources.Load<GameObject>("Prefabs/HomeManager/ActivityPBPrefab"), videoPB.transform);
                             }
                         }
                         RHomeItemTrigger[] triggers = videoPB.transform.GetComponentsInChildren<RHomeItemTrigger>();

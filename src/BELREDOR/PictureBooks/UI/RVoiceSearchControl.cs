@@ -29,8 +29,8 @@ namespace BELREDOR.PictureBooks.UI
 
         private InputField.SubmitEvent GetEndEdit()
         {
-            InputField.SubmitEvent inputField = new InputField.SubmitEvent();
-            inputField.AddListener((str) => {
+            InputField.SubmitEvent submitEvent = new InputField.SubmitEvent();
+            submitEvent.AddListener((str) => {
                 SearchAssets(str);
                 // Widening when the hint hides is undone in OnPointerUp. The activeSelf checks
                 // keep each add paired with one subtract.
@@ -40,7 +40,7 @@ namespace BELREDOR.PictureBooks.UI
                     bottomTrans.sizeDelta = new Vector2(bottomTrans.sizeDelta.x + inputFieldWidth, bottomTrans.sizeDelta.y);
                 }
             });
-            return inputField;
+            return submitEvent;
         }
 
         public void OnPointerDown(PointerEventData eventData)

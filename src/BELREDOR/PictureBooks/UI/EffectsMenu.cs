@@ -49,17 +49,17 @@ namespace BELREDOR.PictureBooks.UI
             // an open before it returns starts another load.
             BELREDOR.Service.EffectServices.InitializeEffect((int code, string msg) =>
             {
-                GameObject material = Resources.Load<GameObject>("Prefabs/Bottom/Effect Item");
+                GameObject itemPrefab = Resources.Load<GameObject>("Prefabs/Bottom/Effect Item");
                 Transform content = this.transform.Find("Scroll Asset/Content");
                 itemList = new System.Collections.Generic.List<EffectItem>();
                 for (int i = 0; i < BELREDOR.Service.EffectServices.EffectModels.Count; i++)
                 {
-                    var item = GameObject.Instantiate(material).GetComponent<RectTransform>();
+                    var item = GameObject.Instantiate(itemPrefab).GetComponent<RectTransform>();
                     item.SetParent(content);
                     item.ResetChildren(ConstValues.ZoomRatio);
-                    EffectItem ai = item.GetComponent<EffectItem>();
-                    ai.Initialize(BELREDOR.Service.EffectServices.EffectModels[i], scrollRect);
-                    itemList.Add(ai);
+                    EffectItem effectItem = item.GetComponent<EffectItem>();
+                    effectItem.Initialize(BELREDOR.Service.EffectServices.EffectModels[i], scrollRect);
+                    itemList.Add(effectItem);
                 }
 
                 isInit = true;

@@ -63,9 +63,9 @@ namespace BELREDOR.PictureBooks.UI
             // OnOpenMenu before touching them.
             if (assetPool == null)
             {
-                GameObject item = Resources.Load<GameObject>("Prefabs/Bottom/relate_asset_item");
+                GameObject itemPrefab = Resources.Load<GameObject>("Prefabs/Bottom/relate_asset_item");
 
-                assetPool = new ObjectPool<AssetItem>(item, ResizeType.Children);
+                assetPool = new ObjectPool<AssetItem>(itemPrefab, ResizeType.Children);
                 assetItemList = new List<AssetItem>();
             }
 
@@ -123,13 +123,13 @@ namespace BELREDOR.PictureBooks.UI
                 assetItemList.Clear();
                 
                 // Items are added only when the coroutine hands back the textures.
-                Timing.RunCoroutine(dynamic.LoadActionTexture( (List<Texture> modelList) =>
+                Timing.RunCoroutine(dynamic.LoadActionTexture( (List<Texture> textures) =>
                 {
-                    for (int i = 0; i < modelList.Count; i++)
+                    for (int i = 0; i < textures.Count; i++)
                     {
                         AssetItem item = assetPool.Get();
                         item.OnSpawn(content);
-                        item.Initialize(modelList[i], scrollRect);
+                        item.Initialize(textures[i], scrollRect);
                         assetItemList.Add(item);
                     }
                 }));

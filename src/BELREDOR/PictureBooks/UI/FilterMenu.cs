@@ -76,7 +76,7 @@ namespace BELREDOR.PictureBooks.UI
                     nameText.text = model.Name;
 
                     var bg = obj.transform.Find("backgroud").GetComponent<FilletImage>();
-                    var texture = obj.transform.GetComponent<FilletImage>();
+                    var preview = obj.transform.GetComponent<FilletImage>();
                     Material material = null;
                     // Each toggle gets its own copy of the model material, so adjusting strength
                     // on one preview never changes the shared asset; a model without a material
@@ -85,8 +85,8 @@ namespace BELREDOR.PictureBooks.UI
                     {
                         material = new Material(model.MmMaterial);
                     }
-                    texture.texture = pageTexture;
-                    texture.material = material;
+                    preview.texture = pageTexture;
+                    preview.material = material;
 
                     Toggle toggle = obj.GetComponent<Toggle>();
                     toggle.group = filterToggleGroup;
@@ -113,7 +113,7 @@ namespace BELREDOR.PictureBooks.UI
                                 if (filterValue != -1f)
                                 {
                                     bottomSlider.SetValue(filterValue);
-                                    bottomSlider.ActiveSlider((value, leep) =>
+                                    bottomSlider.ActiveSlider((value, share) =>
                                     {
                                         filterCamera.SetFilerValue(value);
                                         CoursewareManager.IsAlter = true;
@@ -151,8 +151,8 @@ namespace BELREDOR.PictureBooks.UI
                     GameObject obj = FilterPrefableParent.GetChild(i).gameObject;
 
                     var bg = obj.transform.Find("backgroud").GetComponent<FilletImage>();
-                    var texture = obj.transform.GetComponent<FilletImage>();
-                    texture.texture = pageTexture;
+                    var preview = obj.transform.GetComponent<FilletImage>();
+                    preview.texture = pageTexture;
                     bg.enabled = false;
                 }
 

@@ -54,10 +54,10 @@ namespace BELREDOR.PictureBooks.UI
             pRect.sizeDelta = new Vector2(pRect.rect.width, m_grid.cell_y);
             // Four tiles per row, so this is the 1-based row of the item. Sibling index 5 gives
             // ceil(6/4) = 2.
-            int mindex = Mathf.CeilToInt((item.transform.GetSiblingIndex() + 1) / 4f);
+            int row = Mathf.CeilToInt((item.transform.GetSiblingIndex() + 1) / 4f);
             // Scrolls so the selected row sits in the one-row viewport. For row 2 with cell_y 100
             // the target is 150.
-            content.DOAnchorPosY((mindex - 0.5f) * m_grid.cell_y, 0.2f);
+            content.DOAnchorPosY((row - 0.5f) * m_grid.cell_y, 0.2f);
             if (scrollRect.vertical)
             {
                 // Scrolling stays off while collapsed; otherwise the user could drag away from the
@@ -75,23 +75,23 @@ namespace BELREDOR.PictureBooks.UI
                 scrollRect.vertical = true;
             }
             RectTransform pRect = content.parent as RectTransform;
-            Vector2 vector = new Vector2();
+            Vector2 size = new Vector2();
             // Row count for maxIndex items at four per row. Ten items give 3 rows.
-            int num = Mathf.CeilToInt(m_grid.maxIndex / 4f);
+            int rows = Mathf.CeilToInt(m_grid.maxIndex / 4f);
             // Up to three rows, the viewport fits all rows plus half a row. With 3 rows and cell_y
             // 100 it is 350 high; longer lists are capped at 300 and scroll.
-            if (num <= 3)
+            if (rows <= 3)
             {
-                vector = new Vector2(pRect.rect.width, m_grid.cell_y * (num + 0.5f));
+                size = new Vector2(pRect.rect.width, m_grid.cell_y * (rows + 0.5f));
             }
             else
             {
-                vector = new Vector2(pRect.rect.width, m_grid.cell_y * 3);
+                size = new Vector2(pRect.rect.width, m_grid.cell_y * 3);
             }
-            pRect.DOSizeDelta(vector, 0.2f);
-            // Uses the target height in vector rather than pRect.rect, because the size tween has
+            pRect.DOSizeDelta(size, 0.2f);
+            // Uses the target height in size rather than pRect.rect, because the size tween has
             // not run yet.
-            thirdParent.DOLocalMoveY(pRect.localPosition.y - vector.y - 30f * ConstValues.ZoomRatio, 0.2f);
+            thirdParent.DOLocalMoveY(pRect.localPosition.y - size.y - 30f * ConstValues.ZoomRatio, 0.2f);
         }
 
         internal void LoadThemeSed()
@@ -116,12 +116,11 @@ namespace BELREDOR.PictureBooks.UI
                         LoadPageID = 1;
                         List<CategoryAssetModel> list = AssetsManager.GetCategory(EnumAssetType.Theme, 2, ConstValues.SelectedFirstThemeId).data;
                         RectTransform pRect = content.parent as RectTransform;
-                        Vector2 vector = new Vector2(-pRect.rect.width / 2, pRect.rect.height / 2);
-                        content.anchoredPosition = vector;
-                        // Tile width is a quarter of the viewport minus 36. one_w keeps a 237:100
-                        // ratio; a width of 237 gives a height of 100.
-                        int height = (int)(pRect.rect.width / 4f) - 36;
-                        int one_w = 100 * height / 237;
+                        content.anchoredPosition = new Vector2(-pRect.rect.width / 2, pRect.rect.height / 2);
+                        // Tile width is a quarter of the viewport minus 36. The height keeps a
+                        // 237:100 ratio; a width of 237 gives a height of 100.
+                        int width = (int)(pRect.rect.width / 4f) - 36;
+                        int height = 100 * width / 237;
                         for (int i = 0; i < count; i++)
                         {
                             // count may exceed the items already cached; only the loaded ones get
@@ -132,7 +131,7 @@ namespace BELREDOR.PictureBooks.UI
                             }
                             YBgSedTypeItem item = OMUtil.CreateGameObject<YBgSedTypeItem>(prefabName, content.position, Quaternion.identity, content);
                             RectTransform rect = item.GetComponent<RectTransform>();
-                            rect.sizeDelta = new Vector2(height, one_w);
+                            rect.sizeDelta = new Vector2(width, height);
                             item.Initialize(list[i], PrefabType.Asset);
                             if (item.themeModel.category_id == ConstValues.SelectedSecThemeId)
                             {
@@ -168,7 +167,7 @@ namespace BELREDOR.PictureBooks.UI
                         }
                         m_grid.cell_x = (int)(pRect.rect.width / 4f);
                         // 29 units of row spacing are added to each tile height.
-                        m_grid.cell_y = one_w + 29;
+                        m_grid.cell_y = height + 29;
                         m_grid.ConstraintCount = 4;
                         m_grid.arrangeType = GridAndLoop.ArrangeType.Vertical;
                         m_grid.maxIndex = count;
@@ -242,10 +241,10 @@ namespace BELREDOR.PictureBooks.UI
                 }, ConstValues.SelectedFirstThemeId, page + 1);
                 LoadPageID = page + 1;
             }
-            List<CategoryAssetModel> themeList = AssetsManager.GetCategory(EnumAssetType.Theme, 2, ConstValues.SelectedFirstThemeId).data;
-            if (realIndex < themeList.Count)
+            List<CategoryAssetModel> models = AssetsManager.GetCategory(EnumAssetType.Theme, 2, ConstValues.SelectedFirstThemeId).data;
+            if (realIndex < models.Count)
             {
-                item.GetComponent<YBgSedTypeItem>().InitDate(themeList[realIndex], realIndex, PrefabType.Asset);
+                item.GetComponent<YBgSedTypeItem>().InitDate(models[realIndex], realIndex, PrefabType.Asset);
                 // Recycled tiles are re-marked by comparing the stored real index against
                 // currentindex.
                 item.GetComponent<YBgSedTypeItem>().Select(currentindex, PrefabType.Asset);

@@ -59,8 +59,8 @@ namespace BELREDOR.PictureBooks.UI
             }
             thirdContent.sizeDelta = new Vector2(thirdContent.rect.width, m_grid.cell_y);
             // Four tiles per row. Sibling index 5 gives row 2.
-            int mindex = Mathf.CeilToInt((item.transform.GetSiblingIndex() + 1) / 4f);
-            content.DOAnchorPosY((mindex - 0.5f) * m_grid.cell_y, 0.2f);
+            int row = Mathf.CeilToInt((item.transform.GetSiblingIndex() + 1) / 4f);
+            content.DOAnchorPosY((row - 0.5f) * m_grid.cell_y, 0.2f);
             if (scrollRect.vertical)
             {
                 scrollRect.vertical = false;
@@ -76,22 +76,22 @@ namespace BELREDOR.PictureBooks.UI
             {
                 scrollRect.vertical = true;
             }
-            Vector2 vector = new Vector2();
+            Vector2 size = new Vector2();
             // Rows needed at four per row. Ten items give 3 rows.
-            int num = Mathf.CeilToInt(m_grid.maxIndex / 4f);
+            int rows = Mathf.CeilToInt(m_grid.maxIndex / 4f);
             // Up to three rows, the panel shows all of them plus half a row. Longer lists are
             // capped at three rows and scroll.
-            if (num <= 3)
+            if (rows <= 3)
             {
-                vector = new Vector2(thirdContent.rect.width, m_grid.cell_y * (num + 0.5f));
+                size = new Vector2(thirdContent.rect.width, m_grid.cell_y * (rows + 0.5f));
             }
             else
             {
-                vector = new Vector2(thirdContent.rect.width, m_grid.cell_y * 3);
+                size = new Vector2(thirdContent.rect.width, m_grid.cell_y * 3);
             }
             // Resized at once rather than tweened, so the fourth-panel layout below reads the
             // final height.
-            thirdContent.sizeDelta = vector;
+            thirdContent.sizeDelta = size;
             fourthParent.DOLocalMoveY(thirdContent.localPosition.y - thirdContent.rect.height - 30f * ConstValues.ZoomRatio, 0.2f);
             // The second-level panel is collapsed to one row here, so sed.m_grid.cell_y stands in
             // for its height.
@@ -116,12 +116,11 @@ namespace BELREDOR.PictureBooks.UI
                     case EnumLoadState.More:
                         LoadPageID = 1;
                         List<CategoryAssetModel> list = AssetsManager.GetCategory(EnumAssetType.Theme, 3, ConstValues.SelectedSecThemeId).data;
-                        Vector2 vector = new Vector2(-thirdContent.rect.width / 2, thirdContent.rect.height / 2);
-                        content.anchoredPosition = vector;
+                        content.anchoredPosition = new Vector2(-thirdContent.rect.width / 2, thirdContent.rect.height / 2);
                         // Same sizing as the second level: tile width is a quarter minus 36, and
                         // height is width*100/237.
-                        int height = (int)(thirdContent.rect.width / 4f) - 36;
-                        int one_w = 100 * height / 237;
+                        int width = (int)(thirdContent.rect.width / 4f) - 36;
+                        int height = 100 * width / 237;
                         for (int i = 0; i < count; i++)
                         {
                             if (i >= list.Count)
@@ -130,7 +129,7 @@ namespace BELREDOR.PictureBooks.UI
                             }
                             YBgSedTypeItem item = OMUtil.CreateGameObject<YBgSedTypeItem>(prefabName, content.position, Quaternion.identity, content);
                             RectTransform rect = item.GetComponent<RectTransform>();
-                            rect.sizeDelta = new Vector2(height, one_w);
+                            rect.sizeDelta = new Vector2(width, height);
                             item.Initialize(list[i], PrefabType.Asset);
                             if (item.themeModel.category_id == ConstValues.SelectedThirdThemeId)
                             {
@@ -173,7 +172,7 @@ namespace BELREDOR.PictureBooks.UI
                             m_grid = content.gameObject.AddComponent<GridAndLoop>();
                         }
                         m_grid.cell_x = (int)(thirdContent.rect.width / 4f);
-                        m_grid.cell_y = one_w + 29;
+                        m_grid.cell_y = height + 29;
                         m_grid.ConstraintCount = 4;
                         m_grid.arrangeType = GridAndLoop.ArrangeType.Vertical;
                         m_grid.maxIndex = count;
@@ -235,10 +234,10 @@ namespace BELREDOR.PictureBooks.UI
                 }, ConstValues.SelectedSecThemeId, page + 1);
                 LoadPageID = page + 1;
             }
-            List<CategoryAssetModel> themeList = AssetsManager.GetCategory(EnumAssetType.Theme, 3, ConstValues.SelectedSecThemeId).data;
-            if (realIndex < themeList.Count)
+            List<CategoryAssetModel> models = AssetsManager.GetCategory(EnumAssetType.Theme, 3, ConstValues.SelectedSecThemeId).data;
+            if (realIndex < models.Count)
             {
-                item.GetComponent<YBgSedTypeItem>().InitDate(themeList[realIndex], realIndex, PrefabType.Asset);
+                item.GetComponent<YBgSedTypeItem>().InitDate(models[realIndex], realIndex, PrefabType.Asset);
                 item.GetComponent<YBgSedTypeItem>().Select(currentindex, PrefabType.Asset);
             }
         }

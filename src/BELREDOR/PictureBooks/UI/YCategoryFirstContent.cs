@@ -53,8 +53,8 @@ namespace BELREDOR.PictureBooks.UI
             parentPanel.sizeDelta = new Vector2(parentPanel.rect.width, m_grid.cell_y);
             // Row number of the item, counting from 1. For example, sibling 5 gives ceil(6/4)=2,
             // so content scrolls to 1.5*cell_y and the row is centred in the one-row panel.
-            float endValue = Mathf.CeilToInt((item.transform.GetSiblingIndex() + 1) / 4f);
-            content.DOAnchorPosY((endValue - 0.5f) * m_grid.cell_y, 0.2f);
+            float row = Mathf.CeilToInt((item.transform.GetSiblingIndex() + 1) / 4f);
+            content.DOAnchorPosY((row - 0.5f) * m_grid.cell_y, 0.2f);
             // Scrolling is locked while collapsed so the selected row cannot be scrolled out of
             // view.
             if (scrollRect.vertical)
@@ -74,20 +74,20 @@ namespace BELREDOR.PictureBooks.UI
             }
             // Rows needed for all items. For example, 10 items give 3 rows, so the height is
             // 3.5*cell_y. From 4 rows up the height is capped at 3 rows and the rest scrolls.
-            float endValue = Mathf.CeilToInt(m_grid.maxIndex / 4f);
-            Vector2 x = new Vector2();
-            if (endValue<=3)
+            float rows = Mathf.CeilToInt(m_grid.maxIndex / 4f);
+            Vector2 size = new Vector2();
+            if (rows<=3)
             {
-                x= new Vector2(parentPanel.rect.width, m_grid.cell_y * (endValue + 0.5f));
+                size= new Vector2(parentPanel.rect.width, m_grid.cell_y * (rows + 0.5f));
             }
             else
             {
-                x = new Vector2(parentPanel.rect.width, m_grid.cell_y * 3f);
+                size = new Vector2(parentPanel.rect.width, m_grid.cell_y * 3f);
             }
-            parentPanel.DOSizeDelta(x, 0.2f);
-            // Uses the target height x.y and not rect.height, because the resize tween has not
+            parentPanel.DOSizeDelta(size, 0.2f);
+            // Uses the target height size.y and not rect.height, because the resize tween has not
             // finished yet.
-            sedParent.DOLocalMoveY(parentPanel.localPosition.y - x.y -30*ConstValues.ZoomRatio, 0.2f);
+            sedParent.DOLocalMoveY(parentPanel.localPosition.y - size.y -30*ConstValues.ZoomRatio, 0.2f);
         }
 
         /// <summary>
@@ -114,10 +114,8 @@ namespace BELREDOR.PictureBooks.UI
                       case EnumLoadState.OK:
                           // The scroll paging restarts from page 1 after each full reload.
                           LoadPageID = 1;
-                          var queue = AssetsManager.GetCategory(EnumAssetType.Category, 1, 0, 0);
-                          List<CategoryAssetModel> models = queue.data;
-                          Vector2 v = new Vector2( -parentPanel.rect.width/2, parentPanel.rect.height/2);
-                          content.anchoredPosition = v;
+                          List<CategoryAssetModel> models = AssetsManager.GetCategory(EnumAssetType.Category, 1, 0, 0).data;
+                          content.anchoredPosition = new Vector2( -parentPanel.rect.width/2, parentPanel.rect.height/2);
                           // Four columns, each less a 36-unit margin. The height keeps a 237:100
                           // aspect ratio. For example, a width of 474 gives 237 and 100.
                           int width = (int)( parentPanel.rect.width / 4) - 36;

@@ -47,8 +47,8 @@ namespace BELREDOR.PictureBooks.UI
                 return;
             }
             sedParent.sizeDelta = new Vector2(sedParent.rect.width, m_grid.cell_y);
-            float endValue = Mathf.CeilToInt((item.transform.GetSiblingIndex() + 1) / 4f);
-            content.DOAnchorPosY((endValue - 0.5f) * m_grid.cell_y, 0.2f);
+            float row = Mathf.CeilToInt((item.transform.GetSiblingIndex() + 1) / 4f);
+            content.DOAnchorPosY((row - 0.5f) * m_grid.cell_y, 0.2f);
             if (scrollRect.vertical)
             {
                 scrollRect.vertical = false;
@@ -65,19 +65,19 @@ namespace BELREDOR.PictureBooks.UI
             {
                 scrollRect.vertical = true;
             }
-            float endValue = Mathf.CeilToInt(m_grid.maxIndex / 4f);
-            Vector2 x = new Vector2();
-            if (endValue <= 3)
+            float rows = Mathf.CeilToInt(m_grid.maxIndex / 4f);
+            Vector2 size = new Vector2();
+            if (rows <= 3)
             {
-                x = new Vector2(sedParent.rect.width, m_grid.cell_y * (endValue + 0.5f));
+                size = new Vector2(sedParent.rect.width, m_grid.cell_y * (rows + 0.5f));
             }
             else
             {
-                x = new Vector2(sedParent.rect.width, m_grid.cell_y * 3f);
+                size = new Vector2(sedParent.rect.width, m_grid.cell_y * 3f);
             }
             // Sets the size directly rather than with a tween, so rect.height below already holds
             // the new height.
-            sedParent.sizeDelta = x;
+            sedParent.sizeDelta = size;
             
             thirdParent.DOLocalMoveY(sedParent.localPosition.y -sedParent.rect.height -30 * ConstValues.ZoomRatio, 0.2f);
             thirdParent.sizeDelta = new Vector2(thirdParent.rect.width, categoryPanel.rect.height - firstParent.rect.height - sedParent.rect.height - 60 * ConstValues.ZoomRatio);
@@ -106,10 +106,8 @@ namespace BELREDOR.PictureBooks.UI
                     case EnumLoadState.More:
                     case EnumLoadState.OK:
                         LoadPageID = 1;
-                        var queue= AssetsManager.GetCategory(EnumAssetType.Category, 2, ConstValues.SelectedFirstCategoryId, 0);
-                        List<CategoryAssetModel> models = queue.data;
-                        Vector2 v = new Vector2(-sedParent.rect.width / 2, sedParent.rect.height / 2);
-                        content.anchoredPosition = v;
+                        List<CategoryAssetModel> models = AssetsManager.GetCategory(EnumAssetType.Category, 2, ConstValues.SelectedFirstCategoryId, 0).data;
+                        content.anchoredPosition = new Vector2(-sedParent.rect.width / 2, sedParent.rect.height / 2);
                         int width = (int)(sedParent.rect.width / 4) - 36;
                         int height = 100 * width / 237;
                         for (int i = 0; i < count; i++)

@@ -31,8 +31,7 @@ namespace BELREDOR.PictureBooks.UI
         int LoadPageID = 1;
         void SetContentPos()
         {
-            Vector2 v = new Vector2(-parent.rect.width / 2, parent.rect.height / 2);
-            content.anchoredPosition = v;
+            content.anchoredPosition = new Vector2(-parent.rect.width / 2, parent.rect.height / 2);
         }
         /// <summary>
         /// 三级分类
@@ -51,8 +50,7 @@ namespace BELREDOR.PictureBooks.UI
             AssetsManager.LoadCategory(EnumAssetType.Category, 3, (state, count) =>
             {
                 LoadPageID = 1;
-                var queue = AssetsManager.GetCategory(EnumAssetType.Category, 3, ConstValues.SelectedSecondCategoryId, 0);
-                List<CategoryAssetModel> models = queue.data;
+                List<CategoryAssetModel> models = AssetsManager.GetCategory(EnumAssetType.Category, 3, ConstValues.SelectedSecondCategoryId, 0).data;
                 // Content is positioned after a delay, so the panel size set by the second level's
                 // resize is already applied.
                 Invoke("SetContentPos",0.3f);
@@ -69,8 +67,8 @@ namespace BELREDOR.PictureBooks.UI
                             CategoryThreeItem item = OMUtil.CreateGameObject<CategoryThreeItem>(prefabName, content.position, Quaternion.identity, content.transform);
                             // Item scale that fits a 128-unit prefab into a quarter of the width,
                             // less an 80-unit margin scaled by ZoomRatio.
-                            float width = (parent.rect.width / 4 - 80 * ConstValues.ZoomRatio) / 128;
-                            item.transform.localScale = new Vector3(width, width, width);
+                            float scale = (parent.rect.width / 4 - 80 * ConstValues.ZoomRatio) / 128;
+                            item.transform.localScale = new Vector3(scale, scale, scale);
                             item.Intialize(scrollRect, models[i], EnumAssetType.Category, Asset_CollectOnclick, categoryDrag);
                             themeList.Add(item);
                         }

@@ -39,23 +39,23 @@ namespace BELREDOR.PictureBooks.UI
         {
             // The add button is the last child, so the item before it sits at childCount - 2; a
             // new step is refused while that item still has no text.
-            int _lastIndex = content.childCount;
+            int childCount = content.childCount;
 
-            if (_lastIndex > 1 && content.GetChild(_lastIndex - 2).GetComponent<YGuideItem>().guideText.text.Length == 0)
+            if (childCount > 1 && content.GetChild(childCount - 2).GetComponent<YGuideItem>().guideText.text.Length == 0)
                 return;
 
-            var _obj = LGameobjectPool.Instance.Get(ObjectType.EduGuideBtn);
-            _obj.transform.SetParent(content);
+            var itemObject = LGameobjectPool.Instance.Get(ObjectType.EduGuideBtn);
+            itemObject.transform.SetParent(content);
 
-            var _rectTrans = _obj.GetComponent<RectTransform>();
-            _rectTrans.sizeDelta = new Vector2(420 * ConstValues.ZoomRatio, 103 * ConstValues.ZoomRatio);
-            YGuideItem item = _obj.GetComment<YGuideItem>();
+            var rect = itemObject.GetComponent<RectTransform>();
+            rect.sizeDelta = new Vector2(420 * ConstValues.ZoomRatio, 103 * ConstValues.ZoomRatio);
+            YGuideItem item = itemObject.GetComment<YGuideItem>();
             YGuideMenu.Instance.UpDelete += item.SetItemIndex;
 
-            int _siblibgIndex = content.childCount - 1;
+            int siblingIndex = content.childCount - 1;
 
             // Moves the add button back to the end after the new item is parented.
-            addBtn.SetSiblingIndex(_siblibgIndex);
+            addBtn.SetSiblingIndex(siblingIndex);
             item.guideText.fontSize = (int)(26 * ConstValues.ZoomRatio);
             item.indexText.fontSize = (int)(28 * ConstValues.ZoomRatio);
 
@@ -83,10 +83,10 @@ namespace BELREDOR.PictureBooks.UI
 
         public void DestroyItem()
         {
-            int _childCount = content.childCount;
+            int childCount = content.childCount;
             // Releases childCount - 1 items, always taking the first child, so the trailing add
             // button is kept.
-            for (int index = 1; index < _childCount; index++)
+            for (int index = 1; index < childCount; index++)
             {
                 Transform childTrans = content.GetChild(0);
                 if (childTrans != null)

@@ -64,8 +64,8 @@ namespace BELREDOR.PictureBooks.UI
         {
             if (OMScenesManager.CurrentScene == EnumSceneType.Theme)
             {
-                LoadingScene ls = DialogueManager.Instance.GetDialogue(EnumDialogue.LoadingScene) as LoadingScene;
-                ls.SetDetail(eventData.position, GetComponent<RectTransform>().sizeDelta, rawImage.texture, () =>
+                LoadingScene loadingScene = DialogueManager.Instance.GetDialogue(EnumDialogue.LoadingScene) as LoadingScene;
+                loadingScene.SetDetail(eventData.position, GetComponent<RectTransform>().sizeDelta, rawImage.texture, () =>
                 {
                     // The shared flag stops repeated clicks during the loading animation from
                     // creating more than one courseware.
@@ -130,7 +130,7 @@ namespace BELREDOR.PictureBooks.UI
             }
         }
         //弹窗成功执行回调
-        void LpageCtrl_OpenPageUI(PageModel arg0)
+        void LpageCtrl_OpenPageUI(PageModel page)
         {
             // Unsubscribes first so each AddNewPage click produces exactly one hide.
             lpageCtrl.OpenPageUI -= LpageCtrl_OpenPageUI;

@@ -196,14 +196,14 @@ namespace BELREDOR.PictureBooks.UI
             {
                 // Slot 2 shows dayValue wrapped within 1 to dayCount. For example, with dayCount
                 // 30 and dayValue 30, slot 2 shows "30" and slot 3 shows "01".
-                int dayMonth = int.Parse(day.name) + dayValue + dayCount - 2;
-                if (dayMonth % dayCount == 0)
+                int dayNum = int.Parse(day.name) + dayValue + dayCount - 2;
+                if (dayNum % dayCount == 0)
                 {
                     day.GetComponent<Text>().text = dayCount.ToString();
                 }
                 else
                 {
-                    day.GetComponent<Text>().text = dayMonth % dayCount < 10 ? "0" + (dayMonth % dayCount).ToString() : (dayMonth % dayCount).ToString();
+                    day.GetComponent<Text>().text = dayNum % dayCount < 10 ? "0" + (dayNum % dayCount).ToString() : (dayNum % dayCount).ToString();
                 }
             }
 

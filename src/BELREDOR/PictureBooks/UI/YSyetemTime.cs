@@ -53,13 +53,13 @@ namespace BELREDOR.PictureBooks.UI
             SetUserTime(timeTexts[0].text, timeTexts[1].text);
         }
 
-        public void TimeMove(RectTransform rect, int num)
+        public void TimeMove(RectTransform rect, int index)
         {
             if (isOpen)
             {
                 if (timeChose.transform.position == new Vector3(rect.position.x, rect.position.y - 20))
                 {
-                    timeTexts[num].text = timeChose.monthList[3].GetComponent<Text>().text + ":" + timeChose.dayList[3].GetComponent<Text>().text;
+                    timeTexts[index].text = timeChose.monthList[3].GetComponent<Text>().text + ":" + timeChose.dayList[3].GetComponent<Text>().text;
 
                     timeChose.transform.DOScaleY(0, 0.2f);
                     isOpen = false;

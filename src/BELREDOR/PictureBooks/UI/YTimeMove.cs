@@ -18,16 +18,16 @@ namespace BELREDOR.PictureBooks.UI
         private Vector3 originalpos;
         private Vector3 nowpos;
         private float dis;
-        private float pos;
-        private string tname;
+        private float restingY;
+        private string columnName;
         [SerializeField] private YTimeControl timeControl;
 
         private void Awake()
         {
             // The resting y is recorded once in Awake. Every step snaps back to it, so the column
             // never travels more than about 10 units.
-            pos = transform.GetComponent<RectTransform>().localPosition.y;
-            tname = gameObject.name;
+            restingY = transform.GetComponent<RectTransform>().localPosition.y;
+            columnName = gameObject.name;
         }
 
         private void TimeIsDrag()
@@ -40,20 +40,20 @@ namespace BELREDOR.PictureBooks.UI
                 dis = nowpos.y - originalpos.y;
                 originalpos = nowpos;
                 gameObject.GetComponent<RectTransform>().localPosition += new Vector3(0, dis);
-                if (Mathf.Abs(pos - transform.GetComponent<RectTransform>().localPosition.y) >= 10)
+                if (Mathf.Abs(restingY - transform.GetComponent<RectTransform>().localPosition.y) >= 10)
                 {
                     // Dragging above the resting y increases the value and dragging below
                     // decreases it.
-                    if (pos - transform.GetComponent<RectTransform>().localPosition.y <= 0)
+                    if (restingY - transform.GetComponent<RectTransform>().localPosition.y <= 0)
                     {
-                        if (tname == "Month")
+                        if (columnName == "Month")
                         {
                             // Increments are never wrapped here. The modulo 24 and 60 in
                             // UpdateTime keeps the shown hour and minute in range.
                             YTimeControl.monthValue += 1;
                         }
 
-                        if (tname == "Day")
+                        if (columnName == "Day")
                         {
                             YTimeControl.dayValue += 1;
                         }
@@ -61,7 +61,7 @@ namespace BELREDOR.PictureBooks.UI
                     }
                     else
                     {
-                        if (tname == "Month")
+                        if (columnName == "Month")
                         {
                             if (YTimeControl.monthValue == 0)
                             {
@@ -70,7 +70,7 @@ namespace BELREDOR.PictureBooks.UI
                             YTimeControl.monthValue -= 1;
                         }
 
-                        if (tname == "Day")
+                        if (columnName == "Day")
                         {
                             if (YTimeControl.dayValue == 0)
                             {
@@ -80,7 +80,7 @@ namespace BELREDOR.PictureBooks.UI
                         }
                     }
                     timeControl.UpdateTime();
-                    gameObject.GetComponent<RectTransform>().localPosition = new Vector3(gameObject.GetComponent<RectTransform>().localPosition.x, pos);
+                    gameObject.GetComponent<RectTransform>().localPosition = new Vector3(gameObject.GetComponent<RectTransform>().localPosition.x, restingY);
                 }
             }
         }
@@ -93,20 +93,20 @@ namespace BELREDOR.PictureBooks.UI
                 dis = nowpos.y - originalpos.y;
                 originalpos = nowpos;
                 gameObject.GetComponent<RectTransform>().localPosition += new Vector3(0, dis);
-                if (Mathf.Abs(pos - transform.GetComponent<RectTransform>().localPosition.y) >= 10)
+                if (Mathf.Abs(restingY - transform.GetComponent<RectTransform>().localPosition.y) >= 10)
                 {
-                    if (pos - transform.GetComponent<RectTransform>().localPosition.y <= 0)
+                    if (restingY - transform.GetComponent<RectTransform>().localPosition.y <= 0)
                     {
-                        if (tname == "Year")
+                        if (columnName == "Year")
                         {
                             YTimeControl.yearValue += 1;
                         }
-                        if (tname == "Month")
+                        if (columnName == "Month")
                         {
                             YTimeControl.monthValue += 1;
                         }
 
-                        if (tname == "Day")
+                        if (columnName == "Day")
                         {
                             YTimeControl.dayValue += 1;
                         }
@@ -114,7 +114,7 @@ namespace BELREDOR.PictureBooks.UI
                     }
                     else
                     {
-                        if (tname == "Year")
+                        if (columnName == "Year")
                         {
                             // At the lower bound Y-100, the year jumps to Y before the decrement,
                             // so the next value is Y-1.
@@ -124,7 +124,7 @@ namespace BELREDOR.PictureBooks.UI
                             }
                             YTimeControl.yearValue -= 1;
                         }
-                        if (tname == "Month")
+                        if (columnName == "Month")
                         {
                             if (YTimeControl.monthValue == 0)
                             {
@@ -133,7 +133,7 @@ namespace BELREDOR.PictureBooks.UI
                             YTimeControl.monthValue -= 1;
                         }
 
-                        if (tname == "Day")
+                        if (columnName == "Day")
                         {
                             // The day wrap uses the length of the month currently shown at list
                             // index 1 of the year and month columns.
@@ -147,7 +147,7 @@ namespace BELREDOR.PictureBooks.UI
                         }
                     }
                     timeControl.UpdateAge();
-                    gameObject.GetComponent<RectTransform>().localPosition = new Vector3(gameObject.GetComponent<RectTransform>().localPosition.x, pos);
+                    gameObject.GetComponent<RectTransform>().localPosition = new Vector3(gameObject.GetComponent<RectTransform>().localPosition.x, restingY);
                 }
             }
         }

@@ -81,13 +81,13 @@ namespace BELREDOR.PictureBooks.UI
         /// <summary>
         /// 判断float是否在min到max区间内
         /// </summary>
-        /// <param name="a"></param>
+        /// <param name="value"></param>
         /// <param name="min"></param> 
         /// <param name="max"></param>
         /// <returns></returns>
-        public static bool IsInRange(this float a, float min, float max)
+        public static bool IsInRange(this float value, float min, float max)
         {
-            if (a >= min && a <= max)
+            if (value >= min && value <= max)
                 return true;
             return false;
         }

@@ -22,7 +22,7 @@ namespace BELREDOR.PictureBooks.UI
         /// 当前页面的scroll
         /// </summary>
         private ScrollRect verticalscroll;
-        private RectTransform trans;
+        private RectTransform scrollTrans;
         private Vector3 startPos;
         private Canvas canvas;
         private bool isMoveUp;
@@ -51,9 +51,9 @@ namespace BELREDOR.PictureBooks.UI
             };
 
             horizontalScroll = GetComponentInParent<ScrollRect>();
-            trans = horizontalScroll.GetComponent<RectTransform>();
+            scrollTrans = horizontalScroll.GetComponent<RectTransform>();
             // Keeps the collapsed scroll size so lowering the panel can restore it exactly.
-            size = trans.sizeDelta;
+            size = scrollTrans.sizeDelta;
         }
 
         public virtual void OnBeginDrag(PointerEventData eventData)
@@ -106,8 +106,8 @@ namespace BELREDOR.PictureBooks.UI
 
                     // Stretches the scroll to the screen height minus 120 pixels, converted to
                     // canvas units, and shifts it by half the growth so its top edge stays put.
-                    trans.sizeDelta = new Vector2(trans.sizeDelta.x, (Screen.height - 120) / canvas.scaleFactor);
-                    trans.localPosition += Vector3.up * -(((Screen.height - 120) / canvas.scaleFactor) - size.y) / 2f;
+                    scrollTrans.sizeDelta = new Vector2(scrollTrans.sizeDelta.x, (Screen.height - 120) / canvas.scaleFactor);
+                    scrollTrans.localPosition += Vector3.up * -(((Screen.height - 120) / canvas.scaleFactor) - size.y) / 2f;
                     mask.enabled = false;
                 });
             }
@@ -124,10 +124,10 @@ namespace BELREDOR.PictureBooks.UI
                     }
                     mask.enabled = true;
 
-                    trans.sizeDelta = size;
+                    scrollTrans.sizeDelta = size;
                     // Reverses the offset from the up branch; Screen.height and scaleFactor must
                     // be unchanged between the two for it to land back in place.
-                    trans.localPosition -= Vector3.up * -(((Screen.height - 120) / canvas.scaleFactor) - size.y) / 2f;
+                    scrollTrans.localPosition -= Vector3.up * -(((Screen.height - 120) / canvas.scaleFactor) - size.y) / 2f;
                     transform.localPosition = startPos;
                     // Sets the scroll just below its top, short of the 0.95 collapse threshold
                     // being met at exactly 1.

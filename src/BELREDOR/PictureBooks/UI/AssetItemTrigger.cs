@@ -223,7 +223,7 @@ namespace BELREDOR.PictureBooks.UI
                 // Resetting the time to 0 keeps a third click from counting as another double
                 // click.
                 float currentTime = Time.unscaledTime;
-                if (currentTime - previousClickTime < 0.5f)
+                if (currentTime - previousClickTime < ConstValues.DOUBLE_INTERVAL)
                 {
                     OnDoubleClick(eventData);
                     previousClickTime = 0;

@@ -3,6 +3,7 @@ namespace BELREDOR.PictureBooks.UI
     using UnityEngine;
     using UnityEngine.EventSystems;
     using UnityEngine.Events;
+    using BELREDOR.Misc;
     using BELREDOR.Net;
     using DG.Tweening;
     using UnityEngine.UI;
@@ -76,7 +77,7 @@ namespace BELREDOR.PictureBooks.UI
                     {
                         // Mostly horizontal motion scrolls. Totals (30, 10) give 30 > 27.5, so
                         // Scroll; totals (20, 10) give Item.
-                        if (totalDelta.x > totalDelta.y * 2.75f)
+                        if (totalDelta.x > totalDelta.y * ConstValues.DRAG_W_H_RATIO)
                         {
                             dragType = DragType.Scroll;
                         }

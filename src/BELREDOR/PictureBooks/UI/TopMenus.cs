@@ -130,7 +130,7 @@ namespace BELREDOR.PictureBooks.UI
 			{
 				LpageCtrl.Instance.Save();
 				var texture = RenderCanvas.Instance.GetScreenPixe();
-				TextureScale.Bilinear(texture, 1280, 720);
+				TextureScale.Bilinear(texture, ConstValues.THUM_WIDTH, ConstValues.THUM_HEIGHT);
 				OssServices.RxPutObjectFromBytesInThread(texture.EncodeToPNG(), ".png")
 					.Subscribe(imgUrl =>
 					{

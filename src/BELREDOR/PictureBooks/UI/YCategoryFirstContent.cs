@@ -214,15 +214,15 @@ namespace BELREDOR.PictureBooks.UI
         /// <param name="realIndex"></param>
         public void OnInitializeItem(GameObject item, int wrapIndex, int realIndex)
         {
-            int index = realIndex / 30 + 1;
+            int page = realIndex / 30 + 1;
             // Requests the next page when the 26th item of a 30-item page comes into view.
             // LoadPageID stops the same page from being requested twice.
-            if (realIndex % 30 == 25 && index >= LoadPageID)
+            if (realIndex % 30 == 25 && page >= LoadPageID)
             {
                 AssetsManager.LoadCategory(EnumAssetType.Category, 1, (state, count) =>
                 {
-                }, 0, index + 1, 0);
-                LoadPageID = index + 1;
+                }, 0, page + 1, 0);
+                LoadPageID = page + 1;
             }
             List<CategoryAssetModel> models = AssetsManager.GetCategory(EnumAssetType.Category, 1, 0, 0).data;
             if (realIndex < models.Count)

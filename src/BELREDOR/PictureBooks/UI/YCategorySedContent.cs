@@ -194,15 +194,15 @@ namespace BELREDOR.PictureBooks.UI
         /// <param name="realIndex"></param>
         public void OnInitializeItem(GameObject item, int wrapIndex, int realIndex)
         {
-            int index = realIndex / 30 + 1;
+            int page = realIndex / 30 + 1;
             // Prefetches the next 30-item page at offset 25 in the current page. Each page is
             // requested once per reload.
-            if (realIndex % 30 == 25 && index >= LoadPageID)
+            if (realIndex % 30 == 25 && page >= LoadPageID)
             {
                 AssetsManager.LoadCategory(EnumAssetType.Category, 2, (state, count) =>
                 {
-                }, ConstValues.SelectedFirstCategoryId, index + 1, 0);
-                LoadPageID = index + 1;
+                }, ConstValues.SelectedFirstCategoryId, page + 1, 0);
+                LoadPageID = page + 1;
             }
             List<CategoryAssetModel> models = AssetsManager.GetCategory(EnumAssetType.Category, 2, ConstValues.SelectedFirstCategoryId, 0).data;
             if (realIndex < models.Count)

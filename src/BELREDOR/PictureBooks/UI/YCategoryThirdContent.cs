@@ -105,15 +105,15 @@ namespace BELREDOR.PictureBooks.UI
         }
         public void OnInitializeItem(GameObject item, int wrapIndex, int realIndex)
         {
-            int index = realIndex / 30 + 1;
+            int page = realIndex / 30 + 1;
             // Same paging rule: the next page is requested at offset 25 within each 30-item page,
             // and only once.
-            if (realIndex % 30 == 25 && index >= LoadPageID)
+            if (realIndex % 30 == 25 && page >= LoadPageID)
             {
                 AssetsManager.LoadCategory(EnumAssetType.Category, 3, (state, count) =>
                 {
-                },ConstValues.SelectedSecondCategoryId, index + 1, 0);
-                LoadPageID = index + 1;
+                },ConstValues.SelectedSecondCategoryId, page + 1, 0);
+                LoadPageID = page + 1;
             }
             List<CategoryAssetModel> models =AssetsManager.GetCategory(EnumAssetType.Category, 3, ConstValues.SelectedSecondCategoryId, 0).data;
             if (realIndex < models.Count)

@@ -325,7 +325,7 @@ namespace BELREDOR.PB
                 model.matrix = DataConversion.GetInstance().ToMatrixStr(element_rectTransform, tp);
             }
             // Every save ungroups the element in the model by writing -1000.
-            model.group_id = -1000;
+            model.group_id = ConstValues.DEFAULT_GROUP_ID;
             model.Width = element_rectTransform.rect.width;
             model.Height = element_rectTransform.rect.height;
             if (ainert_Image != null)

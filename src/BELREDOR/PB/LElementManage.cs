@@ -209,7 +209,7 @@ namespace BELREDOR.PB
             basemolde.max_scale = maxscale.ToString();
             // -1000 marks an element as belonging to no group. RecoverElement skips grouping for
             // this value.
-            basemolde.group_id = -1000;
+            basemolde.group_id = BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID;
             model.oss_id = oss_id;
             model.oss_url = oss_url;
             model.sound_id = sound_id;
@@ -249,7 +249,7 @@ namespace BELREDOR.PB
             dynamicBase.scale = scale.ToString();
             dynamicBase.min_scale = minscale.ToString();
             dynamicBase.max_scale = maxscale.ToString();
-            dynamicBase.group_id = -1000;
+            dynamicBase.group_id = BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID;
             model.task_id = aigc_id;
             model.sound_id = sound_Id;
             model.sound_url = sound_url;
@@ -503,7 +503,7 @@ namespace BELREDOR.PB
                 model.text_name = "楷体 常规";
                 // A null shape from the asset falls back to four zero fields.
                 model.shape = textBoxModel.shape ?? "0|0|0|0";
-                model.group_id = -1000;
+                model.group_id = BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID;
                 model.scale = 1.ToString();
                 model.min_scale = (0.1f).ToString();
                 model.max_scale = 10.ToString();
@@ -673,7 +673,7 @@ namespace BELREDOR.PB
                 {
                     buttomlayer = item.layer;
                 }
-                if (item.group_id != -1000)
+                if (item.group_id != BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID)
                 {
                     ResoveGroup resove = groupList.Find(x => x.Id.Equals(item.group_id));
                     if (resove == null)
@@ -694,7 +694,7 @@ namespace BELREDOR.PB
                 {
                     buttomlayer = item.layer;
                 }
-                if (item.group_id != -1000)
+                if (item.group_id != BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID)
                 {
                     ResoveGroup resove = groupList.Find(x => x.Id.Equals(item.group_id));
                     if (resove == null)
@@ -715,7 +715,7 @@ namespace BELREDOR.PB
                 {
                     buttomlayer = item.layer;
                 }
-                if (item.group_id != -1000)
+                if (item.group_id != BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID)
                 {
                     ResoveGroup resove = groupList.Find(x => x.Id.Equals(item.group_id));
                     if (resove == null)

@@ -454,7 +454,7 @@ namespace BELREDOR.PB
             EImageModel emodel = CoursewareManager.GetElement(element_id) as EImageModel;
             emodel.matrix = DataConversion.GetInstance().ToMatrixStr(element_rectTransform);
             // group_id is always set to -1000 here.
-            emodel.group_id = -1000;
+            emodel.group_id = ConstValues.DEFAULT_GROUP_ID;
             if (element_rawImage != null)
             {
                 // Without a texture, only the matrix and group_id are updated.

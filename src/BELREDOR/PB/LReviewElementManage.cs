@@ -288,7 +288,7 @@ namespace BELREDOR.PB
                     buttomlayer = image.layer;
                 }
                 // -1000 marks an element that is not in a group.
-                if (image.group_id != -1000)
+                if (image.group_id != BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID)
                 {
                     ReviewResoveGroup group = groupList.Find(x => x.Id.Equals(image.group_id));
                     if (group == null)
@@ -311,7 +311,7 @@ namespace BELREDOR.PB
                     buttomlayer = image.layer;
                 }
 
-                if (image.group_id != -1000)
+                if (image.group_id != BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID)
                 {
                     ReviewResoveGroup group = groupList.Find(x => x.Id.Equals(image.group_id));
                     if (group == null)
@@ -335,7 +335,7 @@ namespace BELREDOR.PB
                     buttomlayer = textbox.layer;
                 }
 
-                if (textbox.group_id != -1000)
+                if (textbox.group_id != BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID)
                 {
                     ReviewResoveGroup group = groupList.Find(x => x.Id.Equals(textbox.group_id));
                     if (group == null)

@@ -335,7 +335,7 @@ namespace BELREDOR.PB
             float height = model2.height;
 
             // -1000 marks the element as not in a group.
-            model.group_id = -1000;//没有在组中
+            model.group_id = ConstValues.DEFAULT_GROUP_ID;//没有在组中
             model.Width = width;
             model.Height = height;
             model.matrix = DataConversion.GetInstance()

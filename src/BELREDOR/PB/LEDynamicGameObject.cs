@@ -275,9 +275,9 @@ namespace BELREDOR.PB
             {
                 // A missing scale falls back to 0.2, max to 10, min to 0.1. Non-numeric strings
                 // make float.Parse throw.
-                dp.scale = model.scale == null ? 0.2f : float.Parse(model.scale);
-                dp.maxScale = model.max_scale == null ? 10 : float.Parse(model.max_scale);
-                dp.minScale = model.min_scale == null ? 0.1f : float.Parse(model.min_scale);
+                dp.scale = model.scale == null ? ConstValues.DEFAULT_SCALE : float.Parse(model.scale);
+                dp.maxScale = model.max_scale == null ? ConstValues.MAX_SCALE : float.Parse(model.max_scale);
+                dp.minScale = model.min_scale == null ? ConstValues.MIN_SCALE : float.Parse(model.min_scale);
                 dp.isLocked = model.is_lock == 1;
                 // Transparency is stored as 0–255 and turned into 0–1 alpha; 128 becomes about
                 // 0.502.

@@ -167,7 +167,7 @@ namespace BELREDOR.PB
             // The element is registered with the courseware before the asset type is checked. An
             // unsupported asset still adds an element and then returns null.
             ElementModel basemolde = BELREDOR.Courseware.CoursewareManager.AddElement(ElementType.Image) as ElementModel;
-            float scale = 0.2f, maxscale = 10, minscale = 0.1f;
+            float scale = BELREDOR.Misc.ConstValues.DEFAULT_SCALE, maxscale = BELREDOR.Misc.ConstValues.MAX_SCALE, minscale = BELREDOR.Misc.ConstValues.MIN_SCALE;
             string oss_id = string.Empty;
             string oss_url = string.Empty;
             int sound_id = 0;
@@ -180,11 +180,11 @@ namespace BELREDOR.PB
                 // Missing, unparsable and literal zero scales therefore all fall back to 0.2, 10
                 // and 0.1.
                 float.TryParse(assetModel.scale, out scale);
-                scale = scale == 0 ? 0.2f : scale;
+                scale = scale == 0 ? BELREDOR.Misc.ConstValues.DEFAULT_SCALE : scale;
                 float.TryParse(assetModel.max_scale, out maxscale);
-                maxscale = maxscale == 0 ? 10 : maxscale;
+                maxscale = maxscale == 0 ? BELREDOR.Misc.ConstValues.MAX_SCALE : maxscale;
                 float.TryParse(assetModel.min_scale, out minscale);
-                minscale = minscale == 0 ? 0.1f : minscale;
+                minscale = minscale == 0 ? BELREDOR.Misc.ConstValues.MIN_SCALE : minscale;
                 oss_id = assetModel.oss_id;
                 sound_id = assetModel.sound_id;
                 sound_url = assetModel.sound_url;
@@ -220,7 +220,7 @@ namespace BELREDOR.PB
         private EDynamicModel AssetModelToEDynamicModel(AssetModel molde)
         {
             EDynamicModel dynamicBase = BELREDOR.Courseware.CoursewareManager.AddElement(ElementType.Dynamic) as EDynamicModel;
-            float scale = 0.2f, maxscale = 10, minscale = 0.1f;
+            float scale = BELREDOR.Misc.ConstValues.DEFAULT_SCALE, maxscale = BELREDOR.Misc.ConstValues.MAX_SCALE, minscale = BELREDOR.Misc.ConstValues.MIN_SCALE;
             int sound_Id = 0;
             string sound_url = null;
             int aigc_id = 0;
@@ -229,11 +229,11 @@ namespace BELREDOR.PB
             {
                 CategoryAssetModel assetModel = molde as CategoryAssetModel;
                 float.TryParse(assetModel.scale, out scale);
-                scale = scale == 0 ? 0.2f : scale;
+                scale = scale == 0 ? BELREDOR.Misc.ConstValues.DEFAULT_SCALE : scale;
                 float.TryParse(assetModel.max_scale, out maxscale);
-                maxscale = maxscale == 0 ? 10 : maxscale;
+                maxscale = maxscale == 0 ? BELREDOR.Misc.ConstValues.MAX_SCALE : maxscale;
                 float.TryParse(assetModel.min_scale, out minscale);
-                minscale = minscale == 0 ? 0.1f : minscale;
+                minscale = minscale == 0 ? BELREDOR.Misc.ConstValues.MIN_SCALE : minscale;
                 sound_Id = assetModel.sound_id;
                 sound_url = assetModel.sound_url;
                 // The category's task_id is stored as the dynamic model's task_id. Dynamic
@@ -505,8 +505,8 @@ namespace BELREDOR.PB
                 model.shape = textBoxModel.shape ?? "0|0|0|0";
                 model.group_id = BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID;
                 model.scale = 1.ToString();
-                model.min_scale = (0.1f).ToString();
-                model.max_scale = 10.ToString();
+                model.min_scale = BELREDOR.Misc.ConstValues.MIN_SCALE.ToString();
+                model.max_scale = BELREDOR.Misc.ConstValues.MAX_SCALE.ToString();
                 model.direction = textBoxModel.direction;
                 return model;
             }

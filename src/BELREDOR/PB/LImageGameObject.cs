@@ -394,9 +394,9 @@ namespace BELREDOR.PB
             {
                 // These defaults apply only when the string is null: scale 0.2, maximum 10,
                 // minimum 0.1.
-                properes.scale = model.scale == null ? 0.2f : float.Parse(model.scale);
-                properes.maxScale = model.max_scale == null ? 10 : float.Parse(model.max_scale);
-                properes.minScale = model.min_scale == null ? 0.1f : float.Parse(model.min_scale);
+                properes.scale = model.scale == null ? ConstValues.DEFAULT_SCALE : float.Parse(model.scale);
+                properes.maxScale = model.max_scale == null ? ConstValues.MAX_SCALE : float.Parse(model.max_scale);
+                properes.minScale = model.min_scale == null ? ConstValues.MIN_SCALE : float.Parse(model.min_scale);
                 properes.isLocked = model.is_lock == 1 ? true : false;
                 // Maps the stored 0 to 255 transparency to a 0 to 1 alpha. For example, 128 gives
                 // about 0.5. Refresh does the reverse by multiplying the alpha by 255.

@@ -188,9 +188,9 @@ namespace BELREDOR.PB
             {
                 // A missing value falls back to the defaults 0.2, 10 and 0.1. A non-numeric string
                 // throws FormatException.
-                proer.scale = model.scale == null ? 0.2f : float.Parse(model.scale);
-                proer.maxScale = (model.max_scale == null) ? 10 : float.Parse(model.max_scale);
-                proer.minScale = (model.min_scale == null) ? 0.1f : float.Parse(model.min_scale);
+                proer.scale = model.scale == null ? ConstValues.DEFAULT_SCALE : float.Parse(model.scale);
+                proer.maxScale = (model.max_scale == null) ? ConstValues.MAX_SCALE : float.Parse(model.max_scale);
+                proer.minScale = (model.min_scale == null) ? ConstValues.MIN_SCALE : float.Parse(model.min_scale);
                 proer.isLocked = model.is_lock == 1;
                 // Transparency is stored as 0–255. For example, 128 becomes about 0.5.
                 proer.alpha = model.transparency / 255f;

@@ -297,9 +297,9 @@ namespace BELREDOR.PB {
             if (pro != null) {
                 // Only a null scale gets 0.2 here; an empty string throws, unlike max_scale and
                 // min_scale, which also default on empty.
-                pro.scale = model.scale == null? 0.2f:float.Parse (model.scale);
-                pro.maxScale = model.max_scale == null || model.max_scale ==  string.Empty? 10f: float.Parse (model.max_scale);
-                pro.minScale = model.min_scale == null || model.min_scale == string.Empty? 0.1f:float.Parse (model.min_scale);
+                pro.scale = model.scale == null? ConstValues.DEFAULT_SCALE:float.Parse (model.scale);
+                pro.maxScale = model.max_scale == null || model.max_scale ==  string.Empty? ConstValues.MAX_SCALE: float.Parse (model.max_scale);
+                pro.minScale = model.min_scale == null || model.min_scale == string.Empty? ConstValues.MIN_SCALE:float.Parse (model.min_scale);
                 pro.isLocked = model.is_lock == 1;
                 // Alpha maps 0 to 255 onto 0 to 1, for example 128 gives about 0.502.
                 pro.alpha = model.transparency / 255f;

@@ -491,16 +491,16 @@ namespace BELREDOR.PB
             {
                 ElementBaseModel basemolde = BELREDOR.Courseware.CoursewareManager.AddElement(ElementType.TextBox);
                 ETextBoxModel model = basemolde as ETextBoxModel;
-                model.side_color = "#CFDFC3FF";
-                model.fill_color = "#CFDFC3FF";
-                model.text_color = "#000000FF";
+                model.side_color = BELREDOR.Misc.ConstValues.SIDE_COLOR;
+                model.fill_color = BELREDOR.Misc.ConstValues.FILL_COLOR;
+                model.text_color = BELREDOR.Misc.ConstValues.TEXT_COLOR;
                 TextBoxModel textBoxModel = molde as TextBoxModel;
                 model.side_url = textBoxModel.original_image_url;
                 model.fill_url = textBoxModel.bg_image_url;
                 model.text = string.Empty;
-                model.text_size = 30;
+                model.text_size = BELREDOR.Misc.ConstValues.TEXT_SIZE;
                 model.text_style = 0;
-                model.text_name = "楷体 常规";
+                model.text_name = BELREDOR.Misc.ConstValues.TEXT_NAME;
                 // A null shape from the asset falls back to four zero fields.
                 model.shape = textBoxModel.shape ?? "0|0|0|0";
                 model.group_id = BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID;

@@ -20,7 +20,7 @@ namespace BELREDOR.PB
         /// Holds the index into the font style table; Recover overwrites it from the model's
         /// text_style.
         /// </summary>
-        public int style_index = 4;
+        public int style_index = LFontDataManage.DefaultIndex;
         public RectTransform content_text_rectTransform;
 
         /// <summary>

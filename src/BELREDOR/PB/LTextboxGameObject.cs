@@ -41,7 +41,7 @@ namespace BELREDOR.PB
         /// <summary>
         /// 风格
         /// </summary>
-        public int style_index = 4;
+        public int style_index = LFontDataManage.DefaultIndex;
 
         /// <summary>
         /// 是否显示

@@ -291,7 +291,7 @@ namespace BELREDOR.PB {
                 if (!string.IsNullOrEmpty(theme_color)) {
                     var colors = ColorModel.HexColorsToColors(theme_color);
 
-                    page_rawImage.color = new Color(1f, 1f, 1f, 1f);
+                    page_rawImage.color = Color.white;
 
                     // One colour fills both top and bottom, giving a flat background.
                     Color cl1 = colors[0];
@@ -344,7 +344,7 @@ namespace BELREDOR.PB {
                             page_rawImage.texture = t2d;
                         }
 
-                        page_rawImage.color = new Color(1f, 1f, 1f, 1f);
+                        page_rawImage.color = Color.white;
 
                         if (complete != null) {
                             complete();

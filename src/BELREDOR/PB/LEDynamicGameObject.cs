@@ -168,7 +168,7 @@ namespace BELREDOR.PB
                         CreatImageText(model);
                         ReversalText(this);
                         if (assetItemTrigger != null)
-                            assetItemTrigger.isLock = model.is_lock == 0 ? false : true;
+                            assetItemTrigger.isLock = model.is_lock != 0;
                         if (callback != null)
                             callback.Invoke();
                     }, (string error) =>
@@ -480,7 +480,7 @@ namespace BELREDOR.PB
             // Refresh returns the stored model with is_lock 0 or 1, so 1 minus it toggles the
             // lock.
             int lockstate = 1 - this.Refresh().is_lock;
-            assetItemTrigger.isLock = lockstate == 0 ? false : true;
+            assetItemTrigger.isLock = lockstate != 0;
             ainert_Image.MProperties.isLocked = assetItemTrigger.isLock;
         }
 

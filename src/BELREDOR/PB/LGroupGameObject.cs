@@ -387,7 +387,7 @@ namespace BELREDOR.PB
 			ElementModel selectmodel = model.ChildModels[1];
 			// The code assumes is_lock is 0 or 1, so 1 - is_lock toggles it.
 			int lock_int = 1 - selectmodel.is_lock;
-			bool lock_Bool= lock_int == 0 ? false : true;
+			bool lock_Bool= lock_int != 0;
 			foreach (LElementGamObject child in child_element_list)
 			{
 				child.LockIngroup(lock_Bool);

@@ -119,7 +119,7 @@ namespace BELREDOR.PB
                         ReversalText(this);
                         if (assetItemTrigger != null)
                         {
-                            assetItemTrigger.isLock = model.is_lock == 0 ? false : true;
+                            assetItemTrigger.isLock = model.is_lock != 0;
                         }
                         if (callback != null)
                         {
@@ -397,7 +397,7 @@ namespace BELREDOR.PB
                 properes.scale = model.scale == null ? ConstValues.DEFAULT_SCALE : float.Parse(model.scale);
                 properes.maxScale = model.max_scale == null ? ConstValues.MAX_SCALE : float.Parse(model.max_scale);
                 properes.minScale = model.min_scale == null ? ConstValues.MIN_SCALE : float.Parse(model.min_scale);
-                properes.isLocked = model.is_lock == 1 ? true : false;
+                properes.isLocked = model.is_lock == 1;
                 // Maps the stored 0 to 255 transparency to a 0 to 1 alpha. For example, 128 gives
                 // about 0.5. Refresh does the reverse by multiplying the alpha by 255.
                 properes.alpha = model.transparency / 255.0f;
@@ -654,7 +654,7 @@ namespace BELREDOR.PB
             // Refresh first writes the current lock state into the model, so 1 - is_lock flips it.
             // For example, a locked image (1) becomes 0, and an unlocked one (0) becomes 1.
             int isLockInt = 1 - Refresh().is_lock;//再次刷新设置图片解锁状态
-            assetItemTrigger.isLock = isLockInt == 0 ? false : true;
+            assetItemTrigger.isLock = isLockInt != 0;
             ainert_Image.MProperties.isLocked = assetItemTrigger.isLock;
         }
 

@@ -178,7 +178,7 @@ namespace BELREDOR.PB
             properties.scale = float.Parse(model.scale);
             properties.minScale = float.Parse(model.min_scale);
             properties.maxScale = float.Parse(model.max_scale);
-            properties.isLocked = (model.is_lock == 1) ? true : false;
+            properties.isLocked = model.is_lock == 1;
             properties.alpha = model.transparency / 255f;
             // Only direction 2 sets a box type; any other value leaves the TextProperties default.
             if (model.direction == 2)

@@ -228,7 +228,7 @@ namespace BELREDOR.PB
                 ReversalText(this);
                 if (assetItemTrigger != null)
                 {
-                    assetItemTrigger.isLock = model.is_lock == 0 ? false : true;
+                    assetItemTrigger.isLock = model.is_lock != 0;
                 }
 
                 if (callback != null)
@@ -253,7 +253,7 @@ namespace BELREDOR.PB
             properties.scale = float.Parse(model.scale);
             properties.minScale = float.Parse( model.min_scale);
             properties.maxScale = float.Parse( model.max_scale);
-            properties.isLocked = model.is_lock == 1 ? true : false;
+            properties.isLocked = model.is_lock == 1;
 
             properties.alpha = model.transparency / 255f;
             // Only direction 2 sets a box type; any other value keeps the TextProperties default.
@@ -362,7 +362,7 @@ namespace BELREDOR.PB
             model.shape = String.Format("{0}|{1}|{2}|{3}", (int)n4.x, (int)n4.y,
                 (int)n4.z, (int)n4.w);
             // Stored as 1 or 0, matching the is_lock == 1 test in GetProperTies.
-            model.is_lock = assetItemTrigger.isLock ? (int)1 : (int)0;
+            model.is_lock = assetItemTrigger.isLock ? 1 : 0;
             return model;
         }
 
@@ -550,7 +550,7 @@ namespace BELREDOR.PB
         {
             // Toggles the saved lock value: 0 becomes 1 and 1 becomes 0.
             int t = 1 - Refresh().is_lock;
-            assetItemTrigger.isLock = t == 0 ? false : true;
+            assetItemTrigger.isLock = t != 0;
             ainter_textBox.MProperties.isLocked = assetItemTrigger.isLock;
         }
 

@@ -228,9 +228,7 @@ namespace BELREDOR.PB {
         /// </summary>
         public int CurrentPageChildernCount {
             get {
-                int count = 0;
-                count = SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.GetChildernCount ();
-                return count;
+                return SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.GetChildernCount ();
             }
         }
 

@@ -221,9 +221,8 @@ namespace BELREDOR.PB
                 // = 694. This reads the parent heights set just above, so it must run after the
                 // switch.
                 ThirdRectTransform.sizeDelta = new Vector2(ThirdRectTransform.rect.width, 1226 - firstRectTransform.rect.height - SecondRectTransform.rect.height - 32);
-                Vector2 v2 = ThirdRectTransform.sizeDelta;
                 // The third mask is kept the same size as its parent.
-                maskThirdRectTransform.sizeDelta = v2;
+                maskThirdRectTransform.sizeDelta = ThirdRectTransform.sizeDelta;
             }
             else
             {
@@ -340,8 +339,7 @@ namespace BELREDOR.PB
 
             // Third is resized on every path, including when the content fits.
             ThirdRectTransform.sizeDelta = new Vector2(ThirdRectTransform.rect.width, 1226 - firstRectTransform.rect.height - SecondRectTransform.rect.height - 32);
-            Vector2 v2 = ThirdRectTransform.sizeDelta;
-            maskThirdRectTransform.sizeDelta = v2;
+            maskThirdRectTransform.sizeDelta = ThirdRectTransform.sizeDelta;
         }
 
 
@@ -460,8 +458,7 @@ namespace BELREDOR.PB
                 // of 1080, x falls in [440, 640).
                 float x = UnityEngine.Random.Range(Screen.width / 2 - 100, Screen.width / 2 + 100);
                 float y = UnityEngine.Random.Range(Screen.height / 2 - 100, Screen.height / 2 + 100);
-                Vector2 v2 = new Vector2(x, y);
-                SingletonNotMono<LElementManage>.Instance.AddElement(baseModel.Value, v2,
+                SingletonNotMono<LElementManage>.Instance.AddElement(baseModel.Value, new Vector2(x, y),
                     comment.transform.Find("Picture").GetComponent<RawImage>().texture, null);
 
             }).AddTo(comment.gameObject);

@@ -295,9 +295,7 @@ namespace BELREDOR.PB
         {
             get
             {
-                int temp = 0;
-                temp = SingletonNotMono<LPageManage>.Instance.current_pageObject.GetChildernCount();
-                return temp;
+                return SingletonNotMono<LPageManage>.Instance.current_pageObject.GetChildernCount();
             }
         }
         public void OpenOverViewMenu()
@@ -317,9 +315,8 @@ namespace BELREDOR.PB
             {
                 // pos is converted into the page's local space, and size is used unscaled. Any
                 // exception, such as a missing RectTransform, counts as not overlapping.
-                Rect rect = new Rect(Singleton<LpageCtrl>.Instance.PageRect.InverseTransformPoint(pos), (Vector2)size);
-                bool b = Singleton<LpageCtrl>.Instance.PageRect.rect.Overlaps(rect);
-                return b;
+                Rect rect = new Rect(Singleton<LpageCtrl>.Instance.PageRect.InverseTransformPoint(pos), size);
+                return Singleton<LpageCtrl>.Instance.PageRect.rect.Overlaps(rect);
             }
             catch
             {

@@ -225,7 +225,6 @@ namespace BELREDOR.PB
         IEnumerator<float> LoadResourceABTexture(string name, string pageid, LResourceArgs<Texture2D> Parameter)
         {
             string namepart = string.Empty;
-            string otherPart = string.Empty;
             string textureName = string.Empty;
             if (name.Contains("+"))
             {

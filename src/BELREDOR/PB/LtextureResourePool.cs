@@ -29,12 +29,12 @@ namespace BELREDOR.PB
         /// </summary>
         LTextureResource GetResource(string name)
         {
-            List<LTextureResource> tmp = new List<LTextureResource>();
+            List<LTextureResource> nullSlots = new List<LTextureResource>();
             foreach (var item in resourcePool)
             {
                 if (item == null)
                 {
-                    tmp.Add(item);
+                    nullSlots.Add(item);
                 }
                 else
                 {
@@ -44,11 +44,11 @@ namespace BELREDOR.PB
                     }
                 }
             }
-            foreach (var item in tmp)
+            foreach (var item in nullSlots)
             {
                 resourcePool.Remove(item);
             }
-            tmp.Clear();
+            nullSlots.Clear();
             return null;
         }
         /// <summary>
@@ -224,15 +224,15 @@ namespace BELREDOR.PB
         /// </summary>
         IEnumerator<float> LoadResourceABTexture(string name, string pageid, LResourceArgs<Texture2D> Parameter)
         {
-            string namepart = string.Empty;
+            string idPart = string.Empty;
             string textureName = string.Empty;
             if (name.Contains("+"))
             {
-                string[] strs = name.Split("+".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                namepart = strs[0];
-                if (strs.Length > 1)
+                string[] parts = name.Split("+".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                idPart = parts[0];
+                if (parts.Length > 1)
                 {
-                    textureName = strs[1];
+                    textureName = parts[1];
                 }
                 else
                 {
@@ -241,11 +241,11 @@ namespace BELREDOR.PB
             }
             else
             {
-                namepart = name;
+                idPart = name;
             }
             int id = 0;
             // A non-numeric id part parses to 0, and bundle 0 is requested.
-            int.TryParse(namepart, out id);
+            int.TryParse(idPart, out id);
             yield return Timing.WaitUntilDone(ABHelper.MECLoaaAssetBuncle<Texture2D>(id, (Texture2D[] list) =>
             {
                 // Only list[0] is checked for null. A null later element would throw inside the

@@ -29,7 +29,7 @@ namespace BELREDOR.PB
         /// <summary>
         /// AssetBundle资源加载对象
         /// </summary>
-        private static ResourceAction<string> yy;
+        private static ResourceAction<string> assetBundleLoadCallback;
 
         /// <summary>
         /// Only the parent is stored here. The game object is built later, by CreatGameObject or

@@ -409,10 +409,10 @@ namespace BELREDOR.PB
             // is one, instead of from the model.
             if (PoseMenu.Instance != null && PoseMenu.Instance.currentProperty != null)
             {
-                var dic = PoseMenu.Instance.currentProperty as ImageProperties;
-                if (dic != null && dic.textureModel != null)
+                var poseProperties = PoseMenu.Instance.currentProperty as ImageProperties;
+                if (poseProperties != null && poseProperties.textureModel != null)
                 {
-                    properes.textureModel.insert = dic.textureModel.insert;
+                    properes.textureModel.insert = poseProperties.textureModel.insert;
                 }
             }
             return properes;
@@ -539,14 +539,14 @@ namespace BELREDOR.PB
             copyModel.matrix = DataConversion.GetInstance().ToMatrixStr(localPos, eulerAngle, localScale);
             // A copy is always placed on the top layer.
             copyModel.layer = SingletonNotMono<LPageManage>.Instance.current_pageObject.TopLayer;
-            var getGameobject = gamObject as LImageGameObject;
-            if (getGameobject == null)
+            var copy = gamObject as LImageGameObject;
+            if (copy == null)
             {
-                getGameobject = new LImageGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
+                copy = new LImageGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
             }
-            getGameobject.Recover(copyModel, null, null);
-            ReversalText(getGameobject);
-            return getGameobject;
+            copy.Recover(copyModel, null, null);
+            ReversalText(copy);
+            return copy;
         }
 
         public override LElementGamObject CopyElementInGroup(GameObject newObj)
@@ -559,25 +559,25 @@ namespace BELREDOR.PB
             LUtil.CopyImageElementMode(oldModel, newModel);
             // The new element's id is put back after the copy, as in CopyElement.
             newModel.element_id = id;
-            LImageGameObject getElement = new LImageGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
+            LImageGameObject copy = new LImageGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
             // Wraps the object that was passed in instead of taking one from the pool, and does
             // not load the texture again.
-            getElement.CreatGameObject(newObj);
+            copy.CreatGameObject(newObj);
             // The copied caption was scaled with its source, so it keeps the source's sizes.
-            getElement.textFontSize = textFontSize;
-            getElement.ImageText.fontSize = ImageText.fontSize;
-            getElement.oss_id = oss_id;
-            getElement.oss_url = oss_url;
-            getElement.abReasoureName = abReasoureName;
-            getElement.page_id = page_id;
-            getElement.element_id = newModel.element_id;
-            getElement.assetItemTrigger.isLock = assetItemTrigger.isLock;
-            SingletonNotMono<LPageManage>.Instance.current_pageObject.AddElement(ElementType.Image, getElement);
-            ImageProperties properes = getElement.GetProperTies(newModel);
-            ReversalText(getElement);
-            getElement.ainert_Image.Init(properes);
-            getElement.element_rawImage.color = new Color32(255, 255, 255, (byte)newModel.transparency);
-            return getElement;
+            copy.textFontSize = textFontSize;
+            copy.ImageText.fontSize = ImageText.fontSize;
+            copy.oss_id = oss_id;
+            copy.oss_url = oss_url;
+            copy.abReasoureName = abReasoureName;
+            copy.page_id = page_id;
+            copy.element_id = newModel.element_id;
+            copy.assetItemTrigger.isLock = assetItemTrigger.isLock;
+            SingletonNotMono<LPageManage>.Instance.current_pageObject.AddElement(ElementType.Image, copy);
+            ImageProperties properes = copy.GetProperTies(newModel);
+            ReversalText(copy);
+            copy.ainert_Image.Init(properes);
+            copy.element_rawImage.color = new Color32(255, 255, 255, (byte)newModel.transparency);
+            return copy;
         }
 
         public void SetPos(string name)

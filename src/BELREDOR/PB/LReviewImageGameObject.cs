@@ -289,35 +289,35 @@ namespace BELREDOR.PB {
         }
 
         public ImageProperties GetProperTies(EImageModel model) {
-            var pro = new ImageProperties ();
-            var td = new TextureModel (model.OssId, model.oss_id, element_rawImage.texture, element_rawImage, 0);
-            td.CopyValueTo (pro.textureModel);
+            var properties = new ImageProperties ();
+            var textureModel = new TextureModel (model.OssId, model.oss_id, element_rawImage.texture, element_rawImage, 0);
+            textureModel.CopyValueTo (properties.textureModel);
 
-            // pro was just created, so this check always passes.
-            if (pro != null) {
+            // properties was just created, so this check always passes.
+            if (properties != null) {
                 // Only a null scale gets 0.2 here; an empty string throws, unlike max_scale and
                 // min_scale, which also default on empty.
-                pro.scale = model.scale == null? ConstValues.DEFAULT_SCALE:float.Parse (model.scale);
-                pro.maxScale = model.max_scale == null || model.max_scale ==  string.Empty? ConstValues.MAX_SCALE: float.Parse (model.max_scale);
-                pro.minScale = model.min_scale == null || model.min_scale == string.Empty? ConstValues.MIN_SCALE:float.Parse (model.min_scale);
-                pro.isLocked = model.is_lock == 1;
+                properties.scale = model.scale == null? ConstValues.DEFAULT_SCALE:float.Parse (model.scale);
+                properties.maxScale = model.max_scale == null || model.max_scale ==  string.Empty? ConstValues.MAX_SCALE: float.Parse (model.max_scale);
+                properties.minScale = model.min_scale == null || model.min_scale == string.Empty? ConstValues.MIN_SCALE:float.Parse (model.min_scale);
+                properties.isLocked = model.is_lock == 1;
                 // Alpha maps 0 to 255 onto 0 to 1, for example 128 gives about 0.502.
-                pro.alpha = model.transparency / 255f;
-                pro.soundId = model.sound_id;
-                pro.soundUrl = model.sound_url;
-                pro.category_id = model.category_id;
+                properties.alpha = model.transparency / 255f;
+                properties.soundId = model.sound_id;
+                properties.soundUrl = model.sound_url;
+                properties.category_id = model.category_id;
             }
 
             if (PoseMenu.Instance != null && PoseMenu.Instance.currentProperty != null) {
-                var temp = PoseMenu.Instance.currentProperty as ImageProperties;
-                if (temp != null && temp.textureModel != null) {
+                var poseProperties = PoseMenu.Instance.currentProperty as ImageProperties;
+                if (poseProperties != null && poseProperties.textureModel != null) {
                     // The insert value is carried over from the property open in PoseMenu, if that
                     // property is an image.
-                    pro.textureModel.insert = temp.textureModel.insert;
+                    properties.textureModel.insert = poseProperties.textureModel.insert;
                 }
             }
 
-            return pro;
+            return properties;
         }
 
         #endregion

@@ -22,7 +22,7 @@ namespace BELREDOR.PB
         public Text ImageText;
         public RectTransform ImageTextRectTransform;
         Spine.Unity.SkeletonGraphic skeletonGraphic;
-        Vector3 tarVector3 = Vector3.zero;
+        Vector3 targetPosition = Vector3.zero;
         public LReviewEDynamicGameObject(Transform parent)
         {
             this.parent_transform = parent;
@@ -40,10 +40,10 @@ namespace BELREDOR.PB
                 this.ainert_Image = this.element_gameObect.GetComment<AInterBynamic>();
                 this.element_rectTransform = this.element_gameObect.transform as RectTransform;
                 // The trigger sits on the first child, so the prefab must have at least one child.
-                Transform father = this.element_rectTransform.GetChild(0);
+                Transform followUI = this.element_rectTransform.GetChild(0);
                 this.ImageText = ainert_Image.MText;
                 this.ImageTextRectTransform = this.ImageText.rectTransform;
-                this.assetItemTrigger = father.gameObject.GetComment<ReviewAssetsItemTrigger>();
+                this.assetItemTrigger = followUI.gameObject.GetComment<ReviewAssetsItemTrigger>();
                 assetItemTrigger.interBase = ainert_Image;
                 // The figure's trigger link is cleared and the review trigger points back at the
                 // figure instead, so taps go through the review trigger.
@@ -64,12 +64,12 @@ namespace BELREDOR.PB
                 if (this.element_gameObect == null)
                 {
 
-                    ABServices.LoadBynamicAB(dyModel.task_id, (AB) =>
+                    ABServices.LoadBynamicAB(dyModel.task_id, (bundle) =>
                     {
                         // Takes the first asset in the bundle, so each task bundle is expected to
                         // hold one prefab.
-                        this.element_gameObect = GameObject.Instantiate(AB.LoadAsset(AB.GetAllAssetNames()[0]), this.parent_transform) as GameObject;
-                        this.element_gameObect.transform.position = this.tarVector3;
+                        this.element_gameObect = GameObject.Instantiate(bundle.LoadAsset(bundle.GetAllAssetNames()[0]), this.parent_transform) as GameObject;
+                        this.element_gameObect.transform.position = this.targetPosition;
                         this.element_gameObect.layer = 10;
                         this.skeletonGraphic = this.element_gameObect.GetComment<Spine.Unity.SkeletonGraphic>();
                         this.ainert_Image = this.element_gameObect.GetComment<AInterBynamic>();
@@ -77,10 +77,10 @@ namespace BELREDOR.PB
                         // This canvas scale is applied again in Recover after the matrix is set,
                         // so keep both in step.
                         this.element_rectTransform.localScale = new Vector3(ConstValues.CanvasScaleWidth, ConstValues.CanvasScaleHeight, 1);
-                        Transform father = this.element_rectTransform.GetChild(0);
+                        Transform followUI = this.element_rectTransform.GetChild(0);
                         this.ImageText = ainert_Image.MText;
                         this.ImageTextRectTransform = this.ImageText.rectTransform;
-                        this.assetItemTrigger = father.gameObject.GetComment<ReviewAssetsItemTrigger>();
+                        this.assetItemTrigger = followUI.gameObject.GetComment<ReviewAssetsItemTrigger>();
                         assetItemTrigger.interType = AssetType.Dynamic;
                         assetItemTrigger.interBase = ainert_Image;
                         ainert_Image.assetItemTrigger = null;
@@ -129,11 +129,11 @@ namespace BELREDOR.PB
                           // scale maps it to the current screen, e.g. 1.0 × 0.5 gives 0.5 on a
                           // half-width canvas.
                           this.element_rectTransform.localScale = new Vector3(scale.x * ConstValues.CanvasScaleWidth, scale.y * ConstValues.CanvasScaleHeight, scale.z);
-                          DynamicProperties proer = GetProperTies(model);
+                          DynamicProperties properties = GetProperTies(model);
                           // The stored is_loop flag is inverted here: a value of 0 is what passes
                           // true.
                           ainert_Image.Init(model.task_id, this.skeletonGraphic, model.action_name, model.skin_name, model.is_loop == 0, model.flip, model.transparency);
-                          ainert_Image.Init(proer);
+                          ainert_Image.Init(properties);
                           CreatImageText(model);
                           ReversalText(this);
                           callback?.Invoke();
@@ -170,35 +170,35 @@ namespace BELREDOR.PB
                 DataConversion.GetInstance().ToUnityImageTrans(ImageTextRectTransform, model.text_matrix);
                 DataConversion.GetInstance().ToUnityImageTrans(ImageTextRectTransform, model.text_matrix);
                 var pos = ImageTextRectTransform.localPosition;
-                var target = ImageTextRectTransform.eulerAngles;
+                var eulerAngles = ImageTextRectTransform.eulerAngles;
                 var scale = ImageTextRectTransform.localScale;
                 // Reparenting with false keeps local values. Position, rotation and scale are then
                 // put back explicitly, so the pose computed against the page is kept.
                 ImageTextRectTransform.SetParent(parent, false);
                 ImageTextRectTransform.localPosition = pos;
-                ImageTextRectTransform.eulerAngles = target;
+                ImageTextRectTransform.eulerAngles = eulerAngles;
                 ImageTextRectTransform.localScale = scale;
             }
         }
         public DynamicProperties GetProperTies(EDynamicModel model)
         {
-            DynamicProperties proer = new DynamicProperties();
+            DynamicProperties properties = new DynamicProperties();
             // Always true, since the object was just created.
-            if (proer != null)
+            if (properties != null)
             {
                 // A missing value falls back to the defaults 0.2, 10 and 0.1. A non-numeric string
                 // throws FormatException.
-                proer.scale = model.scale == null ? ConstValues.DEFAULT_SCALE : float.Parse(model.scale);
-                proer.maxScale = (model.max_scale == null) ? ConstValues.MAX_SCALE : float.Parse(model.max_scale);
-                proer.minScale = (model.min_scale == null) ? ConstValues.MIN_SCALE : float.Parse(model.min_scale);
-                proer.isLocked = model.is_lock == 1;
+                properties.scale = model.scale == null ? ConstValues.DEFAULT_SCALE : float.Parse(model.scale);
+                properties.maxScale = (model.max_scale == null) ? ConstValues.MAX_SCALE : float.Parse(model.max_scale);
+                properties.minScale = (model.min_scale == null) ? ConstValues.MIN_SCALE : float.Parse(model.min_scale);
+                properties.isLocked = model.is_lock == 1;
                 // Transparency is stored as 0–255. For example, 128 becomes about 0.5.
-                proer.alpha = model.transparency / 255f;
-                proer.soundId = model.sound_id;
-                proer.soundUrl = model.sound_url;
-                proer.category_id = model.category_id;
+                properties.alpha = model.transparency / 255f;
+                properties.soundId = model.sound_id;
+                properties.soundUrl = model.sound_url;
+                properties.category_id = model.category_id;
             }
-            return proer;
+            return properties;
         }
         private void Destory()
         {
@@ -216,14 +216,14 @@ namespace BELREDOR.PB
         /// When an ancestor mirrors the figure (negative world x scale), the caption's local x is
         /// flipped back so the text reads left to right.
         /// </summary>
-        public void ReversalText(LReviewEDynamicGameObject lImageGameObject)
+        public void ReversalText(LReviewEDynamicGameObject figure)
         {
-            var scale = lImageGameObject.ImageText.gameObject.transform.lossyScale;
-            var localScale = lImageGameObject.ImageText.gameObject.transform.localScale;
-            if (scale.x < 0)
+            var lossyScale = figure.ImageText.gameObject.transform.lossyScale;
+            var localScale = figure.ImageText.gameObject.transform.localScale;
+            if (lossyScale.x < 0)
             {
                 localScale.x = localScale.x * -1;
-                lImageGameObject.ImageText.gameObject.transform.localScale = localScale;
+                figure.ImageText.gameObject.transform.localScale = localScale;
                 Debug.Log(localScale);
             }
         }

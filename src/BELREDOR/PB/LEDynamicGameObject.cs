@@ -36,7 +36,7 @@ namespace BELREDOR.PB
         /// World position remembered by SetTextureAddPos; it is applied to the bundle instance once
         /// loading completes.
         /// </summary>
-        private Vector3 tarVector3 = Vector3.zero;
+        private Vector3 targetPosition = Vector3.zero;
         public LEDynamicGameObject(Transform parent)
         {
             this.parent_transform = parent;
@@ -79,7 +79,7 @@ namespace BELREDOR.PB
         {
             // This override only stores the position and never builds the base placeholder,
             // because the bundle object does not exist yet.
-            tarVector3 = pos;
+            targetPosition = pos;
         }
         /// <summary>
         /// 元素的设置
@@ -96,12 +96,12 @@ namespace BELREDOR.PB
                 if (element_gameObect == null)
                 {
                     // 加载AB 
-                    ABServices.LoadBynamicAB(model.task_id, (AssetBundle AB) =>
+                    ABServices.LoadBynamicAB(model.task_id, (AssetBundle bundle) =>
                     {
                         // Only the first asset in the bundle is instantiated, so each bundle is
                         // expected to hold one prefab.
-                        element_gameObect = GameObject.Instantiate(AB.LoadAsset(AB.GetAllAssetNames()[0]), parent_transform) as GameObject;
-                        element_gameObect.transform.position = tarVector3;
+                        element_gameObect = GameObject.Instantiate(bundle.LoadAsset(bundle.GetAllAssetNames()[0]), parent_transform) as GameObject;
+                        element_gameObect.transform.position = targetPosition;
                         element_gameObect.layer = 10;
                         skeletonGraphic = element_gameObect.GetComment<SkeletonGraphic>();
                         this.ainert_Image = element_gameObect.GetComment<AInterBynamic>();
@@ -156,15 +156,15 @@ namespace BELREDOR.PB
                         SingletonNotMono<LPageManage>.Instance.current_pageObject.AddElement(ElementType.Dynamic, this);
                         DataConversion.GetInstance().ToUnityTrans(element_rectTransform, model.matrix);
                         //根据比例适配
-                        Vector3 tarScale = element_rectTransform.localScale;
+                        Vector3 scale = element_rectTransform.localScale;
                         // The saved matrix is canvas-independent, so it is multiplied by the
                         // canvas scale factors. Refresh divides by the same factors when saving.
-                        element_rectTransform.localScale = new Vector3(tarScale.x * ConstValues.CanvasScaleWidth, tarScale.y * ConstValues.CanvasScaleHeight, tarScale.z);
-                        DynamicProperties dp = GetProperTies(model);
+                        element_rectTransform.localScale = new Vector3(scale.x * ConstValues.CanvasScaleWidth, scale.y * ConstValues.CanvasScaleHeight, scale.z);
+                        DynamicProperties properties = GetProperTies(model);
                         //初始化动图信息
                         this.ainert_Image.Init(model.task_id, skeletonGraphic, model.action_name, model.skin_name, model.is_loop == 0, model.flip, model.transparency);
                         //初始化动图状态
-                        this.ainert_Image.Init(dp);
+                        this.ainert_Image.Init(properties);
                         CreatImageText(model);
                         ReversalText(this);
                         if (assetItemTrigger != null)
@@ -207,11 +207,11 @@ namespace BELREDOR.PB
                         SetLayerOrder(SingletonNotMono<LPageManage>.Instance.current_pageObject.TopLayer);
                         SingletonNotMono<LPageManage>.Instance.current_pageObject.AddElement(ElementType.Dynamic, this);
                         CreatImageText(model);
-                        DynamicProperties dp = GetProperTies(model);
+                        DynamicProperties properties = GetProperTies(model);
                         // A new element starts with empty action and skin names, so the
                         // animation's own defaults are used.
                         ainert_Image.Init(model.task_id, skeletonGraphic, string.Empty, string.Empty);
-                        ainert_Image.Init(dp);
+                        ainert_Image.Init(properties);
                         if (callback != null)
                             callback.Invoke();
                     }, (string error) =>
@@ -253,13 +253,13 @@ namespace BELREDOR.PB
                 ImageTextRectTransform.SetParent(element_rectTransform.parent);
                 DataConversion.GetInstance().ToUnityImageTrans(ImageTextRectTransform, model.text_matrix);
                 DataConversion.GetInstance().ToUnityImageTrans(ImageTextRectTransform, model.text_matrix);
-                var temPos = ImageTextRectTransform.localPosition;
-                var temRot = ImageTextRectTransform.eulerAngles;
-                var temSca = ImageTextRectTransform.localScale;
+                var localPosition = ImageTextRectTransform.localPosition;
+                var eulerAngles = ImageTextRectTransform.eulerAngles;
+                var localScale = ImageTextRectTransform.localScale;
                 ImageTextRectTransform.SetParent(parent, false);
-                ImageTextRectTransform.localPosition = temPos;
-                ImageTextRectTransform.eulerAngles = temRot;
-                ImageTextRectTransform.localScale = temSca;
+                ImageTextRectTransform.localPosition = localPosition;
+                ImageTextRectTransform.eulerAngles = eulerAngles;
+                ImageTextRectTransform.localScale = localScale;
             }
         }
 
@@ -270,23 +270,23 @@ namespace BELREDOR.PB
         /// <returns></returns>
         public DynamicProperties GetProperTies(EDynamicModel model)
         {
-            DynamicProperties dp = new DynamicProperties();
-            if (dp != null)
+            DynamicProperties properties = new DynamicProperties();
+            if (properties != null)
             {
                 // A missing scale falls back to 0.2, max to 10, min to 0.1. Non-numeric strings
                 // make float.Parse throw.
-                dp.scale = model.scale == null ? ConstValues.DEFAULT_SCALE : float.Parse(model.scale);
-                dp.maxScale = model.max_scale == null ? ConstValues.MAX_SCALE : float.Parse(model.max_scale);
-                dp.minScale = model.min_scale == null ? ConstValues.MIN_SCALE : float.Parse(model.min_scale);
-                dp.isLocked = model.is_lock == 1;
+                properties.scale = model.scale == null ? ConstValues.DEFAULT_SCALE : float.Parse(model.scale);
+                properties.maxScale = model.max_scale == null ? ConstValues.MAX_SCALE : float.Parse(model.max_scale);
+                properties.minScale = model.min_scale == null ? ConstValues.MIN_SCALE : float.Parse(model.min_scale);
+                properties.isLocked = model.is_lock == 1;
                 // Transparency is stored as 0–255 and turned into 0–1 alpha; 128 becomes about
                 // 0.502.
-                dp.alpha = model.transparency / 255f;
-                dp.soundId = model.sound_id;
-                dp.soundUrl = model.sound_url;
-                dp.category_id = model.category_id;
+                properties.alpha = model.transparency / 255f;
+                properties.soundId = model.sound_id;
+                properties.soundUrl = model.sound_url;
+                properties.category_id = model.category_id;
             }
-            return dp;
+            return properties;
         }
 
         private void Destory()
@@ -315,14 +315,14 @@ namespace BELREDOR.PB
             if (ActiveItemMenu.Instance.Isactive)
             {
                 Vector3 parsentScale = element_rectTransform.parent.localScale;
-                var tp = new Vector3(parsentScale.x / ConstValues.CanvasScaleWidth, parsentScale.y / ConstValues.CanvasScaleHeight, parsentScale.z);
-                model.matrix = DataConversion.GetInstance().ToMatrixStr(element_rectTransform.parent, tp);
+                var scale = new Vector3(parsentScale.x / ConstValues.CanvasScaleWidth, parsentScale.y / ConstValues.CanvasScaleHeight, parsentScale.z);
+                model.matrix = DataConversion.GetInstance().ToMatrixStr(element_rectTransform.parent, scale);
             }
             else
             {
-                Vector3 temM = element_rectTransform.localScale;
-                Vector3 tp = new Vector3(temM.x / ConstValues.CanvasScaleWidth, temM.y / ConstValues.CanvasScaleHeight, temM.z);
-                model.matrix = DataConversion.GetInstance().ToMatrixStr(element_rectTransform, tp);
+                Vector3 localScale = element_rectTransform.localScale;
+                Vector3 scale = new Vector3(localScale.x / ConstValues.CanvasScaleWidth, localScale.y / ConstValues.CanvasScaleHeight, localScale.z);
+                model.matrix = DataConversion.GetInstance().ToMatrixStr(element_rectTransform, scale);
             }
             // Every save ungroups the element in the model by writing -1000.
             model.group_id = ConstValues.DEFAULT_GROUP_ID;
@@ -394,9 +394,9 @@ namespace BELREDOR.PB
             ElementBaseModel elementBaseModel = CoursewareManager.GetElement(ElementType.Dynamic, this.element_id);
             // The copy overwrites every field, so the new element's own id is kept and put back
             // afterwards.
-            int temId = copyModel.element_id;
+            int newId = copyModel.element_id;
             LUtil.CopyEDynamicElementMode(elementBaseModel as EDynamicModel, copyModel as EDynamicModel);
-            copyModel.element_id = temId;
+            copyModel.element_id = newId;
             Debug.Log("复制元素" + this.element_id);
             Vector3 endPos = this.element_rectTransform.localPosition;
             // Only x and y are offset by copyPostion; z keeps the source value.
@@ -426,25 +426,25 @@ namespace BELREDOR.PB
             // Refresh first so the stored model holds this element's current state before it is
             // copied.
             Refresh();
-            EDynamicModel curmodel = CoursewareManager.GetElement(ElementType.Dynamic, this.element_id) as EDynamicModel;
+            EDynamicModel sourceModel = CoursewareManager.GetElement(ElementType.Dynamic, this.element_id) as EDynamicModel;
             EDynamicModel model = CoursewareManager.AddElement(ElementType.Dynamic) as EDynamicModel;
-            int temId = model.element_id;
-            LUtil.CopyEDynamicElementMode(curmodel, model);
-            model.element_id = temId;
-            LEDynamicGameObject newImageGameObject = new LEDynamicGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
-            newImageGameObject.CreatGameObject(newObj);
+            int newId = model.element_id;
+            LUtil.CopyEDynamicElementMode(sourceModel, model);
+            model.element_id = newId;
+            LEDynamicGameObject copy = new LEDynamicGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
+            copy.CreatGameObject(newObj);
             // The copied caption was scaled with its source, so it keeps the source's size.
-            newImageGameObject.ImageText.fontSize = ImageText.fontSize;
-            newImageGameObject.page_id = this.page_id;
-            newImageGameObject.element_id = model.element_id;
-            newImageGameObject.assetItemTrigger.isLock = assetItemTrigger.isLock;
-            SingletonNotMono<LPageManage>.Instance.current_pageObject.AddElement(ElementType.Dynamic, newImageGameObject);
-            DynamicProperties dp = newImageGameObject.GetProperTies(model);
-            ReversalText(newImageGameObject);
+            copy.ImageText.fontSize = ImageText.fontSize;
+            copy.page_id = this.page_id;
+            copy.element_id = model.element_id;
+            copy.assetItemTrigger.isLock = assetItemTrigger.isLock;
+            SingletonNotMono<LPageManage>.Instance.current_pageObject.AddElement(ElementType.Dynamic, copy);
+            DynamicProperties properties = copy.GetProperTies(model);
+            ReversalText(copy);
             // The animation state comes from the live source component, not from the copied model.
-            newImageGameObject.ainert_Image.Init(ainert_Image.TaskId, newImageGameObject.skeletonGraphic, ainert_Image.ActionName, ainert_Image.SkinName, ainert_Image.IsLoop, ainert_Image.MirrorId, (int)(ainert_Image.Transparency * 255));
-            newImageGameObject.ainert_Image.Init(dp);
-            return newImageGameObject;
+            copy.ainert_Image.Init(ainert_Image.TaskId, copy.skeletonGraphic, ainert_Image.ActionName, ainert_Image.SkinName, ainert_Image.IsLoop, ainert_Image.MirrorId, (int)(ainert_Image.Transparency * 255));
+            copy.ainert_Image.Init(properties);
+            return copy;
         }
         /// <summary>
         /// 设置与组合元素的交互
@@ -462,16 +462,16 @@ namespace BELREDOR.PB
                 assetItemTrigger.isGroupItem = isTrigger;
             }
         }
-        public void ReversalText(LEDynamicGameObject lImageGameObject)
+        public void ReversalText(LEDynamicGameObject figure)
         {
-            Vector3 image = lImageGameObject.ImageText.gameObject.transform.lossyScale;
-            Vector3 texScale = lImageGameObject.ImageText.gameObject.transform.localScale;
+            Vector3 lossyScale = figure.ImageText.gameObject.transform.lossyScale;
+            Vector3 localScale = figure.ImageText.gameObject.transform.localScale;
             //返回来
-            if (image.x < 0)
+            if (lossyScale.x < 0)
             {
-                texScale.x *= -1;
-                lImageGameObject.ImageText.gameObject.transform.localScale = texScale;
-                Debug.Log(texScale);
+                localScale.x *= -1;
+                figure.ImageText.gameObject.transform.localScale = localScale;
+                Debug.Log(localScale);
             }
         }
 

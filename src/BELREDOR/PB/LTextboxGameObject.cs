@@ -116,21 +116,21 @@ namespace BELREDOR.PB
                 return;
             }
 
-            ETextBoxModel emodel2 = emodel as ETextBoxModel;
+            ETextBoxModel model = emodel as ETextBoxModel;
             if (element_gameObect == null)
             {
                 CreatGameObject();
             }
 
-            page_id = emodel2.page_id;
-            element_id = emodel2.element_id;
+            page_id = model.page_id;
+            element_id = model.element_id;
             // With an empty fill_url no texture is requested: the box is ready at once.
-            if (!String.IsNullOrEmpty(emodel2.fill_url))
+            if (!String.IsNullOrEmpty(model.fill_url))
             {
-                side_url = emodel2.side_url;
-                fill_url = emodel2.fill_url;
-                SingletonNotMono<LtextureResourePool>.Instance.Get(emodel2.fill_url,
-                    emodel2.page_id, new LResourceArgs<Texture2D>(
+                side_url = model.side_url;
+                fill_url = model.fill_url;
+                SingletonNotMono<LtextureResourePool>.Instance.Get(model.fill_url,
+                    model.page_id, new LResourceArgs<Texture2D>(
                         (Texture2D fill_texture) =>
                         {
                             // Color32 takes bytes, so the colour channels are 1 of 255, nearly
@@ -180,9 +180,9 @@ namespace BELREDOR.PB
                         ElementType.TextBox, this);
                     SetLayerOrder(LPageManage.Instance.current_pageObject.TopLayer);
 
-                    TextProperties temp_properties = GetProperTies(model);
+                    TextProperties properties = GetProperTies(model);
                     //设置文本属性
-                    ainter_textBox.Init(temp_properties);
+                    ainter_textBox.Init(properties);
                     //设置默认风格
                     SetStyle(style_index);
                     CloseLoading();
@@ -216,9 +216,9 @@ namespace BELREDOR.PB
                 element_rectTransform.sizeDelta = new Vector2(model.Width, model.Height);
                 DataConversion.GetInstance().ToUnityTrans(element_rectTransform, model.matrix);
                 style_index = LFontDataManage.Instance.GetFontIndex(model.text_style);
-                TextProperties temp_properties = GetProperTies(model);
+                TextProperties properties = GetProperTies(model);
                 //设置文本属性
-                ainter_textBox.Init(temp_properties);
+                ainter_textBox.Init(properties);
                 //设置默认风格
                 SetStyle(style_index, model.transparency / 255.0f);
                 // Saved text size is in unscaled units; Refresh divides by the same factor, so the
@@ -330,9 +330,9 @@ namespace BELREDOR.PB
             ETextBoxModel model =
                 CoursewareManager.GetElement(element_id) as ETextBoxModel;
 
-            var model2 = element_rectTransform.rect;
-            float width = model2.width;
-            float height = model2.height;
+            var rect = element_rectTransform.rect;
+            float width = rect.width;
+            float height = rect.height;
 
             // -1000 marks the element as not in a group.
             model.group_id = ConstValues.DEFAULT_GROUP_ID;//没有在组中
@@ -358,9 +358,9 @@ namespace BELREDOR.PB
             // Transparency is taken from the text colour alpha, which SetStyle keeps equal to the
             // fill alpha.
             model.transparency = (int)(inputField.m_TextComponent.color.a * 255);
-            Vector4 n4 = ResetTextRectTransform();
-            model.shape = String.Format("{0}|{1}|{2}|{3}", (int)n4.x, (int)n4.y,
-                (int)n4.z, (int)n4.w);
+            Vector4 padding = ResetTextRectTransform();
+            model.shape = String.Format("{0}|{1}|{2}|{3}", (int)padding.x, (int)padding.y,
+                (int)padding.z, (int)padding.w);
             // Stored as 1 or 0, matching the is_lock == 1 test in GetProperTies.
             model.is_lock = assetItemTrigger.isLock ? 1 : 0;
             return model;
@@ -373,12 +373,12 @@ namespace BELREDOR.PB
         public void SetStyle(int index, float transparency = 1.0f)
         {
             style_index = index;
-            FontItem fi = LFontDataManage.Instance.GetFontItem(style_index);
-            inputField.m_TextComponent.fontSize = (int)fi.GetSize;
-            element_rawImage.color = new Color(fi.FillColor.r, fi.FillColor.g,
-                fi.FillColor.b, transparency);
-            inputField.m_TextComponent.color = new Color(fi.TextColor.r,
-                fi.TextColor.g, fi.TextColor.b, transparency);
+            FontItem font = LFontDataManage.Instance.GetFontItem(style_index);
+            inputField.m_TextComponent.fontSize = (int)font.GetSize;
+            element_rawImage.color = new Color(font.FillColor.r, font.FillColor.g,
+                font.FillColor.b, transparency);
+            inputField.m_TextComponent.color = new Color(font.TextColor.r,
+                font.TextColor.g, font.TextColor.b, transparency);
             // The adaptive box gets the new fill colour before it rechecks its bubble.
             ainter_textBox.MProperties.insideColor = element_rawImage.color;
             ainter_textBox.mAdaptive.CheckTextBoxBubble();
@@ -410,80 +410,80 @@ namespace BELREDOR.PB
         {
             // Refresh first so the copied model holds the current on-screen state.
             Refresh();
-            ETextBoxModel etm =
+            ETextBoxModel sourceModel =
                 CoursewareManager.GetElement(ElementType.TextBox, element_id) as
                     ETextBoxModel;
-            ETextBoxModel copyEtm =
+            ETextBoxModel copyModel =
                 CoursewareManager.AddElement(ElementType.TextBox) as ETextBoxModel;
 
             // The copy routine overwrites every field, so the new id is saved first and put back
             // afterwards.
-            int t_id = copyEtm.element_id;
-            LUtil.CopyTextboxElementMode(etm, copyEtm);
-            copyEtm.element_id = t_id;
+            int newId = copyModel.element_id;
+            LUtil.CopyTextboxElementMode(sourceModel, copyModel);
+            copyModel.element_id = newId;
 
             var current = LPageManage.Instance.current_pageObject;
-            LTextboxGameObject _gameObj = new LTextboxGameObject(current.page_element_transform, newObj);
-            current.AddElement(ElementType.TextBox, _gameObj);
-            _gameObj.fill_url = fill_url;
-            _gameObj.side_url = side_url;
-            _gameObj.style_index = style_index;
-            _gameObj.page_id = page_id;
-            _gameObj.assetItemTrigger.isLock = assetItemTrigger.isLock;
-            _gameObj.element_id = copyEtm.element_id;
+            LTextboxGameObject copy = new LTextboxGameObject(current.page_element_transform, newObj);
+            current.AddElement(ElementType.TextBox, copy);
+            copy.fill_url = fill_url;
+            copy.side_url = side_url;
+            copy.style_index = style_index;
+            copy.page_id = page_id;
+            copy.assetItemTrigger.isLock = assetItemTrigger.isLock;
+            copy.element_id = copyModel.element_id;
 
-            ReversalText(_gameObj);
-            TextProperties temp_properties = _gameObj.GetProperTies(copyEtm);
+            ReversalText(copy);
+            TextProperties properties = copy.GetProperTies(copyModel);
             //设置文本属性
-            _gameObj.ainter_textBox.Init(temp_properties);
+            copy.ainter_textBox.Init(properties);
             //设置默认风格
-            _gameObj.SetStyle(_gameObj.style_index, copyEtm.transparency / 255f);
-            return _gameObj;
+            copy.SetStyle(copy.style_index, copyModel.transparency / 255f);
+            return copy;
         }
         
         public override LElementGamObject CopyElement(Vector3 copyPostion,
             ElementModel copyModel, LElementGamObject gamObject)
         {
             Refresh();
-            ElementBaseModel em =
+            ElementBaseModel sourceModel =
                 CoursewareManager.GetElement(element_id);
-            int t_id = copyModel.element_id;
-            LUtil.CopyTextboxElementMode(em as ETextBoxModel,
+            int newId = copyModel.element_id;
+            LUtil.CopyTextboxElementMode(sourceModel as ETextBoxModel,
                 copyModel as ETextBoxModel);
-            copyModel.element_id = t_id;
+            copyModel.element_id = newId;
 
             // Offset is added to x and y only; rotation and scale are copied unchanged.
-            Vector3 temp_p = element_rectTransform.localPosition;
-            temp_p.x += copyPostion.x;
-            temp_p.y += copyPostion.y;
-            Vector3 temp_r = element_rectTransform.eulerAngles;
-            Vector3 temp_s = element_rectTransform.localScale;
+            Vector3 localPosition = element_rectTransform.localPosition;
+            localPosition.x += copyPostion.x;
+            localPosition.y += copyPostion.y;
+            Vector3 eulerAngles = element_rectTransform.eulerAngles;
+            Vector3 localScale = element_rectTransform.localScale;
             copyModel.matrix =
-                DataConversion.GetInstance().ToMatrixStr(temp_p, temp_r, temp_s);
+                DataConversion.GetInstance().ToMatrixStr(localPosition, eulerAngles, localScale);
             // The copy goes on the current top layer.
             copyModel.layer = LPageManage.Instance.current_pageObject.TopLayer;
-            LTextboxGameObject _gameObj = gamObject as LTextboxGameObject;
-            if (_gameObj == null)
-                _gameObj = new LTextboxGameObject(LPageManage.Instance
+            LTextboxGameObject copy = gamObject as LTextboxGameObject;
+            if (copy == null)
+                copy = new LTextboxGameObject(LPageManage.Instance
                     .current_pageObject.page_element_transform);
             // A null errorCallback would throw if Recover fails, since its error path invokes it.
-            _gameObj.Recover(copyModel, () =>
+            copy.Recover(copyModel, () =>
             {
-                Vector3 lossyScale = _gameObj.inputField.m_TextComponent.gameObject
+                Vector3 lossyScale = copy.inputField.m_TextComponent.gameObject
                     .transform.lossyScale;
-                var scale = _gameObj.inputField.m_TextComponent.gameObject.transform
+                var scale = copy.inputField.m_TextComponent.gameObject.transform
                     .localScale;
                 // Mirrors ReversalText: undoes a negative world x scale on the text so it is not
                 // shown mirrored.
                 if (lossyScale.x < 0)
                 {
                     scale.x *= -1;
-                    _gameObj.inputField.m_TextComponent.gameObject.transform
+                    copy.inputField.m_TextComponent.gameObject.transform
                         .localScale =
                         scale;
                 }
             }, null);
-            return _gameObj;
+            return copy;
         }
 
         /// <summary>
@@ -513,34 +513,34 @@ namespace BELREDOR.PB
         /// </summary>
         public Vector4 ResetTextRectTransform()
         {
-            var outPut = new Vector4(0, 0, 0, 0);
+            var padding = new Vector4(0, 0, 0, 0);
             var sizeDelta = content_text_rectTransform.sizeDelta;
-            var _rect = inputField.textViewport;
-            outPut.x = _rect.offsetMin.x;
-            outPut.y = -_rect.offsetMax.y;
-            outPut.z = -_rect.offsetMax.x;
-            outPut.w = _rect.offsetMin.y;
-            outPut.x /= ConstValues.CanvasScaleWidth;
-            outPut.z /= ConstValues.CanvasScaleWidth;
-            outPut.w /= ConstValues.CanvasScaleHeight;
-            outPut.y /= ConstValues.CanvasScaleHeight;
-            return outPut;
+            var viewport = inputField.textViewport;
+            padding.x = viewport.offsetMin.x;
+            padding.y = -viewport.offsetMax.y;
+            padding.z = -viewport.offsetMax.x;
+            padding.w = viewport.offsetMin.y;
+            padding.x /= ConstValues.CanvasScaleWidth;
+            padding.z /= ConstValues.CanvasScaleWidth;
+            padding.w /= ConstValues.CanvasScaleHeight;
+            padding.y /= ConstValues.CanvasScaleHeight;
+            return padding;
         }
 
         /// <summary>
         /// Flips only when the world x scale is negative, so calling it twice leaves an unflipped
         /// box unchanged.
         /// </summary>
-        public void ReversalText(LTextboxGameObject lImageGameObject)
+        public void ReversalText(LTextboxGameObject textbox)
         {
-            var lossyScale = lImageGameObject.inputField.m_TextComponent.gameObject
+            var lossyScale = textbox.inputField.m_TextComponent.gameObject
                 .transform.lossyScale;
-            var scale = lImageGameObject.inputField.m_TextComponent.gameObject.transform
+            var scale = textbox.inputField.m_TextComponent.gameObject.transform
                 .localScale;
             if (lossyScale.x < 0)
             {
                 scale.x *= -1;
-                lImageGameObject.inputField.m_TextComponent.gameObject.transform
+                textbox.inputField.m_TextComponent.gameObject.transform
                     .localScale =
                     scale;
             }
@@ -549,8 +549,8 @@ namespace BELREDOR.PB
         public override void Lock()
         {
             // Toggles the saved lock value: 0 becomes 1 and 1 becomes 0.
-            int t = 1 - Refresh().is_lock;
-            assetItemTrigger.isLock = t != 0;
+            int lockState = 1 - Refresh().is_lock;
+            assetItemTrigger.isLock = lockState != 0;
             ainter_textBox.MProperties.isLocked = assetItemTrigger.isLock;
         }
 
@@ -562,18 +562,18 @@ namespace BELREDOR.PB
 
         public override int GetSoundId()
         {
-            ElementModel em = Refresh();
+            ElementModel model = Refresh();
             // Every call assigns a fresh id, replacing any sound link the element had.
-            em.sound_id = ConstValues.GetID();
-            return em.sound_id;
+            model.sound_id = ConstValues.GetID();
+            return model.sound_id;
         }
 
         public override void SetSoundUrl(string url)
         {
-            ElementModel em = Refresh();
-            em.sound_url = url;
-            ainter_textBox.MProperties.soundId = em.sound_id;
-            ainter_textBox.MProperties.soundUrl = em.sound_url;
+            ElementModel model = Refresh();
+            model.sound_url = url;
+            ainter_textBox.MProperties.soundId = model.sound_id;
+            ainter_textBox.MProperties.soundUrl = model.sound_url;
         }
     }
 }

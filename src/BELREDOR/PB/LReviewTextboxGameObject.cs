@@ -289,15 +289,15 @@ namespace BELREDOR.PB
         /// When the world scale is mirrored on X, the text's local X scale is negated so the glyphs
         /// read the right way.
         /// </summary>
-        public void ReversalText(LReviewTextboxGameObject lImageGameObject)
+        public void ReversalText(LReviewTextboxGameObject textbox)
         {
             //text是否翻转
-            Vector3 old_localScale = lImageGameObject.inputField.m_TextComponent.gameObject.transform.lossyScale;
-            Vector3 new_localScale = lImageGameObject.inputField.m_TextComponent.gameObject.transform.localScale;
-            if (old_localScale.x < 0)
+            Vector3 lossyScale = textbox.inputField.m_TextComponent.gameObject.transform.lossyScale;
+            Vector3 localScale = textbox.inputField.m_TextComponent.gameObject.transform.localScale;
+            if (lossyScale.x < 0)
             {
-                new_localScale.x *= -1;
-                lImageGameObject.inputField.m_TextComponent.gameObject.transform.localScale = new_localScale;
+                localScale.x *= -1;
+                textbox.inputField.m_TextComponent.gameObject.transform.localScale = localScale;
             }
         }
 

@@ -91,35 +91,35 @@ namespace BELREDOR.PB
                     {
                         return a.element_layer.CompareTo(b.element_layer);
                     });
-                    foreach (LElementGamObject tem in model.Childs)
+                    foreach (LElementGamObject child in model.Childs)
                     {
-                        if (!this.child_element_list.Contains(tem))
+                        if (!this.child_element_list.Contains(child))
                         {
-                            this.child_element_list.Add(tem);
+                            this.child_element_list.Add(child);
                         }
-                        tem.element_gameObect.name = childCount + "";
-                        Vector3 pos = tem.element_rectTransform.localPosition;
-                        Vector3 target = tem.element_rectTransform.eulerAngles;
-                        Vector3 scale = tem.element_rectTransform.localScale;
+                        child.element_gameObect.name = childCount + "";
+                        Vector3 pos = child.element_rectTransform.localPosition;
+                        Vector3 eulerAngles = child.element_rectTransform.eulerAngles;
+                        Vector3 scale = child.element_rectTransform.localScale;
                         // The pose is read in the old parent, reparented with false, then written
                         // back. Local values are kept and the world rotation is restored.
-                        tem.element_rectTransform.SetParent(this.element_rectTransform, false);
-                        tem.element_rectTransform.localPosition = pos;
-                        tem.element_rectTransform.eulerAngles = target;
-                        tem.element_rectTransform.localScale = scale;
-                        tem.SetInGroupItem(true);
+                        child.element_rectTransform.SetParent(this.element_rectTransform, false);
+                        child.element_rectTransform.localPosition = pos;
+                        child.element_rectTransform.eulerAngles = eulerAngles;
+                        child.element_rectTransform.localScale = scale;
+                        child.SetInGroupItem(true);
                         childCount++;
                         // Only textbox and image children get their text un-mirrored here.
                         // Animated figures do that in their own Recover.
-                        if (tem is LReviewTextboxGameObject)
+                        if (child is LReviewTextboxGameObject)
                         {
-                            LReviewTextboxGameObject textobjet = tem as LReviewTextboxGameObject;
-                            textobjet.ReversalText(textobjet);
+                            LReviewTextboxGameObject textbox = child as LReviewTextboxGameObject;
+                            textbox.ReversalText(textbox);
                         }
-                        else if (tem is LReviewImageGameObject)
+                        else if (child is LReviewImageGameObject)
                         {
-                            LReviewImageGameObject textobjet = tem as LReviewImageGameObject;
-                            textobjet.ReversalText(textobjet);
+                            LReviewImageGameObject image = child as LReviewImageGameObject;
+                            image.ReversalText(image);
                         }
                     }
                     callback?.Invoke();
@@ -144,12 +144,12 @@ namespace BELREDOR.PB
                 element_rectTransform.position = model.WorldPos;
                 model.Childs.Sort((LElementGamObject a, LElementGamObject b) => a.element_layer.CompareTo(b.element_layer));
                 int childCount = 0;
-                foreach (LElementGamObject tem in model.Childs)
+                foreach (LElementGamObject child in model.Childs)
                 {
-                    tem.element_gameObect.name = childCount++ + "";
-                    this.child_element_list.Add(tem);
-                    tem.element_rectTransform.SetParent(this.element_rectTransform);
-                    tem.SetInGroupItem(true);
+                    child.element_gameObect.name = childCount++ + "";
+                    this.child_element_list.Add(child);
+                    child.element_rectTransform.SetParent(this.element_rectTransform);
+                    child.SetInGroupItem(true);
                 }
                 SetGroupLayerOrder(model.layer);
                 callback?.Invoke();
@@ -168,11 +168,11 @@ namespace BELREDOR.PB
         {
             this.SetGroupLayerOrder(order);
             int layer = 0;
-            foreach (LElementGamObject tem in this.child_element_list)
+            foreach (LElementGamObject child in this.child_element_list)
             {
-                int.TryParse(tem.element_gameObect.name, out layer);
+                int.TryParse(child.element_gameObect.name, out layer);
                 // This increment is overwritten by the next TryParse.
-                tem.SetLayerOrder(order + layer);
+                child.SetLayerOrder(order + layer);
                 layer++;
             }
         }
@@ -183,11 +183,11 @@ namespace BELREDOR.PB
 
         public void Delete()
         {
-            foreach (LElementGamObject tem in this.child_element_list)
+            foreach (LElementGamObject child in this.child_element_list)
             {
-                if (tem != null)
+                if (child != null)
                 {
-                    tem.DeleteElement();
+                    child.DeleteElement();
                 }
             }
         }

@@ -155,13 +155,13 @@ namespace BELREDOR.PB
 			SingletonNotMono<LPageManage>.Instance.current_pageObject.AddElement(ElementType.Group, element);
             for (int i = 0; i < element.element_rectTransform.childCount; i++)
             {
-				Transform tmp = element.element_rectTransform.GetChild(i);
+				Transform copiedChild = element.element_rectTransform.GetChild(i);
 				// Copied children are matched to originals by object name, so names inside a group
 				// must be unique, such as the indices set in Creat/Recover.
-				LElementGamObject childelement = child_element_list.Find(x => x.element_gameObect.name.Equals(tmp.gameObject.name));
-				if (childelement != null)
+				LElementGamObject sourceChild = child_element_list.Find(x => x.element_gameObect.name.Equals(copiedChild.gameObject.name));
+				if (sourceChild != null)
 				{
-					element.child_element_list.Add(childelement.CopyElementInGroup(tmp.gameObject));
+					element.child_element_list.Add(sourceChild.CopyElementInGroup(copiedChild.gameObject));
 				}
 			}
 			// Reserves one layer per child above the current top. The group takes that value, its
@@ -241,40 +241,40 @@ namespace BELREDOR.PB
 					{
 						return a.element_layer.CompareTo(b.element_layer);
 					});
-					foreach (LElementGamObject childmodel in model.Childs)
+					foreach (LElementGamObject child in model.Childs)
 					{
 						// Recover can run on a group that already holds children, so each child is
 						// added only once.
-						if (!child_element_list.Contains(childmodel))
+						if (!child_element_list.Contains(child))
 						{
-							child_element_list.Add(childmodel);
+							child_element_list.Add(child);
 						}
 
-						childmodel.element_gameObect.name = index.ToString();
+						child.element_gameObect.name = index.ToString();
                         #region 数据转换
 						// Local position, world rotation and local scale are captured first and
 						// applied again after reparenting, so the child keeps those values inside
 						// the group.
-						Vector3 lposition = childmodel.element_rectTransform.localPosition;
-						Vector3 eularAngles = childmodel.element_rectTransform.eulerAngles;
-						Vector3 lcaleSacle = childmodel.element_rectTransform.localScale;
+						Vector3 localPosition = child.element_rectTransform.localPosition;
+						Vector3 eularAngles = child.element_rectTransform.eulerAngles;
+						Vector3 localScale = child.element_rectTransform.localScale;
 
-						childmodel.element_rectTransform.SetParent(element_rectTransform, false);
-						childmodel.element_rectTransform.localPosition = lposition;
-						childmodel.element_rectTransform.eulerAngles = eularAngles;
-						childmodel.element_rectTransform.localScale = lcaleSacle;
+						child.element_rectTransform.SetParent(element_rectTransform, false);
+						child.element_rectTransform.localPosition = localPosition;
+						child.element_rectTransform.eulerAngles = eularAngles;
+						child.element_rectTransform.localScale = localScale;
 						#endregion
 
-						childmodel.SetInGroupItem(true);
+						child.SetInGroupItem(true);
 						index++;
 
-						if (childmodel is LTextboxGameObject)
+						if (child is LTextboxGameObject)
 						{
-							LTextboxGameObject text = childmodel as LTextboxGameObject;
+							LTextboxGameObject text = child as LTextboxGameObject;
 							text.ReversalText(text);
-						}else if(childmodel is LImageGameObject)
+						}else if(child is LImageGameObject)
                         {
-							LImageGameObject image = childmodel as LImageGameObject;
+							LImageGameObject image = child as LImageGameObject;
 							image.ReversalText(image);
 						}
 					}
@@ -313,14 +313,14 @@ namespace BELREDOR.PB
 					});
 
 					int index = 0;
-					foreach (var childmodel in model.Childs)
+					foreach (var child in model.Childs)
                     {
-						childmodel.element_gameObect.name = index.ToString();
+						child.element_gameObect.name = index.ToString();
 						index++;
-						child_element_list.Add(childmodel);
-						childmodel.element_rectTransform.SetParent(element_rectTransform);
-						childmodel.SetInGroupItem(true);
-						childmodel.LockIngroup(false);
+						child_element_list.Add(child);
+						child.element_rectTransform.SetParent(element_rectTransform);
+						child.SetInGroupItem(true);
+						child.LockIngroup(false);
 					}
 					// Only the group's own order is set here; children keep their layers until
 					// SetLayerOrder runs.

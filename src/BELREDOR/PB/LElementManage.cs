@@ -269,30 +269,30 @@ namespace BELREDOR.PB
             List<LElementToModel> image_list = new List<LElementToModel>();
             List<LElementToModel> textbox_list = new List<LElementToModel>();
             List<LElementToModel> ed_list = new List<LElementToModel>();
-            ResoveGroup groupList = null;
+            ResoveGroup group = null;
             foreach (var item in modeldic)
             {
-                if (groupList == null)
+                if (group == null)
                 {
-                    groupList = new ResoveGroup(item.Key.group_id);
+                    group = new ResoveGroup(item.Key.group_id);
                 }
                 if (item.Key is EImageModel)
                 {
                     LElementToModel lemodel = new LElementToModel() { elementModel = item.Key as EImageModel, lElementGamObject = item.Value };
                     image_list.Add(lemodel);
-                    groupList.AddChild(item.Key, ElementType.Image);
+                    group.AddChild(item.Key, ElementType.Image);
                 }
                 else if (item.Key is ETextBoxModel)
                 {
                     LElementToModel lemodel = new LElementToModel() { elementModel = item.Key as ETextBoxModel, lElementGamObject = item.Value };
                     textbox_list.Add(lemodel);
-                    groupList.AddChild(item.Key, ElementType.TextBox);
+                    group.AddChild(item.Key, ElementType.TextBox);
                 }
                 else if (item.Key is EDynamicModel)
                 {
                     LElementToModel lemodel = new LElementToModel() { elementModel = item.Key as EDynamicModel, lElementGamObject = item.Value };
                     ed_list.Add(lemodel);
-                    groupList.AddChild(item.Key, ElementType.Dynamic);
+                    group.AddChild(item.Key, ElementType.Dynamic);
                 }
 
             }
@@ -306,7 +306,7 @@ namespace BELREDOR.PB
             {
                 yield return 0;
             }
-            groupList.CreatGroup(callback, lGroupGameObject);
+            group.CreatGroup(callback, lGroupGameObject);
         }
         /// <summary>
         /// Same as RecoverImage, but it fills game objects already supplied in each LElementToModel
@@ -386,11 +386,11 @@ namespace BELREDOR.PB
             Stack<LTask> stack = new Stack<LTask>();
             foreach (var model in modelList)
             {
-                LTextboxGameObject recoverImage = model.lElementGamObject as LTextboxGameObject;
+                LTextboxGameObject textbox = model.lElementGamObject as LTextboxGameObject;
                 LTask task = new LTask();
                 task.action += () =>
                 {
-                    recoverImage.Recover(model.elementModel, () => { task.Stop(); }, s =>
+                    textbox.Recover(model.elementModel, () => { task.Stop(); }, s =>
                     {
                         task.Stop();
                     });
@@ -425,7 +425,7 @@ namespace BELREDOR.PB
             LElementToModel lemodelone = modelList[0];
             modelList.Remove(lemodelone);
             EDynamicModel one = lemodelone.elementModel as EDynamicModel;
-            LEDynamicGameObject recoverImage = lemodelone.lElementGamObject as LEDynamicGameObject;
+            LEDynamicGameObject figure = lemodelone.lElementGamObject as LEDynamicGameObject;
             foreach (var item in modelList)
             {
                 if (one.task_id.Equals((item.elementModel as EDynamicModel).task_id))
@@ -437,7 +437,7 @@ namespace BELREDOR.PB
             {
                 modelList.Remove(item);
             }
-            recoverImage.Recover(lemodelone.elementModel, () =>
+            figure.Recover(lemodelone.elementModel, () =>
             {
                 RecoverOneEDynamicTask(sameOssid, () => { RecoverOneEDynamicSameOssid(modelList, callback); });
             }, s =>
@@ -450,11 +450,11 @@ namespace BELREDOR.PB
             Stack<LTask> stack = new Stack<LTask>();
             foreach (var item in modelList)
             {
-                LEDynamicGameObject recoverImage = item.lElementGamObject as LEDynamicGameObject;
+                LEDynamicGameObject figure = item.lElementGamObject as LEDynamicGameObject;
                 LTask task = new LTask();
                 task.action += () =>
                 {
-                    recoverImage.Recover(item.elementModel, () => { task.Stop(); }, s =>
+                    figure.Recover(item.elementModel, () => { task.Stop(); }, s =>
                     {
                         task.Stop();
                     });
@@ -523,11 +523,11 @@ namespace BELREDOR.PB
             Stack<LTask> stack = new Stack<LTask>();
             foreach (var item in modelList)
             {
-                LTextboxGameObject recoverImage = new LTextboxGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
+                LTextboxGameObject textbox = new LTextboxGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
                 LTask task = new LTask();
                 task.action += () =>
                 {
-                    recoverImage.Recover(item, () => { task.Stop(); }, s =>
+                    textbox.Recover(item, () => { task.Stop(); }, s =>
                     {
                         Debug.LogError(item.element_id + "恢复出错");
                         task.Stop();
@@ -580,8 +580,8 @@ namespace BELREDOR.PB
                 return;
             }
 
-            LEDynamicGameObject recoverImage = new LEDynamicGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
-            recoverImage.Recover(one, () =>
+            LEDynamicGameObject figure = new LEDynamicGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
+            figure.Recover(one, () =>
             {
                 RecoverEDynamicTask(sameOssid, () => { RecoverEDynamicSameOssid(modelList, callback); });
             }, s =>
@@ -594,11 +594,11 @@ namespace BELREDOR.PB
             Stack<LTask> stack = new Stack<LTask>();
             foreach (var item in modelList)
             {
-                LEDynamicGameObject recoverImage = new LEDynamicGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
+                LEDynamicGameObject figure = new LEDynamicGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
                 LTask task = new LTask();
                 task.action += () =>
                 {
-                    recoverImage.Recover(item, () => { task.Stop(); }, s =>
+                    figure.Recover(item, () => { task.Stop(); }, s =>
                     {
                         Debug.LogError(item.element_id + "恢复出错" + s);
                         task.Stop();
@@ -1111,59 +1111,59 @@ namespace BELREDOR.PB
         /// </summary>
         public void SetOneTopLayer(List<AInterBase> aInterBases)
         {
-            List<LElementGamObject> lEle = new List<LElementGamObject>();
+            List<LElementGamObject> elements = new List<LElementGamObject>();
             foreach (var item in aInterBases)
             {
                 LElementGamObject lElement = SingletonNotMono<LPageManage>.Instance.current_pageObject.GetLElementGamObjectByAinterBase(item.MInterType, item);
-                lEle.Add(lElement);
+                elements.Add(lElement);
             }
-            if (lEle.Count > 0)
+            if (elements.Count > 0)
             {
-                SetMangyOneLayerCommand setLayerCommand = new SetMangyOneLayerCommand(lEle, LayerStyle.TopOne);
+                SetMangyOneLayerCommand setLayerCommand = new SetMangyOneLayerCommand(elements, LayerStyle.TopOne);
                 CommandManager.Instance.ExecuteCommand(setLayerCommand);
             }
         }
         public void SetOneButtomLayer(List<AInterBase> aInterBases)
         {
-            List<LElementGamObject> lEle = new List<LElementGamObject>();
+            List<LElementGamObject> elements = new List<LElementGamObject>();
             foreach (var item in aInterBases)
             {
                 LElementGamObject lElement = SingletonNotMono<LPageManage>.Instance.current_pageObject.GetLElementGamObjectByAinterBase(item.MInterType, item);
-                lEle.Add(lElement);
+                elements.Add(lElement);
             }
-            if (lEle.Count > 0)
+            if (elements.Count > 0)
             {
-                SetMangyOneLayerCommand setLayerCommand = new SetMangyOneLayerCommand(lEle, LayerStyle.BuuttomOne);
+                SetMangyOneLayerCommand setLayerCommand = new SetMangyOneLayerCommand(elements, LayerStyle.BuuttomOne);
                 CommandManager.Instance.ExecuteCommand(setLayerCommand);
             }
         }
         public void SetMangeTopLayer(List<AInterBase> aInterBases)
         {
             Debug.Log(aInterBases.Count);
-            List<LElementGamObject> lEle = new List<LElementGamObject>();
+            List<LElementGamObject> elements = new List<LElementGamObject>();
             foreach (var item in aInterBases)
             {
                 LElementGamObject lElement = SingletonNotMono<LPageManage>.Instance.current_pageObject.GetLElementGamObjectByAinterBase(item.MInterType, item);
-                lEle.Add(lElement);
+                elements.Add(lElement);
             }
-            if (lEle.Count > 0)
+            if (elements.Count > 0)
             {
-                SetMangyLayerCommand setLayerCommand = new SetMangyLayerCommand(lEle, LayerStyle.Top);
+                SetMangyLayerCommand setLayerCommand = new SetMangyLayerCommand(elements, LayerStyle.Top);
                 CommandManager.Instance.ExecuteCommand(setLayerCommand);
             }
         }
         public void SetMangeButtomLayer(List<AInterBase> aInterBases)
         {
             Debug.Log(aInterBases.Count);
-            List<LElementGamObject> lEle = new List<LElementGamObject>();
+            List<LElementGamObject> elements = new List<LElementGamObject>();
             foreach (var item in aInterBases)
             {
                 LElementGamObject lElement = SingletonNotMono<LPageManage>.Instance.current_pageObject.GetLElementGamObjectByAinterBase(item.MInterType, item);
-                lEle.Add(lElement);
+                elements.Add(lElement);
             }
-            if (lEle.Count > 0)
+            if (elements.Count > 0)
             {
-                SetMangyLayerCommand setLayerCommand = new SetMangyLayerCommand(lEle, LayerStyle.Buttom);
+                SetMangyLayerCommand setLayerCommand = new SetMangyLayerCommand(elements, LayerStyle.Buttom);
                 CommandManager.Instance.ExecuteCommand(setLayerCommand);
             }
         }

@@ -42,16 +42,16 @@ namespace BELREDOR.PB
             List<EImageModel> sameOssid = new List<EImageModel>();
             EImageModel one = modelList[0];
             modelList.Remove(one);
-            foreach (EImageModel tem in modelList)
+            foreach (EImageModel model in modelList)
             {
-                if (one.OssId.Equals(tem.OssId))
+                if (one.OssId.Equals(model.OssId))
                 {
-                    sameOssid.Add(tem);
+                    sameOssid.Add(model);
                 }
             }
-            foreach (EImageModel tem in sameOssid)
+            foreach (EImageModel model in sameOssid)
             {
-                modelList.Remove(tem);
+                modelList.Remove(model);
             }
             // With no current page, the remaining images are skipped, but the callback still fires
             // so the page loader does not wait forever.
@@ -61,8 +61,8 @@ namespace BELREDOR.PB
                 return;
             }
 
-            LReviewImageGameObject lImageObj = new LReviewImageGameObject(SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.page_element_transform);
-            lImageObj.Recover(one, () =>
+            LReviewImageGameObject image = new LReviewImageGameObject(SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.page_element_transform);
+            image.Recover(one, () =>
              {
                  this.RecoverTask(sameOssid, () =>
                   {
@@ -83,20 +83,20 @@ namespace BELREDOR.PB
         {
             // The tasks go onto a stack, so they are handed to RunTakes in reverse of list order.
             Stack<LTask> taskStack = new Stack<LTask>();
-            foreach (EImageModel tem in modelList)
+            foreach (EImageModel model in modelList)
             {
-                LReviewImageGameObject lImageObj = new LReviewImageGameObject(SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.page_element_transform);
+                LReviewImageGameObject image = new LReviewImageGameObject(SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.page_element_transform);
                 LTask task = new LTask();
                 task.action += () =>
                 {
-                    lImageObj.Recover(tem, () =>
+                    image.Recover(model, () =>
                     {
                         // Each task stops on success and on failure alike, so one bad item never
                         // stalls the sequence.
                         task.Stop();
                     }, (s) =>
                     {
-                        UnityEngine.Debug.LogError(tem.element_id + "恢复出错" + s);
+                        UnityEngine.Debug.LogError(model.element_id + "恢复出错" + s);
                         task.Stop();
                     });
                 };
@@ -117,18 +117,18 @@ namespace BELREDOR.PB
             }
             // Text boxes have no shared asset and are all queued directly.
             Stack<LTask> taskStack = new Stack<LTask>();
-            foreach (ETextBoxModel tem in modelList)
+            foreach (ETextBoxModel model in modelList)
             {
-                LReviewTextboxGameObject lImageObj = new LReviewTextboxGameObject(SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.page_element_transform);
+                LReviewTextboxGameObject textbox = new LReviewTextboxGameObject(SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.page_element_transform);
                 LTask task = new LTask();
                 task.action += () =>
                 {
-                    lImageObj.Recover(tem, () =>
+                    textbox.Recover(model, () =>
                     {
                         task.Stop();
                     }, (s) =>
                     {
-                        UnityEngine.Debug.LogError(tem.element_id + "恢复出错");
+                        UnityEngine.Debug.LogError(model.element_id + "恢复出错");
                         task.Stop();
                     });
                 };
@@ -164,16 +164,16 @@ namespace BELREDOR.PB
             List<EDynamicModel> sameOssid = new List<EDynamicModel>();
             EDynamicModel one = modelList[0];
             modelList.Remove(one);
-            foreach (EDynamicModel tem in modelList)
+            foreach (EDynamicModel model in modelList)
             {
-                if (one.task_id.Equals(tem.task_id))
+                if (one.task_id.Equals(model.task_id))
                 {
-                    sameOssid.Add(tem);
+                    sameOssid.Add(model);
                 }
             }
-            foreach (EDynamicModel tem in sameOssid)
+            foreach (EDynamicModel model in sameOssid)
             {
-                modelList.Remove(tem);
+                modelList.Remove(model);
             }
             if (SingletonNotMono<LReviewPageManage>.Instance == null || SingletonNotMono<LReviewPageManage>.Instance.current_pageObject == null)
             {
@@ -181,8 +181,8 @@ namespace BELREDOR.PB
                 return;
             }
 
-            LReviewEDynamicGameObject lImageObj = new LReviewEDynamicGameObject(SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.page_element_transform);
-            lImageObj.Recover(one, () =>
+            LReviewEDynamicGameObject figure = new LReviewEDynamicGameObject(SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.page_element_transform);
+            figure.Recover(one, () =>
             {
                 this.RecoverEDynamicTask(sameOssid, () =>
                 {
@@ -201,18 +201,18 @@ namespace BELREDOR.PB
         private void RecoverEDynamicTask(List<EDynamicModel> modelList, UnityAction callback)
         {
             Stack<LTask> taskStack = new Stack<LTask>();
-            foreach (EDynamicModel tem in modelList)
+            foreach (EDynamicModel model in modelList)
             {
-                LReviewEDynamicGameObject lImageObj = new LReviewEDynamicGameObject(SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.page_element_transform);
+                LReviewEDynamicGameObject figure = new LReviewEDynamicGameObject(SingletonNotMono<LReviewPageManage>.Instance.current_pageObject.page_element_transform);
                 LTask task = new LTask();
                 task.action += () =>
                 {
-                    lImageObj.Recover(tem, () =>
+                    figure.Recover(model, () =>
                     {
                         task.Stop();
                     }, (s) =>
                    {
-                       UnityEngine.Debug.LogError(tem.element_id + "恢复出错" + s);
+                       UnityEngine.Debug.LogError(model.element_id + "恢复出错" + s);
                        task.Stop();
                    });
                 };
@@ -251,7 +251,7 @@ namespace BELREDOR.PB
         /// </summary>
         public IEnumerator<float> RecoverElement(PageModel pm, UnityAction callback)
         {
-            int n = 0;
+            int finished = 0;
             List<ReviewResoveGroup> groupList = new List<ReviewResoveGroup>();
             int toplayer = 0;
             int buttomlayer = 0;
@@ -299,27 +299,27 @@ namespace BELREDOR.PB
                     group.AddChild(image, ElementType.Image);
                 }
             }
-            foreach (EDynamicModel image in pm.dynamic_list)
+            foreach (EDynamicModel figure in pm.dynamic_list)
             {
-                if (image.layer > toplayer)
+                if (figure.layer > toplayer)
                 {
-                    toplayer = image.layer;
+                    toplayer = figure.layer;
                 }
 
-                if (image.layer < buttomlayer)
+                if (figure.layer < buttomlayer)
                 {
-                    buttomlayer = image.layer;
+                    buttomlayer = figure.layer;
                 }
 
-                if (image.group_id != BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID)
+                if (figure.group_id != BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID)
                 {
-                    ReviewResoveGroup group = groupList.Find(x => x.Id.Equals(image.group_id));
+                    ReviewResoveGroup group = groupList.Find(x => x.Id.Equals(figure.group_id));
                     if (group == null)
                     {
-                        group = new ReviewResoveGroup(image.group_id);
+                        group = new ReviewResoveGroup(figure.group_id);
                         groupList.Add(group);
                     }
-                    group.AddChild(image, ElementType.Dynamic);
+                    group.AddChild(figure, ElementType.Dynamic);
                 }
             }
 
@@ -354,17 +354,17 @@ namespace BELREDOR.PB
 
             this.RecoverImage(tmpImage, () =>
              {
-                 n++;
+                 finished++;
              });
 
             this.RecoverTextbox(pm.textbox_list, () =>
              {
-                 n++;
+                 finished++;
              });
 
             this.RecoverLine(pm.line_list, () =>
              {
-                 n++;
+                 finished++;
              });
 
             List<EDynamicModel> tmpEDynamic = new List<EDynamicModel>();
@@ -372,12 +372,12 @@ namespace BELREDOR.PB
 
             this.RecoverEDynamicImage(tmpEDynamic, () =>
              {
-                 n++;
+                 finished++;
              });
 
             // Each of the four restorers must invoke its callback exactly once. A missing call
             // hangs this loop, and an extra one ends the wait early.
-            while (n < 4)
+            while (finished < 4)
             {
                 yield return 0f;
             }

@@ -83,8 +83,8 @@ namespace BELREDOR.PB
             DialogueManager.OpenMask();
             if (model is ThemeModel)
             {
-                ThemeModel temp_lm = model as ThemeModel;
-                CurrentPageGameObject.ChangeTexture(temp_lm, delegate
+                ThemeModel theme = model as ThemeModel;
+                CurrentPageGameObject.ChangeTexture(theme, delegate
                 {
                     if (complete != null)
                     {
@@ -96,8 +96,8 @@ namespace BELREDOR.PB
             }
             else if (model is ColorModel)
             {
-                ColorModel temp_lm = model as ColorModel;
-                CurrentPageGameObject.ChangeColor(temp_lm, delegate
+                ColorModel color = model as ColorModel;
+                CurrentPageGameObject.ChangeColor(color, delegate
                 {
                     if (complete != null)
                     {
@@ -132,22 +132,22 @@ namespace BELREDOR.PB
             else
             {
                 LScroll.Instance.CloseUI();
-                PageModel model_temp = null;
+                PageModel page = null;
                 if (model is ThemeModel)
                 {
-                    ThemeModel theme_temp = model as ThemeModel;
-                    model_temp = CoursewareManager.IncreasePage(theme_temp.theme_id, theme_temp.url, null);
+                    ThemeModel theme = model as ThemeModel;
+                    page = CoursewareManager.IncreasePage(theme.theme_id, theme.url, null);
                 }
                 else if (model is ColorModel)
                 {
-                    ColorModel color_temp = model as ColorModel;
+                    ColorModel color = model as ColorModel;
                     // A colour page has no theme id (-1) and no url. Its colour is stored as the
                     // top and bottom values joined together.
-                    model_temp = CoursewareManager.IncreasePage(-1, null, color_temp.top_color_value + color_temp.bottom_color_value);
+                    page = CoursewareManager.IncreasePage(-1, null, color.top_color_value + color.bottom_color_value);
                 }
-                if (model_temp != null)
+                if (page != null)
                 {
-                    OpenPage(model_temp.page_id, false, false);
+                    OpenPage(page.page_id, false, false);
                 }
             }
         }
@@ -171,8 +171,8 @@ namespace BELREDOR.PB
             // The result callback's wait flag or the caller's wait flag chooses the recover path:
             // hide the current thumbnail and page, then rebuild from the model. Otherwise the page
             // is created fresh.
-            CoursewareManager.OpenPage(padeId, delegate (PageModel newPageModel, bool is_wait_2) {
-                if (is_wait_2 || wait)
+            CoursewareManager.OpenPage(padeId, delegate (PageModel newPageModel, bool isWait) {
+                if (isWait || wait)
                 {
                     LThumManage.Instance.HideCurrentThum();
                     LPageManage.Instance.HideCurrentPage();
@@ -232,10 +232,10 @@ namespace BELREDOR.PB
             CoursewareManager.DeletePage(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_id, delegate ()
             {
                 SingletonNotMono<LPageManage>.Instance.DeletePageCurrentPage();
-                string temp_pageid = SingletonNotMono<LThumManage>.Instance.DeleteCurrent();
+                string nextPageId = SingletonNotMono<LThumManage>.Instance.DeleteCurrent();
                 // Passing false for isEveryCloseOne makes the one-off close handler run along with
                 // the regular close handling.
-                OpenPage(temp_pageid, false, true, false);
+                OpenPage(nextPageId, false, true, false);
             }, delegate (String err){
                 // on error
             });
@@ -248,12 +248,12 @@ namespace BELREDOR.PB
         {
             DialogueManager.Instance.OpenDialogue(EnumDialogue.Loading, null);
             SingletonNotMono<LPageManage>.Instance.current_pageObject.Save();
-            PageModel temp_model = CoursewareManager.CopyPage();
-            if (temp_model != null)
+            PageModel copy = CoursewareManager.CopyPage();
+            if (copy != null)
             {
                 // wait is true, so the copy is rebuilt through the recover path and a new
                 // thumbnail is created from the copied model.
-                OpenPage(temp_model.page_id, true, false, true);
+                OpenPage(copy.page_id, true, false, true);
             }
 
         }
@@ -379,26 +379,27 @@ namespace BELREDOR.PB
             if (!string.IsNullOrEmpty(model.filter))
             {
                 // The filter is stored as "name:value", for example "blur:0.5", which gives
-                // material "blur" and strength 0.5. A value that fails to parse leaves m at 0.
-                string[] temp = model.filter.Split(":".ToCharArray());
+                // material "blur" and strength 0.5. A value that fails to parse leaves strength
+                // at 0.
+                string[] filterParts = model.filter.Split(":".ToCharArray());
                 if (FilterMenu.Instance != null)
                 {
-                    Material material = FilterMenu.Instance.GetMaterial(temp[0]);
+                    Material material = FilterMenu.Instance.GetMaterial(filterParts[0]);
                     // The menu's material is copied so that per-page settings never change the
                     // shared original.
-                    Material assetmeta = new Material(material);
+                    Material pageMaterial = new Material(material);
                     if (filterCamera == null)
                     {
                         filterCamera = GameObject.FindObjectOfType<FilterCamera>();
                     }
-                    filterCamera.materal = assetmeta;
+                    filterCamera.materal = pageMaterial;
 
-                    float m;
+                    float strength;
 
 
 
-                    float.TryParse(temp[1], out m);
-                    filterCamera.SetFilerValue(m);
+                    float.TryParse(filterParts[1], out strength);
+                    filterCamera.SetFilerValue(strength);
                 }
             }
             else

@@ -79,9 +79,9 @@ namespace BELREDOR.PB {
             if (!string.IsNullOrEmpty (model.filter)) {
                 // filter is "name:value"; for example "warm:0.6" takes material "warm" and
                 // strength 0.6. A value that does not parse leaves 0.
-                var data = model.filter.Split (":".ToCharArray ());
+                var filterParts = model.filter.Split (":".ToCharArray ());
                 if (FilterMenu.Instance != null) {
-                    var mat = FilterMenu.Instance.GetMaterial (data[0]);
+                    var mat = FilterMenu.Instance.GetMaterial (filterParts[0]);
                     // The material is copied so setting the filter strength does not change the
                     // shared material from FilterMenu.
                     var newMat = new Material (mat);
@@ -92,7 +92,7 @@ namespace BELREDOR.PB {
                     }
                     filterCamera.materal = newMat;
                     float sliceValue = 0;
-                    float.TryParse (data[1], out sliceValue);
+                    float.TryParse (filterParts[1], out sliceValue);
                     filterCamera.SetFilerValue (sliceValue);
                 }
             }else

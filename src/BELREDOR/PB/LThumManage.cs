@@ -45,8 +45,8 @@ namespace BELREDOR.PB
             {
                 if (_scroll == null)
                 {
-                    var sv = GameObject.Find("Left/Background/Scroll Pages");
-                    _scroll = LUtil.GetComment<ScrollRect>(sv);
+                    var scrollView = GameObject.Find("Left/Background/Scroll Pages");
+                    _scroll = LUtil.GetComment<ScrollRect>(scrollView);
                 }
 
                 return _scroll;
@@ -64,8 +64,8 @@ namespace BELREDOR.PB
         public override void Init()
         {
             _parentTranform = GameObject.Find("Left/Background/Scroll Pages/Content").transform;
-            var sv = GameObject.Find("Left/Background/Scroll Pages");
-            _scroll = LUtil.GetComment<ScrollRect>(sv);
+            var scrollView = GameObject.Find("Left/Background/Scroll Pages");
+            _scroll = LUtil.GetComment<ScrollRect>(scrollView);
         }
 
         public void Creat(PageModel model, UnityAction<Transform> callback = null)
@@ -166,14 +166,14 @@ namespace BELREDOR.PB
                     return a.page_thum_rectTransform.GetSiblingIndex()
                         .CompareTo(b.page_thum_rectTransform.GetSiblingIndex());
                 });
-            List<string> ll = new List<string>();
-            foreach (var VARIABLE in all_page_thum_gameObject_list)
+            List<string> pageIds = new List<string>();
+            foreach (var thum in all_page_thum_gameObject_list)
             {
-                ll.Add(VARIABLE.page_id);
+                pageIds.Add(thum.page_id);
             }
 
-            CoursewareManager.PageIdList = ll;
-            ll = null;
+            CoursewareManager.PageIdList = pageIds;
+            pageIds = null;
         }
 
         public LThumGameObject GetThumGameObject(GameObject gameObject)

@@ -161,9 +161,9 @@ namespace BELREDOR.PB
             // and can still be released later.
             foreach (KeyValuePair<ObjectType, Stack<GameObject>> item in m_Stack)
             {
-                foreach (GameObject item2 in item.Value)
+                foreach (GameObject pooled in item.Value)
                 {
-                    GameObject.DestroyImmediate(item2);
+                    GameObject.DestroyImmediate(pooled);
                 }
             }
             m_Stack.Clear();

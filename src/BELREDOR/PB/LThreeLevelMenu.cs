@@ -177,12 +177,12 @@ namespace BELREDOR.PB
                 Text text = button.transform.GetComponentInChildren<Text>();
                 text.text = "收起";
                 //显示
-                Vector2 temp = content.sizeDelta;
+                Vector2 size = content.sizeDelta;
                 //设置展开区域
-                mask.sizeDelta = temp;
+                mask.sizeDelta = size;
                 // The section's parent is made 60 units taller than its content and mask, so
                 // content of 400 gives a parent of 460.
-                temp.y += 60;
+                size.y += 60;
                 switch (type)
                 {
                     case AllShowType.First:
@@ -192,14 +192,14 @@ namespace BELREDOR.PB
                             HideSecondAll();
                         }
                         //设置展开区域
-                        firstRectTransform.sizeDelta = temp;
+                        firstRectTransform.sizeDelta = size;
                         //向下移动60刚刚好高度 设置content坐标
                         content.DOLocalMoveY(0, 0.3f);
                         // Second sits 16 below First. With a parent of 460, Second is anchored at
                         // -476 and Third at -(492 + Second's height).
-                        SecondMoveRectTransform.DOAnchorPosY((temp.y + 16) * -1, 0.3f);
+                        SecondMoveRectTransform.DOAnchorPosY((size.y + 16) * -1, 0.3f);
                         //下个RectTransform 位置改变
-                        ThirdMoveRectTransform.DOAnchorPosY((temp.y + 32 + SecondRectTransform.rect.height) * -1, 0.3f);
+                        ThirdMoveRectTransform.DOAnchorPosY((size.y + 32 + SecondRectTransform.rect.height) * -1, 0.3f);
                         isFirstShowAll = true;
                         break;
                     case AllShowType.Second:
@@ -209,10 +209,10 @@ namespace BELREDOR.PB
                         {
                             HideFirstAll();
                         }
-                        SecondRectTransform.sizeDelta = temp;
+                        SecondRectTransform.sizeDelta = size;
                         content.DOLocalMoveY(0, 0.3f);
                         //下个RectTransform 位置改变
-                        ThirdMoveRectTransform.DOAnchorPosY((temp.y + 32 + firstHeight) * -1, 0.3f);
+                        ThirdMoveRectTransform.DOAnchorPosY((size.y + 32 + firstHeight) * -1, 0.3f);
                         isSecondShowAll = true;
                         break;
                 }
@@ -261,15 +261,15 @@ namespace BELREDOR.PB
                 text.text = "展开";
                 //设置展开区域
                 mask.sizeDelta = new Vector2(mask.rect.width, hideSize);
-                Vector2 temp = mask.sizeDelta;
-                temp.y += 60;
+                Vector2 size = mask.sizeDelta;
+                size.y += 60;
                 switch (type)
                 {
                     case AllShowType.First:
                         //设置父级
-                        firstRectTransform.sizeDelta = temp;
+                        firstRectTransform.sizeDelta = size;
                         //记录之前的高度
-                        firstHeight = temp.y;
+                        firstHeight = size.y;
                         //content 设置坐标
                         if (firstIsLast)
                         {
@@ -284,16 +284,16 @@ namespace BELREDOR.PB
                         {
                             conentFirstRectTransform.DOLocalMoveY(Mathf.Abs(firstRect.localPosition.y) - firstRect.rect.height, 0.3f);
                         }
-                        SecondMoveRectTransform.DOAnchorPosY((temp.y + 16) * -1, 0.3f);
+                        SecondMoveRectTransform.DOAnchorPosY((size.y + 16) * -1, 0.3f);
                         //下个RectTransform 位置改变
-                        ThirdMoveRectTransform.DOAnchorPosY((temp.y + 32 + SecondRectTransform.rect.height) * -1, 0.3f);
+                        ThirdMoveRectTransform.DOAnchorPosY((size.y + 32 + SecondRectTransform.rect.height) * -1, 0.3f);
                         isFirstShowAll = false;
                         break;
                     case AllShowType.Second:
                         // Only Second resets its mask position when collapsing.
                         mask.DOLocalMoveY(0, 0.3f);
                         //设置父级
-                        SecondRectTransform.sizeDelta = temp;
+                        SecondRectTransform.sizeDelta = size;
                         //content 设置坐标
                         if (secondIsLast)
                         {
@@ -304,7 +304,7 @@ namespace BELREDOR.PB
                             conentSecondRectTransform.DOLocalMoveY(Mathf.Abs(secondRect.localPosition.y) - secondRect.rect.height, 0.3f);
                         }
                         //下个RectTransform 位置改变
-                        ThirdMoveRectTransform.DOAnchorPosY((temp.y + 32 + firstHeight) * -1, 0.3f);
+                        ThirdMoveRectTransform.DOAnchorPosY((size.y + 32 + firstHeight) * -1, 0.3f);
                         isSecondShowAll = false;
                         break;
                 }
@@ -315,23 +315,23 @@ namespace BELREDOR.PB
                 button.gameObject.SetActive(false);
                 // When the content fits, mask and parent take the content's own size and no 60
                 // extra is added.
-                Vector2 temp = content.sizeDelta;
-                mask.sizeDelta = temp;
+                Vector2 size = content.sizeDelta;
+                mask.sizeDelta = size;
                 switch (type)
                 {
                     case AllShowType.First:
-                        firstRectTransform.sizeDelta = temp;
+                        firstRectTransform.sizeDelta = size;
                         //记录之前的高度
-                        firstHeight = temp.y;
-                        SecondMoveRectTransform.DOAnchorPosY((temp.y + 16) * -1, 0.3f);
-                        ThirdMoveRectTransform.DOAnchorPosY((temp.y + 32 + SecondRectTransform.rect.height) * -1, 0.3f);
+                        firstHeight = size.y;
+                        SecondMoveRectTransform.DOAnchorPosY((size.y + 16) * -1, 0.3f);
+                        ThirdMoveRectTransform.DOAnchorPosY((size.y + 32 + SecondRectTransform.rect.height) * -1, 0.3f);
                         isFirstShowAll = false;
                         break;
                     case AllShowType.Second:
                         //设置父级
-                        SecondRectTransform.sizeDelta = temp;
+                        SecondRectTransform.sizeDelta = size;
                         //下个RectTransform 位置改变
-                        ThirdMoveRectTransform.DOAnchorPosY((temp.y + 32 + firstHeight) * -1, 0.3f);
+                        ThirdMoveRectTransform.DOAnchorPosY((size.y + 32 + firstHeight) * -1, 0.3f);
                         isSecondShowAll = false;
                         break;
                 }
@@ -387,9 +387,9 @@ namespace BELREDOR.PB
             // fields. It is created once and then reused by being reactivated.
             if (LongImage == null)
             {
-                GameObject a = GameObject.Instantiate(LongImageProfable, rect);
-                LongImage = a.GetComponent<RawImage>();
-                LongImageRectTransform = a.GetComponent<RectTransform>();
+                GameObject highlight = GameObject.Instantiate(LongImageProfable, rect);
+                LongImage = highlight.GetComponent<RawImage>();
+                LongImageRectTransform = highlight.GetComponent<RectTransform>();
             }
             else
             {
@@ -420,11 +420,11 @@ namespace BELREDOR.PB
         /// </summary>
         public static RectTransform CreatGame(RectTransform rect)
         {
-            GameObject a = SingletonNotMono<IconPool>.Instance.Get();
-            a.transform.SetParent(GameObject.Find("ThemePanelManagel").transform);
-            a.transform.SetAsLastSibling();
-            a.GetComment<RawImage>().texture = rect.Find("Picture").GetComponent<RawImage>().texture;
-            return a.GetComment<RectTransform>();
+            GameObject icon = SingletonNotMono<IconPool>.Instance.Get();
+            icon.transform.SetParent(GameObject.Find("ThemePanelManagel").transform);
+            icon.transform.SetAsLastSibling();
+            icon.GetComment<RawImage>().texture = rect.Find("Picture").GetComponent<RawImage>().texture;
+            return icon.GetComment<RectTransform>();
         }
 
 

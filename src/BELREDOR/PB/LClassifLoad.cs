@@ -75,23 +75,23 @@ namespace BELREDOR.PB
                    // This is the height left for the second level below the first. If the expanded
                    // list is taller than that, the list is clamped to fit and scrolling is turned
                    // on.
-                   float shengyuDeHeight=parentRect.rect.height - firstRectTransform.rect.height ;
+                   float remainingHeight=parentRect.rect.height - firstRectTransform.rect.height ;
 
-                    if (SecondRectTransform.rect.height > shengyuDeHeight)
+                    if (SecondRectTransform.rect.height > remainingHeight)
                     {
                         secondScroll.enabled = true;
                         secondIsLong = true;
                         SecondButton.gameObject.SetActive(false);
 
-                        SecondRectTransform.sizeDelta = new Vector2(SecondRectTransform.rect.width, shengyuDeHeight);
+                        SecondRectTransform.sizeDelta = new Vector2(SecondRectTransform.rect.width, remainingHeight);
 
-                        var tmpVector2 = conentSecondRectTransform.sizeDelta;
+                        var maskSize = conentSecondRectTransform.sizeDelta;
 
                         // Adds 60 units of extra mask height over the content, which leaves room
                         // under the last row.
-                        tmpVector2.y = tmpVector2.y + 60;
+                        maskSize.y = maskSize.y + 60;
 
-                        maskSecondRectTransform.sizeDelta = tmpVector2;
+                        maskSecondRectTransform.sizeDelta = maskSize;
 
                     }
                     else
@@ -165,12 +165,12 @@ namespace BELREDOR.PB
                             {
                                 var item = datalist[i];
 
-                                var tmpMolde = new RunCategoryAssetModel();
-                                tmpMolde.Model = item;
-                                tmpMolde.OnselectAction = delegate (AssetModel mode, RectTransform rect)
+                                var runModel = new RunCategoryAssetModel();
+                                runModel.Model = item;
+                                runModel.OnselectAction = delegate (AssetModel model, RectTransform rect)
                                 {
-                                    ConstValues.SelectedFirstCategoryId = mode.GetAssetId();
-                                    SelectFirstCategory(mode, rect);
+                                    ConstValues.SelectedFirstCategoryId = model.GetAssetId();
+                                    SelectFirstCategory(model, rect);
 
                                     firstRect = rect;
                                         
@@ -199,7 +199,7 @@ namespace BELREDOR.PB
                                     }
                                 };
 
-                                firstlayout.Add(tmpMolde);
+                                firstlayout.Add(runModel);
                             }
 
                             FirstCategorylocaly = firstlayout.ResetChildPosition();                           
@@ -257,11 +257,11 @@ namespace BELREDOR.PB
 
                            foreach (var item in datalist)
                            {
-                               var tmpMolde = new RunCategoryAssetModel();
-                               tmpMolde.Model = item;
-                               tmpMolde.OnselectAction = delegate (AssetModel mode, RectTransform rect)
+                               var runModel = new RunCategoryAssetModel();
+                               runModel.Model = item;
+                               runModel.OnselectAction = delegate (AssetModel model, RectTransform rect)
                                {                           
-                                   SelectSecondCategory(mode, rect);
+                                   SelectSecondCategory(model, rect);
 
                                    secondRect = rect;
 
@@ -290,7 +290,7 @@ namespace BELREDOR.PB
                                    }
                                };
 
-                               Secondlayout.Add(tmpMolde);
+                               Secondlayout.Add(runModel);
                            }
 
                            SecondCategorylocaly = Secondlayout.ResetChildPosition();                         
@@ -388,31 +388,31 @@ namespace BELREDOR.PB
         {
             // Pages hold 30 items, numbered from 1. For example, realIndex 55 gives page 2, and 55
             // % 30 == 25 asks for page 3 before the user scrolls to its end.
-            int ID = realIndex / 30 + 1;
+            int page = realIndex / 30 + 1;
             // The check against LoadPageID keeps each page from being requested twice. Scrolling
             // back to an earlier page's 25th item does not load again.
-            if ((realIndex %30 == 25) && ID >= LoadPageID) 
+            if ((realIndex %30 == 25) && page >= LoadPageID) 
             {
                 AssetsManager.LoadCategory(EnumAssetType.Category, 3, delegate (EnumLoadState state, int count)
                 {
                     
 
-                }, ConstValues.SelectedSecondCategoryId, ID + 1);
+                }, ConstValues.SelectedSecondCategoryId, page + 1);
 
                 // This is set as soon as the request is sent, not when the callback runs, so
                 // repeated item refreshes during one load do not send duplicate requests.
-                LoadPageID = ID + 1;
+                LoadPageID = page + 1;
             }
 
 
             var dataList = AssetsManager.GetCategory(EnumAssetType.Category, 3, ConstValues.SelectedSecondCategoryId).data;
-            UniRxCategoryAssetModel tmpModel;
-            loopCreatGameObject.UniRxCategoryAssetModeldDictionary.TryGetValue(item.transform as RectTransform, out tmpModel);
+            UniRxCategoryAssetModel cell;
+            loopCreatGameObject.UniRxCategoryAssetModeldDictionary.TryGetValue(item.transform as RectTransform, out cell);
             // Slots beyond the data loaded so far keep their previous model until a later refresh,
             // when more pages have arrived.
-            if (dataList.Count > realIndex && tmpModel != null)
+            if (dataList.Count > realIndex && cell != null)
             {
-                tmpModel.model.Value = dataList[realIndex];
+                cell.model.Value = dataList[realIndex];
             }
         }
 

@@ -119,15 +119,15 @@ namespace BELREDOR.PB
 
                            foreach (var item in datalist)
                            {
-                               var tmpMolde = new RunCategoryAssetModel();
-                               tmpMolde.Model = item;
-                               tmpMolde.OnselectAction = delegate (AssetModel mode, RectTransform rect)
+                               var runModel = new RunCategoryAssetModel();
+                               runModel.Model = item;
+                               runModel.OnselectAction = delegate (AssetModel model, RectTransform rect)
                                {                               
-                                   SelectFirstCategory(mode, rect);
+                                   SelectFirstCategory(model, rect);
 
                                    // This is assigned after SelectFirstCategory, which also writes
-                                   // it, so the id the callback ends up with is mode.GetAssetId().
-                                   ConstValues.SelectedSecThemeId = mode.GetAssetId();
+                                   // it, so the id the callback ends up with is model.GetAssetId().
+                                   ConstValues.SelectedSecThemeId = model.GetAssetId();
 
                                    firstRect = rect;
 
@@ -153,7 +153,7 @@ namespace BELREDOR.PB
                                    }
                                };
 
-                               firstlayout.Add(tmpMolde);
+                               firstlayout.Add(runModel);
                            }
 
                            FirstCategorylocaly = firstlayout.ResetChildPosition();
@@ -212,11 +212,11 @@ namespace BELREDOR.PB
 
                            foreach (var item in datalist)
                            {
-                               var tmpMolde = new RunCategoryAssetModel();
-                               tmpMolde.Model = item;
-                               tmpMolde.OnselectAction = delegate (AssetModel mode, RectTransform rect)
+                               var runModel = new RunCategoryAssetModel();
+                               runModel.Model = item;
+                               runModel.OnselectAction = delegate (AssetModel model, RectTransform rect)
                                {
-                                   SelectSecondCategory(mode, rect);
+                                   SelectSecondCategory(model, rect);
 
                                    secondRect = rect;
 
@@ -241,7 +241,7 @@ namespace BELREDOR.PB
                                    }
                                };
 
-                               Secondlayout.Add(tmpMolde);
+                               Secondlayout.Add(runModel);
                            }
 
                            SecondCategorylocaly = Secondlayout.ResetChildPosition();
@@ -347,25 +347,25 @@ namespace BELREDOR.PB
         {
             // Same paging as the category grid: 30 per page, and the next page is requested at
             // item 25 of the current one.
-            int ID = realIndex / 30 + 1;
-            if ((realIndex % 30 == 25) && ID >= LoadPageID)
+            int page = realIndex / 30 + 1;
+            if ((realIndex % 30 == 25) && page >= LoadPageID)
             {
                 AssetsManager.LoadThemeMaterial(ConstValues.SelectedThirdThemeId, delegate (EnumLoadState state, int count)
                 {
                     
-                }, ID + 1);
-                LoadPageID = ID + 1;
+                }, page + 1);
+                LoadPageID = page + 1;
             }
 
 
             // Items are read from level 4 of the theme data, which is where the loaded materials
             // are stored.
             var dataList = AssetsManager.GetCategory(EnumAssetType.Theme, 4, ConstValues.SelectedThirdThemeId).data;
-            UniRxCategoryAssetModel tmpModel;
-            loopCreatGameObject.UniRxCategoryAssetModeldDictionary.TryGetValue(item.transform as RectTransform, out tmpModel);
-            if (dataList.Count > realIndex && tmpModel != null)
+            UniRxCategoryAssetModel cell;
+            loopCreatGameObject.UniRxCategoryAssetModeldDictionary.TryGetValue(item.transform as RectTransform, out cell);
+            if (dataList.Count > realIndex && cell != null)
             {
-                tmpModel.model.Value = dataList[realIndex];
+                cell.model.Value = dataList[realIndex];
             }
         }
 

@@ -203,11 +203,11 @@ namespace BELREDOR.PB {
                     break;
 
                 case ElementType.Dynamic:
-                    var dy = gamObject as LReviewEDynamicGameObject;
+                    var figure = gamObject as LReviewEDynamicGameObject;
 
-                    if (lEDynamicObjects.Contains(dy)) {
+                    if (lEDynamicObjects.Contains(figure)) {
 
-                        lEDynamicObjects.Remove(dy);
+                        lEDynamicObjects.Remove(figure);
                     }
                     break;
 
@@ -294,22 +294,22 @@ namespace BELREDOR.PB {
                     page_rawImage.color = Color.white;
 
                     // One colour fills both top and bottom, giving a flat background.
-                    Color cl1 = colors[0];
-                    Color cl2;
+                    Color topColor = colors[0];
+                    Color bottomColor;
                     if (colors.Length > 1) {
                         /*If there are two at least.*/
-                        cl2 = colors[1];
+                        bottomColor = colors[1];
                     }
                     else {
                         /*If there is only one colour.*/
-                        cl2 = cl1;
+                        bottomColor = topColor;
                     }
                     page_gradient = page_gameObect.GetComponent<Gradient>();
                     if (page_gradient == null) {
                         page_gradient = page_gameObect.AddComponent<Gradient>();
                     }
-                    page_gradient.ColorTop = cl1;
-                    page_gradient.ColorBottom = cl2;
+                    page_gradient.ColorTop = topColor;
+                    page_gradient.ColorBottom = bottomColor;
 
                     if (page_rawImage != null) {
                         // The texture is cleared so a pooled page does not keep an earlier

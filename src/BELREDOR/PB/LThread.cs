@@ -18,7 +18,7 @@ namespace BELREDOR.PB
 
             // Captured before any pops. Each task reaches DoneList once, since it is removed from
             // WorkList when done. An empty stack fires the callback on the first frame.
-            int takeLent = takeStack.Count;
+            int taskCount = takeStack.Count;
             while (true)
             {
                 yield return 0;
@@ -40,7 +40,7 @@ namespace BELREDOR.PB
                 {
                     WorkList.Remove(item);
                 }
-                if (takeLent == DoneList.Count)
+                if (taskCount == DoneList.Count)
                 {
                     if (callback != null)
                         callback.Invoke();

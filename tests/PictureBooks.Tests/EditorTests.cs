@@ -315,7 +315,7 @@ namespace PictureBooks.Tests
             AssetsOperateManager.Instance.SetMultiSelect(true);
             cat.assetItemTrigger.OnSingleClick(new PointerEventData(EventSystem.current));
             fish.assetItemTrigger.OnSingleClick(new PointerEventData(EventSystem.current));
-            Transform frames = LFram.Instance.WorkSpaceIcon;
+            Transform frames = LFram.Instance.FrameCanvas;
             Assert.Equal(2, frames.childCount);
             AssetsOperateManager.Instance.GroupMultiSelect();
 
@@ -343,11 +343,11 @@ namespace PictureBooks.Tests
             LImageGameObject cat = Element<LImageGameObject>();
             AssetsOperateManager.Instance.SetMultiSelect(true);
             cat.assetItemTrigger.OnSingleClick(new PointerEventData(EventSystem.current));
-            Object.Destroy(LFram.Instance.WorkSpaceIcon.gameObject);
+            Object.Destroy(LFram.Instance.FrameCanvas.gameObject);
             EngineLoop.RunFrame();
             cat.assetItemTrigger.OnSingleClick(new PointerEventData(EventSystem.current));
             cat.assetItemTrigger.OnSingleClick(new PointerEventData(EventSystem.current));
-            Transform frame = LFram.Instance.WorkSpaceIcon.GetChild(0);
+            Transform frame = LFram.Instance.FrameCanvas.GetChild(0);
             Assert.True(frame != null && frame.gameObject.activeInHierarchy);
         }
     

@@ -11,16 +11,16 @@ namespace BELREDOR.PB
     public class LFram : SingletonNotMono<LFram>
     {
         Dictionary<Transform, Transform> frameDic;
-        Transform _workSpaceIcon;
+        Transform _frameCanvas;
 
-        public Transform WorkSpaceIcon
+        public Transform FrameCanvas
         {
             get
             {
                 // Unity's null check is also true for a destroyed canvas, so it is rebuilt on next
                 // access. Sorting order 1000 on the "Dialogue" layer draws frames above lower
                 // orders there.
-                if (_workSpaceIcon == null)
+                if (_frameCanvas == null)
                 {
                     GameObject obj = new GameObject("Fram Canvas");
                     obj.layer = 9;
@@ -30,9 +30,9 @@ namespace BELREDOR.PB
                     canvas.sortingLayerName = "Dialogue";
                     canvas.sortingOrder = 1000;
                     obj.AddComponent<CanvasScaler>();
-                    _workSpaceIcon = obj.transform;
+                    _frameCanvas = obj.transform;
                 }
-                return _workSpaceIcon;
+                return _frameCanvas;
             }
         }
 
@@ -48,7 +48,7 @@ namespace BELREDOR.PB
             {
                 GameObject go = LGameobjectPool.Instance.Get(BELREDOR.PB.ObjectType.Frame);
                 RectTransform tempRect = go.transform as RectTransform;
-                tempRect.SetParent(WorkSpaceIcon);
+                tempRect.SetParent(FrameCanvas);
                 // The target must be a RectTransform. Size is target size × its scale × page
                 // scale, e.g. 200×100 at scale (-1.5, 1) and page scale 0.5 gives 150×50. The
                 // absolute x scale keeps mirrored elements positive.

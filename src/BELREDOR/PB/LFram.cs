@@ -47,8 +47,8 @@ namespace BELREDOR.PB
             if (!frameDic.ContainsKey(traget))
             {
                 GameObject go = LGameobjectPool.Instance.Get(BELREDOR.PB.ObjectType.Frame);
-                RectTransform tempRect = go.transform as RectTransform;
-                tempRect.SetParent(FrameCanvas);
+                RectTransform frame = go.transform as RectTransform;
+                frame.SetParent(FrameCanvas);
                 // The target must be a RectTransform. Size is target size × its scale × page
                 // scale, e.g. 200×100 at scale (-1.5, 1) and page scale 0.5 gives 150×50. The
                 // absolute x scale keeps mirrored elements positive.
@@ -57,13 +57,13 @@ namespace BELREDOR.PB
                 Vector3 localScale = rect.localScale;
                 localScale.x = Mathf.Abs(localScale.x);
                 Vector3 pageScale = BELREDOR.Misc.Singleton<BELREDOR.PB.LpageCtrl>.Instance.transform.localScale;
-                tempRect.sizeDelta = new Vector2(Mathf.Abs(rectSize.x * localScale.x * pageScale.x),
+                frame.sizeDelta = new Vector2(Mathf.Abs(rectSize.x * localScale.x * pageScale.x),
                     Mathf.Abs(rectSize.y * localScale.y * pageScale.y));
                 // Size and rotation are set only here; Update later moves the frame but never
                 // resizes it.
-                tempRect.position = rect.position;
-                tempRect.localRotation = rect.localRotation;
-                frameDic[traget] = tempRect;
+                frame.position = rect.position;
+                frame.localRotation = rect.localRotation;
+                frameDic[traget] = frame;
             }
         }
 

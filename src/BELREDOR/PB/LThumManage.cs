@@ -178,10 +178,8 @@ namespace BELREDOR.PB
 
         public LThumGameObject GetThumGameObject(GameObject gameObject)
         {
-            LThumGameObject find_gameObj =
-                all_page_thum_gameObject_list.Find((LThumGameObject
+            return all_page_thum_gameObject_list.Find((LThumGameObject
                     x) => { return x.page_thum_gameObect.Equals(gameObject); });
-            return find_gameObj;
         }
 
         public string DeleteCurrent()

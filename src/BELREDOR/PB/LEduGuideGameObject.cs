@@ -31,11 +31,11 @@ namespace BELREDOR.PB
         /// A new empty guide at a screen position; callback gets its model now and, as the guide's
         /// listener on the page, after each edit until the guide menu lets its item go.
         /// </summary>
-        public void Creat(Vector3 position, int id, UnityAction<EduGuideModel> callback)
+        public void Creat(Vector3 position, int number, UnityAction<EduGuideModel> callback)
         {
             model = CoursewareManager.AddElement(ElementType.EduGuide) as EduGuideModel;
             model.text = string.Empty;
-            CreatGameObject(id);
+            CreatGameObject(number);
             guide_rectTransform.position = position;
             SetActive(true);
             Refresh();
@@ -43,10 +43,10 @@ namespace BELREDOR.PB
             onChanged?.Invoke(model);
         }
 
-        public void Recover(EduGuideModel model, int id)
+        public void Recover(EduGuideModel model, int number)
         {
             this.model = model;
-            CreatGameObject(id);
+            CreatGameObject(number);
             DataConversion.GetInstance().ToUnityTrans(guide_rectTransform, model.matrix);
             inputField.text = model.text;
             SetActive(model.is_active != "1");
@@ -58,11 +58,11 @@ namespace BELREDOR.PB
             model.is_active = active ? "0" : "1";
         }
 
-        public void SetIndex(int id)
+        public void SetIndex(int number)
         {
             if (indexText != null)
             {
-                indexText.text = id.ToString();
+                indexText.text = number.ToString();
             }
         }
 
@@ -84,7 +84,7 @@ namespace BELREDOR.PB
             CoursewareManager.DeleteElement(ElementType.EduGuide, model.element_id);
         }
 
-        private void CreatGameObject(int id)
+        private void CreatGameObject(int number)
         {
             guide_gameObject = LGameobjectPool.Instance.Get(ObjectType.EduGuide);
             guide_rectTransform = guide_gameObject.GetComponent<RectTransform>();
@@ -95,7 +95,7 @@ namespace BELREDOR.PB
             inputField.onEndEdit.AddListener(OnEndEdit);
             Transform index = guide_rectTransform.Find("Index");
             indexText = index != null ? index.GetComponent<Text>() : null;
-            SetIndex(id);
+            SetIndex(number);
         }
 
         private void OnEndEdit(string text)

@@ -1292,8 +1292,8 @@ namespace BELREDOR.PB
         }
         #region 教育引导
         /// <summary>
-        /// A new guide gets its id from the page when it is registered. It is placed within 100 px
-        /// of the screen centre.
+        /// A new guide gets its number from the page when it is registered. It is placed within
+        /// 100 px of the screen centre.
         /// </summary>
         public void AddEduGuidGameObject(UnityAction<EduGuideModel> callback)
         {
@@ -1303,8 +1303,8 @@ namespace BELREDOR.PB
             posy = UnityEngine.Random.Range(Screen.height / 2 - 100, Screen.height / 2 + 100);
             Vector3 pos = new Vector3(posX, posy, 0);
             LEduGuideGameObject eduGuide = new LEduGuideGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_eduGuide_transform);
-            int id = SingletonNotMono<LPageManage>.Instance.current_pageObject.AddEduGuideGameObject(eduGuide);
-            eduGuide.Creat(pos, id, callback);
+            int number = SingletonNotMono<LPageManage>.Instance.current_pageObject.AddEduGuideGameObject(eduGuide);
+            eduGuide.Creat(pos, number, callback);
         }
         public void RecoverEduGuidGameObject(List<EduGuideModel> modelList)
         {
@@ -1315,8 +1315,8 @@ namespace BELREDOR.PB
             foreach (var item in modelList)
             {
                 LEduGuideGameObject eduGuide = new LEduGuideGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_eduGuide_transform);
-                int id = SingletonNotMono<LPageManage>.Instance.current_pageObject.AddEduGuideGameObject(eduGuide);
-                eduGuide.Recover(item, id);
+                int number = SingletonNotMono<LPageManage>.Instance.current_pageObject.AddEduGuideGameObject(eduGuide);
+                eduGuide.Recover(item, number);
             }
         }
         public void EduGuidGameObjectSetActive(int id, bool asctive)

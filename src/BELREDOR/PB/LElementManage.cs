@@ -167,7 +167,7 @@ namespace BELREDOR.PB
             // The element is registered with the courseware before the asset type is checked. An
             // unsupported asset still adds an element and then returns null.
             ElementModel basemolde = BELREDOR.Courseware.CoursewareManager.AddElement(ElementType.Image) as ElementModel;
-            float scale = 0.2f, maxscale = 10, minscale = 0.1f;
+            float scale = BELREDOR.Misc.ConstValues.DEFAULT_SCALE, maxscale = BELREDOR.Misc.ConstValues.MAX_SCALE, minscale = BELREDOR.Misc.ConstValues.MIN_SCALE;
             string oss_id = string.Empty;
             string oss_url = string.Empty;
             int sound_id = 0;
@@ -180,11 +180,11 @@ namespace BELREDOR.PB
                 // Missing, unparsable and literal zero scales therefore all fall back to 0.2, 10
                 // and 0.1.
                 float.TryParse(assetModel.scale, out scale);
-                scale = scale == 0 ? 0.2f : scale;
+                scale = scale == 0 ? BELREDOR.Misc.ConstValues.DEFAULT_SCALE : scale;
                 float.TryParse(assetModel.max_scale, out maxscale);
-                maxscale = maxscale == 0 ? 10 : maxscale;
+                maxscale = maxscale == 0 ? BELREDOR.Misc.ConstValues.MAX_SCALE : maxscale;
                 float.TryParse(assetModel.min_scale, out minscale);
-                minscale = minscale == 0 ? 0.1f : minscale;
+                minscale = minscale == 0 ? BELREDOR.Misc.ConstValues.MIN_SCALE : minscale;
                 oss_id = assetModel.oss_id;
                 sound_id = assetModel.sound_id;
                 sound_url = assetModel.sound_url;
@@ -209,7 +209,7 @@ namespace BELREDOR.PB
             basemolde.max_scale = maxscale.ToString();
             // -1000 marks an element as belonging to no group. RecoverElement skips grouping for
             // this value.
-            basemolde.group_id = -1000;
+            basemolde.group_id = BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID;
             model.oss_id = oss_id;
             model.oss_url = oss_url;
             model.sound_id = sound_id;
@@ -220,7 +220,7 @@ namespace BELREDOR.PB
         private EDynamicModel AssetModelToEDynamicModel(AssetModel molde)
         {
             EDynamicModel dynamicBase = BELREDOR.Courseware.CoursewareManager.AddElement(ElementType.Dynamic) as EDynamicModel;
-            float scale = 0.2f, maxscale = 10, minscale = 0.1f;
+            float scale = BELREDOR.Misc.ConstValues.DEFAULT_SCALE, maxscale = BELREDOR.Misc.ConstValues.MAX_SCALE, minscale = BELREDOR.Misc.ConstValues.MIN_SCALE;
             int sound_Id = 0;
             string sound_url = null;
             int aigc_id = 0;
@@ -229,11 +229,11 @@ namespace BELREDOR.PB
             {
                 CategoryAssetModel assetModel = molde as CategoryAssetModel;
                 float.TryParse(assetModel.scale, out scale);
-                scale = scale == 0 ? 0.2f : scale;
+                scale = scale == 0 ? BELREDOR.Misc.ConstValues.DEFAULT_SCALE : scale;
                 float.TryParse(assetModel.max_scale, out maxscale);
-                maxscale = maxscale == 0 ? 10 : maxscale;
+                maxscale = maxscale == 0 ? BELREDOR.Misc.ConstValues.MAX_SCALE : maxscale;
                 float.TryParse(assetModel.min_scale, out minscale);
-                minscale = minscale == 0 ? 0.1f : minscale;
+                minscale = minscale == 0 ? BELREDOR.Misc.ConstValues.MIN_SCALE : minscale;
                 sound_Id = assetModel.sound_id;
                 sound_url = assetModel.sound_url;
                 // The category's task_id is stored as the dynamic model's task_id. Dynamic
@@ -249,7 +249,7 @@ namespace BELREDOR.PB
             dynamicBase.scale = scale.ToString();
             dynamicBase.min_scale = minscale.ToString();
             dynamicBase.max_scale = maxscale.ToString();
-            dynamicBase.group_id = -1000;
+            dynamicBase.group_id = BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID;
             model.task_id = aigc_id;
             model.sound_id = sound_Id;
             model.sound_url = sound_url;
@@ -269,30 +269,30 @@ namespace BELREDOR.PB
             List<LElementToModel> image_list = new List<LElementToModel>();
             List<LElementToModel> textbox_list = new List<LElementToModel>();
             List<LElementToModel> ed_list = new List<LElementToModel>();
-            ResoveGroup groupList = null;
+            ResoveGroup group = null;
             foreach (var item in modeldic)
             {
-                if (groupList == null)
+                if (group == null)
                 {
-                    groupList = new ResoveGroup(item.Key.group_id);
+                    group = new ResoveGroup(item.Key.group_id);
                 }
                 if (item.Key is EImageModel)
                 {
                     LElementToModel lemodel = new LElementToModel() { elementModel = item.Key as EImageModel, lElementGamObject = item.Value };
                     image_list.Add(lemodel);
-                    groupList.AddChild(item.Key, ElementType.Image);
+                    group.AddChild(item.Key, ElementType.Image);
                 }
                 else if (item.Key is ETextBoxModel)
                 {
                     LElementToModel lemodel = new LElementToModel() { elementModel = item.Key as ETextBoxModel, lElementGamObject = item.Value };
                     textbox_list.Add(lemodel);
-                    groupList.AddChild(item.Key, ElementType.TextBox);
+                    group.AddChild(item.Key, ElementType.TextBox);
                 }
                 else if (item.Key is EDynamicModel)
                 {
                     LElementToModel lemodel = new LElementToModel() { elementModel = item.Key as EDynamicModel, lElementGamObject = item.Value };
                     ed_list.Add(lemodel);
-                    groupList.AddChild(item.Key, ElementType.Dynamic);
+                    group.AddChild(item.Key, ElementType.Dynamic);
                 }
 
             }
@@ -306,7 +306,7 @@ namespace BELREDOR.PB
             {
                 yield return 0;
             }
-            groupList.CreatGroup(callback, lGroupGameObject);
+            group.CreatGroup(callback, lGroupGameObject);
         }
         /// <summary>
         /// Same as RecoverImage, but it fills game objects already supplied in each LElementToModel
@@ -386,11 +386,11 @@ namespace BELREDOR.PB
             Stack<LTask> stack = new Stack<LTask>();
             foreach (var model in modelList)
             {
-                LTextboxGameObject recoverImage = model.lElementGamObject as LTextboxGameObject;
+                LTextboxGameObject textbox = model.lElementGamObject as LTextboxGameObject;
                 LTask task = new LTask();
                 task.action += () =>
                 {
-                    recoverImage.Recover(model.elementModel, () => { task.Stop(); }, s =>
+                    textbox.Recover(model.elementModel, () => { task.Stop(); }, s =>
                     {
                         task.Stop();
                     });
@@ -425,7 +425,7 @@ namespace BELREDOR.PB
             LElementToModel lemodelone = modelList[0];
             modelList.Remove(lemodelone);
             EDynamicModel one = lemodelone.elementModel as EDynamicModel;
-            LEDynamicGameObject recoverImage = lemodelone.lElementGamObject as LEDynamicGameObject;
+            LEDynamicGameObject figure = lemodelone.lElementGamObject as LEDynamicGameObject;
             foreach (var item in modelList)
             {
                 if (one.task_id.Equals((item.elementModel as EDynamicModel).task_id))
@@ -437,7 +437,7 @@ namespace BELREDOR.PB
             {
                 modelList.Remove(item);
             }
-            recoverImage.Recover(lemodelone.elementModel, () =>
+            figure.Recover(lemodelone.elementModel, () =>
             {
                 RecoverOneEDynamicTask(sameOssid, () => { RecoverOneEDynamicSameOssid(modelList, callback); });
             }, s =>
@@ -450,11 +450,11 @@ namespace BELREDOR.PB
             Stack<LTask> stack = new Stack<LTask>();
             foreach (var item in modelList)
             {
-                LEDynamicGameObject recoverImage = item.lElementGamObject as LEDynamicGameObject;
+                LEDynamicGameObject figure = item.lElementGamObject as LEDynamicGameObject;
                 LTask task = new LTask();
                 task.action += () =>
                 {
-                    recoverImage.Recover(item.elementModel, () => { task.Stop(); }, s =>
+                    figure.Recover(item.elementModel, () => { task.Stop(); }, s =>
                     {
                         task.Stop();
                     });
@@ -491,22 +491,22 @@ namespace BELREDOR.PB
             {
                 ElementBaseModel basemolde = BELREDOR.Courseware.CoursewareManager.AddElement(ElementType.TextBox);
                 ETextBoxModel model = basemolde as ETextBoxModel;
-                model.side_color = "#CFDFC3FF";
-                model.fill_color = "#CFDFC3FF";
-                model.text_color = "#000000FF";
+                model.side_color = BELREDOR.Misc.ConstValues.SIDE_COLOR;
+                model.fill_color = BELREDOR.Misc.ConstValues.FILL_COLOR;
+                model.text_color = BELREDOR.Misc.ConstValues.TEXT_COLOR;
                 TextBoxModel textBoxModel = molde as TextBoxModel;
                 model.side_url = textBoxModel.original_image_url;
                 model.fill_url = textBoxModel.bg_image_url;
                 model.text = string.Empty;
-                model.text_size = 30;
+                model.text_size = BELREDOR.Misc.ConstValues.TEXT_SIZE;
                 model.text_style = 0;
-                model.text_name = "楷体 常规";
+                model.text_name = BELREDOR.Misc.ConstValues.TEXT_NAME;
                 // A null shape from the asset falls back to four zero fields.
                 model.shape = textBoxModel.shape ?? "0|0|0|0";
-                model.group_id = -1000;
+                model.group_id = BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID;
                 model.scale = 1.ToString();
-                model.min_scale = (0.1f).ToString();
-                model.max_scale = 10.ToString();
+                model.min_scale = BELREDOR.Misc.ConstValues.MIN_SCALE.ToString();
+                model.max_scale = BELREDOR.Misc.ConstValues.MAX_SCALE.ToString();
                 model.direction = textBoxModel.direction;
                 return model;
             }
@@ -523,11 +523,11 @@ namespace BELREDOR.PB
             Stack<LTask> stack = new Stack<LTask>();
             foreach (var item in modelList)
             {
-                LTextboxGameObject recoverImage = new LTextboxGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
+                LTextboxGameObject textbox = new LTextboxGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
                 LTask task = new LTask();
                 task.action += () =>
                 {
-                    recoverImage.Recover(item, () => { task.Stop(); }, s =>
+                    textbox.Recover(item, () => { task.Stop(); }, s =>
                     {
                         Debug.LogError(item.element_id + "恢复出错");
                         task.Stop();
@@ -580,8 +580,8 @@ namespace BELREDOR.PB
                 return;
             }
 
-            LEDynamicGameObject recoverImage = new LEDynamicGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
-            recoverImage.Recover(one, () =>
+            LEDynamicGameObject figure = new LEDynamicGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
+            figure.Recover(one, () =>
             {
                 RecoverEDynamicTask(sameOssid, () => { RecoverEDynamicSameOssid(modelList, callback); });
             }, s =>
@@ -594,11 +594,11 @@ namespace BELREDOR.PB
             Stack<LTask> stack = new Stack<LTask>();
             foreach (var item in modelList)
             {
-                LEDynamicGameObject recoverImage = new LEDynamicGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
+                LEDynamicGameObject figure = new LEDynamicGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
                 LTask task = new LTask();
                 task.action += () =>
                 {
-                    recoverImage.Recover(item, () => { task.Stop(); }, s =>
+                    figure.Recover(item, () => { task.Stop(); }, s =>
                     {
                         Debug.LogError(item.element_id + "恢复出错" + s);
                         task.Stop();
@@ -673,7 +673,7 @@ namespace BELREDOR.PB
                 {
                     buttomlayer = item.layer;
                 }
-                if (item.group_id != -1000)
+                if (item.group_id != BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID)
                 {
                     ResoveGroup resove = groupList.Find(x => x.Id.Equals(item.group_id));
                     if (resove == null)
@@ -694,7 +694,7 @@ namespace BELREDOR.PB
                 {
                     buttomlayer = item.layer;
                 }
-                if (item.group_id != -1000)
+                if (item.group_id != BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID)
                 {
                     ResoveGroup resove = groupList.Find(x => x.Id.Equals(item.group_id));
                     if (resove == null)
@@ -715,7 +715,7 @@ namespace BELREDOR.PB
                 {
                     buttomlayer = item.layer;
                 }
-                if (item.group_id != -1000)
+                if (item.group_id != BELREDOR.Misc.ConstValues.DEFAULT_GROUP_ID)
                 {
                     ResoveGroup resove = groupList.Find(x => x.Id.Equals(item.group_id));
                     if (resove == null)
@@ -1111,59 +1111,59 @@ namespace BELREDOR.PB
         /// </summary>
         public void SetOneTopLayer(List<AInterBase> aInterBases)
         {
-            List<LElementGamObject> lEle = new List<LElementGamObject>();
+            List<LElementGamObject> elements = new List<LElementGamObject>();
             foreach (var item in aInterBases)
             {
                 LElementGamObject lElement = SingletonNotMono<LPageManage>.Instance.current_pageObject.GetLElementGamObjectByAinterBase(item.MInterType, item);
-                lEle.Add(lElement);
+                elements.Add(lElement);
             }
-            if (lEle.Count > 0)
+            if (elements.Count > 0)
             {
-                SetMangyOneLayerCommand setLayerCommand = new SetMangyOneLayerCommand(lEle, LayerStyle.TopOne);
+                SetMangyOneLayerCommand setLayerCommand = new SetMangyOneLayerCommand(elements, LayerStyle.TopOne);
                 CommandManager.Instance.ExecuteCommand(setLayerCommand);
             }
         }
         public void SetOneButtomLayer(List<AInterBase> aInterBases)
         {
-            List<LElementGamObject> lEle = new List<LElementGamObject>();
+            List<LElementGamObject> elements = new List<LElementGamObject>();
             foreach (var item in aInterBases)
             {
                 LElementGamObject lElement = SingletonNotMono<LPageManage>.Instance.current_pageObject.GetLElementGamObjectByAinterBase(item.MInterType, item);
-                lEle.Add(lElement);
+                elements.Add(lElement);
             }
-            if (lEle.Count > 0)
+            if (elements.Count > 0)
             {
-                SetMangyOneLayerCommand setLayerCommand = new SetMangyOneLayerCommand(lEle, LayerStyle.BuuttomOne);
+                SetMangyOneLayerCommand setLayerCommand = new SetMangyOneLayerCommand(elements, LayerStyle.BuuttomOne);
                 CommandManager.Instance.ExecuteCommand(setLayerCommand);
             }
         }
         public void SetMangeTopLayer(List<AInterBase> aInterBases)
         {
             Debug.Log(aInterBases.Count);
-            List<LElementGamObject> lEle = new List<LElementGamObject>();
+            List<LElementGamObject> elements = new List<LElementGamObject>();
             foreach (var item in aInterBases)
             {
                 LElementGamObject lElement = SingletonNotMono<LPageManage>.Instance.current_pageObject.GetLElementGamObjectByAinterBase(item.MInterType, item);
-                lEle.Add(lElement);
+                elements.Add(lElement);
             }
-            if (lEle.Count > 0)
+            if (elements.Count > 0)
             {
-                SetMangyLayerCommand setLayerCommand = new SetMangyLayerCommand(lEle, LayerStyle.Top);
+                SetMangyLayerCommand setLayerCommand = new SetMangyLayerCommand(elements, LayerStyle.Top);
                 CommandManager.Instance.ExecuteCommand(setLayerCommand);
             }
         }
         public void SetMangeButtomLayer(List<AInterBase> aInterBases)
         {
             Debug.Log(aInterBases.Count);
-            List<LElementGamObject> lEle = new List<LElementGamObject>();
+            List<LElementGamObject> elements = new List<LElementGamObject>();
             foreach (var item in aInterBases)
             {
                 LElementGamObject lElement = SingletonNotMono<LPageManage>.Instance.current_pageObject.GetLElementGamObjectByAinterBase(item.MInterType, item);
-                lEle.Add(lElement);
+                elements.Add(lElement);
             }
-            if (lEle.Count > 0)
+            if (elements.Count > 0)
             {
-                SetMangyLayerCommand setLayerCommand = new SetMangyLayerCommand(lEle, LayerStyle.Buttom);
+                SetMangyLayerCommand setLayerCommand = new SetMangyLayerCommand(elements, LayerStyle.Buttom);
                 CommandManager.Instance.ExecuteCommand(setLayerCommand);
             }
         }
@@ -1292,8 +1292,8 @@ namespace BELREDOR.PB
         }
         #region 教育引导
         /// <summary>
-        /// A new guide gets its id from the page when it is registered. It is placed within 100 px
-        /// of the screen centre.
+        /// A new guide gets its number from the page when it is registered. It is placed within
+        /// 100 px of the screen centre.
         /// </summary>
         public void AddEduGuidGameObject(UnityAction<EduGuideModel> callback)
         {
@@ -1303,8 +1303,8 @@ namespace BELREDOR.PB
             posy = UnityEngine.Random.Range(Screen.height / 2 - 100, Screen.height / 2 + 100);
             Vector3 pos = new Vector3(posX, posy, 0);
             LEduGuideGameObject eduGuide = new LEduGuideGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_eduGuide_transform);
-            int id = SingletonNotMono<LPageManage>.Instance.current_pageObject.AddEduGuideGameObject(eduGuide);
-            eduGuide.Creat(pos, id, callback);
+            int number = SingletonNotMono<LPageManage>.Instance.current_pageObject.AddEduGuideGameObject(eduGuide);
+            eduGuide.Creat(pos, number, callback);
         }
         public void RecoverEduGuidGameObject(List<EduGuideModel> modelList)
         {
@@ -1315,8 +1315,8 @@ namespace BELREDOR.PB
             foreach (var item in modelList)
             {
                 LEduGuideGameObject eduGuide = new LEduGuideGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_eduGuide_transform);
-                int id = SingletonNotMono<LPageManage>.Instance.current_pageObject.AddEduGuideGameObject(eduGuide);
-                eduGuide.Recover(item, id);
+                int number = SingletonNotMono<LPageManage>.Instance.current_pageObject.AddEduGuideGameObject(eduGuide);
+                eduGuide.Recover(item, number);
             }
         }
         public void EduGuidGameObjectSetActive(int id, bool asctive)

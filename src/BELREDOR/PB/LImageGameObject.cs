@@ -29,7 +29,7 @@ namespace BELREDOR.PB
         /// <summary>
         /// AssetBundle资源加载对象
         /// </summary>
-        private static ResourceAction<string> yy;
+        private static ResourceAction<string> assetBundleLoadCallback;
 
         /// <summary>
         /// Only the parent is stored here. The game object is built later, by CreatGameObject or
@@ -119,7 +119,7 @@ namespace BELREDOR.PB
                         ReversalText(this);
                         if (assetItemTrigger != null)
                         {
-                            assetItemTrigger.isLock = model.is_lock == 0 ? false : true;
+                            assetItemTrigger.isLock = model.is_lock != 0;
                         }
                         if (callback != null)
                         {
@@ -394,10 +394,10 @@ namespace BELREDOR.PB
             {
                 // These defaults apply only when the string is null: scale 0.2, maximum 10,
                 // minimum 0.1.
-                properes.scale = model.scale == null ? 0.2f : float.Parse(model.scale);
-                properes.maxScale = model.max_scale == null ? 10 : float.Parse(model.max_scale);
-                properes.minScale = model.min_scale == null ? 0.1f : float.Parse(model.min_scale);
-                properes.isLocked = model.is_lock == 1 ? true : false;
+                properes.scale = model.scale == null ? ConstValues.DEFAULT_SCALE : float.Parse(model.scale);
+                properes.maxScale = model.max_scale == null ? ConstValues.MAX_SCALE : float.Parse(model.max_scale);
+                properes.minScale = model.min_scale == null ? ConstValues.MIN_SCALE : float.Parse(model.min_scale);
+                properes.isLocked = model.is_lock == 1;
                 // Maps the stored 0 to 255 transparency to a 0 to 1 alpha. For example, 128 gives
                 // about 0.5. Refresh does the reverse by multiplying the alpha by 255.
                 properes.alpha = model.transparency / 255.0f;
@@ -409,10 +409,10 @@ namespace BELREDOR.PB
             // is one, instead of from the model.
             if (PoseMenu.Instance != null && PoseMenu.Instance.currentProperty != null)
             {
-                var dic = PoseMenu.Instance.currentProperty as ImageProperties;
-                if (dic != null && dic.textureModel != null)
+                var poseProperties = PoseMenu.Instance.currentProperty as ImageProperties;
+                if (poseProperties != null && poseProperties.textureModel != null)
                 {
-                    properes.textureModel.insert = dic.textureModel.insert;
+                    properes.textureModel.insert = poseProperties.textureModel.insert;
                 }
             }
             return properes;
@@ -454,7 +454,7 @@ namespace BELREDOR.PB
             EImageModel emodel = CoursewareManager.GetElement(element_id) as EImageModel;
             emodel.matrix = DataConversion.GetInstance().ToMatrixStr(element_rectTransform);
             // group_id is always set to -1000 here.
-            emodel.group_id = -1000;
+            emodel.group_id = ConstValues.DEFAULT_GROUP_ID;
             if (element_rawImage != null)
             {
                 // Without a texture, only the matrix and group_id are updated.
@@ -539,14 +539,14 @@ namespace BELREDOR.PB
             copyModel.matrix = DataConversion.GetInstance().ToMatrixStr(localPos, eulerAngle, localScale);
             // A copy is always placed on the top layer.
             copyModel.layer = SingletonNotMono<LPageManage>.Instance.current_pageObject.TopLayer;
-            var getGameobject = gamObject as LImageGameObject;
-            if (getGameobject == null)
+            var copy = gamObject as LImageGameObject;
+            if (copy == null)
             {
-                getGameobject = new LImageGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
+                copy = new LImageGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
             }
-            getGameobject.Recover(copyModel, null, null);
-            ReversalText(getGameobject);
-            return getGameobject;
+            copy.Recover(copyModel, null, null);
+            ReversalText(copy);
+            return copy;
         }
 
         public override LElementGamObject CopyElementInGroup(GameObject newObj)
@@ -559,25 +559,25 @@ namespace BELREDOR.PB
             LUtil.CopyImageElementMode(oldModel, newModel);
             // The new element's id is put back after the copy, as in CopyElement.
             newModel.element_id = id;
-            LImageGameObject getElement = new LImageGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
+            LImageGameObject copy = new LImageGameObject(SingletonNotMono<LPageManage>.Instance.current_pageObject.page_element_transform);
             // Wraps the object that was passed in instead of taking one from the pool, and does
             // not load the texture again.
-            getElement.CreatGameObject(newObj);
+            copy.CreatGameObject(newObj);
             // The copied caption was scaled with its source, so it keeps the source's sizes.
-            getElement.textFontSize = textFontSize;
-            getElement.ImageText.fontSize = ImageText.fontSize;
-            getElement.oss_id = oss_id;
-            getElement.oss_url = oss_url;
-            getElement.abReasoureName = abReasoureName;
-            getElement.page_id = page_id;
-            getElement.element_id = newModel.element_id;
-            getElement.assetItemTrigger.isLock = assetItemTrigger.isLock;
-            SingletonNotMono<LPageManage>.Instance.current_pageObject.AddElement(ElementType.Image, getElement);
-            ImageProperties properes = getElement.GetProperTies(newModel);
-            ReversalText(getElement);
-            getElement.ainert_Image.Init(properes);
-            getElement.element_rawImage.color = new Color32(255, 255, 255, (byte)newModel.transparency);
-            return getElement;
+            copy.textFontSize = textFontSize;
+            copy.ImageText.fontSize = ImageText.fontSize;
+            copy.oss_id = oss_id;
+            copy.oss_url = oss_url;
+            copy.abReasoureName = abReasoureName;
+            copy.page_id = page_id;
+            copy.element_id = newModel.element_id;
+            copy.assetItemTrigger.isLock = assetItemTrigger.isLock;
+            SingletonNotMono<LPageManage>.Instance.current_pageObject.AddElement(ElementType.Image, copy);
+            ImageProperties properes = copy.GetProperTies(newModel);
+            ReversalText(copy);
+            copy.ainert_Image.Init(properes);
+            copy.element_rawImage.color = new Color32(255, 255, 255, (byte)newModel.transparency);
+            return copy;
         }
 
         public void SetPos(string name)
@@ -654,7 +654,7 @@ namespace BELREDOR.PB
             // Refresh first writes the current lock state into the model, so 1 - is_lock flips it.
             // For example, a locked image (1) becomes 0, and an unlocked one (0) becomes 1.
             int isLockInt = 1 - Refresh().is_lock;//再次刷新设置图片解锁状态
-            assetItemTrigger.isLock = isLockInt == 0 ? false : true;
+            assetItemTrigger.isLock = isLockInt != 0;
             ainert_Image.MProperties.isLocked = assetItemTrigger.isLock;
         }
 

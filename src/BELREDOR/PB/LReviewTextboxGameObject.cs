@@ -20,7 +20,7 @@ namespace BELREDOR.PB
         /// Holds the index into the font style table; Recover overwrites it from the model's
         /// text_style.
         /// </summary>
-        public int style_index = 4;
+        public int style_index = LFontDataManage.DefaultIndex;
         public RectTransform content_text_rectTransform;
 
         /// <summary>
@@ -178,7 +178,7 @@ namespace BELREDOR.PB
             properties.scale = float.Parse(model.scale);
             properties.minScale = float.Parse(model.min_scale);
             properties.maxScale = float.Parse(model.max_scale);
-            properties.isLocked = (model.is_lock == 1) ? true : false;
+            properties.isLocked = model.is_lock == 1;
             properties.alpha = model.transparency / 255f;
             // Only direction 2 sets a box type; any other value leaves the TextProperties default.
             if (model.direction == 2)
@@ -289,15 +289,15 @@ namespace BELREDOR.PB
         /// When the world scale is mirrored on X, the text's local X scale is negated so the glyphs
         /// read the right way.
         /// </summary>
-        public void ReversalText(LReviewTextboxGameObject lImageGameObject)
+        public void ReversalText(LReviewTextboxGameObject textbox)
         {
             //text是否翻转
-            Vector3 old_localScale = lImageGameObject.inputField.m_TextComponent.gameObject.transform.lossyScale;
-            Vector3 new_localScale = lImageGameObject.inputField.m_TextComponent.gameObject.transform.localScale;
-            if (old_localScale.x < 0)
+            Vector3 lossyScale = textbox.inputField.m_TextComponent.gameObject.transform.lossyScale;
+            Vector3 localScale = textbox.inputField.m_TextComponent.gameObject.transform.localScale;
+            if (lossyScale.x < 0)
             {
-                new_localScale.x *= -1;
-                lImageGameObject.inputField.m_TextComponent.gameObject.transform.localScale = new_localScale;
+                localScale.x *= -1;
+                textbox.inputField.m_TextComponent.gameObject.transform.localScale = localScale;
             }
         }
 

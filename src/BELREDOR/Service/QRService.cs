@@ -61,26 +61,26 @@ namespace BELREDOR.Service
                 int iconWidth = centerIcon.width / 2;
                 int iconHeight = centerIcon.height / 2;
 
-                int tempY = 0;
                 int tempX = 0;
+                int tempY = 0;
 
                 // Only pixels within half the icon's size of the texture center are overwritten
                 // with icon pixels.
-                for (int y = 0; y < qrCodeWidht; y++)
+                for (int x = 0; x < qrCodeWidht; x++)
                 {
-                    for (int x = 0; x < qrCodeHeight; x++)
+                    for (int y = 0; y < qrCodeHeight; y++)
                     {
                         // 把起点移到中间
-                        tempY = y - centerX;
-                        tempX = x - centerY;
+                        tempX = x - centerX;
+                        tempY = y - centerY;
 
                         // 因为x,y当前像素点处于中间坐标center，所以当中间坐标加减icon宽高的一半时候，表示处于icon区域
-                        if (Mathf.Abs(tempY) <= iconWidth && Mathf.Abs(tempX) <= iconHeight)
+                        if (Mathf.Abs(tempX) <= iconWidth && Mathf.Abs(tempY) <= iconHeight)
                         {
                             // 设置为白色
-                            texture.SetPixel(y,x,Color.white);
+                            texture.SetPixel(x,y,Color.white);
                             // 设置为icon的颜色
-                            texture.SetPixel(y,x,centerIcon.GetPixel(tempY + iconWidth,tempX + iconHeight));
+                            texture.SetPixel(x,y,centerIcon.GetPixel(tempX + iconWidth,tempY + iconHeight));
                         }
                     }
                 }
